@@ -1,0 +1,1914 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Audio;
+using System.Diagnostics;
+using System.Threading;
+using System;
+using System.Collections.Generic;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
+using System.Collections;
+
+namespace Asteroids
+{
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static partial class API
+    {
+        internal static ParticleSet.Particle newExplosionParticle(float min_size, float k_speed, float k_rnd_speed, float k_rnd_size, float k_rnd_pos, Vector3 speed, Vector3 pos, int index)
+        {
+          Vector3 speed2 = speed;
+          // Particle starts within k_rnd_pos of pos. Its velocity is k_speed × the source velocity
+          // plus a random vector scaled by k_rnd_speed × that speed's magnitude. Its size runs
+          // from min_size up to min_size + k_rnd_size.
+          return new ParticleSet.Particle((k_rnd_pos * Util.rndVec()) + pos, (k_speed * speed) + ((k_rnd_speed * (speed2.Length())) * Util.rndVec()), min_size + (k_rnd_size * (float)Util.rnd.NextDouble()), Color.White, 0.1f, 0.5f);
+        }
+
+        internal static AsteroidSound.IExplosionRenderer newExplosionParticleRenderer(int max_rnd_parts, float k_rnd_pos, float k_speed, float k_rnd_speed, float min_size, float k_rnd_size, GraphicsDevice device, Texture2D texture, Viewport viewport)
+        {
+            var func = ParticleSet.newRenderer(device);
+            var particleSets = new FSharpRef<FSharpList<ParticleSet.lj>>(FSharpList<ParticleSet.lj>.Empty);
+            var pos = new FSharpRef<Vector3>(Vector3.Zero);
+            var dir = new FSharpRef<Vector3>(-1f * Vector3.UnitZ);
+            var up = new FSharpRef<Vector3>(Vector3.UnitY);
+            return new ParticleExplosionRenderer (
+                max_rnd_parts,
+                k_rnd_pos,
+                k_speed,
+                k_rnd_speed,
+                min_size,
+                k_rnd_size,
+                device,
+                texture,
+                viewport,
+                func,
+                particleSets,
+                pos,
+                dir,
+                up
+                );
+        }
+
+        internal sealed class ParticleExplosionRenderer : ApiTypes.IUpdatable, ApiTypes.IDrawable, AsteroidSound.IExplosionRenderer {
+          readonly int max_rnd_parts;
+          readonly float k_rnd_pos;
+          readonly float k_speed;
+          readonly float k_rnd_speed;
+          readonly float min_size;
+          readonly float k_rnd_size;
+          readonly GraphicsDevice device;
+          readonly Texture2D texture;
+          readonly Viewport viewport;
+          readonly FSharpFunc<Vector3, FSharpFunc<Texture2D, FSharpFunc<Matrix, FSharpFunc<Matrix, FSharpFunc<Vector3, FSharpFunc<ParticleSet.Particle[], Unit>>>>>> render;
+          readonly FSharpRef<FSharpList<ParticleSet.lj>> particleSets;
+          readonly FSharpRef<Vector3> pos;
+          readonly FSharpRef<Vector3> dir;
+          readonly FSharpRef<Vector3> up;
+          public ParticleExplosionRenderer(int max_rnd_parts, float k_rnd_pos, float k_speed, float k_rnd_speed, float min_size, float k_rnd_size, GraphicsDevice device, Texture2D texture, Viewport viewport, FSharpFunc<Vector3, FSharpFunc<Texture2D, FSharpFunc<Matrix, FSharpFunc<Matrix, FSharpFunc<Vector3, FSharpFunc<ParticleSet.Particle[], Unit>>>>>> render, FSharpRef<FSharpList<ParticleSet.lj>> particleSets, FSharpRef<Vector3> pos, FSharpRef<Vector3> dir, FSharpRef<Vector3> up) {
+            this.max_rnd_parts = max_rnd_parts;
+            this.k_rnd_pos = k_rnd_pos;
+            this.k_speed = k_speed;
+            this.k_rnd_speed = k_rnd_speed;
+            this.min_size = min_size;
+            this.k_rnd_size = k_rnd_size;
+            this.device = device;
+            this.texture = texture;
+            this.viewport = viewport;
+            this.render = render;
+            this.particleSets = particleSets;
+            this.pos = pos;
+            this.dir = dir;
+            this.up = up;
+          }
+          void ApiTypes.IUpdatable.Update(float dt) {
+            // Dead particle sets are dropped before the survivors are advanced by dt, so the list
+            // does not grow without bound.
+            particleSets.contents = ListModule.Map<ParticleSet.lj, ParticleSet.lj>(
+              FSharpFunc<ParticleSet.lj, ParticleSet.lj>.FromConverter(set => ParticleSet.update(dt, set)),
+              ListModule.Filter<ParticleSet.lj>(FSharpFunc<ParticleSet.lj, bool>.FromConverter(set => ParticleSet.isAlive(set)), particleSets.contents));
+          }
+          void ApiTypes.IDrawable.Draw(Matrix projection, Vector3 fieldSize) {
+            // The renderer draws into its own player's viewport and restores the caller's viewport
+            // afterward.
+            Viewport old_viewport = device.Viewport;
+            device.Viewport = viewport;
+            // The view is built at the origin looking along the ship's direction; pos is passed to
+            // the particle renderer separately, so particles are placed relative to the ship.
+            Matrix view = Matrix.CreateLookAt(Vector3.Zero, dir.contents, up.contents);
+            foreach (var set in particleSets.contents) {
+              FSharpFunc<Vector3, Texture2D>.InvokeFast<Matrix, Matrix, Vector3, FSharpFunc<ParticleSet.Particle[], Unit>>(render, fieldSize, texture, view, projection, pos.contents).Invoke(set.item);
+            }
+            device.Viewport = old_viewport;
+          }
+          public void NewExplosion(Vector3 position, Vector3 speed) {
+            // Random.Next excludes its upper bound, so this yields 1 to max_rnd_parts - 1
+            // particles. With max_rnd_parts 1, as for ship hits, it is always 1.
+            int count = Util.rnd.Next(1, max_rnd_parts);
+            ParticleSet.Particle[] particles = new ParticleSet.Particle[count];
+            for (int index = 0; index < count; index++) {
+              particles[index] = API.newExplosionParticle(min_size, k_speed, k_rnd_speed, k_rnd_size, k_rnd_pos, speed, position, index);
+            }
+            particleSets.contents = FSharpList<ParticleSet.lj>.Cons(ParticleSet.lj.NewParticleSet(particles), particleSets.contents);
+          }
+          public void NewPlink(Vector3 position) {
+            ParticleSet.Particle[] particles = new ParticleSet.Particle[2];
+            for (int index = 0; index < 2; index++) {
+              particles[index] = API.np(min_size, k_rnd_size, position, index);
+            }
+            particleSets.contents = FSharpList<ParticleSet.lj>.Cons(ParticleSet.lj.NewParticleSet(particles), particleSets.contents);
+          }
+          /// <summary>
+          /// Collisions have no visual effect in this renderer.
+          /// </summary>
+          public void NewCollision(Vector3 impulse, float damage) {
+          }
+          /// <summary>
+          /// Ship speed is accepted to satisfy the interface but not used here.
+          /// </summary>
+          public void SetShip(Vector3 position, Vector3 direction, Vector3 upVector, Vector3 speed) {
+            pos.contents = position;
+            dir.contents = direction;
+            up.contents = upVector;
+          }
+        }
+
+        [CompilationMapping(SourceConstructFlags.ObjectType)]
+        public delegate void PowerupCaughtHandler(Powerup.Kind p0);
+
+        [Serializable]	
+        [CompilationMapping(SourceConstructFlags.RecordType)]
+        public sealed class Models : IEquatable<Models>, IStructuralEquatable {
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Model[] oq;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Model os;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly ApiTypes.ModelLod[][] ot;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Texture2D[] ou;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Texture2D ov;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Texture2D ow;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Texture2D ox;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Model oy;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Model oz;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly ApiTypes.PowerupColors pa;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Texture2D pb;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Texture2D pd;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly SpriteFont pe;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Texture2D pf;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly SoundBank pg;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly WaveBank ph;
+          [CompilationMapping(SourceConstructFlags.Field, 0)]
+          public Model[] ship_models { get { return oq; } }
+          [CompilationMapping(SourceConstructFlags.Field, 1)]
+          public Model cockpit_model { get { return os; } }
+          [CompilationMapping(SourceConstructFlags.Field, 2)]
+          public ApiTypes.ModelLod[][] asteroid_model_lods { get { return ot; } }
+          [CompilationMapping(SourceConstructFlags.Field, 3)]
+          public Texture2D[] asteroid_textures { get { return ou; } }
+          [CompilationMapping(SourceConstructFlags.Field, 4)]
+          public Texture2D fireball_texture { get { return ov; } }
+          [CompilationMapping(SourceConstructFlags.Field, 5)]
+          public Texture2D marker_texture { get { return ow; } }
+          [CompilationMapping(SourceConstructFlags.Field, 6)]
+          public Texture2D scan_texture { get { return ox; } }
+          [CompilationMapping(SourceConstructFlags.Field, 7)]
+          public Model missile_model { get { return oy; } }
+          [CompilationMapping(SourceConstructFlags.Field, 8)]
+          public Model powerup_model { get { return oz; } }
+          [CompilationMapping(SourceConstructFlags.Field, 9)]
+          public ApiTypes.PowerupColors powerup_colors { get { return pa; } }
+          [CompilationMapping(SourceConstructFlags.Field, 10)]
+          public Texture2D radar_texture { get { return pb; } }
+          [CompilationMapping(SourceConstructFlags.Field, 11)]
+          public Texture2D spot_texture { get { return pd; } }
+          [CompilationMapping(SourceConstructFlags.Field, 12)]
+          public SpriteFont radar_font { get { return pe; } }
+          [CompilationMapping(SourceConstructFlags.Field, 13)]
+          public Texture2D explosion { get { return pf; } }
+          [CompilationMapping(SourceConstructFlags.Field, 14)]
+          public SoundBank sound_bank { get { return pg; } }
+          [CompilationMapping(SourceConstructFlags.Field, 15)]
+          public WaveBank wave_bank { get { return ph; } }
+          public Models(Model[] ship_models, Model cockpit_model, ApiTypes.ModelLod[][] asteroid_model_lods, Texture2D[] asteroid_textures, Texture2D fireball_texture, Texture2D marker_texture, Texture2D scan_texture, Model missile_model, Model powerup_model, ApiTypes.PowerupColors powerup_colors, Texture2D radar_texture, Texture2D spot_texture, SpriteFont radar_font, Texture2D explosion, SoundBank sound_bank, WaveBank wave_bank)  {
+            this.oq = ship_models;
+            this.os = cockpit_model;
+            this.ot = asteroid_model_lods;
+            this.ou = asteroid_textures;
+            this.ov = fireball_texture;
+            this.ow = marker_texture;
+            this.ox = scan_texture;
+            this.oy = missile_model;
+            this.oz = powerup_model;
+            this.pa = powerup_colors;
+            this.pb = radar_texture;
+            this.pd = spot_texture;
+            this.pe = radar_font;
+            this.pf = explosion;
+            this.pg = sound_bank;
+            this.ph = wave_bank;
+          }
+          public int GetHashCode(IEqualityComparer comp) {
+            // Combines every field's hash; the comparer decides how each field is hashed.
+            if (this != null) return hashModels(comp, this, null);
+            return 0;
+          }
+          public sealed override int GetHashCode() {
+            return GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+          }
+          public bool Equals(object obj, IEqualityComparer comp) {
+            var that = obj as Models;
+            if (this != null) {
+              if (that != null) return ns(this, that, comp, null);
+              return false;
+            }
+            return !(this != null || !(obj == null));
+          }
+          public bool Equals(API.Models obj) {
+            if (this != null) {
+              if (obj != null) {
+                if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Model[]>(this.oq, obj.oq)) {
+                  if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(this.os, obj.os)) {
+                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiTypes.ModelLod[][]>(this.ot, obj.ot)) {
+                      if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D[]>(this.ou, obj.ou)) {
+                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(this.ov, obj.ov)) {
+                          if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(this.ow, obj.ow)) {
+                            // The first six fields are compared here; nt compares the rest.
+                            return nt(this, obj, null);
+                          }
+                          else {
+                            return false;
+                          }
+                        }
+                        else {
+                          return false;
+                        }
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return !(this != null || !(obj == null));
+            }
+          }
+          public sealed override bool Equals(object obj) {
+            var that = obj as Models;
+            if (that != null) return Equals(that);
+            return false;
+          }
+        }
+
+        internal static int hashModels(IEqualityComparer comp, API.Models @this, Microsoft.FSharp.Core.Unit unitVar) {
+          var tmp = 0;
+          // Each step mixes in one field with the golden-ratio constant and shifted accumulator,
+          // last field first, so field order affects the result.
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Audio.WaveBank>(comp, @this.ph) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Audio.SoundBank>(comp, @this.pg) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.pf) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.SpriteFont>(comp, @this.pe) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.pd) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.pb) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.PowerupColors>(comp, @this.pa) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this.oz) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this.oy) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.ox) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.ow) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.ov) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D[]>(comp, @this.ou) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.ModelLod[][]>(comp, @this.ot) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this.os) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model[]>(comp, @this.oq) + ((tmp << 6) + (tmp >> 2)));
+          return tmp;
+        }
+
+        internal static AsteroidSound.IExplosionRenderer newAsteroidExplosionRenderer(API.ae @this, Viewport viewport) {
+          // Arguments are: max parts, random position, speed factor, random speed factor, min
+          // size, random size.
+          return newExplosionParticleRenderer(10, 5f, 1f, 0.3f, 15f, 30f, @this.dev, @this.models.pf, viewport);
+        }
+
+        internal static AsteroidSound.IExplosionRenderer newMissileFailedRenderer(API.ae @this, Viewport viewport) {
+          return newExplosionParticleRenderer(5, 1f, 1f, 0.8f, 5f, 15f, @this.dev, @this.models.pf, viewport);
+        }
+
+        internal static AsteroidSound.IExplosionRenderer newMissileHitRenderer(API.ae @this, Viewport viewport) {
+          return newExplosionParticleRenderer(10, 1f, 1f, 0.8f, 7.5f, 25f, @this.dev, @this.models.pf, viewport);
+        }
+
+        internal static AsteroidSound.IExplosionRenderer newShipHitRenderer(API.ae @this, Viewport viewport) {
+          // All speed and position factors are zero: a ship hit draws one static particle at the
+          // hit point.
+          return newExplosionParticleRenderer(1, 0f, 0f, 0f, 2f, 4f, @this.dev, @this.models.pf, viewport);
+        }
+
+        internal static Ship.Properties toShipProperties(ApiTypes.ShipProperties ship) {
+          return Ship.newProperties(ship.mass, ship.radius, ship.JetForce, ship.SideJetForce, ship.AfterBurner, ship.MaxSpeed, ship.PullRate, ship.RollRate, ship.TurnRate, ship.ShootingCooldown, ship.DamageFactor, ship.FireballRadius, ship.FireballSpeed);
+        }
+
+        internal static void fireShipEvents(float dt, Field.fk current, int i, ApiTypes.IShipEventGenerator gen) {
+          // When dt is not positive (paused), all ship event outputs are switched off instead of
+          // reflecting the ship state.
+          if (dt > 0f) {
+            Ship.State ship = current.sj[i];
+            // A ship with negative health reports no afterburner, shooting or laser.
+            gen.AfterBurner = ship.zv && ship.zm >= 0f;
+            nz<Unit>(ship, ship.zc, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+              gen.UpJet = x;
+              gen.DownJet = y;
+              return null;
+            })));
+            nz<Unit>(ship, ship.zb, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+              gen.RightJet = x;
+              gen.LeftJet = y;
+              return null;
+            })));
+            nz<Unit>(ship, ship.za, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+              gen.ForwardJet = x;
+              gen.RearJet = y;
+              return null;
+            })));
+            gen.Shooting = ship.zj && ship.zm >= 0f;
+            gen.Laser = ship.zk && ship.zm >= 0f;
+            var acquiring = ship.zs as Ship.MissileTriggerState.Acquiring;
+            // Signals the lock once the remaining acquisition time falls below 0.02.
+            if (acquiring != null && acquiring.item2 < 0.02f) {
+              gen.MissileLock();
+            }
+            return;
+          }
+          gen.AfterBurner = false;
+          gen.UpJet = 0f;
+          gen.DownJet = 0f;
+          gen.RightJet = 0f;
+          gen.LeftJet = 0f;
+          gen.ForwardJet = 0f;
+          gen.RearJet = 0f;
+          gen.Shooting = false;
+          gen.Laser = false;
+        }
+
+        internal static float calcDist(Ship.State ship, Vector3 fieldSize, Missile.State m) {
+          return WarpCoord.dist(fieldSize, ship.yz.abb, m.tx.yz.abb);
+        }
+
+        /// <summary>
+        /// Number of pieces an asteroid of this rank can break into, counting itself: rank -1 gives
+        /// 0, rank 0 gives 1, and each higher rank gives 1 + 8 × the count one rank down. Rank 1 is
+        /// 9, rank 2 is 73. Ranks below -1 throw.
+        /// </summary>
+        internal static int asteroidCount(int rank) {
+            switch ((rank - -1)) {
+              case 0:
+                return 0;
+              case 1:
+                return 1;
+              default:
+                if (rank > 0) {
+                  return 1 + (8 * asteroidCount(rank - 1));
+                }
+                else {
+                    throw new Microsoft.FSharp.Core.MatchFailureException("C:\\Users\\seldelor\\Documents\\Visual Studio 2008\\Projects\\bitbucket\\AsteroidsTop\\Lib\\Asteroids\\Asteroids\\API.fs", 766, 16);
+                }
+            }
+        }
+
+        internal static void queueSoundExplosion(API.ae @this, Vector3 speed, Vector3 pos, AsteroidSound.lt sound) {
+          @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
+            sound.NewExplosion(pos, speed);
+            return null;
+          }));
+        }
+
+        internal static void queueSoundPlink(API.ae @this, Vector3 hit_pos, AsteroidSound.lt sound) {
+          @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
+            sound.NewPlink(hit_pos);
+            return null;
+          }));
+        }
+
+        internal static void queueSoundCollision(API.ae @this, Vector3 impulse, float damage, AsteroidSound.lt sound) {
+          @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
+            sound.NewCollision(impulse, damage);
+            return null;
+          }));
+        }
+
+        internal static void queueSoundMissileHit(API.ae @this, Missile.State m, AsteroidSound.lt sound) {
+          @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
+            sound.NewExplosion(m.tx.yz.abb, m.tx.yz.abc);
+            return null;
+          }));
+        }
+
+        internal static void queueSoundMissileFailed(API.ae @this, Missile.State m, AsteroidSound.lt sound) {
+          @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
+            sound.NewExplosion(m.tx.yz.abb, m.tx.yz.abc);
+            return null;
+          }));
+        }
+
+        [Serializable]
+        [DebuggerDisplay("{__DebugDisplay(),nq}")]
+        [CompilationMapping(SourceConstructFlags.SumType)]
+        public class MinimapType : IEquatable<MinimapType>, IStructuralEquatable, IComparable<MinimapType>, IComparable, IStructuralComparable {
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly int _tag;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal static readonly MinimapType _unique_MovingAsteroids = new MinimapType(0);
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal static readonly MinimapType _unique_Powerups = new MinimapType(1);
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal static readonly MinimapType _unique_Tactical = new MinimapType(2);
+          [DebuggerNonUserCode]
+          internal MinimapType(int _tag) {
+            this._tag = _tag;
+          }
+          [DebuggerNonUserCode]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public static MinimapType Tactical {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
+            get { return _unique_Tactical; }
+          }
+          [DebuggerNonUserCode]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public bool IsTactical {
+            [DebuggerNonUserCode]
+            get { return this.Tag == 2; }
+          }
+          [DebuggerNonUserCode]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public static MinimapType Powerups {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
+            get { return _unique_Powerups; }
+          }
+          [DebuggerNonUserCode]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public bool IsPowerups {
+            [DebuggerNonUserCode]
+            get { return this.Tag == 1; }
+          }
+          [DebuggerNonUserCode]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public static MinimapType MovingAsteroids {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
+            get { return _unique_MovingAsteroids; }
+          }
+          [DebuggerNonUserCode]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public bool IsMovingAsteroids {
+            [DebuggerNonUserCode]
+            get { return this.Tag == 0; }
+          }
+          [DebuggerNonUserCode]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public int Tag {
+            [DebuggerNonUserCode]
+            get { return this._tag; }
+          }
+          [DebuggerNonUserCode]
+          [System.Runtime.CompilerServices.SpecialName]
+          internal object __DebugDisplay() {
+            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<API.MinimapType, string>>(new PrintfFormat<FSharpFunc<API.MinimapType, string>, Microsoft.FSharp.Core.Unit, string, string, string>("%+0.8A")).Invoke(this);
+          }
+          /// <summary>
+          /// Cases order by tag: MovingAsteroids (0) before Powerups (1) before Tactical (2). A
+          /// null sorts before any case.
+          /// </summary>
+          public int CompareTo(MinimapType obj) {
+            if (this != null) {
+              if (obj != null) {
+                int thisTag = this._tag;
+                int thatTag = obj._tag;
+                if (thisTag == thatTag) {
+                  return 0;
+                }
+                return thisTag - thatTag;
+              }
+              return 1;
+            }
+            if (obj != null) {
+              return -1;
+            }
+            return 0;
+          }
+          public int CompareTo(object obj) {
+            return CompareTo((MinimapType)obj);
+          }
+          public int CompareTo(object obj, IComparer comp) {
+            var that = (MinimapType)obj;
+            if (this != null) {
+              if (that != null) {
+                int thisTag = this._tag;
+                int thatTag = that._tag;
+                if (thisTag == thatTag) {
+                  return 0;
+                }
+                return thisTag - thatTag;
+              }
+              return 1;
+            }
+            if (that != null) {
+              return -1;
+            }
+            return 0;
+          }
+          public int GetHashCode(IEqualityComparer comp) {
+            if (this != null) {
+              switch (this.Tag) {
+                case 1:
+                  return 1;
+                case 2:
+                  return 2;
+                default:
+                  return 0;
+              }
+            }
+            return 0;
+          }
+          public sealed override int GetHashCode() {
+            return GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+          }
+          public bool Equals(object obj, IEqualityComparer comp) {
+            if (this != null) {
+              var that = obj as MinimapType;
+              if (that != null) {
+                return this._tag == that._tag;
+              }
+              return false;
+            }
+            return obj == null;
+          }
+          public bool Equals(MinimapType obj) {
+            if (this != null) {
+              if (obj != null) {
+                return this._tag == obj._tag;
+              }
+              return false;
+            }
+            return obj == null;
+          }
+          public sealed override bool Equals(object obj) {
+            var that = obj as MinimapType;
+            if (that != null) return Equals(that);
+            return false;
+          }
+        }
+
+        [Serializable]	
+        [CompilationMapping(SourceConstructFlags.RecordType)]
+        public sealed class Players : IEquatable<Players>, IStructuralEquatable {
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly int ok;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Viewport ol;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly Viewport[] om;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly PlayerIndex[] oo;
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          internal readonly ApiTypes.ShipProperties[] op;
+          [CompilationMapping(SourceConstructFlags.Field, 0)]
+          public int num_players { get { return ok; } }
+          [CompilationMapping(SourceConstructFlags.Field, 1)]
+          public Viewport full_viewport { get { return ol; } }
+          [CompilationMapping(SourceConstructFlags.Field, 2)]
+          public Viewport[] viewports { get { return om; } }
+          [CompilationMapping(SourceConstructFlags.Field, 3)]
+          public PlayerIndex[] player_indexes { get { return oo; } }
+          [CompilationMapping(SourceConstructFlags.Field, 4)]
+          public ApiTypes.ShipProperties[] ship_props { get { return op; } }
+          public Players(int num_players, Viewport full_viewport, Viewport[] viewports, PlayerIndex[] player_indexes, ApiTypes.ShipProperties[] ship_props)  {
+            this.ok = num_players;
+            this.ol = full_viewport;
+            this.om = viewports;
+            this.oo = player_indexes;
+            this.op = ship_props;
+          }
+          public int GetHashCode(IEqualityComparer comp) {
+            if (this != null) {
+              var hashcode = 0;
+              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.ShipProperties[]>(comp, this.op) + ((hashcode << 6) + (hashcode >> 2)));
+              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(comp, this.oo) + ((hashcode << 6) + (hashcode >> 2)));
+              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(comp, this.om) + ((hashcode << 6) + (hashcode >> 2)));
+              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(comp, this.ol) + ((hashcode << 6) + (hashcode >> 2)));
+              // Player count is mixed in last, after the arrays and full viewport.
+              hashcode = -1640531527 + (this.ok + ((hashcode << 6) + (hashcode >> 2)));
+              return hashcode;
+            }
+            else {
+              return 0;
+            }
+          }
+          public sealed override int GetHashCode() {
+            return GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+          }
+          public bool Equals(object obj, IEqualityComparer comp) {
+            var that = obj as Players;
+            if (this != null) {
+              if (that != null) {
+                if (this.ok == that.ok) {
+                  if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(comp, this.ol, that.ol)) {
+                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(comp, this.om, that.om)) {
+                      if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(comp, this.oo, that.oo)) {
+                        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ApiTypes.ShipProperties[]>(comp, this.op, that.op);
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return !(this != null || !(obj == null));
+            }
+          }
+          public bool Equals(API.Players obj) {
+            if (this != null) {
+              if (obj != null) {
+                if (this.ok == obj.ok) {
+                  if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(this.ol, obj.ol)) {
+                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(this.om, obj.om)) {
+                      if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(this.oo, obj.oo)) {
+                        return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiTypes.ShipProperties[]>(this.op, obj.op);
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return !(this != null || !(obj == null));
+            }
+          }
+          public sealed override bool Equals(object obj) {
+            var that = obj as Players;
+            if (that != null) return Equals(that);
+            return false;
+          }
+        }
+
+        [Serializable]	
+        [DebuggerDisplay("{__DebugDisplay(),nq}")]
+        [CompilationMapping(SourceConstructFlags.SumType)]
+        public abstract class ScoreReporter : IEquatable<ScoreReporter>, IStructuralEquatable {
+          [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
+          public static ScoreReporter NewDeathmatch(Score.DeathMatchScoring item) {
+            return new ScoreReporter.Deathmatch(item);
+          }
+          [DebuggerNonUserCodeAttribute]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public bool IsDeathmatch {
+            [DebuggerNonUserCode]
+            get { return this is ScoreReporter.Deathmatch; }
+          }
+          [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
+          public static ScoreReporter NewCoop(Score.CoopScoring item) {
+            return new ScoreReporter.Coop(item);
+          }
+          [DebuggerNonUserCodeAttribute]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public bool IsCoop {
+            [DebuggerNonUserCode]
+            get { return this is ScoreReporter.Coop; }
+          }
+          [DebuggerNonUserCodeAttribute]
+          [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+          public int Tag {
+            [DebuggerNonUserCode]
+            get {
+              var _option1 = this;
+              // Any case that is not Deathmatch reports tag 0 (Coop).
+              if (_option1 is ScoreReporter.Deathmatch) return 1;
+              return 0;
+            }
+          }
+          [DebuggerNonUserCodeAttribute]
+          internal ScoreReporter() {}
+          [DebuggerNonUserCode]
+          [System.Runtime.CompilerServices.SpecialName]
+          internal object __DebugDisplay() {
+            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<API.ScoreReporter, System.String>>(new PrintfFormat<FSharpFunc<API.ScoreReporter, System.String>, Microsoft.FSharp.Core.Unit, string, string, string>("%+0.8A")).Invoke(this);
+          }
+          [System.Serializable]	
+          [System.Runtime.CompilerServices.SpecialName]
+          [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
+          [System.Diagnostics.DebuggerTypeProxy(typeof(ScoreReporter.CoopDebugView))]
+          public class Coop : ScoreReporter {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal readonly Score.CoopScoring item;
+            [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+            public Score.CoopScoring Item {
+              [DebuggerNonUserCode]
+              get { return this.item; }
+            }
+            [DebuggerNonUserCode]
+            internal Coop(Score.CoopScoring item)  {
+              this.item = item;
+            }
+          }
+          [System.Serializable]	
+          [System.Runtime.CompilerServices.SpecialName]
+          [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
+          [System.Diagnostics.DebuggerTypeProxy(typeof(ScoreReporter.DeathmatchDebugView))]
+          public class Deathmatch : ScoreReporter {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal readonly Score.DeathMatchScoring item;
+            [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
+            public Score.DeathMatchScoring Item {
+              [DebuggerNonUserCode]
+              get { return this.item; }
+            }
+            [DebuggerNonUserCode]
+            internal Deathmatch(Score.DeathMatchScoring item)  {
+              this.item = item;
+            }
+          }
+          public int GetHashCode(IEqualityComparer comp) {
+            if (this != null) {
+              var hashcode = 0;
+              if (this is ScoreReporter.Coop) {
+                var coop = (ScoreReporter.Coop)this;
+                hashcode = 0;
+                // The case tag seeds the hash, so a Coop and a Deathmatch with equal-hashing items
+                // still differ.
+                hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Score.CoopScoring>(comp, coop.item) + ((hashcode << 6) + (hashcode >> 2)));
+                return hashcode;
+              }
+              else {
+                var deathmatch = (ScoreReporter.Deathmatch)this;
+                hashcode = 1;
+                hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Score.DeathMatchScoring>(comp, deathmatch.item) + ((hashcode << 6) + (hashcode >> 2)));
+                return hashcode;
+              }
+            }
+            else {
+              return 0;
+            }
+          }
+          public sealed override int GetHashCode() {
+            return GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+          }
+          public bool Equals(object obj, IEqualityComparer comp) {
+            var that = obj as ScoreReporter;
+            if (this != null) {
+              if (that != null) {
+                int i = this is API.ScoreReporter.Deathmatch ? 1 : 0;
+                int j = that is API.ScoreReporter.Deathmatch ? 1 : 0;
+                // Different cases are never equal; items are compared only within the same case.
+                if (i == j) {
+                  if (this is API.ScoreReporter.Coop) {
+                    var thisCoop = (ScoreReporter.Coop)this;
+                    var thatCoop = (ScoreReporter.Coop)that;
+                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Score.CoopScoring>(comp, thisCoop.item, thatCoop.item);
+                  }
+                  else {
+                    var thisDeathmatch = (ScoreReporter.Deathmatch)this;
+                    var thatDeathmatch = (ScoreReporter.Deathmatch)that;
+                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Score.DeathMatchScoring>(comp, thisDeathmatch.item, thatDeathmatch.item);
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return !(this != null || !(obj == null));
+            }
+          }
+          public bool Equals(API.ScoreReporter obj) {
+            if (this != null) {
+              if (obj != null) {
+                int i = this is API.ScoreReporter.Deathmatch ? 1 : 0;
+                int j = obj is API.ScoreReporter.Deathmatch ? 1 : 0;
+                if (i == j) {
+                  if (this is API.ScoreReporter.Coop) {
+                    var thisCoop = (ScoreReporter.Coop)this;
+                    var thatCoop = (ScoreReporter.Coop)obj;
+                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Score.CoopScoring>(thisCoop.item, thatCoop.item);
+                  }
+                  else {
+                    var thisDeathmatch = (ScoreReporter.Deathmatch)this;
+                    var thatDeathmatch = (ScoreReporter.Deathmatch)obj;
+                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Score.DeathMatchScoring>(thisDeathmatch.item, thatDeathmatch.item);
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return !(this != null || !(obj == null));
+            }
+          }
+          public sealed override bool Equals(object obj) {
+            var that = obj as ScoreReporter;
+            if (that != null) return Equals(that);
+            return false;
+          }
+          [System.Runtime.CompilerServices.SpecialName]
+          internal class CoopDebugView {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal readonly ScoreReporter.Coop _obj;
+            [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+            public Score.CoopScoring Item {
+              [DebuggerNonUserCode]
+              get {
+                return this._obj.item;
+              }
+            }
+            [DebuggerNonUserCode]
+            public CoopDebugView(ScoreReporter.Coop obj)  {
+              this._obj = obj;
+            }
+          }
+          [System.Runtime.CompilerServices.SpecialName]
+          internal class DeathmatchDebugView {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal readonly ScoreReporter.Deathmatch _obj;
+            [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
+            public Score.DeathMatchScoring Item {
+              [DebuggerNonUserCode]
+              get {
+                return this._obj.item;
+              }
+            }
+            [DebuggerNonUserCode]
+            public DeathmatchDebugView(ScoreReporter.Deathmatch obj)  {
+              this._obj = obj;
+            }
+          }
+        }
+
+        [Serializable]	
+        [CompilationMapping(SourceConstructFlags.ObjectType)]
+        public class ae {
+            internal ApiTypes.CollisionWarningHandler[] warningHandlers;
+            internal PowerupCaughtHandler powerupHandler;
+            internal Players players;
+            internal Models models;
+            internal ApiTypes.MissileWarningHandler[] missileHandlers;
+            internal GraphicsDevice dev;
+            internal XNAUtils.Rumble.GamePadRumble[] rumblers;
+            internal Matrix projection;
+            internal Render.PowerupColors powerup_colors;
+            internal ApiTypes.IShipEventGenerator[] ship_event_gen;
+            internal AsteroidSound.lt[] asteroid_sounds;
+            internal AsteroidSound.IExplosionRenderer[] asteroid_explosion_renderers;
+            internal AsteroidSound.IExplosionRenderer[] missile_failed_expl_renderers;
+            internal AsteroidSound.IExplosionRenderer[] missile_hit_renderers;
+            internal AsteroidSound.IExplosionRenderer[] ship_hits_renderers;
+            internal AsteroidSound.IExplosionRenderer[][] all_renderers;
+            internal System.Tuple<Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture[], int[], Microsoft.Xna.Framework.Graphics.VertexDeclaration, Microsoft.Xna.Framework.Graphics.BasicEffect> quad;
+            internal FSharpFunc<System.Tuple<Matrix, Matrix>, Microsoft.FSharp.Core.Unit> renderSkyBox;
+            internal ApiTypes.ViewType[] view_types;
+            internal ApiTypes.ScanMode[] scan_modes;
+            internal FSharpFunc<Asteroid.AsteroidArrays, SpacePartitioning.Root> partition_stat;
+            internal FSharpFunc<Asteroid.AsteroidArrays, SpacePartitioning.Root> partition_dyn;
+            internal FSharpRef<FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>> queued_handlers;
+            internal Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap_dyn;
+            internal Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap_sta;
+            internal XNAUtils.JobQueueProcessor.Processor backgroundJobs;
+            internal Score.DeathMatchScoring deathmatch_reporter;
+            internal Score.CoopScoring coop_reporter;
+            internal FSharpOption<FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>>> field_update_fun;
+            [Microsoft.FSharp.Core.VolatileField]
+            internal FSharpOption<Field.fk> field;
+            internal FSharpRef<Microsoft.Xna.Framework.Vector3> fieldSizeV;
+            internal Ship.Properties[] ship_props;
+            internal System.Threading.AutoResetEvent thread_done;
+            internal System.Threading.AutoResetEvent thread_run;
+            [Microsoft.FSharp.Core.VolatileField]
+            internal float dt_sent_to_thread;
+            [Microsoft.FSharp.Core.VolatileField]
+            internal Field.fk field_sent_to_thread;
+            internal FSharpRef<System.Int64> thread_time;
+            internal FSharpRef<bool> thread_stop;
+            internal Thread thread;
+            [Microsoft.FSharp.Core.VolatileField]
+            internal Field.fk updated_field;
+            internal float time;
+            internal float[] minimap_zooms;
+            internal API.MinimapType[] minimap_types;
+            internal bool render_flip;
+            internal ResolveTexture2D render_backup;
+            internal SpriteBatch batch;        
+          public ae(ApiTypes.IReporter reporter, GraphicsDevice dev, Players players, ScoreReporter score_reporter, Models models, ApiTypes.SetProcAffinity setProcAffinity, ApiTypes.CollisionWarningHandler[] warningHandlers, ApiTypes.MissileWarningHandler[] missileHandlers, PowerupCaughtHandler powerupHandler)  {
+            this.dev = dev;
+            this.players = players;
+            this.models = models;
+            this.warningHandlers = warningHandlers;
+            this.missileHandlers = missileHandlers;
+            this.powerupHandler = powerupHandler;
+            var player_indexes = this.players.oo;
+            if (player_indexes == null) {
+                // Null player, viewport or ship property arrays throw before any per-player state
+                // is built.
+                throw new ArgumentNullException("array");
+            }
+            this.rumblers = new XNAUtils.Rumble.GamePadRumble[player_indexes.Length];
+            for (int index = 0; index < player_indexes.Length; index++) {
+              this.rumblers[index] = new XNAUtils.Rumble.GamePadRumble(player_indexes[index]);
+            }
+            // Aspect ratio of the viewport current at construction. For two players it is halved
+            // with a narrower 40° field of view; any other player count than 1 to 4 throws.
+            float aspectRatio = this.dev.Viewport.AspectRatio;
+            switch (this.players.ok) {
+              case 1:
+                this.projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(50f), aspectRatio, 0.1f, 10000f);
+                break;
+              case 2:
+                this.projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(40f), aspectRatio / 2f, 0.1f, 10000f);
+                break;
+              case 3:
+              case 4:
+                this.projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(50f), aspectRatio, 0.1f, 10000f);
+                break;
+              default:
+                throw new Exception("Supposedly unreachable code");
+            }
+            this.powerup_colors = new Render.PowerupColors(this.models.pa.FullShield, this.models.pa.FastCoolDown, this.models.pa.FastFireball, this.models.pa.MultipleFire, this.models.pa.LargeFireball, this.models.pa.Laser, this.models.pa.Missiles);
+            this.ship_event_gen = ArrayModule.ZeroCreate<ApiTypes.IShipEventGenerator>(this.players.ok);
+            this.asteroid_sounds = ArrayModule.ZeroCreate<AsteroidSound.lt>(this.players.ok);
+            var viewports = this.players.om;
+            if (viewports == null) {
+                throw new ArgumentNullException("array");
+            }
+            this.asteroid_explosion_renderers = new AsteroidSound.IExplosionRenderer[viewports.Length];
+            for (int index = 0; index < viewports.Length; index++) {
+              this.asteroid_explosion_renderers[index] = API.newAsteroidExplosionRenderer(this, viewports[index]);
+            }
+            this.missile_failed_expl_renderers = new AsteroidSound.IExplosionRenderer[viewports.Length];
+            for (int index = 0; index < viewports.Length; index++) {
+              this.missile_failed_expl_renderers[index] = API.newMissileFailedRenderer(this, viewports[index]);
+            }
+            this.missile_hit_renderers = new AsteroidSound.IExplosionRenderer[viewports.Length];
+            for (int index = 0; index < viewports.Length; index++) {
+              this.missile_hit_renderers[index] = API.newMissileHitRenderer(this, viewports[index]);
+            }
+            this.ship_hits_renderers = new AsteroidSound.IExplosionRenderer[viewports.Length];
+            for (int index = 0; index < viewports.Length; index++) {
+              this.ship_hits_renderers[index] = API.newShipHitRenderer(this, viewports[index]);
+            }
+            this.all_renderers = ArrayModule.OfSeq<AsteroidSound.IExplosionRenderer[]>(rendererSets());
+            this.quad = Quad.newQuad(this.dev);
+            // No skybox is drawn until SetSkybox replaces this no-op.
+            this.renderSkyBox = FSharpFunc<System.Tuple<Matrix, Matrix>, Microsoft.FSharp.Core.Unit>.FromConverter(views => null);
+            this.view_types = ArrayModule.Create<ApiTypes.ViewType>(this.players.ok, ApiTypes.ViewType.Hood);
+            this.scan_modes = ArrayModule.Create<ApiTypes.ScanMode>(this.players.ok, ApiTypes.ScanMode.Normal);
+            this.partition_stat = Asteroid.mk_partition(1, 24);
+            this.partition_dyn = Asteroid.mk_partition(13, 24);
+            this.queued_handlers = new FSharpRef<FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>>(FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>.Empty);
+            // Each collision heap starts with 256 slots and zero entries.
+            this.heap_dyn = new Talvafen.Heap.nk<Asteroid.CollisionMilestone>(ArrayModule.ZeroCreate<Asteroid.CollisionMilestone>(256), 0);
+            this.heap_sta = new Talvafen.Heap.nk<Asteroid.CollisionMilestone>(ArrayModule.ZeroCreate<Asteroid.CollisionMilestone>(256), 0);
+            this.backgroundJobs = new XNAUtils.JobQueueProcessor.Processor(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+              // Background jobs pin themselves to processor 4 through the caller's affinity
+              // callback.
+              setProcAffinity.Invoke(4);
+              return null;
+            }));
+            System.Tuple<Score.CoopScoring, Score.DeathMatchScoring> reporters;
+            // Only one scoring mode is live; the other slot gets a no-op reporter, so the update
+            // code can call both without checking the mode.
+            if (score_reporter is API.ScoreReporter.Deathmatch) {
+              reporters = new System.Tuple<Score.CoopScoring, Score.DeathMatchScoring>(Score.NopCoopScoring, ((ScoreReporter.Deathmatch)score_reporter).item);
+            }
+            else {
+              reporters = new System.Tuple<Score.CoopScoring, Score.DeathMatchScoring>(((ScoreReporter.Coop)score_reporter).item, Score.NopDeathMatchScoring);
+            }
+            this.deathmatch_reporter = reporters.Item2;
+            this.coop_reporter = reporters.Item1;
+            this.field_update_fun = null;
+            this.field = null;
+            this.fieldSizeV = new FSharpRef<Microsoft.Xna.Framework.Vector3>(Microsoft.Xna.Framework.Vector3.One);
+            var player_ship_props = this.players.op;
+            if (player_ship_props == null) {
+                throw new ArgumentNullException("array");
+            }
+            this.ship_props = new Ship.Properties[player_ship_props.Length];
+            for (int index = 0; index < player_ship_props.Length; index++) {
+              this.ship_props[index] = API.toShipProperties(player_ship_props[index]);
+            }
+            this.thread_done = new AutoResetEvent(false);
+            this.thread_run = new AutoResetEvent(false);
+            this.dt_sent_to_thread = 0f;
+            this.field_sent_to_thread = default(Field.fk);
+            this.thread_time = new FSharpRef<System.Int64>(0L);
+            this.thread_stop = new FSharpRef<bool>(false);
+            this.thread = default(Thread);
+            this.updated_field = default(Field.fk);
+            this.time = 0f;
+            this.minimap_zooms = ArrayModule.Create<float>(this.ship_props.Length, 1f);
+            this.minimap_types = ArrayModule.Create<API.MinimapType>(this.ship_props.Length, API.MinimapType.Powerups);
+            this.render_flip = false;
+            var presentationParameters = this.dev.PresentationParameters;
+            // Back buffer sized copy used by backupRender and restorePreviousBuffer to keep
+            // viewports not redrawn this frame.
+            this.render_backup = new Microsoft.Xna.Framework.Graphics.ResolveTexture2D(this.dev, presentationParameters.BackBufferWidth, presentationParameters.BackBufferHeight, 1, SurfaceFormat.Bgr32);
+            this.batch = new SpriteBatch(this.dev);
+            // The physics thread is started last, after every field it reads is set; starting it
+            // earlier could let it see unset heaps, handlers or update function.
+            this.thread = new Thread(new ThreadStart(new API.ai(this, setProcAffinity).Invoke));
+            this.thread.Start();
+          }
+          /// <summary>
+          /// Groups each player's four explosion renderers, in the same order as the per-type
+          /// arrays, so a frame updates and draws one player's effects together.
+          /// </summary>
+          IEnumerable<AsteroidSound.IExplosionRenderer[]> rendererSets() {
+            for (int i = 0; i <= this.players.ok - 1; i++) {
+              yield return new AsteroidSound.IExplosionRenderer[] { this.asteroid_explosion_renderers[i], this.missile_failed_expl_renderers[i], this.missile_hit_renderers[i], this.ship_hits_renderers[i] };
+            }
+          }
+          public void SetShipEventGenerator(int idx, ApiTypes.IShipEventGenerator gen) {
+            this.ship_event_gen[idx] = gen;
+          }
+          public Microsoft.Xna.Framework.Matrix Projection { get { return this.projection; } }
+          public Microsoft.Xna.Framework.Matrix GetView(int idx) {
+            // Reads the volatile field once into a local so every later access sees the same
+            // snapshot even if the physics commit replaces it.
+            var current = this.field;
+            if (current == null) {
+              return Microsoft.Xna.Framework.Matrix.Identity;
+            }
+            var f = current.Value;
+            var camState = f.su[idx];
+            Matrix shake;
+            if (camState is Camera.CameraState.Shaking) {
+              shake = ((Camera.CameraState.Shaking)camState).item1;
+            }
+            else {
+              shake = Microsoft.Xna.Framework.Matrix.Identity;
+            }
+            // Camera shake, when active, is applied on top of a look-at view from the origin, so
+            // the scene is drawn relative to the ship.
+            return shake * (Microsoft.Xna.Framework.Matrix.CreateLookAt(Microsoft.Xna.Framework.Vector3.Zero, f.sj[idx].zg, f.sj[idx].zh));
+          }
+          public Microsoft.Xna.Framework.Graphics.Viewport GetViewport(int idx) {
+            return this.players.om[idx];
+          }
+          public Microsoft.Xna.Framework.Vector3 FieldSizeVector {
+            get {
+              return this.fieldSizeV.contents;
+            }
+          }
+          public void RenderMissileHUD(int ship, Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Texture2D sprite) {
+            var current = this.field;
+            if (current == null) {
+              return;
+            }
+            var f = current.Value;
+            var view = GetView(ship);
+            var viewport = this.players.om[ship];
+            Render.renderMissileHUD(batch, sprite, f.ss * Microsoft.Xna.Framework.Vector3.One, viewport, view, this.projection, f.sn, f.sj[ship].yz.abb);
+            Missile.State[] missiles = ArrayModule.Choose<FSharpOption<Missile.State>, Missile.State>(
+              FSharpFunc<FSharpOption<Missile.State>, FSharpOption<Missile.State>>.FromConverter(x => x),
+              ArrayModule.Map2<FSharpOption<Missile.State>, Ship.State, FSharpOption<Missile.State>>(
+                FSharpFunc<FSharpOption<Missile.State>, FSharpFunc<Ship.State, FSharpOption<Missile.State>>>.FromConverter(maybeMissile =>
+                  FSharpFunc<Ship.State, FSharpOption<Missile.State>>.FromConverter(enemy => {
+                    var fired = enemy.zs as Ship.MissileTriggerState.Fired;
+                    // Keeps only missiles fired at this ship, pairing each missile slot with the
+                    // ship that fired it.
+                    if (maybeMissile != null && fired != null && fired.item == ship) {
+                      return maybeMissile;
+                    }
+                    return null;
+                  })),
+                f.sk, f.sj));
+            Render.renderMissileHUD(batch, sprite, f.ss * Microsoft.Xna.Framework.Vector3.One, viewport, view, this.projection, missiles, f.sj[ship].yz.abb);
+          }
+          public ApiTypes.FrameStats UpdateAndRender(float dt, Microsoft.Xna.Framework.Graphics.SpriteBatch batch) {
+            System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
+            sw.Start();
+            System.Int64 frame_render;
+            var current = this.field;
+            if (current != null) {
+              var new_field = current.Value;
+              this.time = this.time + dt;
+              this.dt_sent_to_thread = dt;
+              // The field snapshot and dt are written before thread_run is set so the physics
+              // thread reads this frame's values, not stale ones.
+              this.field_sent_to_thread = new_field;
+              // Physics only advances when dt is positive; a zero or negative dt (pause) skips the
+              // thread signal and pauses rumble instead, and the later WaitOne is skipped too, so
+              // the two must stay paired.
+              if (dt > 0f) {
+                this.thread_run.Set();
+                foreach (var rumbler in this.rumblers) {
+                  rumbler.Update(dt);
+                  rumbler.Render();
+                }
+              }
+              else {
+                foreach (var rumbler in this.rumblers) {
+                  rumbler.Pause();
+                }
+              }
+              System.Int64 elapsed_render = 0;
+              Microsoft.Xna.Framework.Graphics.Viewport old_viewport = dev.Viewport;
+              Stopwatch sw_submit = new Stopwatch();
+              sw_submit.Start();
+              // With more than two players only half the viewports are redrawn each frame;
+              // restoring the previous frame's back buffer first keeps the other half visible.
+              this.restorePreviousBuffer();
+              this.render_flip = !this.render_flip;
+              for (int i = 0; i < new_field.sj.Length; i++) {
+                bool render_this;
+                if (!(new_field.sj.Length > 2)) {
+                  render_this = true;
+                }
+                else {
+                  // Alternates halves: one frame draws ships 0 and 1, the next ships 2 and 3. With
+                  // two or fewer players every viewport is drawn each frame.
+                  render_this = this.render_flip == (i < 2);
+                }
+                if (render_this) {
+                  var camState = new_field.su[i];
+                  Microsoft.Xna.Framework.Matrix shake;
+                  if (camState is Camera.CameraState.Shaking) {
+                    shake = ((Camera.CameraState.Shaking)camState).item1;
+                  }
+                  else {
+                    shake = Microsoft.Xna.Framework.Matrix.Identity;
+                  }
+                  Microsoft.Xna.Framework.Matrix view = shake * (Microsoft.Xna.Framework.Matrix.CreateLookAt(Microsoft.Xna.Framework.Vector3.Zero, new_field.sj[i].zg, new_field.sj[i].zh));
+                  dev.Viewport = this.players.om[i];
+                  renderSkyBox.Invoke(new System.Tuple<Microsoft.Xna.Framework.Matrix, Microsoft.Xna.Framework.Matrix>(view, this.projection));
+                  var q = this.quad;
+                  Render.renderField(dev, q.Item1, q.Item2, q.Item3, q.Item4, this.models.ov, this.models.ow, this.models.ot, this.models.ou, this.models.oy, this.models.oz, this.models.oq, this.powerup_colors, this.projection, new_field, i, this.scan_modes[i]);
+                  Render.renderScanGradient(dev.Viewport, batch, this.models.ox, this.scan_modes[i]);
+                  var renderers = this.all_renderers[i];
+                  for (int index = 0; index < renderers.Length; index++) {
+                    renderers[index].Draw(this.projection, Microsoft.Xna.Framework.Vector3.One * new_field.ss);
+                  }
+                  // Tag 0 (Hood) draws the radar; any other view type draws the cockpit model
+                  // instead.
+                  if (view_types[i].Tag == 0) {
+                    float radarSize2 = 250f * minimap_zooms[i];
+                    API.MinimapType type = this.minimap_types[i];
+                    switch (type.Tag) {
+                      case 2:
+                        RadarRenderer.renderTactical(batch, dev.Viewport, this.models.pb, this.models.pd, this.models.pe, radarSize2, new_field, i);
+                        break;
+                      case 0:
+                        RadarRenderer.renderAsteroids(batch, dev.Viewport, this.models.pb, this.models.pd, this.models.pe, radarSize2, new_field, i);
+                        break;
+                      default:
+                        RadarRenderer.renderPowerups(this.powerup_colors, batch, dev.Viewport, this.models.pb, this.models.pd, this.models.pe, radarSize2, new_field, i);
+                        break;
+                    }
+                  }
+                  else {
+                    dev.RenderState.AlphaBlendEnable = false;
+                    dev.RenderState.DepthBufferWriteEnable = true;
+                    Render.renderCockpit(view, this.projection, shake, this.models.os);
+                  }
+                  // Render state is reset after each viewport so the next viewport starts from
+                  // opaque drawing with depth writes enabled.
+                  dev.RenderState.AlphaBlendEnable = false;
+                  dev.RenderState.DepthBufferWriteEnable = true;
+                  dev.Viewport = old_viewport;
+                }
+              }
+              // Saves the whole back buffer so the next frame can restore viewports it does not
+              // redraw.
+              this.backupRender();
+              elapsed_render = elapsed_render + sw_submit.ElapsedMilliseconds;
+              for (int i = 0; i < new_field.sj.Length; i++) {
+                var gen = this.ship_event_gen[i];
+                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<ApiTypes.IShipEventGenerator>(gen, default(ApiTypes.IShipEventGenerator))) {
+                  API.fireShipEvents(dt, new_field, i, gen);
+                }
+              }
+              for (int i = 0; i < new_field.sj.Length; i++) {
+                Ship.State ship = new_field.sj[i];
+                if (ship.zm >= 0f && dt > 0f) {
+                  // Look-ahead sphere: ship radius plus speed × the avoidance factor, so faster
+                  // ships get warned about asteroids farther away.
+                  BoundingSphere aroundSphere = new Microsoft.Xna.Framework.BoundingSphere(ship.yz.abb, ship.yy.yk + ship.yz.abc.Length() * ShipAutoPilot.avoidanceParams.va);
+                  var aroundShip = Asteroid.getBoundingSpheresInSphere(new_field.sh, new_field.si, aroundSphere);
+                  var collisions = Asteroids.Ai.Steering.avoidAsteroids(ShipAutoPilot.avoidanceParams, ship, aroundShip.ToArray());
+                  if (collisions.IsEmpty) {
+                    this.warningHandlers[i].Invoke(false);
+                  }
+                  else {
+                    this.warningHandlers[i].Invoke(true);
+                  }
+                }
+                else if (ship.zm < 0f) {
+                  this.warningHandlers[i].Invoke(false);
+                }
+                if (ship.zm >= 0f) {
+                  Microsoft.Xna.Framework.Vector3 fieldSize = new_field.ss * Microsoft.Xna.Framework.Vector3.One;
+                  // Threats are the free missiles plus those fired at this ship; the handler gets
+                  // the nearest distance, measured across the wrapped field.
+                  var others = ArrayModule.Concat<Missile.State>(FSharpList<Missile.State[]>.Cons(new_field.sn, FSharpList<Missile.State[]>.Cons(Field.getThreateningMissiles(i, new_field.sk, new_field.sj), FSharpList<Missile.State[]>.Empty)));
+                  if (others.Length > 0) {
+                    float minDist = API.calcDist(ship, fieldSize, others[0]);
+                    for (int index = 1; index < others.Length; index++) {
+                      var dist = API.calcDist(ship, fieldSize, others[index]);
+                      if (dist < minDist) {
+                        minDist = dist;
+                      }
+                    }
+                    this.missileHandlers[i].Invoke(dt, minDist);
+                  }
+                }
+                var renderers = this.all_renderers[i];
+                for (int index = 0; index < renderers.Length; index++) {
+                  renderers[index].SetShip(ship.yz.abb, ship.zg, ship.zh, ship.yz.abc);
+                }
+                var renderers_1 = this.all_renderers[i];
+                for (int index = 0; index < renderers_1.Length; index++) {
+                  ((ApiTypes.IUpdatable)renderers_1[index]).Update(dt);
+                }
+                this.asteroid_sounds[i].SetShip(ship.yz.abb, ship.zg, ship.zh, ship.yz.abc);
+                // Advances every player's scan, wrapping to 0 once past 1. This inner loop runs
+                // once per ship, so scans advance by dt × the ship count each frame.
+                for (int k = 0; k <= this.players.ok - 1; k++) {
+                  var scanning = this.scan_modes[k] as ApiTypes.ScanMode.Scanning;
+                  if (scanning != null) {
+                    var progress = scanning.item + dt;
+                    this.scan_modes[k] = ApiTypes.ScanMode.NewScanning(progress > 1f ? 0f : progress);
+                  }
+                }
+              }
+              // Blocks until the physics thread finishes the step signalled above, then publishes
+              // its result; rendering and event firing in between overlap with that step and read
+              // the previous field.
+              if (dt > 0f) {
+                this.thread_done.WaitOne();
+                this.commitUpdatedField();
+              }
+              frame_render = elapsed_render;
+            }
+            else {
+              frame_render = 0L;
+            }
+            // Handlers queued by the physics callbacks run here on the render thread, after the
+            // wait above, so effects, sounds, rumble and the powerup handler are not driven from
+            // the physics thread.
+            foreach (var handler in this.queued_handlers.contents) {
+              handler.Invoke(null);
+            }
+            // Cleared after running so each queued handler fires exactly once.
+            this.queued_handlers.contents = FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>.Empty;
+            return new ApiTypes.FrameStats(this.thread_time.contents, frame_render, sw.ElapsedMilliseconds);
+          }
+          public float GetShipHealth(int idx) {
+            return this.field.Value.sj[idx].zm;
+          }
+          public bool GetShipIsDead(int idx) {
+            return this.field.Value.sj[idx].zm <= 0f;
+          }
+          public float GetShockLevel(int idx) {
+            var current = this.field;
+            if (current != null) {
+              return current.Value.sv[idx];
+            }
+            else {
+              return 0f;
+            }
+          }
+          public void ShipPullTurn(int idx, float x, float y) {
+            this.sendCtrl(idx, Ship.Control.NewPullTurn(x, y));
+          }
+          public void ShipRollRight(int idx, float x) {
+            this.sendCtrl(idx, Ship.Control.NewRoll(x));
+          }
+          public void ShipForward(int idx, float x) {
+            this.sendCtrl(idx, Ship.Control.NewForward(x));
+          }
+          public void ShipRight(int idx, float x) {
+            this.sendCtrl(idx, Ship.Control.NewRight(x));
+          }
+          public void ShipUp(int idx, float x) {
+            this.sendCtrl(idx, Ship.Control.NewUp(x));
+          }
+          public void Shoot(int idx, bool x) {
+            this.sendCtrl(idx, Ship.Control.NewShoot(x));
+          }
+          public void ShootMissile(int idx, bool x) {
+            this.sendCtrl(idx, Ship.Control.NewShootMissile(x));
+          }
+          public int GetShipNumMissiles(int idx) {
+            var current = this.field;
+            if (current == null) {
+              return 0;
+            }
+            return current.Value.sj[idx].zr;
+          }
+          public FSharpOption<Ship.State> TryGetShipTarget(int idx) {
+            var current = this.field;
+            if (current == null) {
+              return null;
+            }
+            var f = current.Value;
+            var state = f.sj[idx].zs;
+            var fired = state as Ship.MissileTriggerState.Fired;
+            var acquiring = state as Ship.MissileTriggerState.Acquiring;
+            int target;
+            if (fired != null) {
+              target = fired.item;
+            }
+            else if (acquiring != null) {
+              target = acquiring.item1;
+            }
+            else {
+              return null;
+            }
+            // -1 means no target is selected.
+            if (target == -1) {
+              return null;
+            }
+            return FSharpOption<Ship.State>.Some(f.sj[target]);
+          }
+          public Nullable<Vector2> GetShipAcquisition(int idx) {
+            var current = this.field;
+            FSharpOption<Microsoft.Xna.Framework.Vector2> marker;
+            if (current == null) {
+              marker = null;
+            }
+            else {
+              var f = current.Value;
+              var state = f.sj[idx].zs;
+              var fired = state as Ship.MissileTriggerState.Fired;
+              var acquiring = state as Ship.MissileTriggerState.Acquiring;
+              Vector3 target;
+              float progress;
+              if (fired != null) {
+                target = f.sj[fired.item].yz.abb;
+                progress = 1f;
+              }
+              else if (acquiring != null) {
+                target = f.sj[acquiring.item1].yz.abb;
+                // Remaining acquisition time maps to marker progress, e.g. 0.25 left gives 0.75.
+                // The marker is scaled toward the viewport corner by progress.
+                progress = 1f - (acquiring.item2 / 1f);
+              }
+              else {
+                target = Vector3.Zero;
+                progress = 0f;
+              }
+              if (progress > 0f) {
+                Viewport viewport = this.players.om[idx];
+                Matrix view = GetView(idx);
+                Vector3 fieldSize = f.ss * Vector3.One;
+                // Direction to the target is wrapped through the field bounds so the marker points
+                // along the shortest path.
+                Vector3 relative = WarpCoord.warp(fieldSize, target - f.sj[idx].yz.abb);
+                Vector3 screen = viewport.Project(relative, this.projection, view, Matrix.Identity);
+                marker = FSharpOption<Vector2>.Some(progress * new Vector2(screen.X - viewport.X, screen.Y - viewport.Y));
+              }
+              else {
+                marker = null;
+              }
+            }
+            return Util.toNullable<Vector2>(marker);
+          }
+          public void AutoPilot(int idx) {
+            var current = this.field;
+            if (current == null) {
+              return;
+            }
+            var f = current.Value;
+            Vector3 size = new Vector3(f.ss, f.ss, f.ss);
+            ShipAutoPilot.autoPilot(FSharpFunc<Ship.Control, Microsoft.FSharp.Core.Unit>.FromConverter(ctrl => {
+              this.sendCtrl(idx, ctrl);
+              return null;
+            }), size, f.sj[idx], f.sm, f.sh, f.si);
+          }
+          public void ShipBrake(int idx) {
+            var current = this.field;
+            if (current == null) {
+              return;
+            }
+            var f = current.Value;
+            Ship.State[] new_ships = ArrayModule.Copy<Ship.State>(f.sj);
+            new_ships[idx] = ShipAutoPilot.applyBrakes(new_ships[idx]);
+            // Replaces the whole field with a copy holding the braked ship. A physics step already
+            // in flight started from the old field, and its commit can overwrite this change.
+            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.sf, f.sg, f.sh, f.si, new_ships, f.sk, f.sl, f.sm, f.sn, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw));
+          }
+          public void MinimapZoomOut(int idx) {
+            // Zoom cycles 1, 2, 4, then back to 1; zooming in goes 4, 2, 1, then back to 4.
+            minimap_zooms[idx] = minimap_zooms[idx] * 2;
+            if (minimap_zooms[idx] > 4) {
+              minimap_zooms[idx] = 1;
+            }
+          }
+          public void MinimapZoomIn(int idx) {
+            minimap_zooms[idx] = minimap_zooms[idx] / 2;
+            if (minimap_zooms[idx] < 1) {
+              minimap_zooms[idx] = 4;
+            }
+          }
+          public void Firemissile() {
+            var current = this.field;
+            if (current == null) {
+              return;
+            }
+            var f = current.Value;
+            var missiles = Field.createMissiles(f.ss, f.sn, Util.Timer.NewTimer(0f));
+            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.sf, f.sg, f.sh, f.si, f.sj, f.sk, f.sl, f.sm, missiles, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw));
+          }
+          /// <summary>
+          /// Stop order matters: the stop flag is set before waking the thread so it exits instead
+          /// of running another step, then Join waits for it before background jobs are shut down.
+          /// </summary>
+          public void Kill() {
+            foreach (var rumbler in this.rumblers) {
+              rumbler.Pause();
+            }
+            this.thread_stop.contents = true;
+            this.thread_run.Set();
+            this.thread.Join();
+            this.backgroundJobs.KillAndWait();
+          }
+          public void SwitchMinimap(int idx) {
+            var t = this.minimap_types[idx];
+            API.MinimapType next;
+            // Cycle order: MovingAsteroids, Tactical, Powerups, then back to MovingAsteroids.
+            switch (t.Tag) {
+              case 0:
+                next = API.MinimapType.Tactical;
+                break;
+              case 2:
+                next = API.MinimapType.Powerups;
+                break;
+              default:
+                next = API.MinimapType.MovingAsteroids;
+                break;
+            }
+            this.minimap_types[idx] = next;
+          }
+          public int NumDynamicAsteroids {
+            get {
+              var current = this.field;
+              if (current == null) {
+                return 0;
+              }
+              int[] ranks = current.Value.sf.wm;
+              if (ranks == null) {
+                throw new ArgumentNullException("array");
+              }
+              int n = 0;
+              for (int index = 0; index < ranks.Length; index++) {
+                // Sums the count for every slot; checked so an overflowing total throws instead of
+                // wrapping.
+                n = checked(n + API.asteroidCount(ranks[index]));
+              }
+              return n;
+            }
+          }
+          /// <summary>
+          /// Rebuilds the field from scratch. With preserve_health, each ship keeps its current
+          /// health; otherwise all ships start at initial_health.
+          /// </summary>
+          public void ResetField(ApiTypes.FieldProperties field_props, int rank, Powerup.Setup powerup_setup, ApiTypes.AsteroidProperties ast_props, ApiTypes.AsteroidProperties static_props, int num_slots, bool preserve_health, float initial_health) {
+            Asteroid.Properties prop1 = this.mkAsteroidProps(ast_props);
+            Asteroid.Properties prop2 = this.mkAsteroidProps(static_props);
+            var current = this.field;
+            float[] healths_1;
+            if (preserve_health && current != null) {
+              var ships = current.Value.sj;
+              if (ships == null) {
+                throw new ArgumentNullException("array");
+              }
+              healths_1 = new float[ships.Length];
+              for (int index = 0; index < ships.Length; index++) {
+                healths_1[index] = ships[index].zm;
+              }
+            }
+            else {
+              var props = this.ship_props;
+              if (props == null) {
+                throw new ArgumentNullException("array");
+              }
+              healths_1 = new float[props.Length];
+              for (int index = 0; index < props.Length; index++) {
+                healths_1[index] = initial_health;
+              }
+            }
+            this.field_update_fun = FSharpOption<FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>>>.Some(this.mkUpdateFun(field_props, powerup_setup));
+            bool reset_health = preserve_health == false;
+            // reset_health is the inverse of preserve_health; the explicit health map below then
+            // overrides the health of every ship in the new field.
+            var f = Field.newField(this.partition_stat, this.partition_dyn, field_props.Size, field_props.MaxAsteroidSpeed, field_props.CollisionResponse, prop1, Math.Min(field_props.NumAsteroids, num_slots), num_slots, rank, this.models.ot.Length, prop2, field_props.NumStaticAsteroids, this.models.ot.Length, this.ship_props, powerup_setup, reset_health, field_props.MissilePeriod);
+            var with_health = FSharpFunc<float, FSharpFunc<Ship.State, Ship.State>>.FromConverter(h =>
+              FSharpFunc<Ship.State, Ship.State>.FromConverter(s =>
+                new Ship.State(s.yy, s.yz, s.za, s.zb, s.zc, s.zd, s.ze, s.zf, s.zg, s.zh, s.zi, s.zj, s.zk, s.zl, h, s.zn, s.zo, s.zp, s.zq, s.zr, s.zs, s.zt, s.zu, s.zv)));
+            Field.fk f_2 = new Field.fk(f.sf, f.sg, f.sh, f.si, ArrayModule.Map2<float, Ship.State, Ship.State>(with_health, healths_1, f.sj), f.sk, f.sl, f.sm, f.sn, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw);
+            // Both collision heaps are emptied before refilling them for the new field, so
+            // milestones from the old field cannot carry over.
+            this.heap_dyn.count = 0;
+            this.heap_sta.count = 0;
+            FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>[] heap_updates = new FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>[2];
+            heap_updates[0] = FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+              Asteroid.updateSelfCollisionHeap(this.heap_dyn, f_2.sf, 0f);
+              return null;
+            });
+            heap_updates[1] = FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+              Asteroid.updateCrossCollisionHeap(this.heap_sta, f_2.sf, f_2.sh, 0f);
+              return null;
+            });
+            // The two heaps are independent, so they are built in parallel; both finish before the
+            // field is published below.
+            Util.run_parallel(heap_updates);
+            this.fieldSizeV.contents = field_props.Size * Microsoft.Xna.Framework.Vector3.One;
+            for (int index = 0; index <= this.players.ok - 1; index++) {
+              this.asteroid_sounds[index] = new AsteroidSound.lt(this.models.pg, this.models.ph, field_props.Size);
+            }
+            foreach (var rumbler in this.rumblers) {
+              rumbler.Reset();
+            }
+            // The field is published last, after the update function, heaps, sounds and rumble are
+            // ready for it.
+            this.field = FSharpOption<Field.fk>.Some(f_2);
+          }
+          /// <summary>
+          /// Runs ResetField on a thread pool thread and calls doneCallback when it returns. The
+          /// return value only says whether the work was queued, not whether it succeeded.
+          /// </summary>
+          public bool ResetFieldAsync(ApiTypes.FieldProperties field_props, int rank, Powerup.Setup powerup_setup, ApiTypes.AsteroidProperties ast_props, ApiTypes.AsteroidProperties static_props, int num_slots, bool preserve_health, float initial_health, System.Action doneCallback) {
+            return ThreadPool.QueueUserWorkItem(new WaitCallback(state => {
+              this.ResetField(field_props, rank, powerup_setup, ast_props, static_props, num_slots, preserve_health, initial_health);
+              doneCallback.Invoke();
+            }));
+          }
+          public void BreakAllAsteroids() {
+            var current = this.field;
+            if (current == null) {
+              return;
+            }
+            var f = current.Value;
+            int[] ranks = f.sf.wm;
+            if (ranks == null) {
+              throw new ArgumentNullException("array");
+            }
+            var ids = new List<int>();
+            for (int index = 0; index < ranks.Length; index++) {
+              // Negative rank marks a slot with no live asteroid; only slots with rank 0 or more
+              // are broken.
+              if (ranks[index] >= 0) {
+                ids.Add(index);
+              }
+            }
+            // Each piece produced by the break gets its collision milestones refreshed in both
+            // heaps: among dynamic asteroids, and against the static ones.
+            foreach (int id in Asteroid.breakAsteroids(ids.ToArray(), f.sf)) {
+              Vector3 pos = f.sf.we[id];
+              Vector3 speed = f.sf.wf[id];
+              float radius = f.sf.wl[id];
+              FSharpFunc<float, float>.InvokeFast<Microsoft.FSharp.Core.Unit>(FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Microsoft.FSharp.Core.Unit>>>(Asteroid.updateOneExcludedCollisionHeap, this.heap_dyn, f.sf, id, pos, speed), radius, f.sw);
+              FSharpFunc<float, float>.InvokeFast<Microsoft.FSharp.Core.Unit>(FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Microsoft.FSharp.Core.Unit>>>(Asteroid.updateOneIncludedCollisionHeap, this.heap_sta, f.sh, id, pos, speed), radius, f.sw);
+            }
+          }
+          public void SuperHealth() {
+            var current = this.field;
+            if (current == null) {
+              return;
+            }
+            var f = current.Value;
+            var ships = f.sj;
+            if (ships == null) {
+                throw new ArgumentNullException("array");
+            }
+            Ship.State[] new_ships = new Ship.State[ships.Length];
+            for (int index = 0; index < ships.Length; index++) {
+                new_ships[index] = API.oe(ships[index]);
+            }
+            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.sf, f.sg, f.sh, f.si, new_ships, f.sk, f.sl, f.sm, f.sn, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw));
+          }
+          public void SetSkybox(ApiTypes.SkyboxTextures st) {
+            this.renderSkyBox = this.mkRenderSkyBox(st);
+          }
+          public ApiTypes.ViewType GetViewType(int i) {
+            return this.view_types[i];
+          }
+          public void SetViewType(int i, ApiTypes.ViewType t) {
+            this.view_types[i] = t;
+          }
+          public void SetNextViewType(int i) {
+            ApiTypes.ViewType next;
+            if (this.view_types[i].Tag == 1) {
+              next = ApiTypes.ViewType.Hood;
+            }
+            else {
+              next = ApiTypes.ViewType.Cockpit;
+            }
+            this.view_types[i] = next;
+          }
+          public void SetScanMode(int i, bool b) {
+            var mode = this.scan_modes[i];
+            ApiTypes.ScanMode next;
+            if (mode is ApiTypes.ScanMode.Scanning) {
+              // Turning scanning on keeps an active scan's progress; turning it off always returns
+              // to Normal.
+              next = b ? mode : ApiTypes.ScanMode.Normal;
+            }
+            else {
+              next = b ? ApiTypes.ScanMode.NewScanning(0f) : mode;
+            }
+            this.scan_modes[i] = next;
+          }
+          public void PauseSounds() {
+            var sounds = this.asteroid_sounds;
+            if (sounds == null) {
+              throw new ArgumentNullException("array");
+            }
+            for (int index = 0; index < sounds.Length; index++) {
+              sounds[index].Pause();
+            }
+          }
+          public void ResumeSounds() {
+            var sounds = this.asteroid_sounds;
+            if (sounds == null) {
+              throw new ArgumentNullException("array");
+            }
+            for (int index = 0; index < sounds.Length; index++) {
+              sounds[index].Resume();
+            }
+          }
+          
+          public static Powerup.Setup PowerupSetupRookie {
+            get {
+              return Powerup.rookieSetup;
+            }
+          }
+          public static Powerup.Setup PowerupSetupAverage {
+            get {
+              return Powerup.averageSetup;
+            }
+          }
+          public static Powerup.Setup PowerupSetupExpert {
+            get {
+              return Powerup.expertSetup;
+            }
+          }
+          public static Powerup.Setup PowerupSetupMaster {
+            get {
+              return Powerup.masterSetup;
+            }
+          }
+          
+          internal FSharpFunc<System.Tuple<Microsoft.Xna.Framework.Matrix, Matrix>, Microsoft.FSharp.Core.Unit> mkRenderSkyBox(ApiTypes.SkyboxTextures st) {
+            return Skybox.mkRenderer(this.dev, new Skybox.Textures(st.Front, st.Back, st.Left, st.Right, st.Top, st.Bottom));
+          }
+          /// <summary>
+          /// Prepends, so queued handlers run in reverse order of queueing; callers must not rely
+          /// on that order.
+          /// </summary>
+          internal void queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit> h) {
+            this.queued_handlers.contents = FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>.Cons(h, this.queued_handlers.contents);
+          }
+          internal FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>> mkUpdateFun(ApiTypes.FieldProperties field_props, Powerup.Setup powerupSetup) {
+            XNAUtils.JobQueueProcessor.Processor jobs = this.backgroundJobs;
+            var breakInBackground = FSharpFunc<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>.FromConverter(job => {
+              jobs.AddJob(job);
+              return null;
+            });
+            float hide_max = powerupSetup.aag;
+            // Powerups are hidden first, then respawned, on each update.
+            var hide = FSharpFunc<Powerup.State, Powerup.State>.FromConverter(s => Powerup.mutateHide(hide_max, s));
+            float respawn_max = powerupSetup.aah;
+            float field_size = field_props.Size;
+            float max_speed = powerupSetup.aaj;
+            var respawn = FSharpFunc<Powerup.State, Powerup.State>.FromConverter(s => Powerup.mutateRespawn(respawn_max, field_size, max_speed, s));
+            var powerup_mutate = FSharpFunc<Powerup.State, Powerup.State>.FromConverter(s => respawn.Invoke(hide.Invoke(s)));
+            float missile_period_k = field_props.MissilePeriodFactor;
+            Score.CoopScoring coop = this.coop_reporter;
+            Score.DeathMatchScoring deathmatch = this.deathmatch_reporter;
+            FSharpFunc<Asteroid.AsteroidArrays, SpacePartitioning.Root> partition = this.partition_dyn;
+            var onAsteroidBreak = FSharpFunc<System.Tuple<Vector3, Vector3>, Microsoft.FSharp.Core.Unit>.FromConverter(posSpeed => {
+              Vector3 pos = posSpeed.Item1;
+              Vector3 speed = posSpeed.Item2;
+              // Effects triggered by the physics thread are only queued; they run later on the
+              // render thread in UpdateAndRender.
+              foreach (var renderer in this.asteroid_explosion_renderers) {
+                // Copies the loop variable so each queued handler keeps its own renderer.
+                var r = renderer;
+                this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+                  r.NewExplosion(pos, speed);
+                  return null;
+                }));
+              }
+              var sounds = this.asteroid_sounds;
+              if (sounds == null) {
+                throw new ArgumentNullException("array");
+              }
+              for (int index = 0; index < sounds.Length; index++) {
+                API.queueSoundExplosion(this, speed, pos, sounds[index]);
+              }
+              return null;
+            });
+            var onFireballPlink = FSharpFunc<Vector3, Microsoft.FSharp.Core.Unit>.FromConverter(hit_pos => {
+              foreach (var renderer in this.asteroid_explosion_renderers) {
+                var r = renderer;
+                this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+                  r.NewPlink(hit_pos);
+                  return null;
+                }));
+              }
+              var sounds = this.asteroid_sounds;
+              if (sounds == null) {
+                throw new ArgumentNullException("array");
+              }
+              for (int index = 0; index < sounds.Length; index++) {
+                API.queueSoundPlink(this, hit_pos, sounds[index]);
+              }
+              return null;
+            });
+            var onCollision = FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<float, Microsoft.FSharp.Core.Unit>>>.FromConverter(idx =>
+              FSharpFunc<Vector3, FSharpFunc<float, Microsoft.FSharp.Core.Unit>>.FromConverter(impulse =>
+                FSharpFunc<float, Microsoft.FSharp.Core.Unit>.FromConverter(damage => {
+                  foreach (var renderer in this.asteroid_explosion_renderers) {
+                    var r = renderer;
+                    this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+                      r.NewCollision(impulse, damage);
+                      return null;
+                    }));
+                  }
+                  var sounds = this.asteroid_sounds;
+                  if (sounds == null) {
+                    throw new ArgumentNullException("array");
+                  }
+                  for (int index = 0; index < sounds.Length; index++) {
+                    API.queueSoundCollision(this, impulse, damage, sounds[index]);
+                  }
+                  this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+                    // Rumble is only for the ship that collided; the visual and sound effects go
+                    // to every player.
+                    this.rumblers[idx].Collide(damage);
+                    return null;
+                  }));
+                  return null;
+                })));
+            var onMissileDetonation = FSharpFunc<Missile.State, Microsoft.FSharp.Core.Unit>.FromConverter(m => {
+              foreach (var renderer in this.missile_hit_renderers) {
+                var r = renderer;
+                this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+                  r.NewExplosion(m.tx.yz.abb, m.tx.yz.abc);
+                  return null;
+                }));
+              }
+              var sounds = this.asteroid_sounds;
+              if (sounds == null) {
+                throw new ArgumentNullException("array");
+              }
+              for (int index = 0; index < sounds.Length; index++) {
+                API.queueSoundMissileHit(this, m, sounds[index]);
+              }
+              return null;
+            });
+            var onMissileDestroyed = FSharpFunc<Missile.State, Microsoft.FSharp.Core.Unit>.FromConverter(m => {
+              foreach (var renderer in this.missile_failed_expl_renderers) {
+                var r = renderer;
+                this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+                  r.NewExplosion(m.tx.yz.abb, m.tx.yz.abc);
+                  return null;
+                }));
+              }
+              var sounds = this.asteroid_sounds;
+              if (sounds == null) {
+                throw new ArgumentNullException("array");
+              }
+              for (int index = 0; index < sounds.Length; index++) {
+                API.queueSoundMissileFailed(this, m, sounds[index]);
+              }
+              return null;
+            });
+            var onPowerupCaught = FSharpFunc<Powerup.Kind, Microsoft.FSharp.Core.Unit>.FromConverter(kind => {
+              this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+                this.powerupHandler.Invoke(kind);
+                return null;
+              }));
+              return null;
+            });
+            var onFireballShipHit = FSharpFunc<System.Tuple<Vector3, Vector3>, Microsoft.FSharp.Core.Unit>.FromConverter(posSpeed => {
+              Vector3 pos = posSpeed.Item1;
+              Vector3 speed = posSpeed.Item2;
+              foreach (var renderer in this.ship_hits_renderers) {
+                var r = renderer;
+                this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
+                  r.NewExplosion(pos, speed);
+                  return null;
+                }));
+              }
+              return null;
+            });
+            Talvafen.Heap.nk<Asteroid.CollisionMilestone> dyn_heap = this.heap_dyn;
+            Talvafen.Heap.nk<Asteroid.CollisionMilestone> sta_heap = this.heap_sta;
+            // The returned function is curried: dt, then the impulses, then the previous field,
+            // giving the next field.
+            return FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>>.FromConverter(dt =>
+              FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>.FromConverter(dynamic_impulses =>
+                FSharpFunc<Field.fk, Field.fk>.FromConverter(old_field =>
+                  Field.update(breakInBackground, powerup_mutate, missile_period_k, coop, deathmatch, partition, onAsteroidBreak, onFireballPlink, onCollision, onMissileDetonation, onMissileDestroyed, onPowerupCaught, onFireballShipHit, dyn_heap, sta_heap, dt, dynamic_impulses, old_field))));
+          }
+          internal Asteroid.Properties mkAsteroidProps(ApiTypes.AsteroidProperties ast_props) {
+            float mass = ast_props.mass;
+            Microsoft.Xna.Framework.Graphics.Color[] colors = ast_props.Colors;
+            return new Asteroid.Properties(ast_props.radius, mass, ast_props.HeatRate, colors);
+          }
+          /// <summary>
+          /// Publishes the physics thread's result; only called after thread_done is signalled.
+          /// </summary>
+          internal void commitUpdatedField() {
+            this.field = FSharpOption<Field.fk>.Some(this.updated_field);
+          }
+          /// <summary>
+          /// Controls are applied to a copied ship array and a new field, never by mutating the
+          /// shared one, because the physics thread may be reading the current field.
+          /// </summary>
+          internal void sendCtrl(int ship_idx, Ship.Control ctrl) {
+            var current = this.field;
+            if (current == null) {
+              return;
+            }
+            var f = current.Value;
+            Ship.State[] new_ships = ArrayModule.Copy<Ship.State>(f.sj);
+            new_ships[ship_idx] = Ship.sendControl(ctrl, new_ships[ship_idx]);
+            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.sf, f.sg, f.sh, f.si, new_ships, f.sk, f.sl, f.sm, f.sn, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw));
+          }
+          internal void backupRender() {
+            this.dev.Viewport = this.players.ol;
+            this.dev.ResolveBackBuffer(this.render_backup);
+            this.batch.Begin();
+            this.batch.Draw(this.render_backup, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Graphics.Color.White);
+            this.batch.End();
+          }
+          internal void restorePreviousBuffer() {
+            this.dev.Viewport = this.players.ol;
+            this.batch.Begin();
+            this.batch.Draw(this.render_backup, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Graphics.Color.White);
+            this.batch.End();
+          }
+        }
+    }
+}

@@ -1,0 +1,2892 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
+using System.Diagnostics;
+using Microsoft.Xna.Framework.Graphics;
+
+using Operators = Microsoft.FSharp.Core.Operators;
+
+namespace Asteroids
+{
+    using AsteroidArrays = Asteroid.AsteroidArrays;
+    using CollisionMilestone = Asteroid.CollisionMilestone;
+    using Root = SpacePartitioning.Root;
+    using NodeData = SpacePartitioning.NodeData;
+    using FSList = Microsoft.FSharp.Collections.FSharpList<Util.Pair<int, Microsoft.Xna.Framework.Vector3>>;
+
+    public static partial class Field
+    {
+        public static string[] timer_names
+        {
+            get
+            {
+                return Field.ta;
+            }
+        }
+        public static Stopwatch[] timers
+        {
+            get
+            {
+                return Field.tb;
+            }
+        }
+        internal static string[] timerLabels
+        {
+            get
+            {
+                return Field.tc;
+            }
+        }
+        internal static int timerCount
+        {
+            get
+            {
+                return Field.td;
+            }
+        }
+        internal static Stopwatch[] timerWatches
+        {
+            get
+            {
+                return Field.te;
+            }
+        }
+        public static double acc_time
+        {
+            get
+            {
+                return Field.tf;
+            }
+            set
+            {
+                Field.tf = value;
+            }
+        }
+        /// <summary>
+        /// Every 10 seconds of accumulated frame time, logs each timer's total seconds and its
+        /// share of that time, then resets the timers.
+        /// </summary>
+        public static void checkPrintProf(float dt)
+        {
+            Field.acc_time = Field.acc_time + (double)dt;
+            double timeElapsed;
+            double fracTime;
+            string str;
+
+            if (Field.acc_time > 10)
+            {
+                Tuple<string, Stopwatch>[] named = ArrayModule.Zip<string, Stopwatch>(Field.timer_names, Field.timers);
+                for (int tIndex = 0; tIndex < named.Length; tIndex++)
+                {
+                    Stopwatch watch = named[tIndex].Item2;
+                    timeElapsed = watch.Elapsed.TotalSeconds;
+                    fracTime = 100.0 * watch.Elapsed.TotalSeconds / Field.acc_time;
+                    str = string.Format("{0} {1} {2}%", named[tIndex].Item1, timeElapsed, fracTime);
+                    Trace.WriteLine(str);
+                    watch.Reset();
+                }
+                Field.acc_time = 0;
+            }
+        }
+        /// <summary>
+        /// Tries up to depth+1 passes to give every asteroid a position. Each pass draws new random
+        /// positions only for entries whose wm is negative, and placed ones keep theirs. Returns
+        /// null once depth drops below zero with some still unplaced.
+        /// </summary>
+        internal static FSharpOption<AsteroidArrays> tryPlaceAsteroids(float field_size, Vector3 field_vec, int rank, FSharpFunc<BoundingSphere, bool> checkSelf, FSharpRef<XNAUtils.Octree.Node<int>> octree, int depth, AsteroidArrays asteroids)
+        {
+            while (true)
+            {
+                if (depth < 0)
+                    return null;
+                // wm holds the rank an asteroid was placed with, or -1 while it is unplaced.
+                if (ArrayModule.ForAll<int>(new Field.IsPlaced(), asteroids.wm))
+                    return FSharpOption<AsteroidArrays>.Some(asteroids);
+                Vector3[] positions_not_warped = ArrayModule.Map2<Vector3, int, Vector3>(new Field.RandomPositionIfUnplaced(field_size, field_vec), asteroids.we, asteroids.wm);
+                BoundingSphere[] bounding_spheres = ArrayModule.Map2<Vector3, float, BoundingSphere>(new Field.MakeSphere(), positions_not_warped, asteroids.wl);
+                // Insertion goes through the shared octree, so an asteroid placed earlier in this
+                // pass blocks the ones after it.
+                int[] new_used = ArrayModule.MapIndexed<BoundingSphere, int>(new Field.TryInsert(rank, checkSelf, octree, asteroids, bounding_spheres), bounding_spheres);
+                depth -= 1;
+                asteroids = new AsteroidArrays(asteroids.wd, positions_not_warped, asteroids.wf, asteroids.wg, asteroids.wh, bounding_spheres, asteroids.wj, asteroids.wk, asteroids.wl, new_used, asteroids.wn, asteroids.wo, asteroids.wp, asteroids.wq);
+            }
+        }
+        /// <summary>
+        /// Builds num_asteroids asteroids from the given generators, places them without overlap,
+        /// then grows the arrays to num_slots entries.
+        /// </summary>
+        internal static AsteroidArrays createAsteroids<a>(float field_size, Vector3 field_vec, int rank, int num_models, int num_asteroids, int num_slots, FSharpFunc<Unit, float> newMass, FSharpFunc<Unit, float> newRadius, FSharpFunc<Unit, Vector3> newColor, FSharpFunc<Unit, Vector3> newSpeed, FSharpFunc<Unit, Vector3> newRotSpeed, FSharpFunc<BoundingSphere, bool> checkSelf, a check)
+        {
+            FSharpRef<XNAUtils.Octree.Node<int>> octree = new FSharpRef<XNAUtils.Octree.Node<int>>(XNAUtils.Octree.Node<int>.NewLeaf(new BoundingBox(-field_vec, field_vec), 0, FSharpList<int>.Empty));
+            Vector3[] positions = ArrayModule.ZeroCreate<Vector3>(num_asteroids);
+            Vector3[] asteroid_speeds = new Vector3[num_asteroids];
+            for (int idx = 0; idx < num_asteroids; ++idx)
+                asteroid_speeds[idx] = newSpeed.Invoke((Unit)null);
+            Vector3[] asteroid_rot_speeds = new Vector3[num_asteroids];
+            for (int idx = 0; idx < num_asteroids; ++idx)
+                asteroid_rot_speeds[idx] = newRotSpeed.Invoke((Unit)null);
+            float[] asteroid_radiuses = new float[num_asteroids];
+            for (int idx = 0; idx < num_asteroids; ++idx)
+                asteroid_radiuses[idx] = newRadius.Invoke((Unit)null);
+            Vector3[] asteroid_colors = new Vector3[num_asteroids];
+            for (int idx = 0; idx < num_asteroids; ++idx)
+                asteroid_colors[idx] = newColor.Invoke((Unit)null);
+            float[] asteroid_masses = new float[num_asteroids];
+            for (int idx = 0; idx < num_asteroids; ++idx)
+                asteroid_masses[idx] = newMass.Invoke((Unit)null);
+            float[] asteroid_shock_factors = new float[asteroid_masses.Length];
+            // Shock factor is inversely proportional to mass. A mass of 500 gives 200, and a zero
+            // mass gives infinity.
+            for (int idx = 0; idx < asteroid_masses.Length; ++idx)
+                asteroid_shock_factors[idx] = 100000f / asteroid_masses[idx];
+            Quaternion[] asteroid_orientations = new Quaternion[positions.Length];
+            for (int idx = 0; idx < positions.Length; ++idx)
+                asteroid_orientations[idx] = Util.rndRot();
+            BoundingSphere[] bounding_spheres = ArrayModule.ZeroCreate<BoundingSphere>(positions.Length);
+            float[] heat_levels = ArrayModule.ZeroCreate<float>(num_asteroids);
+            // -1 marks every asteroid as not yet placed for tryPlaceAsteroids.
+            int[] used = ArrayModule.Create<int>(num_asteroids, -1);
+            int[] model_indices = new int[num_asteroids];
+            for (int idx = 0; idx < num_asteroids; ++idx)
+                model_indices[idx] = Util.rnd.Next(num_models);
+            AsteroidArrays asteroids = new AsteroidArrays(num_models, positions, asteroid_speeds, asteroid_rot_speeds, asteroid_orientations, bounding_spheres, heat_levels, asteroid_masses, asteroid_radiuses, used, model_indices, asteroid_shock_factors, asteroid_colors, new Vector3[0]);
+            // Placement is retried in rounds of 11 passes until one round places everything. If
+            // the constraints cannot be met, this loop does not end.
+            FSharpRef<FSharpOption<AsteroidArrays>> placed = new FSharpRef<FSharpOption<AsteroidArrays>>(Field.tryPlaceAsteroids(field_size, field_vec, rank, checkSelf, octree, 10, asteroids));
+            while (placed.contents == null)
+                placed.contents = Field.tryPlaceAsteroids(field_size, field_vec, rank, checkSelf, octree, 10, asteroids);
+            return Asteroid.growArrays(num_slots, OptionModule.GetValue<AsteroidArrays>(placed.contents));
+        }
+        internal static bool clearOfShips(BoundingSphere[] ships_sph, BoundingSphere ast_sph)
+        {
+            return !SeqModule.Exists<BoundingSphere>(new Field.ShipTouches(ast_sph), (IEnumerable<BoundingSphere>)ships_sph);
+        }
+        internal static bool insideField(float field_size, BoundingSphere bsph)
+        {
+            Vector3 center = bsph.Center;
+            float radius = bsph.Radius;
+            if (Field.ra(field_size, radius, center.X) && Field.ra(field_size, radius, center.Y))
+                return Field.ra(field_size, radius, center.Z);
+            return false;
+        }
+        internal static FSharpFunc<BoundingSphere, bool> apartFrom(BoundingSphere ast1)
+        {
+            return new Field.Apart(ast1);
+        }
+        /// <summary>
+        /// Creates the starting state: ships at fixed spots, static asteroids clear of ships, and
+        /// moving asteroids clear of both ships and static asteroids. Accepts only 1 to 4 ships.
+        /// </summary>
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
+        public static Field.State newField(FSharpFunc<AsteroidArrays, Root> partition_stat, FSharpFunc<AsteroidArrays, Root> partition_dyn, float field_size, float max_speed, float collision_response, Asteroid.Properties asteroid_props, int num_asteroids, int num_max, int rank, int num_asts_models, Asteroid.Properties static_ast_props, int num_static_asts, int num_static_asts_models, Ship.Properties[] ship_props, Powerup.Setup powerups_setup, bool has_repair_powerups, float missile_countdown)
+        {
+            Vector3 vector = new Vector3(field_size, field_size, field_size);
+            FSharpFunc<Unit, Vector3> no_speed = new Field.ZeroSpeed();
+            FSharpFunc<Unit, Vector3> no_rot_speed = new Field.ZeroRotSpeed();
+            FSharpFunc<int, Vector3> ship_position;
+            // Switching on length minus one maps 1 ship to case 0 and 4 ships to case 3. Any other
+            // count throws.
+            switch (ship_props.Length - 1)
+            {
+                case 0:
+                    ship_position = new Field.OriginPosition();
+                    break;
+                case 1:
+                    ship_position = new Field.TwoShipPositions(vector);
+                    break;
+                case 2:
+                case 3:
+                    ship_position = new Field.FourShipPositions(field_size);
+                    break;
+                default:
+                    throw new Exception("Unsupported number of ships. Must be between 1 and 4.");
+            }
+            Ship.State[] ships = ArrayModule.MapIndexed<Ship.Properties, Ship.State>(new Field.PlaceShip(ship_position), ship_props);
+            BoundingSphere[] ships_bspheres = new BoundingSphere[ships.Length];
+            for (int idx = 0; idx < ships.Length; ++idx)
+                ships_bspheres[idx] = new BoundingSphere(ships[idx].yz.abb, ships[idx].yy.yk);
+            FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>> check = new Field.SpheresApart();
+            // Every static asteroid gets the last colour of its palette.
+            Vector3 static_color = static_ast_props.wc[static_ast_props.wc.Length - 1].ToVector3();
+            // Static asteroids are placed first with rank 0, because the moving ones are then
+            // checked against their spheres.
+            AsteroidArrays static_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, vector, 0, num_static_asts_models, num_static_asts, num_static_asts, new Field.StaticMass(static_ast_props), new Field.StaticRadius(static_ast_props), new Field.StaticColor(static_color), no_speed, no_rot_speed, new Field.StaticPlacementCheck(field_size, ships_bspheres), check);
+            Vector3 dynamic_color = asteroid_props.wc[asteroid_props.wc.Length - 1].ToVector3();
+            AsteroidArrays dynamic_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, vector, rank, num_asts_models, num_asteroids, num_max, new Field.DynamicMass(asteroid_props), new Field.DynamicRadius(asteroid_props), new Field.DynamicColor(dynamic_color), new Field.RandomSpeed(max_speed), new Field.RandomRotSpeed(), new Field.DynamicPlacementCheck(field_size, ships_bspheres, static_asteroids), check);
+
+            // Forces a full collection after the large set-up allocations, before play starts.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Color[] dynamic_palette = asteroid_props.wc;
+            Vector3[] dynamic_colors = new Vector3[dynamic_palette.Length];
+            for (int idx = 0; idx < dynamic_palette.Length; ++idx)
+                dynamic_colors[idx] = dynamic_palette[idx].ToVector3();
+            // The state gets the whole palette as colours, while the partition below is built from
+            // the arrays with the one-colour entry.
+            AsteroidArrays asteroids = new AsteroidArrays(dynamic_asteroids.wd, dynamic_asteroids.we, dynamic_asteroids.wf, dynamic_asteroids.wg, dynamic_asteroids.wh, dynamic_asteroids.wi, dynamic_asteroids.wj, dynamic_asteroids.wk, dynamic_asteroids.wl, dynamic_asteroids.wm, dynamic_asteroids.wn, dynamic_asteroids.wo, dynamic_asteroids.wp, dynamic_colors);
+            Root asts_part = partition_dyn.Invoke(dynamic_asteroids);
+
+            Color[] static_palette = static_ast_props.wc;
+            Vector3[] static_colors = new Vector3[static_palette.Length];
+            for (int idx = 0; idx < static_palette.Length; ++idx)
+                static_colors[idx] = static_palette[idx].ToVector3();
+            AsteroidArrays static_asts = new AsteroidArrays(static_asteroids.wd, static_asteroids.we, static_asteroids.wf, static_asteroids.wg, static_asteroids.wh, static_asteroids.wi, static_asteroids.wj, static_asteroids.wk, static_asteroids.wl, static_asteroids.wm, static_asteroids.wn, static_asteroids.wo, static_asteroids.wp, static_colors);
+            Root static_asts_part = partition_stat.Invoke(static_asteroids);
+
+            FSharpOption<Missile.State>[] ship_missiles = ArrayModule.Create<FSharpOption<Missile.State>>(ships.Length, (FSharpOption<Missile.State>)null);
+            Fireball.State[] fireballs = new Fireball.State[0];
+            Powerup.State[] powerupStateArray1 = powerups_setup.aai.Invoke(field_size);
+            // Full-shield powerups are removed when repair powerups are turned off.
+            Powerup.State[] powerups = !has_repair_powerups ? ArrayModule.Filter<Powerup.State>(new Field.NotFullShield(), powerupStateArray1) : powerupStateArray1;
+            Missile.State[] missiles = new Missile.State[0];
+            Util.Timer countdown = Util.Timer.NewTimer(missile_countdown);
+            Camera.CameraState[] cameras = new Camera.CameraState[ships.Length];
+            for (int idx = 0; idx < ships.Length; ++idx)
+                cameras[idx] = Camera.CameraState.Normal;
+            float[] shock_levels = new float[ships.Length];
+            for (int idx = 0; idx < ships.Length; ++idx)
+                shock_levels[idx] = 0f;
+            return new Field.State(asteroids, asts_part, static_asts, static_asts_part, ships, ship_missiles, fireballs, powerups, missiles, countdown, missile_countdown, collision_response, field_size, cameras, shock_levels, 0f);
+        }
+        /// <summary>
+        /// Copies items into result, skipping every index listed in ordered, and returns how many
+        /// were skipped. ordered must be sorted ascending. With items [a,b,c,d,e] and ordered
+        /// [1,3], result starts [a,c,e] and 2 is returned.
+        /// </summary>
+        internal static int copyExcluding<a>(a[] items, int[] ordered, int len, a[] result, int i_items, int i_idxs, int shift)
+        {
+            while (true)
+            {
+                if (i_items >= len)
+                    return shift;
+                bool flag;
+                if (!(i_idxs < ordered.Length))
+                    flag = true;
+                else
+                    flag = i_items < ordered[i_idxs];
+
+                // The next item is kept when all listed indices are used up or the next listed
+                // index lies ahead of it.
+                if (flag)
+                {
+                    result[i_items - shift] = items[i_items];
+                    i_items = i_items + 1;
+                }
+                else if (i_items == ordered[i_idxs])
+                {
+                    i_items = i_items + 1;
+                    i_idxs = i_idxs + 1;
+                    shift = shift + 1;
+                }
+                else
+                {
+                    // The listed index is behind i_items. This happens when an index is repeated,
+                    // and it is skipped so a duplicate removes nothing more.
+                    if (i_items <= ordered[i_idxs])
+                        break;
+                    i_idxs = i_idxs + 1;
+                }
+            }
+            throw new Exception("supposedly unreachable code");
+        }
+        /// <summary>
+        /// Returns a new array without the given indices. Order and duplicates in idxs do not
+        /// matter because they are sorted first and repeats are skipped. Indices at or past the end
+        /// are ignored.
+        /// </summary>
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static a[] removeFrom<a>(IEnumerable<int> idxs, a[] items)
+        {
+            int[] array1 = ArrayModule.OfSeq<int>(idxs);
+            ArrayModule.SortInPlaceWith<int>(new Field.IntCompare(), array1);
+            int length = items.GetLength(0);
+            a[] array2 = ArrayModule.ZeroCreate<a>(length);
+            int num1 = Field.copyExcluding<a>(items, array1, length, array2, 0, 0, 0);
+            // Kept length minus one. With 5 items and 2 removed this is 2, so the copy below moves
+            // elements 0..2.
+            FSharpOption<int> some = FSharpOption<int>.Some(length - num1 - 1);
+            int num2 = some.Value;
+            a[] array3 = ArrayModule.ZeroCreate<a>(num2 - 0 + 1);
+            int index1 = num2 - 0;
+            // When every item was removed, index1 is -1 and the empty array above is returned as
+            // is.
+            if (index1 >= 0)
+            {
+                do
+                {
+                    array3[index1] = array2[0 + index1];
+                    --index1;
+                }
+                while (index1 >= 0);
+            }
+            return array3;
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static a[] appendTo<a>(a item, a[] items)
+        {
+            int length = items.GetLength(0);
+            a[] array1 = ArrayModule.ZeroCreate<a>(length + 1);
+            int index1 = 0;
+            int index2 = length - 1;
+            if (index2 >= index1)
+            {
+                do
+                {
+                    array1[index1] = items[index1];
+                    ++index1;
+                }
+                while (index1 != index2 + 1);
+            }
+            array1[length] = item;
+            return array1;
+        }
+        /// <summary>
+        /// Sums collision impulses against all asteroids in partition boxes touched by the sphere.
+        /// An asteroid listed in several boxes adds its impulse once per box.
+        /// </summary>
+        internal static Vector3 impulseFromPartition<a>(FSharpFunc<a, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, Vector3>>>> collision_fun, a ob, BoundingSphere ob_sph, AsteroidArrays asts, Root partition)
+        {
+            BoundingSphere boundingSphere = ob_sph;
+            List<NodeData> boxes = SpacePartitioning.intersectingBoxesOf(boundingSphere.Center, boundingSphere.Radius, partition);
+            int[] array = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), (IEnumerable<NodeData>)boxes));
+            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, boundingSphere), Vector3.Zero, (IEnumerable<int>)array);
+        }
+        internal static bool earlierMilestone(CollisionMilestone arg00, CollisionMilestone arg01)
+        {
+            CollisionMilestone collisionMilestone1 = arg00;
+            CollisionMilestone collisionMilestone2 = arg01;
+            return collisionMilestone1.wt < collisionMilestone2.wt;
+        }
+        /// <summary>
+        /// Restores min-heap order from idx down, with earlier wt on top. last is the live element
+        /// count, so children at or past it are ignored.
+        /// </summary>
+        internal static void siftDown(Talvafen.Heap.nk<CollisionMilestone> heap, int last, int idx)
+        {
+            while (true)
+            {
+                int num1 = idx * 2 + 1;
+                int num2 = num1 + 1;
+                int num3;
+                // idx has no children in the live range, so nothing moves.
+                if (num1 >= last)
+                {
+                    num3 = idx;
+                }
+                else if (num2 >= last)
+                {
+                    if (Field.earlierMilestone(heap.adf[idx], heap.adf[num1]))
+                        num3 = idx;
+                    else
+                        num3 = num1;
+                }
+                else if (Field.earlierMilestone(heap.adf[idx], heap.adf[num1]))
+                {
+                    if (Field.earlierMilestone(heap.adf[idx], heap.adf[num2]))
+                        num3 = idx;
+                    else
+                        num3 = num2;
+                }
+                else if (Field.earlierMilestone(heap.adf[num1], heap.adf[num2]))
+                {
+                    num3 = num1;
+                }
+                else
+                {
+                    num3 = num2;
+                }
+                int num4 = num3;
+                // The parent is already earlier than both children, so the heap is valid from here
+                // down.
+                if (num4 == idx)
+                    break;
+                Talvafen.Heap.swap<CollisionMilestone>(heap, idx, num4);
+                idx = num4;
+            }
+        }
+        /// <summary>
+        /// Pops every milestone whose time is at or before t and collects an impulse for the first
+        /// asteroid of each pair that still collides. It stops at the first later milestone, which
+        /// is valid only because the heap keeps the earliest time at index 0.
+        /// </summary>
+        internal static FSList drainCollisionHeap(float response, Talvafen.Heap.nk<CollisionMilestone> heap, float t, AsteroidArrays asts1, AsteroidArrays asts2, FSList impulses)
+        {
+            while (true)
+            {
+                // An empty heap ends the drain with the impulses gathered so far.
+                if (heap.adg == 0)
+                    return impulses;
+                CollisionMilestone first = heap.adf[0];
+                if (!(first.wt <= t))
+                    break;
+                CollisionMilestone tupledArg = heap.adf[0];
+                // The root is replaced by the last element and the count is shrunk before sifting,
+                // so siftDown compares only live entries.
+                int num = heap.adg - 1;
+                heap.adf[0] = heap.adf[num];
+                heap.count = num;
+                Field.siftDown(heap, num, 0);
+                bool flag1;
+                // A negative wm marks an asteroid slot that is not in play. Such pairs are dropped
+                // without a collision test.
+                if (!(asts1.wm[tupledArg.wr] < 0))
+                    flag1 = asts2.wm[tupledArg.ws] >= 0;
+                else
+                    flag1 = false;
+                if (flag1)
+                {
+                    Vector3 position_a = asts1.we[tupledArg.wr];
+                    Vector3 velocity_a = asts1.wf[tupledArg.wr];
+                    float radius_a = asts1.wl[tupledArg.wr];
+                    Vector3 position_b = asts2.we[tupledArg.ws];
+                    Vector3 velocity_b = asts2.wf[tupledArg.ws];
+                    float radius_b = asts2.wl[tupledArg.ws];
+                    // The milestone is only a prediction, so the spheres are tested again at their
+                    // current positions and speeds before any impulse is made.
+                    if (Util.checkCollision_Spheres(position_a, radius_a, velocity_a, position_b, radius_b, velocity_b))
+                    {
+                        float mass_a = asts1.wk[tupledArg.wr];
+                        float mass_b = asts2.wk[tupledArg.ws];
+                        Tuple<Vector3, Vector3> tuple = Collision.collide_AA(response, position_a, velocity_a, mass_a, position_b, velocity_b, mass_b);
+                        Vector3 item = tuple.Item1;
+                        // Only the first asteroid's impulse is kept. The pair is expected to be
+                        // queued from the other side as well if the second one should react.
+                        impulses = FSList.Cons(new Util.Pair<int, Vector3>(tupledArg.wr, item), impulses);
+                    }
+                }
+            }
+            return impulses;
+        }
+        /// <summary>
+        /// The heap is locked for the whole drain because the break handling in update can requeue
+        /// asteroids into these same heaps through breakInBackground.
+        /// </summary>
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
+        public static FSList handleCollisionHeap(float response, Talvafen.Heap.nk<CollisionMilestone> heap, float t, FSList impulses, AsteroidArrays asts1, AsteroidArrays asts2)
+        {
+            FSList returned;
+
+            Monitor.Enter((object)heap);
+            try
+            {
+                returned = Field.drainCollisionHeap(response, heap, t, asts1, asts2, impulses);
+            }
+            finally
+            {
+                Monitor.Exit((object)heap);
+            }
+            return returned;
+        }
+
+        public static List<Vector3> emptyPlink
+        {
+            get
+            {
+                return Field.tg;
+            }
+        }
+        internal static Vector3 shipAsteroidImpulse(float ast_response, float ship_response, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Ship.State ship)
+        {
+            float response = ast_response * ship_response;
+            return Field.computeImpulse<Ship.State>(new Field.ShipCollision(response), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, ship, new BoundingSphere(ship.yz.abb, ship.yy.yk));
+        }
+        internal static Vector3 powerupAsteroidImpulse(float powerup_response, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Powerup.State pwr)
+        {
+            if (!pwr.aaf)
+                return Field.computeImpulse<Powerup.State>(new Field.PowerupCollision(powerup_response), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, pwr, new BoundingSphere(pwr.aab.abb, 8f));
+            else
+                return Vector3.Zero;
+        }
+        internal static int[] caughtPowerups(Powerup.State[] powerups, Ship.State ship)
+        {
+            return ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepCaught(), ArrayModule.MapIndexed<Powerup.State, FSharpOption<int>>(new Field.PowerupInReach(ship), powerups));
+        }
+        /// <summary>
+        /// Returns i when missile m touches an asteroid, judged by any non-zero impulse, or when a
+        /// fireball reaches it this frame. Otherwise returns null.
+        /// </summary>
+        internal static FSharpOption<int> missileHit(Vector3 V, float dt, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Fireball.State[] fireballs, int i, Missile.State m)
+        {
+            BoundingSphere boundingSphere = new BoundingSphere(m.tx.yz.abb, m.tx.yy.yk);
+            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.MissileCollision(), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, m.tx, boundingSphere);
+
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
+            {
+                BoundingSphere boundingSphere1 = new BoundingSphere(m.tx.yz.abb, m.tx.yy.yk);
+                if (ArrayModule.Exists<Fireball.State>(new Field.FireballHitsMissile(V, dt, m, boundingSphere1), fireballs))
+                    return FSharpOption<int>.Some(i);
+                else
+                    return (FSharpOption<int>)null;
+            }
+            return FSharpOption<int>.Some(i);
+        }
+        internal static int[] laserHitMissiles(Vector3 V, AsteroidArrays static_asts, AsteroidArrays dynamic_asts, Ship.State[] ships, Missile.State[] missiles, int[] collided_missiles)
+        {
+            return ArrayModule.Fold<Ship.State, int[]>(new Field.LaserMissileHits(V, static_asts, dynamic_asts, missiles), collided_missiles, ships);
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 2, 2, 1, 1, 1, 1, 1 })]
+        public static Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> checkCollisions(Vector3 V, float dt, float ast_response, float ship_response, float powerup_response, Score.DeathMatchScoring deathmatch_reporter, AsteroidArrays static_asts, Root static_asts_part, AsteroidArrays dynamic_asts, Root dynamic_asts_part, Missile.State[] missiles, FSharpOption<Missile.State>[] ship_missiles, Fireball.State[] fireballs, Ship.State[] ships, Powerup.State[] powerups)
+        {
+            timers[5].Start();
+            timers[5].Stop();
+            timers[6].Start();
+            timers[6].Stop();
+            Vector3[] impulses = new Vector3[ships.Length];
+            for (int index1 = 0; index1 < ships.Length; ++index1)
+                impulses[index1] = Field.shipAsteroidImpulse(ast_response, ship_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, ships[index1]);
+            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> pairList = new List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>();
+            for (int index3 = 0; index3 < fireballs.Length; ++index3)
+            {
+                Fireball.State fireball = fireballs[index3];
+                for (int index4 = 0; index4 < ships.Length; ++index4)
+                {
+                    Ship.State ship = ships[index4];
+                    FSharpOption<Vector3> fsharpOption = Util.checkFastCollision(dt, ship.yz.abb, ship.yz.abc, ship.yy.yk, fireball.vf, fireball.vg, fireball.vh);
+                    if (fsharpOption != null)
+                    {
+                        Vector3 vector = fsharpOption.Value;
+                        // A fireball hit is reported as a shot from the fireball's owner on ship
+                        // index4 before the push is added.
+                        deathmatch_reporter.RegisterShot(fireball.vi, index4);
+                        // The fireball is treated as a body of mass 5 for the push.
+                        Vector3 b = Collision.collide_gen(ship_response, ship.yz.abb, ship.yz.abc, ship.yy.yj.aay, vector, fireball.vg, 5f);
+                        impulses[index4] = impulses[index4] + b;
+                        Vector3 hp = ship.yz.abc;
+                        Util.Pair<Vector3, Vector3> cp = new Util.Pair<Vector3, Vector3>(vector, hp);
+                        pairList.Add(new Util.Pair<int, Util.Pair<Vector3, Vector3>>(index3, cp));
+                    }
+                }
+            }
+            for (int index5 = 0; index5 < ships.Length; ++index5)
+            {
+                Ship.State ship1 = ships[index5];
+                for (int index4 = index5 + 1; index4 < ships.Length; ++index4)
+                {
+                    Ship.State ship2 = ships[index4];
+                    if (Util.checkFastCollision(dt, ship1.yz.abb, ship1.yz.abc, ship1.yy.yk, ship2.yz.abb, ship2.yz.abc, ship2.yy.yk) != null)
+                    {
+                        Vector3 vector3_1 = Collision.collide_gen(ship_response, ship1.yz.abb, ship1.yz.abc,
+                                                                  ship1.yy.yj.aay, ship2.yz.abb, ship2.yz.abc,
+                                                                  ship2.yy.yj.aay);
+                        // The second ship gets an opposite impulse scaled by the mass ratio. With
+                        // masses 2 and 4 and a first impulse of (1,0,0), the second gets
+                        // (-0.5,0,0).
+                        Vector3 vector3_2 = -vector3_1 * ship1.yy.yj.aay / ship2.yy.yj.aay;
+                        impulses[index5] = impulses[index5] + vector3_1;
+                        impulses[index4] = impulses[index4] + vector3_2;
+                    }
+                }
+            }
+            FSharpRef<bool> fsharpRef = new FSharpRef<bool>(false);
+            // Hits on static asteroids come back as -index-1, so they can share one int array with
+            // the dynamic indices, which are non-negative. Static 0 becomes -1, and static 4
+            // becomes -5.
+            Tuple<int[], int[]> tuple = ArrayModule.Unzip<int, int>(ArrayModule.OfSeq<Tuple<int, int>>(SeqModule.Choose<Tuple<int, Fireball.State>, Tuple<int, int>>(new Field.FireballAsteroidHit(dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fsharpRef), SeqModule.MapIndexed<Fireball.State, Tuple<int, Fireball.State>>(new Field.IndexFireball(), (IEnumerable<Fireball.State>)fireballs))));
+            int[] array1 = tuple.Item2;
+            int[] array2 = tuple.Item1;
+            List<Vector3> list1;
+            // Plink points are worked out only when some fireball struck a static asteroid.
+            // Otherwise the shared empty list is returned and must not be added to.
+            if (fsharpRef.contents)
+            {
+                list1 = new List<Vector3>();
+                for (int index4 = 0; index4 < array1.Length; ++index4)
+                {
+                    int index5 = array2[index4];
+                    if (index5 < 0)
+                    {
+                        int index6 = array1[index4];
+                        // Undoes the -index-1 encoding. -1 gives 0, and -5 gives 4.
+                        int index7 = -(index5 + 1);
+                        BoundingSphere boundingSphere = static_asts.wi[index7];
+                        Vector3 direction = fireballs[index6].vg;
+                        direction.Normalize();
+                        Ray ray = new Ray(fireballs[index6].vf - Vector3.Multiply(direction, -100f), direction);
+
+                        float? nullable = ray.Intersects(boundingSphere);
+
+                        // When the ray misses the sphere, the point one radius back along the
+                        // flight direction from the fireball is used instead.
+                        if (nullable.HasValue)
+                        {
+                            list1.Add(ray.Position + Vector3.Multiply(ray.Direction, nullable.Value));
+                        }
+                        else
+                        {
+                            list1.Add(fireballs[index6].vf - Vector3.Multiply(direction, boundingSphere.Radius));
+                        }
+                    }
+                }
+            }
+            else
+                list1 = Field.emptyPlink;
+            List<Vector3> list2 = list1;
+            // Only non-negative entries, the dynamic asteroids, go on to be broken.
+            int[] array3 = ArrayModule.Filter<int>(new Field.IsDynamicHit(), array2);
+            Vector3[] array4 = new Vector3[powerups.Length];
+            for (int index8 = 0; index8 < powerups.Length; ++index8)
+                array4[index8] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[index8]);
+            int[][] numArray = new int[ships.Length][];
+            for (int index10 = 0; index10 < ships.Length; ++index10)
+                numArray[index10] = Field.caughtPowerups(powerups, ships[index10]);
+            FSharpFunc<int, FSharpFunc<Missile.State, FSharpOption<int>>> local1 = new Field.CheckMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs);
+            int[] array5 = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepHit(), ArrayModule.MapIndexed<Missile.State, FSharpOption<int>>(local1, missiles));
+            int[] array6 = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepShipMissileHit(), ArrayModule.MapIndexed<FSharpOption<Missile.State>, FSharpOption<int>>(new Field.CheckShipMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs), ship_missiles));
+            int[] array7 = Field.laserHitMissiles(V, static_asts, dynamic_asts, ships, missiles, array5);
+            Tuple<Vector3[], int[][]> tuple1 = new Tuple<Vector3[], int[][]>(array4, numArray);
+            Tuple<int[]> tuple2 = new Tuple<int[]>(array6);
+            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(array3, impulses, array1, list2, pairList, tuple1, array7, tuple2);
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1 })]
+        public static void applyHeat<a, b>(float dt, Vector3 V, Ship.State ship, a part, AsteroidArrays asts, b static_part, AsteroidArrays static_asts)
+        {
+            switch (Laser.getHit(V, static_asts, asts, new Missile.State[0], ship.yz.abb, ship.zg))
+            {
+                case Laser.LaserHit.DynamicAsteroid local:
+                    int index = local.item;
+                    float num1 = asts.wj[index];
+                    float num2 = asts.wo[index];
+                    // The laser heats the dynamic asteroid it hits by 5 times dt times that
+                    // asteroid's wo rate. Other hit kinds do nothing.
+                    asts.wj[index] = num1 + 5f * dt * num2;
+                    break;
+            }
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+        public static float[] applyCooldown(float dt, float[] heat_rates, float[] heat_levels)
+        {
+            return ArrayModule.Map2<float, float, float>(new Field.Cooldown(dt), heat_levels, heat_rates);
+        }
+        [CompilationArgumentCounts(new int[] { 2, 2 })]
+        public static Tuple<Ship.State[], Powerup.State[]> applyImpulses(Ship.State[] ships, Vector3[] impulses, Powerup.State[] powerups, Vector3[] pwr_imps)
+        {
+            return new Tuple<Ship.State[], Powerup.State[]>(ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.PushShip(impulses), ships), ArrayModule.MapIndexed<Powerup.State, Powerup.State>(new Field.PushPowerup(pwr_imps), powerups));
+        }
+        /// <summary>
+        /// Pushes the ship away from the missile. The strength falls linearly from tr at distance 0
+        /// to 0 at distance ts. With ts 10 and tr 8, a ship 5 away gets 4. The push goes into both
+        /// the ship state and the returned impulse.
+        /// </summary>
+        internal static Tuple<Ship.State, Vector3> applyBlast(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse, float matchValue, Unit unitVar)
+        {
+            Vector3 vector1 = WarpCoord.warp(V, ship.yz.abb - m.tx.yz.abb);
+
+            Vector3 vector2;
+            // Below 0.001 the direction cannot be normalised safely, so it is pushed straight up.
+            if (matchValue > 0.001f)
+                vector2 = vector1 / matchValue;
+            else
+                vector2 = Vector3.UnitY;
+            Vector3 input = vector2;
+
+            float num = MathHelper.Lerp(1f, 0f, matchValue / m.tw.ts) * m.tw.tr;
+            Vector3 vector3 = input * num;
+            Ship.State state2 = new Ship.State(ship.yy, ship.yz.ApplyCenterImpulse(vector3), ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, ship.zm, ship.zn, ship.zo, ship.zp, ship.zq, ship.zr, ship.zs, ship.zt, ship.zu, ship.zv);
+            return new Tuple<Ship.State, Vector3>(state2, impulse + vector3);
+        }
+        /// <summary>
+        /// Ships farther than the blast radius ts are returned unchanged.
+        /// </summary>
+        internal static Tuple<Ship.State, Vector3> blastShip(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse)
+        {
+            float num1 = WarpCoord.dist(V, ship.yz.abb, m.tx.yz.abb);
+            float num2 = m.tw.ts;
+            if (num1 <= num2)
+                return Field.applyBlast(V, m, ship, impulse, num1, (Unit)null);
+            else
+                return new Tuple<Ship.State, Vector3>(ship, impulse);
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1 })]
+        public static Tuple<Ship.State[], Vector3[]> applyMissileDamage(Vector3 V, Ship.State[] ships, Vector3[] ship_impulses, Missile.State[] missiles)
+        {
+            Tuple<Ship.State, Vector3>[] tupleArray = ArrayModule.Zip<Ship.State, Vector3>(ships, ship_impulses);
+            return ArrayModule.Unzip<Ship.State, Vector3>(ArrayModule.Fold<Missile.State, Tuple<Ship.State, Vector3>[]>(new Field.MissileBlast(V), tupleArray, missiles));
+        }
+        /// <summary>
+        /// Damage is yx times the impulse length. Amounts under 0.1 are treated as 0 and do not
+        /// call onCollision. The returned float is the health lost.
+        /// </summary>
+        [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+        public static Tuple<Ship.State, float> damageShip(FSharpFunc<Vector3, FSharpFunc<float, Unit>> onCollision, Vector3 impulse, Ship.State ship)
+        {
+            float targetProp;
+            float num1 = ship.yy.yx * impulse.Length();
+            float num2;
+            if (num1 < 0.1f)
+                num2 = 0.0f;
+            else
+                num2 = num1;
+            targetProp = num2;
+            float num = ship.zm - targetProp;
+            if (targetProp > 0.1f)
+            {
+                FSharpFunc<Vector3, float>.InvokeFast<Unit>(onCollision, impulse, targetProp);
+            }
+
+            Ship.State state1 = new Ship.State(ship.yy, ship.yz, ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, num, ship.zn, ship.zo, ship.zp, ship.zq, ship.zr, ship.zs, ship.zt, ship.zu, ship.zv);
+            return new Tuple<Ship.State, float>(state1, targetProp);
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static Missile.State[] retireMissiles(Missile.State[] missiles, IEnumerable<int> idxs)
+        {
+            return ArrayModule.Filter<Missile.State>(new Field.MissileActive(), Field.removeFrom<Missile.State>(idxs, missiles));
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static Fireball.State[] retireFireballs(Fireball.State[] fbs, IEnumerable<int> idxs)
+        {
+            return ArrayModule.Filter<Fireball.State>(new Field.FireballActive(), Field.removeFrom<Fireball.State>(idxs, fbs));
+        }
+        /// <summary>
+        /// Spawns a pebble missile at a random point scaled by field_size. Its other motion values
+        /// come from the class defaults.
+        /// </summary>
+        internal static Missile.State[] spawnPebble(float field_size, Missile.State[] missiles, Unit unitVar)
+        {
+            Missile.State state_1 = Missile.newState(Missile.pebble_class);
+            Missile.Properties properies1 = state_1.tw;
+            Ship.State state1 = state_1.tx;
+            Ship.Properties properties = state1.yy;
+            HeavyObject.State state = state1.yz;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(Util.rndVec() * field_size);
+            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
+            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.aba, Operators.DefaultArg<Vector3>(maybePos, state.abb), Operators.DefaultArg<Vector3>(maybeVel, state.abc), Operators.DefaultArg<Vector3>(maybeAcc, state.abd), Operators.DefaultArg<Vector3>(maybeRot, state.abe)), state1.za, state1.zb, state1.zc, state1.zd, state1.ze, state1.zf, state1.zg, state1.zh, state1.zi, state1.zj, state1.zk, state1.zl, state1.zm, state1.zn, state1.zo, state1.zp, state1.zq, state1.zr, state1.zs, state1.zt, state1.zu, state1.zv), state_1.ty, state_1.tz);
+            return Field.appendTo<Missile.State>(state_2, missiles);
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+        public static Missile.State[] createMissiles(float field_size, Missile.State[] missiles, Util.Timer countdown)
+        {
+            // Missile spawning stops at 3. Below that, one is added each frame while the countdown
+            // is not above zero.
+            if (missiles.Length >= 3)
+                return missiles;
+            if (!(countdown.item > 0f))
+                return Field.spawnPebble(field_size, missiles, (Unit)null);
+            else
+                return missiles;
+        }
+        /// <summary>
+        /// Fireball lifetime is yv divided by 1.5 when zn is active and by 2 when zp is active, so
+        /// 3 when both are. Damage yw is tripled while zq is active. The fireball starts 1.5 units
+        /// behind the ship along zh, and zn doubles its speed along the heading.
+        /// </summary>
+        internal static void fireFrom(List<Fireball.State> fireballs_out, int i, Ship.State ship, Unit unitVar)
+        {
+            float num1;
+            if (ship.zn > 0)
+                num1 = 1.5f;
+            else
+                num1 = 1f;
+            float num2;
+            if (ship.zp > 0)
+                num2 = 2f;
+            else
+                num2 = 1f;
+            float num3 = num1 * num2;
+            float num4 = ship.yy.yw;
+            float num5;
+            if (ship.zq > 0)
+                num5 = 3f;
+            else
+                num5 = 1f;
+            float num6 = num4 * num5;
+            float num7 = ship.yy.yv / num3;
+            Vector3 vector31 = ship.yz.abb - 1.5f * ship.zh;
+            Vector3 vector32 = ship.yz.abc;
+            Vector3 vector33 = ship.zg;
+            float num8;
+            if (ship.zn > 0)
+                num8 = 2f;
+            else
+                num8 = 1f;
+            Vector3 vector35 = vector32 + vector33 * num8 * ship.yy.yu;
+            Fireball.State state1 = new Fireball.State(num7, vector31, vector35, num6, i);
+            // With zp active, three fireballs go out, the straight one plus two tilted about zh by
+            // small random angles of opposite sign.
+            if (ship.zp > 0)
+            {
+                Quaternion rotation = Quaternion.CreateFromAxisAngle(ship.zh, 0.005f + 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
+                Fireball.State state2 = new Fireball.State(state1.ve, state1.vf, Vector3.Transform(state1.vg, rotation), state1.vh, state1.vi);
+                Quaternion quaternion2 = Quaternion.CreateFromAxisAngle(ship.zh, -0.005f - 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
+                Fireball.State state3 = new Fireball.State(state1.ve, state1.vf, Vector3.Transform(state1.vg, quaternion2), state1.vh, state1.vi);
+                fireballs_out.Add(state2);
+                fireballs_out.Add(state1);
+                fireballs_out.Add(state3);
+            }
+            else
+                fireballs_out.Add(state1);
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static Fireball.State[] createFireballs(Ship.State[] ships, Fireball.State[] fireballs)
+        {
+            List<Fireball.State> fireballs_out = new List<Fireball.State>((IEnumerable<Fireball.State>)fireballs);
+            ArrayModule.IterateIndexed<Ship.State>(new Field.ShipFire(fireballs_out), ships);
+            return fireballs_out.ToArray();
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+        public static Ship.State applyPowerups(Powerup.State[] powerups, IEnumerable<int> idxs, Ship.State ship)
+        {
+            return SeqModule.Fold<int, Ship.State>(new Field.ApplyPowerup(powerups), ship, idxs);
+        }
+        /// <summary>
+        /// True when the point is beyond ±V on any axis. Points exactly on the boundary count as
+        /// inside.
+        /// </summary>
+        internal static bool outsideField(Vector3 V, Vector3 pos)
+        {
+            Vector3 vector3_1 = V;
+            bool flag1;
+            if (pos.X > vector3_1.X)
+                flag1 = true;
+            else
+                flag1 = pos.X < -vector3_1.X;
+
+            bool flag2;
+            if (!flag1)
+                flag2 = pos.Y > vector3_1.Y;
+            else
+                flag2 = true;
+            bool flag3;
+            if (!flag2)
+                flag3 = pos.Y < -vector3_1.Y;
+            else
+                flag3 = true;
+            bool flag4;
+            if (!flag3)
+                flag4 = pos.Z > vector3_1.Z;
+            else
+                flag4 = true;
+            if (flag4)
+                return true;
+            else
+                return pos.Z < -vector3_1.Z;
+        }
+        internal static Ship.State moveShip(Vector3 V, float dt, Ship.State ship)
+        {
+            Ship.State updatedState = Ship.update(dt, ship);
+            Ship.Properties properties = updatedState.yy;
+            HeavyObject.State state1 = updatedState.yz;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, updatedState.yz.abb));
+            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
+            HeavyObject.State state2 = new HeavyObject.State(state1.aba, Operators.DefaultArg<Vector3>(maybePos, state1.abb), Operators.DefaultArg<Vector3>(maybeVel, state1.abc), Operators.DefaultArg<Vector3>(maybeAcc, state1.abd), Operators.DefaultArg<Vector3>(maybeRot, state1.abe));
+            return new Ship.State(properties, state2, updatedState.za, updatedState.zb, updatedState.zc, updatedState.zd, updatedState.ze, updatedState.zf, updatedState.zg, updatedState.zh, updatedState.zi, updatedState.zj, updatedState.zk, updatedState.zl, updatedState.zm, updatedState.zn, updatedState.zo, updatedState.zp, updatedState.zq, updatedState.zr, updatedState.zs, updatedState.zt, updatedState.zu, updatedState.zv);
+        }
+        internal static Powerup.State movePowerup(Vector3 V, Powerup.State s)
+        {
+            Vector3 vector = WarpCoord.warp(V, s.aab.abb);
+            Powerup.State state1 = s;
+            FSharpOption<HeavyObject.State> maybeHO;
+            HeavyObject.State state2_1 = s.aab;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector);
+            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
+            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.aba, Operators.DefaultArg<Vector3>(maybePos, state2_1.abb), Operators.DefaultArg<Vector3>(maybeVel, state2_1.abc), Operators.DefaultArg<Vector3>(maybeAcc, state2_1.abd), Operators.DefaultArg<Vector3>(maybeRot, state2_1.abe)));
+            FSharpOption<float> maybeV = (FSharpOption<float>)null;
+            FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
+            FSharpOption<bool> maybeCaught = (FSharpOption<bool>)null;
+            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.aab), Operators.DefaultArg<float>(maybeV, state1.aac), state1.aad, Operators.DefaultArg<float>(maybeAngle, state1.aae), Operators.DefaultArg<bool>(maybeCaught, state1.aaf));
+            return state2;
+        }
+        internal static Missile.State moveMissile(Vector3 V, float dt, Missile.State m)
+        {
+            Missile.State state1 = new Missile.State(m.tw, Ship.update(dt, m.tx), m.ty, m.tz);
+            Missile.Properties properies1 = state1.tw;
+            Ship.State state = state1.tx;
+            Ship.Properties properties = state.yy;
+            HeavyObject.State state2 = state.yz;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, state.yz.abb));
+            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
+            HeavyObject.State state3 = new HeavyObject.State(state2.aba, Operators.DefaultArg<Vector3>(maybePos, state2.abb), Operators.DefaultArg<Vector3>(maybeVel, state2.abc), Operators.DefaultArg<Vector3>(maybeAcc, state2.abd), Operators.DefaultArg<Vector3>(maybeRot, state2.abe));
+            Ship.State state4 = new Ship.State(properties, state3, state.za, state.zb, state.zc, state.zd, state.ze, state.zf, state.zg, state.zh, state.zi, state.zj, state.zk, state.zl, state.zm, state.zn, state.zo, state.zp, state.zq, state.zr, state.zs, state.zt, state.zu, state.zv);
+            Missile.State state5 = new Missile.State(properies1, state4, state1.ty, state1.tz);
+            return state5;
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
+        public static Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> moveObjects(Vector3 V, FSharpFunc<Powerup.State, Powerup.State> mutate, float dt, float t0, AsteroidArrays dynamic_asts, AsteroidArrays static_asts, FSList dyn_impulses, Ship.State[] ships, Powerup.State[] powerups, Fireball.State[] fireballs, Missile.State[] missiles, FSharpOption<Missile.State>[] ship_missiles, Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta)
+        {
+            // Warp flags are taken from positions before wrapping. Only asteroids that crossed the
+            // field edge have their collision heap entries rebuilt.
+            AsteroidArrays asteroids1 = Asteroid.integrate(dt, dyn_impulses, dynamic_asts);
+            Vector3[] rawPos = asteroids1.we;
+            bool[] warpedFlags = new bool[rawPos.Length];
+            for (int index1 = 0; index1 < rawPos.Length; ++index1)
+                warpedFlags[index1] = Field.outsideField(V, rawPos[index1]);
+
+            Vector3[] normalizedPos = new Vector3[rawPos.Length];
+            for (int index3 = 0; index3 < rawPos.Length; ++index3)
+                normalizedPos[index3] = WarpCoord.warp(V, rawPos[index3]);
+
+            AsteroidArrays asteroids2 = new AsteroidArrays(asteroids1.wd, normalizedPos, asteroids1.wf, asteroids1.wg, asteroids1.wh, asteroids1.wi, asteroids1.wj, asteroids1.wk, asteroids1.wl, asteroids1.wm, asteroids1.wn, asteroids1.wo, asteroids1.wp, asteroids1.wq);
+            // Heap updates use the wrapped positions in normalizedPos, because predictions made
+            // from the old side of the field no longer apply.
+            ArrayModule.IterateIndexed<bool>(new Field.RequeueWarped(t0, static_asts, heap_dyn, heap_sta, normalizedPos, asteroids2), warpedFlags);
+
+            Ship.State[] ships_upd = new Ship.State[ships.Length];
+            for (int index5 = 0; index5 < ships.Length; ++index5)
+                ships_upd[index5] = Field.moveShip(V, dt, ships[index5]);
+
+            Powerup.State[] powerupStateArray1 = Powerup.updateStates(mutate, dt, powerups);
+            Powerup.State[] powerupStateArray2 = new Powerup.State[powerupStateArray1.Length];
+            for (int index7 = 0; index7 < powerupStateArray1.Length; ++index7)
+                powerupStateArray2[index7] = Field.movePowerup(V, powerupStateArray1[index7]);
+
+            Fireball.State[] fireballStateArray1 = Fireball.updateMany(dt, fireballs);
+            Fireball.State[] fireballStateArray2 = new Fireball.State[fireballStateArray1.Length];
+            for (int index9 = 0; index9 < fireballStateArray1.Length; ++index9)
+                fireballStateArray2[index9] = Field.ru(V, fireballStateArray1[index9]);
+
+            Missile.State[] missileStateArray1 = new Missile.State[missiles.Length];
+            for (int index11 = 0; index11 < missiles.Length; ++index11)
+                missileStateArray1[index11] = Field.moveMissile(V, dt, missiles[index11]);
+
+            FSharpOption<Missile.State>[] fsharpOptionArray1 = new FSharpOption<Missile.State>[ship_missiles.Length];
+            for (int index13 = 0; index13 < ship_missiles.Length; ++index13)
+                fsharpOptionArray1[index13] = Field.rw(V, dt, ship_missiles[index13]);
+
+            return new Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]>(asteroids2, ships_upd, powerupStateArray2, fireballStateArray2, missileStateArray1, fsharpOptionArray1);
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+        public static Missile.State reactMissile(float dt, Missile.State missile, FSharpList<Missile.Control> cmds)
+        {
+            return SeqModule.Fold<Missile.Control, Missile.State>(new Field.MissileCommand(dt), missile, (IEnumerable<Missile.Control>)cmds);
+        }
+        internal static float missileDistSq(Vector3 V, Missile.State m, Ship.State ship)
+        {
+            return WarpCoord.distSq(V, m.tx.yz.abb, ship.yz.abb);
+        }
+        internal static void markOnce(bool[] marked, FSharpRef<FSharpList<int>> results, int idx)
+        {
+            if (!marked[idx])
+            {
+                marked[idx] = true;
+                results.contents = FSharpList<int>.Cons(idx, results.contents);
+            }
+        }
+        /// <summary>
+        /// Walks the static partition tree and marks every static asteroid whose leaf may lie
+        /// within radius of pos. A side is skipped only when the sphere, widened by the node margin
+        /// abt, lies wholly on the other side of the split.
+        /// </summary>
+        internal static void collectNearby(Root static_asts_part, bool[] marked, FSharpRef<FSharpList<int>> results, Vector3 pos, float radius, SpacePartitioning.Node node)
+        {
+            while (true)
+            {
+                if (node is SpacePartitioning.Node.Leaf)
+                {
+                    SpacePartitioning.Node.Leaf leaf1 = (SpacePartitioning.Node.Leaf)node;
+                    NodeData nodeData = leaf1.item;
+                    int num2 = nodeData.abr;
+                    int num3 = nodeData.abr + nodeData.abs - 1;
+                    // Leaf items are the abs entries of abv starting at abr. markOnce keeps an
+                    // asteroid found in several leaves from being listed twice.
+                    for (; num2 <= num3; ++num2)
+                        Field.markOnce(marked, results, static_asts_part.abv[num2]);
+                    return;
+                }
+                SpacePartitioning.Node.Internal internal1 = (SpacePartitioning.Node.Internal)node;
+                SpacePartitioning.Node node2 = internal1.item5;
+                SpacePartitioning.Plane plane = internal1.item2;
+                SpacePartitioning.Node node3 = internal1.item4;
+                float position = internal1.item3;
+                NodeData splitData = internal1.item1;
+                float coord;
+                if (plane.Tag == SpacePartitioning.Plane.Tags.PlaneX)
+                    coord = pos.X;
+                else if (plane.Tag == SpacePartitioning.Plane.Tags.PlaneY)
+                    coord = pos.Y;
+                else
+                    coord = pos.Z;
+
+                if (coord + radius + splitData.abt < position)
+                {
+                    node = node3;
+                }
+                else if (coord - radius - splitData.abt > position)
+                {
+                    node = node2;
+                }
+                else
+                {
+                    // The sphere straddles the split, so the lower side is walked by recursion and
+                    // the upper side by the loop.
+                    Field.collectNearby(static_asts_part, marked, results, pos, radius, node3);
+                    node = node2;
+                }
+            }
+        }
+        /// <summary>
+        /// Steers one missile toward the nearest ship by wrapped distance, avoiding nearby static
+        /// asteroids. Throws when there are no ships.
+        /// </summary>
+        internal static Missile.State steerMissile(Vector3 V, AsteroidArrays static_asts, Root static_asts_part, Ship.State[] ships, float dt, Missile.State m)
+        {
+            if (ships.Length == 0)
+                throw new ArgumentException(LanguagePrimitives.ErrorStrings.InputArrayEmptyString, "array");
+            Ship.State ship;
+            Ship.State state1 = ships[0];
+            float x_dist = Field.missileDistSq(V, m, state1);
+            for (int index1 = 1; index1 < ships.Length; ++index1)
+            {
+                Ship.State state2 = ships[index1];
+                float y_dist = Field.missileDistSq(V, m, state2);
+                if (y_dist < x_dist)
+                {
+                    x_dist = y_dist;
+                    state1 = state2;
+                }
+            }
+            ship = state1;
+            int length = static_asts.we.Length;
+            bool[] marked = new bool[length];
+            for (int index3 = 0; index3 < length; ++index3)
+                marked[index3] = false;
+            FSharpRef<FSharpList<int>> results = new FSharpRef<FSharpList<int>>(FSharpList<int>.Empty);
+
+            Field.collectNearby(static_asts_part, marked, results, m.tx.yz.abb, m.tx.yy.yk, static_asts_part.abu);
+            BoundingSphere[] array = ArrayModule.OfList<BoundingSphere>(ListModule.Map<int, BoundingSphere>(new Field.StaticSphere(static_asts), results.contents));
+            return Field.reactMissile(dt, m, Missile.autoPilot(V, array, ship, m));
+        }
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
+        public static Missile.State[] steerMissiles(Vector3 V, AsteroidArrays static_asts, Root static_asts_part, Ship.State[] ships, float dt, Missile.State[] missiles)
+        {
+            int length = missiles.Length;
+            Missile.State[] missileStateArray = new Missile.State[length];
+            int index1 = 0;
+            int index2 = length - 1;
+            if (index2 >= index1)
+            {
+                do
+                {
+                    missileStateArray[index1] = Field.steerMissile(V, static_asts, static_asts_part, ships, dt, missiles[index1]);
+                    ++index1;
+                }
+                while (index1 != index2 + 1);
+            }
+            return missileStateArray;
+        }
+        /// <summary>
+        /// Launches from 2 units ahead of the shooter, 20 units per second faster along the
+        /// heading, and copies its heading and orientation. The trigger is switched to Fired with
+        /// the target.
+        /// </summary>
+        internal static Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>> launchMissile(Ship.State[] ships, int i, int target, Unit unitVar)
+        {
+            Ship.MissileTriggerState fired = Ship.MissileTriggerState.NewFired(target);
+            Missile.State state1 = Missile.newState(Missile.toothless_class);
+            Ship.State state2 = ships[i];
+            Missile.Properties properties1 = state1.tw;
+            Ship.State state = state1.tx;
+            Ship.Properties properties = state.yy;
+            HeavyObject.State state3 = state.yz;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(state2.yz.abb + 2f * state2.zg);
+            FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(state2.yz.abc + 20f * state2.zg);
+            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
+            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.aba, Operators.DefaultArg<Vector3>(maybePos, state3.abb), Operators.DefaultArg<Vector3>(maybeVel, state3.abc), Operators.DefaultArg<Vector3>(maybeAcc, state3.abd), Operators.DefaultArg<Vector3>(maybeRot, state3.abe)), state.za, state.zb, state.zc, state.zd, state.ze, state.zf, state2.zg, state2.zh, state2.zi, state.zj, state.zk, state.zl, state.zm, state.zn, state.zo, state.zp, state.zq, state.zr, state.zs, state.zt, state.zu, state.zv), state1.ty, state1.tz);
+            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(state4));
+        }
+        internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> _arg1)
+        {
+            if (_arg1 != null && _arg1.Value.tz)
+            {
+                Missile.State state = _arg1.Value;
+                onMissileDetonation.Invoke(state);
+            }
+        }
+        /// <summary>
+        /// The ship respawns at a random wrapped point with zero speed, health 1 and the five
+        /// following counters reset. This happens only when its sphere touches no asteroid.
+        /// Otherwise it is returned unchanged and RespawnShip tries again next frame while
+        /// IsRespawning holds.
+        /// </summary>
+        internal static Ship.State respawnShip(Score.DeathMatchScoring deathmatch_reporter, Field.State field, Vector3 V, int i, Ship.State ship, Unit unitVar)
+        {
+            Vector3 vector1 = WarpCoord.warp(V, V * Util.rndVec());
+            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, ship, new BoundingSphere(ship.yz.abb, ship.yy.yk));
+
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
+            {
+                deathmatch_reporter.RegisterHasRespawned(i);
+                Ship.Properties properties = ship.yy;
+                HeavyObject.State state1 = ship.yz;
+                FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector1);
+                FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(Vector3.Zero);
+                FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
+                FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
+                HeavyObject.State state2 = new HeavyObject.State(state1.aba, Operators.DefaultArg<Vector3>(maybePos, state1.abb), Operators.DefaultArg<Vector3>(maybeVel, state1.abc), Operators.DefaultArg<Vector3>(maybeAcc, state1.abd), Operators.DefaultArg<Vector3>(maybeRot, state1.abe));
+                return new Ship.State(properties, state2, ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, 1f, 0, 0, 0, 0, 0, ship.zs, ship.zt, ship.zu, ship.zv);
+            }
+            else
+                return ship;
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
+        public static Field.State update(FSharpFunc<FSharpFunc<Unit, Unit>, Unit> breakInBackground, FSharpFunc<Powerup.State, Powerup.State> powerup_mutate, float missile_period_k, Score.CoopScoring coop_reporter, Score.DeathMatchScoring deathmatch_reporter, FSharpFunc<AsteroidArrays, Root> partition, FSharpFunc<Tuple<Vector3, Vector3>, Unit> onAsteroidBreak, FSharpFunc<Vector3, Unit> onFireballPlink, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<float, Unit>>> onCollision, FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpFunc<Missile.State, Unit> onMissileDestroyed, FSharpFunc<Powerup.Kind, Unit> onPowerupCaught, FSharpFunc<Tuple<Vector3, Vector3>, Unit> onFireballShipHit, Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta, float dt, FSList dynamic_impulses, Field.State field)
+        {
+            // The timers array is indexed 0 to 6 across this method and checkCollisions, so the
+            // profiler needs at least seven stopwatches, with names paired in the same order.
+            timers[0].Start();
+            Vector3 vector1 = new Vector3(field._field_size, field._field_size, field._field_size);
+            coop_reporter.Update(dt);
+            deathmatch_reporter.Update(dt);
+            Missile.State[] steeredMissiles = Field.steerMissiles(vector1, field._static_asts, field._static_asts_part, field._ships, dt, field._missiles);
+
+            Ship.State[] oldShips = field._ships;
+            Vector3[] targs = new Vector3[oldShips.Length];
+            for (int index1 = 0; index1 < oldShips.Length; ++index1)
+                targs[index1] = oldShips[index1].yz.abb;
+
+            Ship.State[] ships_targ = new Ship.State[oldShips.Length];
+            for (int index3 = 0; index3 < oldShips.Length; ++index3)
+                ships_targ[index3] = Ship.updateMissileAquisition(dt, vector1, targs, oldShips[index3]);
+
+            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> tuple = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, vector1, ships_targ), field._ship_missiles));
+            Ship.MissileTriggerState[] missileTriggerStateArray = tuple.Item1;
+            FSharpOption<Missile.State>[] missiles = tuple.Item2;
+            Ship.State[] shipArray1 = ArrayModule.Map2<Ship.State, Ship.MissileTriggerState, Ship.State>(new Field.SetTrigger(), ships_targ, missileTriggerStateArray);
+
+            for (int index5 = 0; index5 < steeredMissiles.Length; ++index5)
+                Field.sc(onMissileDetonation, steeredMissiles[index5]);
+            for (int maxA = 0; maxA < missiles.Length; ++maxA)
+                Field.reportDetonation(onMissileDetonation, missiles[maxA]);
+            timers[0].Stop();
+            timers[1].Start();
+            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> tuple1 = Field.checkCollisions(vector1, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, shipArray1, field._powerups);
+            Vector3[] ship_impulses = tuple1.Item2;
+            Vector3[] pwr_imps = tuple1.Item6.Item1;
+            int[][] powerups_caught_per_ship = tuple1.Item6.Item2;
+            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> fbShipHits = tuple1.Item5;
+            List<Vector3> fbPlinks = tuple1.Item4;
+            int[] fireballsOnAsteroids = tuple1.Item3;
+            int[] toExplode = tuple1.Item1;
+            int[] explo_ship_missiles = tuple1.Rest.Item1;
+            int[] explo_missiles = tuple1.Item7;
+
+            foreach (Util.Pair<int, Util.Pair<Vector3, Vector3>> pair1 in fbShipHits)
+                onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(pair1.acv.acu, pair1.acv.acv));
+            // Fireballs to remove are those that hit ships plus those that hit asteroids.
+            // removeFrom later sorts these and skips repeats.
+            int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), (IEnumerable<Util.Pair<int, Util.Pair<Vector3, Vector3>>>)fbShipHits)), fireballsOnAsteroids);
+
+            for (int minMiss = 0; minMiss < explo_missiles.Length; ++minMiss)
+            {
+                int explo_missile = explo_missiles[minMiss];
+                onMissileDestroyed.Invoke(field._missiles[explo_missile]);
+                coop_reporter.RegisterMissile();
+            }
+            for (int min1 = 0; min1 < explo_ship_missiles.Length; ++min1)
+            {
+                int num1 = explo_ship_missiles[min1];
+                onMissileDestroyed.Invoke(missiles[num1].Value);
+            }
+
+            Tuple<Ship.State[], Powerup.State[]> tuple2 = Field.applyImpulses(shipArray1, ship_impulses, field._powerups, pwr_imps);
+            Ship.State[] array2_interm = tuple2.Item1;
+            Powerup.State[] powerups = tuple2.Item2;
+            Tuple<Ship.State[], Vector3[]> tuple3 = Field.applyMissileDamage(vector1, array2_interm, ship_impulses, steeredMissiles);
+            Ship.State[] sships = tuple3.Item1;
+            Vector3[] sresults = tuple3.Item2;
+
+            FSharpOption<Missile.State>[] launched = ArrayModule.Filter<FSharpOption<Missile.State>>(new Field.IsSome(), missiles);
+            Missile.State[] unMissiles = new Missile.State[launched.Length];
+            for (int min2 = 0; min2 < launched.Length; ++min2)
+                unMissiles[min2] = OptionModule.GetValue<Missile.State>(launched[min2]);
+            Tuple<Ship.State[], Vector3[]> sarray = Field.applyMissileDamage(vector1, sships, sresults, unMissiles);
+            Ship.State[] shipsNew = sarray.Item1;
+            Vector3[] ship_impulses2 = sarray.Item2;
+
+            Tuple<Ship.State[], float[]> damaged = ArrayModule.Unzip<Ship.State, float>(ArrayModule.MapIndexed<Ship.State, Tuple<Ship.State, float>>(new Field.DamageShip(onCollision, ship_impulses2), shipsNew));
+            Ship.State[] ships1 = damaged.Item1;
+            float[] field_hitsArr = damaged.Item2;
+
+            timers[1].Stop();
+            timers[2].Start();
+            for (int index8 = 0; index8 < shipsNew.Length; ++index8)
+            {
+                // A kill is counted only when health crosses from above 0 to below 0 this frame.
+                // Landing exactly on 0 is not a kill, but Alive still treats it as alive.
+                if (shipsNew[index8].zm > 0f && ships1[index8].zm < 0f)
+                {
+                    coop_reporter.RegisterKilled(index8);
+                    deathmatch_reporter.RegisterKill(index8);
+                }
+            }
+            Ship.State[] onTiredOrRespawned = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, vector1), ships1);
+            float[] onTiredHeats = Field.applyCooldown(dt, field._asteroids.wo, field._asteroids.wj);
+            AsteroidArrays asteroidArrays0 = field._asteroids;
+            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.wd, asteroidArrays0.we, asteroidArrays0.wf, asteroidArrays0.wg, asteroidArrays0.wh, asteroidArrays0.wi, onTiredHeats, asteroidArrays0.wk, asteroidArrays0.wl, asteroidArrays0.wm, asteroidArrays0.wn, asteroidArrays0.wo, asteroidArrays0.wp, asteroidArrays0.wq);
+            for (int index9 = 0; index9 < onTiredOrRespawned.Length; ++index9)
+            {
+                Ship.State ship = onTiredOrRespawned[index9];
+                if (ship.zk)
+                    Field.applyHeat<Root, Root>(dt, vector1, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
+            }
+            Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), onTiredHeats));
+            int[] newAsteroids = new int[array4.Length];
+            for (int index11 = 0; index11 < array4.Length; ++index11)
+                newAsteroids[index11] = array4[index11].acu;
+            // Fireball hits and overheating are merged, sorted and made unique, so an asteroid hit
+            // both ways breaks and scores once.
+            int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>((IEnumerable<int[]>)FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
+
+            for (int min4 = 0; min4 < i_asteroids.Length; ++min4)
+            {
+                int at = i_asteroids[min4];
+                Vector3 position = asteroidArrays1.we[at];
+                Vector3 velocity = asteroidArrays1.wf[at];
+                onAsteroidBreak.Invoke(new Tuple<Vector3, Vector3>(position, velocity));
+                coop_reporter.RegisterAsteroid(asteroidArrays1.wl[at]);
+            }
+            AsteroidArrays asteroidArrays2;
+            // The two index arrays get fresh copies before breaking. The previous state's arrays
+            // are then no longer the ones handed to breakAsteroids.
+            if (i_asteroids.Length > 0)
+                asteroidArrays2 = new AsteroidArrays(asteroidArrays1.wd, asteroidArrays1.we, asteroidArrays1.wf, asteroidArrays1.wg, asteroidArrays1.wh, asteroidArrays1.wi, asteroidArrays1.wj, asteroidArrays1.wk, asteroidArrays1.wl, ArrayModule.Copy<int>(asteroidArrays1.wm), ArrayModule.Copy<int>(asteroidArrays1.wn), asteroidArrays1.wo, asteroidArrays1.wp, asteroidArrays1.wq);
+            else
+                asteroidArrays2 = asteroidArrays1;
+
+            FSharpList<int> new_asteroids = Asteroid.breakAsteroids(i_asteroids, asteroidArrays2);
+            // A non-null tail means the list is not empty. Requeueing new pieces into the
+            // collision heaps runs in the background, which is why drains take the heap lock.
+            if (new_asteroids.TailOrNull != null)
+                breakInBackground.Invoke(new Field.RequeueBroken(heap_dyn, heap_sta, field, asteroidArrays2, new_asteroids));
+
+            foreach (Vector3 fbPlink in fbPlinks)
+                onFireballPlink.Invoke(fbPlink);
+
+            Missile.State[] steeredMissiles2 = Field.retireMissiles(steeredMissiles, (IEnumerable<int>)explo_missiles);
+            Fireball.State[] remainingFireballs = Field.retireFireballs(field._fireballs, (IEnumerable<int>)fireballsToRetire);
+
+            // Ship missiles that exploded are cleared after their destroyed events have been sent
+            // above, since those events read them from this array.
+            for (int index7 = 0; index7 < explo_ship_missiles.Length; ++index7)
+                missiles[explo_ship_missiles[index7]] = (FSharpOption<Missile.State>)null;
+
+            Missile.State[] newMissiles;
+            // New missiles are spawned only while at least one ship is alive.
+            if (SeqModule.Exists<Ship.State>(new Field.Alive(), (IEnumerable<Ship.State>)onTiredOrRespawned))
+                newMissiles = Field.createMissiles(field._field_size, steeredMissiles2, field._missile_countdown);
+            else
+                newMissiles = steeredMissiles2;
+
+            Fireball.State[] fb_states = Field.createFireballs(onTiredOrRespawned, remainingFireballs);
+            int[] flat_caught = ArrayModule.Concat<int>((IEnumerable<int[]>)powerups_caught_per_ship);
+            for (int rmin = 0; rmin < flat_caught.Length; ++rmin)
+            {
+                int num = flat_caught[rmin];
+                onPowerupCaught.Invoke(field._powerups[num].aad);
+            }
+            Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), onTiredOrRespawned);
+            FSharpFunc<int, bool> localP;
+            // A single catch uses a direct compare instead of scanning the array.
+            if (flat_caught.Length == 1)
+                localP = new Field.SingleCaught(flat_caught);
+            else
+                localP = new Field.AnyCaught(flat_caught);
+            Powerup.State[] collided_states2;
+            if (powerups_caught_per_ship.Length == 0)
+                collided_states2 = powerups;
+            else
+                collided_states2 = ArrayModule.MapIndexed<Powerup.State, Powerup.State>(new Field.MarkCaught(localP), powerups);
+
+            timers[2].Stop();
+            timers[3].Start();
+            // Movement uses total_time plus dt as the time stamp for requeued collisions, which
+            // matches the total_time stored in the returned state.
+            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> tuple4 = Field.moveObjects(vector1, powerup_mutate, dt, field._total_time + dt, asteroidArrays2, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
+            Ship.State[] shipArray2 = tuple4.Item2;
+            FSharpOption<Missile.State>[] missiles_next = tuple4.Item6;
+            Powerup.State[] powerups_next = tuple4.Item3;
+            Missile.State[] missileStateArray4 = tuple4.Item5;
+            Fireball.State[] fireballStateArray = tuple4.Item4;
+            AsteroidArrays asteroidArrays4 = tuple4.Item1;
+            Camera.CameraState[] cameraStateArray = ArrayModule.MapIndexed<Ship.State, Camera.CameraState>(new Field.UpdateCamera(dt, field, ship_impulses2, field_hitsArr), shipArray2);
+            timers[3].Stop();
+            timers[4].Start();
+            Root root1 = partition.Invoke(asteroidArrays4);
+
+            Tuple<Util.Timer, float> tuple5;
+            Util.Timer missile_countdown = field._missile_countdown;
+            // While the countdown runs it is stepped. When it runs out, a new countdown starts
+            // with the period multiplied by missile_period_k. A period of 30 with k 0.9 gives 27.
+            if (missile_countdown.item > 0f)
+            {
+                tuple5 = new Tuple<Util.Timer, float>(Util.updateTimer(dt, field._missile_countdown), field._missile_period);
+            }
+            else
+            {
+                float new_missile_period = field._missile_period * missile_period_k;
+                tuple5 = new Tuple<Util.Timer, float>(Util.Timer.NewTimer(new_missile_period), new_missile_period);
+            }
+            float new_period = tuple5.Item2;
+            Util.Timer new_countdown = tuple5.Item1;
+            float[] updatedShockLevels = ArrayModule.MapIndexed<float, float>(new Field.UpdateShock(dt, field_hitsArr), field._shock_levels);
+            timers[4].Stop();
+
+            Field.checkPrintProf(dt);
+
+            return new Field.State(asteroidArrays4, root1, field._static_asts, field._static_asts_part, shipArray2, missiles_next, fireballStateArray, powerups_next, missileStateArray4, new_countdown, new_period, field._collision_response, field._field_size, cameraStateArray, updatedShockLevels, field._total_time + dt);
+        }
+        /// <summary>
+        /// Lists live missiles fired at ship self by any ship. missiles and ships must be the same
+        /// length.
+        /// </summary>
+        public static Missile.State[] getThreateningMissiles(int self, FSharpOption<Missile.State>[] missiles, Ship.State[] ships)
+        {
+            return ArrayModule.Choose<FSharpOption<Missile.State>, Missile.State>(new Field.KeepMissile(), ArrayModule.Map2<FSharpOption<Missile.State>, Ship.State, FSharpOption<Missile.State>>(new Field.ThreatFor(self), missiles, ships));
+        }
+        [Serializable]
+        [CompilationMapping(SourceConstructFlags.RecordType)]
+        public sealed class State
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal AsteroidArrays _asteroids;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Root _asts_part;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal AsteroidArrays _static_asts;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Root _static_asts_part;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Ship.State[] _ships;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal FSharpOption<Missile.State>[] _ship_missiles;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Fireball.State[] _fireballs;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Powerup.State[] _powerups;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Missile.State[] _missiles;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Util.Timer _missile_countdown;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal float _missile_period;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal float _collision_response;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal float _field_size;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Camera.CameraState[] _cameras;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal float[] _shock_levels;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal float _total_time;
+            [CompilationMapping(SourceConstructFlags.Field, 0)]
+            public AsteroidArrays asteroids
+            {
+                get
+                {
+                    return this._asteroids;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 1)]
+            public Root asts_part
+            {
+                get
+                {
+                    return this._asts_part;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 2)]
+            public AsteroidArrays static_asts
+            {
+                get
+                {
+                    return this._static_asts;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 3)]
+            public Root static_asts_part
+            {
+                get
+                {
+                    return this._static_asts_part;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 4)]
+            public Ship.State[] ships
+            {
+                get
+                {
+                    return this._ships;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 5)]
+            public FSharpOption<Missile.State>[] ship_missiles
+            {
+                get
+                {
+                    return this._ship_missiles;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 6)]
+            public Fireball.State[] fireballs
+            {
+                get
+                {
+                    return this._fireballs;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 7)]
+            public Powerup.State[] powerups
+            {
+                get
+                {
+                    return this._powerups;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 8)]
+            public Missile.State[] missiles
+            {
+                get
+                {
+                    return this._missiles;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 9)]
+            public Util.Timer missile_countdown
+            {
+                get
+                {
+                    return this._missile_countdown;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 10)]
+            public float missile_period
+            {
+                get
+                {
+                    return this._missile_period;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 11)]
+            public float collision_response
+            {
+                get
+                {
+                    return this._collision_response;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 12)]
+            public float field_size
+            {
+                get
+                {
+                    return this._field_size;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 13)]
+            public Camera.CameraState[] cameras
+            {
+                get
+                {
+                    return this._cameras;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 14)]
+            public float[] shock_levels
+            {
+                get
+                {
+                    return this._shock_levels;
+                }
+            }
+            [CompilationMapping(SourceConstructFlags.Field, 15)]
+            public float total_time
+            {
+                get
+                {
+                    return this._total_time;
+                }
+            }
+            public State(AsteroidArrays asteroids, Root asts_part, AsteroidArrays static_asts, Root static_asts_part, Ship.State[] ships, FSharpOption<Missile.State>[] ship_missiles, Fireball.State[] fireballs, Powerup.State[] powerups, Missile.State[] missiles, Util.Timer missile_countdown, float missile_period, float collision_response, float field_size, Camera.CameraState[] cameras, float[] shock_levels, float total_time)
+            {
+                this._asteroids = asteroids;
+                this._asts_part = asts_part;
+                this._static_asts = static_asts;
+                this._static_asts_part = static_asts_part;
+                this._ships = ships;
+                this._ship_missiles = ship_missiles;
+                this._fireballs = fireballs;
+                this._powerups = powerups;
+                this._missiles = missiles;
+                this._missile_countdown = missile_countdown;
+                this._missile_period = missile_period;
+                this._collision_response = collision_response;
+                this._field_size = field_size;
+                this._cameras = cameras;
+                this._shock_levels = shock_levels;
+                this._total_time = total_time;
+            }
+        }
+        [Serializable]
+        internal class IsPlaced : FSharpFunc<int, bool>
+        {
+            internal IsPlaced()
+            {
+            }
+            public override bool Invoke(int x)
+            {
+                return x >= 0;
+            }
+        }
+        [Serializable]
+        internal class RandomPositionIfUnplaced : OptimizedClosures.FSharpFunc<Vector3, int, Vector3>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public float field_size;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public Vector3 field_vec;
+            internal RandomPositionIfUnplaced(float field_size, Vector3 field_vec)
+            {
+                this.field_size = field_size;
+                this.field_vec = field_vec;
+            }
+            /// <summary>
+            /// Placed asteroids keep their position. Unplaced ones get a random point ten field
+            /// sizes out, wrapped back into the field, which spreads the picks over the whole
+            /// wrapped volume.
+            /// </summary>
+            public override Vector3 Invoke(Vector3 pos, int rank)
+            {
+                if (rank >= 0)
+                    return pos;
+                else
+                    return WarpCoord.warp(this.field_vec, 10f * this.field_size * Util.rndVec());
+            }
+        }
+        [Serializable]
+        internal class MakeSphere : OptimizedClosures.FSharpFunc<Vector3, float, BoundingSphere>
+        {
+            internal MakeSphere()
+            {
+            }
+            public override BoundingSphere Invoke(Vector3 pos, float radius)
+            {
+                return new BoundingSphere(pos, radius);
+            }
+        }
+        [Serializable]
+        internal class BoxTouchesSphere : FSharpFunc<BoundingBox, bool>
+        {
+            public BoundingSphere bsph;
+            internal BoxTouchesSphere(BoundingSphere bsph)
+            {
+                this.bsph = bsph;
+            }
+            public override bool Invoke(BoundingBox bbox)
+            {
+                return bbox.Intersects(this.bsph);
+            }
+        }
+        internal class ItemTouchesSphere : FSharpFunc<int, bool>
+        {
+            public BoundingSphere[] spheres;
+            public BoundingSphere bsph;
+            internal ItemTouchesSphere(BoundingSphere[] spheres, BoundingSphere bsph)
+            {
+                this.spheres = spheres;
+                this.bsph = bsph;
+            }
+            public override bool Invoke(int i)
+            {
+                return this.spheres[i].Intersects(this.bsph);
+            }
+        }
+        internal class BoxTouchesItem : OptimizedClosures.FSharpFunc<BoundingBox, int, bool>
+        {
+            public BoundingSphere[] spheres;
+            internal BoxTouchesItem(BoundingSphere[] spheres)
+            {
+                this.spheres = spheres;
+            }
+            public override bool Invoke(BoundingBox bbox, int i)
+            {
+                return bbox.Intersects(this.spheres[i]);
+            }
+        }
+        internal class TryInsert : OptimizedClosures.FSharpFunc<int, BoundingSphere, int>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public int rank;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public FSharpFunc<BoundingSphere, bool> checkSelf;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public FSharpRef<XNAUtils.Octree.Node<int>> octree;
+            public AsteroidArrays asteroids;
+            public BoundingSphere[] spheres;
+            internal TryInsert(int rank, FSharpFunc<BoundingSphere, bool> checkSelf, FSharpRef<XNAUtils.Octree.Node<int>> octree, AsteroidArrays asteroids, BoundingSphere[] spheres)
+            {
+                this.rank = rank;
+                this.checkSelf = checkSelf;
+                this.octree = octree;
+                this.asteroids = asteroids;
+                this.spheres = spheres;
+            }
+            /// <summary>
+            /// Returns the asteroid's placement rank, or -1 if it cannot stay here. It must pass
+            /// checkSelf and overlap nothing already in the octree. Only then is it inserted, so
+            /// failed candidates never block later ones.
+            /// </summary>
+            public override int Invoke(int i, BoundingSphere bsph)
+            {
+                int num = this.asteroids.wm[i];
+                if (num >= 0)
+                    return this.asteroids.wm[i];
+                if (this.checkSelf.Invoke(bsph))
+                {
+                    if (!XNAUtils.Octree.checkIntersection<int>(new Field.BoxTouchesSphere(bsph), new Field.ItemTouchesSphere(this.spheres, bsph), this.octree.contents))
+                    {
+                        this.octree.contents = XNAUtils.Octree.insert<int>(20, 16, new Field.BoxTouchesItem(this.spheres), this.octree.contents, i, 0);
+                        return this.rank;
+                    }
+                    return -1;
+                }
+                return -1;
+            }
+        }
+        [Serializable]
+        internal class ZeroSpeed : FSharpFunc<Unit, Vector3>
+        {
+            internal ZeroSpeed()
+            {
+            }
+            public override Vector3 Invoke(Unit unitVar0)
+            {
+                return Vector3.Zero;
+            }
+        }
+        [Serializable]
+        internal class ZeroRotSpeed : FSharpFunc<Unit, Vector3>
+        {
+            internal ZeroRotSpeed()
+            {
+            }
+            public override Vector3 Invoke(Unit unitVar0)
+            {
+                return Vector3.Zero;
+            }
+        }
+        [Serializable]
+        internal class OriginPosition : FSharpFunc<int, Vector3>
+        {
+            internal OriginPosition()
+            {
+            }
+            public override Vector3 Invoke(int _arg8)
+            {
+                return Vector3.Zero;
+            }
+        }
+        [Serializable]
+        internal class TwoShipPositions : FSharpFunc<int, Vector3>
+        {
+            public Vector3 field_vec;
+            internal TwoShipPositions(Vector3 field_vec)
+            {
+                this.field_vec = field_vec;
+            }
+            public override Vector3 Invoke(int idx)
+            {
+                switch (idx)
+                {
+                    // With two ships, they sit at opposite corners halfway to the field edge.
+                    case 0:
+                        return 0.5f * this.field_vec;
+                    default:
+                        return -0.5f * this.field_vec;
+                }
+            }
+        }
+        [Serializable]
+        internal class FourShipPositions : FSharpFunc<int, Vector3>
+        {
+            public float field_size;
+            internal FourShipPositions(float field_size)
+            {
+                this.field_size = field_size;
+            }
+            public override Vector3 Invoke(int idx)
+            {
+                switch (idx)
+                {
+                    case 0:
+                        return 0.5f * new Vector3(this.field_size, this.field_size, -this.field_size);
+                    case 1:
+                        return 0.5f * new Vector3(this.field_size, -this.field_size, this.field_size);
+                    case 2:
+                        return 0.5f * new Vector3(-this.field_size, this.field_size, this.field_size);
+                    default:
+                        // Index 3 and any larger index share the all-positive corner.
+                        return 0.5f * new Vector3(this.field_size, this.field_size, this.field_size);
+                }
+            }
+        }
+        [Serializable]
+        internal class PlaceShip : OptimizedClosures.FSharpFunc<int, Ship.Properties, Ship.State>
+        {
+            public FSharpFunc<int, Vector3> ship_position;
+            internal PlaceShip(FSharpFunc<int, Vector3> ship_position)
+            {
+                this.ship_position = ship_position;
+            }
+            public override Ship.State Invoke(int i, Ship.Properties props)
+            {
+                Ship.State state = Ship.newState(props);
+                return Ship.setPos(this.ship_position.Invoke(i), state);
+            }
+        }
+        [Serializable]
+        internal class ShipTouches : FSharpFunc<BoundingSphere, bool>
+        {
+            public BoundingSphere ast_sph;
+            internal ShipTouches(BoundingSphere ast_sph)
+            {
+                this.ast_sph = ast_sph;
+            }
+            public override bool Invoke(BoundingSphere ship_sph)
+            {
+                return this.ast_sph.Intersects(ship_sph);
+            }
+        }
+        [Serializable]
+        internal class Apart : FSharpFunc<BoundingSphere, bool>
+        {
+            public BoundingSphere ast1;
+            internal Apart(BoundingSphere ast1)
+            {
+                this.ast1 = ast1;
+            }
+            public override bool Invoke(BoundingSphere ast2)
+            {
+                return !this.ast1.Intersects(ast2);
+            }
+        }
+        [Serializable]
+        internal class SpheresApart : OptimizedClosures.FSharpFunc<BoundingSphere, BoundingSphere, bool>
+        {
+            internal SpheresApart()
+            {
+            }
+            public override bool Invoke(BoundingSphere ast1, BoundingSphere ast2)
+            {
+                return Field.apartFrom(ast1).Invoke(ast2);
+            }
+        }
+        [Serializable]
+        internal class StaticMass : FSharpFunc<Unit, float>
+        {
+            public Asteroid.Properties static_ast_props;
+            /// <summary>
+            /// Static asteroid radius is vz times a random factor in [0.5, 1.5).
+            /// </summary>
+            internal StaticMass(Asteroid.Properties static_ast_props)
+            {
+                this.static_ast_props = static_ast_props;
+            }
+            public override float Invoke(Unit unitVar0)
+            {
+                return this.static_ast_props.wa;
+            }
+        }
+        [Serializable]
+        internal class StaticRadius : FSharpFunc<Unit, float>
+        {
+            public Asteroid.Properties static_ast_props;
+            internal StaticRadius(Asteroid.Properties static_ast_props)
+            {
+                this.static_ast_props = static_ast_props;
+            }
+            public override float Invoke(Unit unitVar0)
+            {
+                return this.static_ast_props.vz * (0.5f + (float)Util.rnd.NextDouble());
+            }
+        }
+        [Serializable]
+        internal class StaticColor : FSharpFunc<Unit, Vector3>
+        {
+            public Vector3 color;
+            internal StaticColor(Vector3 color)
+            {
+                this.color = color;
+            }
+            public override Vector3 Invoke(Unit unitVar0)
+            {
+                return this.color;
+            }
+        }
+        internal class StaticPlacementCheck : FSharpFunc<BoundingSphere, bool>
+        {
+            public float field_size;
+            public BoundingSphere[] ships_sph;
+            internal StaticPlacementCheck(float field_size, BoundingSphere[] ships_sph)
+            {
+                this.field_size = field_size;
+                this.ships_sph = ships_sph;
+            }
+            public override bool Invoke(BoundingSphere ast)
+            {
+                if (Field.insideField(this.field_size, ast))
+                    return Field.clearOfShips(this.ships_sph, ast);
+                else
+                    return false;
+            }
+        }
+        [Serializable]
+        internal class DynamicMass : FSharpFunc<Unit, float>
+        {
+            public Asteroid.Properties asteroid_props;
+            internal DynamicMass(Asteroid.Properties asteroid_props)
+            {
+                this.asteroid_props = asteroid_props;
+            }
+            public override float Invoke(Unit unitVar0)
+            {
+                return this.asteroid_props.wa;
+            }
+        }
+        [Serializable]
+        internal class DynamicRadius : FSharpFunc<Unit, float>
+        {
+            public Asteroid.Properties asteroid_props;
+            internal DynamicRadius(Asteroid.Properties asteroid_props)
+            {
+                this.asteroid_props = asteroid_props;
+            }
+            public override float Invoke(Unit unitVar0)
+            {
+                return this.asteroid_props.vz;
+            }
+        }
+        [Serializable]
+        internal class DynamicColor : FSharpFunc<Unit, Vector3>
+        {
+            public Vector3 color;
+            internal DynamicColor(Vector3 color)
+            {
+                this.color = color;
+            }
+            public override Vector3 Invoke(Unit unitVar0)
+            {
+                return this.color;
+            }
+        }
+        [Serializable]
+        internal class RandomSpeed : FSharpFunc<Unit, Vector3>
+        {
+            public float max_speed;
+            internal RandomSpeed(float max_speed)
+            {
+                this.max_speed = max_speed;
+            }
+            /// <summary>
+            /// Speed is a random fraction of max_speed along a random vector from rndVec.
+            /// </summary>
+            public override Vector3 Invoke(Unit unitVar0)
+            {
+                return (float)Util.rnd.NextDouble() * this.max_speed * Util.rndVec();
+            }
+        }
+        [Serializable]
+        internal class RandomRotSpeed : FSharpFunc<Unit, Vector3>
+        {
+            internal RandomRotSpeed()
+            {
+            }
+            public override Vector3 Invoke(Unit unitVar0)
+            {
+                return Util.rndRotSpeed(0.7853982f);
+            }
+        }
+        internal class DynamicPlacementCheck : FSharpFunc<BoundingSphere, bool>
+        {
+            public float field_size;
+            public BoundingSphere[] ships_sph;
+            public AsteroidArrays static_asts;
+            internal DynamicPlacementCheck(float field_size, BoundingSphere[] ships_sph, AsteroidArrays static_asts)
+            {
+                this.field_size = field_size;
+                this.ships_sph = ships_sph;
+                this.static_asts = static_asts;
+            }
+            /// <summary>
+            /// A moving asteroid must lie inside the field, clear of all ships, and clear of every
+            /// static asteroid sphere.
+            /// </summary>
+            public override bool Invoke(BoundingSphere ast)
+            {
+                if (Field.insideField(this.field_size, ast))
+                {
+                    if (Field.clearOfShips(this.ships_sph, ast))
+                        return SeqModule.ForAll<BoundingSphere>(Field.apartFrom(ast), (IEnumerable<BoundingSphere>)this.static_asts.wi);
+                    else
+                        return false;
+                }
+                else
+                    return false;
+            }
+        }
+        [Serializable]
+        internal class NotFullShield : FSharpFunc<Powerup.State, bool>
+        {
+            internal NotFullShield()
+            {
+            }
+            public override bool Invoke(Powerup.State state)
+            {
+                return !state.aad.Equals((object)Powerup.Kind.FullShield, LanguagePrimitives.GenericEqualityComparer);
+            }
+        }
+        [Serializable]
+        internal class IntCompare : OptimizedClosures.FSharpFunc<int, int, int>
+        {
+            internal IntCompare()
+            {
+            }
+            public override int Invoke(int x, int y)
+            {
+                return x - y;
+            }
+        }
+        [Serializable]
+        internal class NodeItems : FSharpFunc<NodeData, int[]>
+        {
+            public Root partition;
+            internal NodeItems(Root partition)
+            {
+                this.partition = partition;
+            }
+            public override int[] Invoke(NodeData data)
+            {
+                return ArrayModule.GetSubArray<int>(this.partition.abv, data.abr, data.abs);
+            }
+        }
+        [Serializable]
+        internal class AccumulateImpulse<a> : OptimizedClosures.FSharpFunc<Vector3, int, Vector3>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public FSharpFunc<a, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, Vector3>>>> collision_fun;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public a ob;
+            public AsteroidArrays asts;
+            public BoundingSphere ob_sph;
+            internal AccumulateImpulse(FSharpFunc<a, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, Vector3>>>> collision_fun, a ob, AsteroidArrays asts, BoundingSphere ob_sph)
+            {
+                this.collision_fun = collision_fun;
+                this.ob = ob;
+                this.asts = asts;
+                this.ob_sph = ob_sph;
+            }
+            /// <summary>
+            /// Only asteroids whose sphere overlaps the object's add an impulse. The partition
+            /// gives candidates by box, and this step filters them.
+            /// </summary>
+            public override Vector3 Invoke(Vector3 impulses, int idx)
+            {
+                BoundingSphere boundingSphere = this.asts.wi[idx];
+                if (this.ob_sph.Intersects(boundingSphere))
+                {
+                    Vector3 position_b = this.asts.we[idx];
+                    Vector3 velocity_b = this.asts.wf[idx];
+                    float mass_b = this.asts.wk[idx];
+                    return impulses + FSharpFunc<a, Vector3>.InvokeFast<Vector3, float, Vector3>(this.collision_fun, this.ob, position_b, velocity_b, mass_b);
+                }
+                else
+                    return impulses;
+            }
+        }
+        [Serializable]
+        internal class ShipCollision : OptimizedClosures.FSharpFunc<Ship.State, Vector3, Vector3, float, Vector3>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public float response;
+            internal ShipCollision(float response)
+            {
+                this.response = response;
+            }
+            public override Vector3 Invoke(Ship.State ship, Vector3 pos, Vector3 speed, float mass)
+            {
+                return Collision.collide_AS(this.response, ship, pos, speed, mass);
+            }
+        }
+        [Serializable]
+        internal class FireballAsteroidHit : FSharpFunc<Tuple<int, Fireball.State>, FSharpOption<Tuple<int, int>>>
+        {
+            public float dt;
+            public AsteroidArrays static_asts;
+            public Root static_asts_part;
+            public AsteroidArrays dynamic_asts;
+            public Root dynamic_asts_part;
+            public FSharpRef<bool> fb_hits_static;
+            internal FireballAsteroidHit(float dt, AsteroidArrays static_asts, Root static_asts_part, AsteroidArrays dynamic_asts, Root dynamic_asts_part, FSharpRef<bool> fb_hits_static)
+            {
+                this.dt = dt;
+                this.static_asts = static_asts;
+                this.static_asts_part = static_asts_part;
+                this.dynamic_asts = dynamic_asts;
+                this.dynamic_asts_part = dynamic_asts_part;
+                this.fb_hits_static = fb_hits_static;
+            }
+            public override FSharpOption<Tuple<int, int>> Invoke(Tuple<int, Fireball.State> tupledArg)
+            {
+                int item1 = tupledArg.Item1;
+                Fireball.State fb = tupledArg.Item2;
+                FSharpOption<int> fsharpOption1 = Fireball.findHitAsteroid(this.dt, this.static_asts, this.static_asts_part, fb);
+                if (fsharpOption1 != null)
+                {
+                    int num = fsharpOption1.Value;
+                    this.fb_hits_static.contents = true;
+                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(-num - 1, item1));
+                }
+                FSharpOption<int> fsharpOption2 = Fireball.findHitAsteroid(this.dt, this.dynamic_asts, this.dynamic_asts_part, fb);
+                if (fsharpOption2 != null)
+                {
+                    int num1 = fsharpOption2.Value;
+                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(num1, item1));
+                }
+                return null;
+            }
+        }
+        [Serializable]
+        internal class IndexFireball : OptimizedClosures.FSharpFunc<int, Fireball.State, Tuple<int, Fireball.State>>
+        {
+            internal IndexFireball()
+            {
+            }
+            public override Tuple<int, Fireball.State> Invoke(int i, Fireball.State fb)
+            {
+                return new Tuple<int, Fireball.State>(i, fb);
+            }
+        }
+        [Serializable]
+        internal class IsDynamicHit : FSharpFunc<int, bool>
+        {
+            internal IsDynamicHit()
+            {
+            }
+            public override bool Invoke(int x)
+            {
+                return x >= 0;
+            }
+        }
+        [Serializable]
+        internal class PowerupCollision : OptimizedClosures.FSharpFunc<Powerup.State, Vector3, Vector3, float, Vector3>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public float powerup_response;
+            internal PowerupCollision(float powerup_response)
+            {
+                this.powerup_response = powerup_response;
+            }
+            public override Vector3 Invoke(Powerup.State pwr, Vector3 pos, Vector3 speed, float mass)
+            {
+                return Collision.collide_AP(this.powerup_response, pwr, pos, speed, mass);
+            }
+        }
+        [Serializable]
+        internal class KeepCaught : FSharpFunc<FSharpOption<int>, FSharpOption<int>>
+        {
+            internal KeepCaught()
+            {
+            }
+            public override FSharpOption<int> Invoke(FSharpOption<int> x)
+            {
+                return x;
+            }
+        }
+        [Serializable]
+        internal class PowerupInReach : OptimizedClosures.FSharpFunc<int, Powerup.State, FSharpOption<int>>
+        {
+            public Ship.State ship;
+            internal PowerupInReach(Ship.State ship)
+            {
+                this.ship = ship;
+            }
+            /// <summary>
+            /// Caught powerups are skipped. A ship reaches a powerup within three times its own
+            /// radius, with both moving.
+            /// </summary>
+            public override FSharpOption<int> Invoke(int i, Powerup.State pwr)
+            {
+                if (!pwr.aaf)
+                {
+                    if (Util.checkCollision_Spheres(this.ship.yz.abb, this.ship.yy.yk * 3f, this.ship.yz.abc, pwr.aab.abb, pwr.aae, pwr.aab.abc))
+                        return FSharpOption<int>.Some(i);
+                    else
+                        return (FSharpOption<int>)null;
+                }
+                else
+                    return (FSharpOption<int>)null;
+            }
+        }
+        [Serializable]
+        internal class MissileCollision : OptimizedClosures.FSharpFunc<Ship.State, Vector3, Vector3, float, Vector3>
+        {
+            internal MissileCollision()
+            {
+            }
+            public override Vector3 Invoke(Ship.State ship, Vector3 pos, Vector3 speed, float mass)
+            {
+                return Collision.collide_AS(1f, ship, pos, speed, mass);
+            }
+        }
+        [Serializable]
+        internal class FireballHitsMissile : FSharpFunc<Fireball.State, bool>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public Vector3 V;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public float dt;
+            public Missile.State m;
+            public BoundingSphere sph;
+            internal FireballHitsMissile(Vector3 V, float dt, Missile.State m, BoundingSphere sph)
+            {
+                this.V = V;
+                this.dt = dt;
+                this.m = m;
+                this.sph = sph;
+            }
+            /// <summary>
+            /// A fireball counts as hitting when the wrapped distance is within the two radii now,
+            /// or when its path this frame meets the missile sphere. For the second test, speed 50
+            /// and dt 0.02 give 1 unit of reach along the ray.
+            /// </summary>
+            public override bool Invoke(Fireball.State fb)
+            {
+                float num1 = WarpCoord.distSq(this.V, this.m.tx.yz.abb, fb.vf);
+                float num2 = this.m.tx.yy.yk + fb.vh;
+                if (num1 < num2 * num2)
+                    return true;
+                float num3 = fb.vg.Length();
+                Vector3 vector3_1 = fb.vg / num3;
+                float num4 = num3 * this.dt;
+                Ray ray = new Ray(fb.vf, vector3_1);
+
+                FSharpOption<float> fsharpOption = Util.acp<float>(ray.Intersects(this.sph));
+                if (fsharpOption != null)
+                {
+                    float num5 = fsharpOption.Value;
+                    return num5 <= num4;
+                }
+                else
+                    return false;
+            }
+        }
+        internal class CheckMissile : OptimizedClosures.FSharpFunc<int, Missile.State, FSharpOption<int>>
+        {
+            public Vector3 V;
+            public float dt;
+            public AsteroidArrays static_asts;
+            public Root static_asts_part;
+            public AsteroidArrays dynamic_asts;
+            public Root dynamic_asts_part;
+            public Fireball.State[] fireballs;
+            internal CheckMissile(Vector3 V, float dt, AsteroidArrays static_asts, Root static_asts_part, AsteroidArrays dynamic_asts, Root dynamic_asts_part, Fireball.State[] fireballs)
+            {
+                this.V = V;
+                this.dt = dt;
+                this.static_asts = static_asts;
+                this.static_asts_part = static_asts_part;
+                this.dynamic_asts = dynamic_asts;
+                this.dynamic_asts_part = dynamic_asts_part;
+                this.fireballs = fireballs;
+            }
+            public override FSharpOption<int> Invoke(int i, Missile.State m)
+            {
+                return Field.missileHit(this.V, this.dt, this.static_asts_part, this.static_asts, this.dynamic_asts_part, this.dynamic_asts, this.fireballs, i, m);
+            }
+        }
+        [Serializable]
+        internal class KeepHit : FSharpFunc<FSharpOption<int>, FSharpOption<int>>
+        {
+            internal KeepHit()
+            {
+            }
+            public override FSharpOption<int> Invoke(FSharpOption<int> x)
+            {
+                return x;
+            }
+        }
+        [Serializable]
+        internal class KeepShipMissileHit : FSharpFunc<FSharpOption<int>, FSharpOption<int>>
+        {
+            internal KeepShipMissileHit()
+            {
+            }
+            public override FSharpOption<int> Invoke(FSharpOption<int> x)
+            {
+                return x;
+            }
+        }
+        internal class CheckShipMissile : OptimizedClosures.FSharpFunc<int, FSharpOption<Missile.State>, FSharpOption<int>>
+        {
+            public Vector3 V;
+            public float dt;
+            public AsteroidArrays static_asts;
+            public Root static_asts_part;
+            public AsteroidArrays dynamic_asts;
+            public Root dynamic_asts_part;
+            public Fireball.State[] fireballs;
+            internal CheckShipMissile(Vector3 V, float dt, AsteroidArrays static_asts, Root static_asts_part, AsteroidArrays dynamic_asts, Root dynamic_asts_part, Fireball.State[] fireballs)
+            {
+                this.V = V;
+                this.dt = dt;
+                this.static_asts = static_asts;
+                this.static_asts_part = static_asts_part;
+                this.dynamic_asts = dynamic_asts;
+                this.dynamic_asts_part = dynamic_asts_part;
+                this.fireballs = fireballs;
+            }
+            public override FSharpOption<int> Invoke(int i, FSharpOption<Missile.State> m)
+            {
+                if (m != null)
+                    return Field.missileHit(this.V, this.dt, this.static_asts_part, this.static_asts, this.dynamic_asts_part, this.dynamic_asts, this.fireballs, i, m.Value);
+                else
+                    return (FSharpOption<int>)null;
+            }
+        }
+        internal class LaserMissileHits : OptimizedClosures.FSharpFunc<int[], Ship.State, int[]>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public Vector3 V;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public AsteroidArrays static_asts;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public AsteroidArrays dynamic_asts;
+            public Missile.State[] missiles;
+            internal LaserMissileHits(Vector3 V, AsteroidArrays static_asts, AsteroidArrays dynamic_asts, Missile.State[] missiles)
+            {
+                this.V = V;
+                this.static_asts = static_asts;
+                this.dynamic_asts = dynamic_asts;
+                this.missiles = missiles;
+            }
+            /// <summary>
+            /// Only ships with zk set fire a laser. A missile it hits is added to the list of
+            /// exploded missiles.
+            /// </summary>
+            public override int[] Invoke(int[] collided_missiles, Ship.State ship)
+            {
+                if (ship.zk)
+                {
+                    switch (Laser.getHit(this.V, this.static_asts, this.dynamic_asts, this.missiles, ship.yz.abb, ship.zg))
+                    {
+                        case Laser.LaserHit.Missile local:
+                            int missile = local.item;
+                            return Field.appendTo<int>(missile, collided_missiles);
+                        default:
+                            return collided_missiles;
+                    }
+                }
+                else
+                {
+                    return collided_missiles;
+                }
+            }
+        }
+        [Serializable]
+        internal partial class Cooldown : OptimizedClosures.FSharpFunc<float, float, float>
+        {
+            public float dt;
+            internal Cooldown(float dt)
+            {
+                this.dt = dt;
+            }
+        }
+        internal class PushShip : OptimizedClosures.FSharpFunc<int, Ship.State, Ship.State>
+        {
+            public Vector3[] impulses;
+            internal PushShip(Vector3[] impulses)
+            {
+                this.impulses = impulses;
+            }
+            public override Ship.State Invoke(int i, Ship.State ship)
+            {
+                return new Ship.State(ship.yy, ship.yz.ApplyCenterImpulse(this.impulses[i]), ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, ship.zm, ship.zn, ship.zo, ship.zp, ship.zq, ship.zr, ship.zs, ship.zt, ship.zu, ship.zv);
+            }
+        }
+        internal class PushPowerup : OptimizedClosures.FSharpFunc<int, Powerup.State, Powerup.State>
+        {
+            public Vector3[] pwr_imps;
+            internal PushPowerup(Vector3[] pwr_imps)
+            {
+                this.pwr_imps = pwr_imps;
+            }
+            /// <summary>
+            /// A zero impulse returns the powerup unchanged without building a new state.
+            /// </summary>
+            public override Powerup.State Invoke(int i, Powerup.State pwr)
+            {
+                Vector3 vector3_1 = this.pwr_imps[i];
+                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector3_1, Vector3.Zero))
+                    return pwr;
+                HeavyObject.State state1 = pwr.aab.ApplyCenterImpulse(vector3_1);
+                Powerup.State state2 = pwr;
+                FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(state1);
+                FSharpOption<float> maybeV = (FSharpOption<float>)null;
+                FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
+                FSharpOption<bool> maybeCaught = (FSharpOption<bool>)null;
+                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.aab), Operators.DefaultArg<float>(maybeV, state2.aac), state2.aad, Operators.DefaultArg<float>(maybeAngle, state2.aae), Operators.DefaultArg<bool>(maybeCaught, state2.aaf));
+            }
+        }
+        [Serializable]
+        internal class MissileBlast : OptimizedClosures.FSharpFunc<Tuple<Ship.State, Vector3>[], Missile.State, Tuple<Ship.State, Vector3>[]>
+        {
+            public Vector3 V;
+            internal MissileBlast(Vector3 V)
+            {
+                this.V = V;
+            }
+            public override Tuple<Ship.State, Vector3>[] Invoke(Tuple<Ship.State, Vector3>[] ships_and_impulses, Missile.State m)
+            {
+                // Only detonated missiles, those with tz set, push ships.
+                if (m.tz)
+                {
+                    int length = ships_and_impulses.Length;
+                    Tuple<Ship.State, Vector3>[] tupleArray = new Tuple<Ship.State, Vector3>[length];
+                    int index1 = 0;
+                    int index2 = length - 1;
+                    if (index2 >= index1)
+                    {
+                        do
+                        {
+                            Tuple<Ship.State, Vector3> tuple1 = ships_and_impulses[index1];
+                            tupleArray[index1] = Field.blastShip(this.V, m, tuple1.Item1, tuple1.Item2);
+                            ++index1;
+                        }
+                        while (index1 != index2 + 1);
+                    }
+                    return tupleArray;
+                }
+                else
+                    return ships_and_impulses;
+            }
+        }
+        [Serializable]
+        internal partial class MissileActive : FSharpFunc<Missile.State, bool>
+        {
+            internal MissileActive()
+            {
+            }
+        }
+        [Serializable]
+        internal partial class FireballActive : FSharpFunc<Fireball.State, bool>
+        {
+            internal FireballActive()
+            {
+            }
+        }
+        [Serializable]
+        internal class ShipFire : OptimizedClosures.FSharpFunc<int, Ship.State, Unit>
+        {
+            public List<Fireball.State> fireballs_out;
+            internal ShipFire(List<Fireball.State> fireballs_out)
+            {
+                this.fireballs_out = fireballs_out;
+            }
+            public override Unit Invoke(int i, Ship.State ship)
+            {
+                // zj controls whether this ship fires this frame.
+                if (ship.zj)
+                {
+                    Field.fireFrom(this.fireballs_out, i, ship, (Unit)null);
+                    return null;
+                }
+                else
+                    return (Unit)null;
+            }
+        }
+        internal class ApplyPowerup : OptimizedClosures.FSharpFunc<Ship.State, int, Ship.State>
+        {
+            public Powerup.State[] powerups;
+            internal ApplyPowerup(Powerup.State[] powerups)
+            {
+                this.powerups = powerups;
+            }
+            public override Ship.State Invoke(Ship.State state, int i)
+            {
+                return Ship.applyPowerup(this.powerups[i].aad, state);
+            }
+        }
+        internal class RequeueWarped : OptimizedClosures.FSharpFunc<int, bool, Unit>
+        {
+            public float t0;
+            public AsteroidArrays static_asts;
+            public Talvafen.Heap.nk<CollisionMilestone> heap_dyn;
+            public Talvafen.Heap.nk<CollisionMilestone> heap_sta;
+            public Vector3[] pos;
+            public AsteroidArrays asts;
+            internal RequeueWarped(float t0, AsteroidArrays static_asts, Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta, Vector3[] pos, AsteroidArrays asts)
+            {
+                this.t0 = t0;
+                this.static_asts = static_asts;
+                this.heap_dyn = heap_dyn;
+                this.heap_sta = heap_sta;
+                this.pos = pos;
+                this.asts = asts;
+            }
+            public override Unit Invoke(int idx, bool warped)
+            {
+                if (warped)
+                {
+                    Vector3 position = this.pos[idx];
+                    Vector3 velocity = this.asts.wf[idx];
+                    float r = this.asts.wl[idx];
+                    FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
+                    FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.asts, idx, position, velocity), r, this.t0);
+                    FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
+                    return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.static_asts, idx, position, velocity), r, this.t0);
+                }
+                else
+                    return (Unit)null;
+            }
+        }
+        [Serializable]
+        internal class MissileCommand : OptimizedClosures.FSharpFunc<Missile.State, Missile.Control, Missile.State>
+        {
+            public float dt;
+            internal MissileCommand(float dt)
+            {
+                this.dt = dt;
+            }
+            /// <summary>
+            /// Forward uses up ty by the absolute thrust times dt. For example, thrust 0.5 over 0.1
+            /// s costs 0.05. Any command other than Steer sets tz, which detonates the missile.
+            /// </summary>
+            public override Missile.State Invoke(Missile.State m, Missile.Control cmd)
+            {
+                switch (cmd)
+                {
+                    case Missile.Control.Steer local:
+                        Ship.Control control = local.item;
+                        Missile.State state1 = new Missile.State(m.tw, Ship.sendControl(control, m.tx), m.ty, m.tz);
+                        Missile.Properties properies1 = state1.tw;
+                        Ship.State state = state1.tx;
+                        float num1;
+                        switch (control)
+                        {
+                            case Ship.Control.Forward local0:
+                                num1 = state1.ty - Math.Abs(local0.item) * this.dt;
+                                break;
+                            default:
+                                num1 = state1.ty;
+                                break;
+                        }
+                        return new Missile.State(properies1, state, num1, state1.tz);
+                    default:
+                        return new Missile.State(m.tw, m.tx, m.ty, true);
+                }
+            }
+        }
+        [Serializable]
+        internal class StaticSphere : FSharpFunc<int, BoundingSphere>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public AsteroidArrays static_asts;
+            internal StaticSphere(AsteroidArrays static_asts)
+            {
+                this.static_asts = static_asts;
+            }
+            public override BoundingSphere Invoke(int idx)
+            {
+                return this.static_asts.wi[idx];
+            }
+        }
+        internal class ShipMissileTrigger : OptimizedClosures.FSharpFunc<int, FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>
+        {
+            public float dt;
+            public Vector3 V;
+            public Ship.State[] ships;
+            internal ShipMissileTrigger(float dt, Vector3 V, Ship.State[] ships)
+            {
+                this.dt = dt;
+                this.V = V;
+                this.ships = ships;
+            }
+            /// <summary>
+            /// Advances each ship's missile trigger. Launching fires a missile. Fired steers it at
+            /// the target until it detonates or disappears, and then returns to Ready. Detonate
+            /// marks any live missile as detonated.
+            /// </summary>
+            public override Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>> Invoke(int i, FSharpOption<Missile.State> maybeMissile)
+            {
+                Ship.MissileTriggerState zStypeTrigger = this.ships[i].zs;
+                switch (zStypeTrigger.Tag)
+                {
+                    case Ship.MissileTriggerState.Tags.Ready:
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
+                    case Ship.MissileTriggerState.Tags.Launching:
+                        int self = ((Ship.MissileTriggerState.Launching)zStypeTrigger).item;
+                        return Field.launchMissile(this.ships, i, self, (Unit)null);
+                    case Ship.MissileTriggerState.Tags.Fired:
+                        // A Fired trigger without a missile means the missile was removed, so the
+                        // trigger becomes ready again.
+                        if (maybeMissile == null)
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
+                        int target = ((Ship.MissileTriggerState.Fired)zStypeTrigger).item;
+                        Missile.State m = maybeMissile.Value;
+                        if (!m.tz)
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, FSharpOption<Missile.State>.Some(Field.reactMissile(this.dt, m, Missile.autoPilot(this.V, new BoundingSphere[0], this.ships[target], m))));
+                        else
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
+                    case Ship.MissileTriggerState.Tags.Detonate:
+                        if (maybeMissile == null)
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, (FSharpOption<Missile.State>)null);
+                        Missile.State detonated = maybeMissile.Value;
+                        Missile.State state1 = new Missile.State(detonated.tw, detonated.tx, detonated.ty, true);
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(state1));
+                    default:
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, (FSharpOption<Missile.State>)null);
+                }
+            }
+        }
+        [Serializable]
+        internal class SetTrigger : OptimizedClosures.FSharpFunc<Ship.State, Ship.MissileTriggerState, Ship.State>
+        {
+            internal SetTrigger()
+            {
+            }
+            public override Ship.State Invoke(Ship.State ship, Ship.MissileTriggerState trigger)
+            {
+                return new Ship.State(ship.yy, ship.yz, ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, ship.zm, ship.zn, ship.zo, ship.zp, ship.zq, ship.zr, trigger, ship.zt, ship.zu, ship.zv);
+            }
+        }
+        [Serializable]
+        internal class HitFireball : FSharpFunc<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>
+        {
+            internal HitFireball()
+            {
+            }
+            public override int Invoke(Util.Pair<int, Util.Pair<Vector3, Vector3>> pair)
+            {
+                return pair.acu;
+            }
+        }
+        [Serializable]
+        internal class IsSome : FSharpFunc<FSharpOption<Missile.State>, bool>
+        {
+            internal IsSome()
+            {
+            }
+            public override bool Invoke(FSharpOption<Missile.State> option)
+            {
+                return option != null;
+            }
+        }
+        internal class DamageShip : OptimizedClosures.FSharpFunc<int, Ship.State, Tuple<Ship.State, float>>
+        {
+            public FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<float, Unit>>> onCollision;
+            public Vector3[] ship_impulses;
+            internal DamageShip(FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<float, Unit>>> onCollision, Vector3[] ship_impulses)
+            {
+                this.onCollision = onCollision;
+                this.ship_impulses = ship_impulses;
+            }
+            public override Tuple<Ship.State, float> Invoke(int i, Ship.State ship)
+            {
+                return Field.damageShip(this.onCollision.Invoke(i), this.ship_impulses[i], ship);
+            }
+        }
+        [Serializable]
+        internal class RespawnCollision : OptimizedClosures.FSharpFunc<Ship.State, Vector3, Vector3, float, Vector3>
+        {
+            internal RespawnCollision()
+            {
+            }
+            public override Vector3 Invoke(Ship.State ship, Vector3 pos, Vector3 speed, float mass)
+            {
+                return Collision.collide_AS(1f, ship, pos, speed, mass);
+            }
+        }
+        [Serializable]
+        internal class RespawnShip : OptimizedClosures.FSharpFunc<int, Ship.State, Ship.State>
+        {
+            public Score.DeathMatchScoring deathmatch_reporter;
+            public Field.State field;
+            public Vector3 V;
+            internal RespawnShip(Score.DeathMatchScoring deathmatch_reporter, Field.State field, Vector3 V)
+            {
+                this.deathmatch_reporter = deathmatch_reporter;
+                this.field = field;
+                this.V = V;
+            }
+            public override Ship.State Invoke(int i, Ship.State ship)
+            {
+                // Respawn is tried only for ships that the scoring reports as respawning.
+                if (this.deathmatch_reporter.IsRespawning(i))
+                    return Field.respawnShip(this.deathmatch_reporter, this.field, this.V, i, ship, (Unit)null);
+                else
+                    return ship;
+            }
+        }
+        [Serializable]
+        internal class Overheated : FSharpFunc<Util.Pair<int, float>, bool>
+        {
+            internal Overheated()
+            {
+            }
+            /// <summary>
+            /// Heat of 1 or more breaks the asteroid.
+            /// </summary>
+            public override bool Invoke(Util.Pair<int, float> p)
+            {
+                float num = p.acv;
+                return num >= 1f;
+            }
+        }
+        [Serializable]
+        internal class IndexHeat : OptimizedClosures.FSharpFunc<int, float, Util.Pair<int, float>>
+        {
+            internal IndexHeat()
+            {
+            }
+            public override Util.Pair<int, float> Invoke(int i, float ast)
+            {
+                return new Util.Pair<int, float>(i, ast);
+            }
+        }
+        [Serializable]
+        internal class RequeueAsteroid : FSharpFunc<int, Unit>
+        {
+            public Talvafen.Heap.nk<CollisionMilestone> heap_dyn;
+            public Talvafen.Heap.nk<CollisionMilestone> heap_sta;
+            public Field.State field;
+            public AsteroidArrays dynamic_asts;
+            internal RequeueAsteroid(Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta, Field.State field, AsteroidArrays dynamic_asts)
+            {
+                this.heap_dyn = heap_dyn;
+                this.heap_sta = heap_sta;
+                this.field = field;
+                this.dynamic_asts = dynamic_asts;
+            }
+            /// <summary>
+            /// Rebuilds heap entries for one broken-off asteroid against dynamic and static
+            /// asteroids, stamped with the previous state's total time.
+            /// </summary>
+            public override Unit Invoke(int idx)
+            {
+                Vector3 position = this.dynamic_asts.we[idx];
+                Vector3 velocity = this.dynamic_asts.wf[idx];
+                float radius = this.dynamic_asts.wl[idx];
+                FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
+                FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.dynamic_asts, idx, position, velocity), radius, this.field._total_time);
+                FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
+                return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.field._static_asts, idx, position, velocity), radius, this.field._total_time);
+            }
+        }
+        [Serializable]
+        internal class RequeueBroken : FSharpFunc<Unit, Unit>
+        {
+            public Talvafen.Heap.nk<CollisionMilestone> heap_dyn;
+            public Talvafen.Heap.nk<CollisionMilestone> heap_sta;
+            public Field.State field;
+            public AsteroidArrays dynamic_asts;
+            public FSharpList<int> new_asteroids;
+            internal RequeueBroken(Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta, Field.State field, AsteroidArrays dynamic_asts, FSharpList<int> new_asteroids)
+            {
+                this.heap_dyn = heap_dyn;
+                this.heap_sta = heap_sta;
+                this.field = field;
+                this.dynamic_asts = dynamic_asts;
+                this.new_asteroids = new_asteroids;
+            }
+            public override Unit Invoke(Unit unitVar0)
+            {
+                ListModule.Iterate<int>(new Field.RequeueAsteroid(this.heap_dyn, this.heap_sta, this.field, this.dynamic_asts), this.new_asteroids);
+                return (Unit)null;
+            }
+        }
+        [Serializable]
+        internal class Alive : FSharpFunc<Ship.State, bool>
+        {
+            internal Alive()
+            {
+            }
+            public override bool Invoke(Ship.State ship)
+            {
+                float num = ship.zm;
+                return num >= 0f;
+            }
+        }
+        internal class ApplyCaught : OptimizedClosures.FSharpFunc<int, Ship.State, Ship.State>
+        {
+            public Field.State field;
+            public int[][] pwr_caught;
+            internal ApplyCaught(Field.State field, int[][] pwr_caught)
+            {
+                this.field = field;
+                this.pwr_caught = pwr_caught;
+            }
+            public override Ship.State Invoke(int i, Ship.State ship)
+            {
+                return Field.applyPowerups(this.field._powerups, (IEnumerable<int>)this.pwr_caught[i], ship);
+            }
+        }
+        internal class SingleCaught : FSharpFunc<int, bool>
+        {
+            public int[] flat_pwr_caught;
+            internal SingleCaught(int[] flat_pwr_caught)
+            {
+                this.flat_pwr_caught = flat_pwr_caught;
+            }
+            public override bool Invoke(int i)
+            {
+                return this.flat_pwr_caught[0] == i;
+            }
+        }
+        [Serializable]
+        internal class SameIndex : FSharpFunc<int, bool>
+        {
+            public int i;
+            internal SameIndex(int i)
+            {
+                this.i = i;
+            }
+            public override bool Invoke(int idx)
+            {
+                return idx == this.i;
+            }
+        }
+        internal class AnyCaught : FSharpFunc<int, bool>
+        {
+            public int[] flat_pwr_caught;
+            internal AnyCaught(int[] flat_pwr_caught)
+            {
+                this.flat_pwr_caught = flat_pwr_caught;
+            }
+            public override bool Invoke(int i)
+            {
+                return ArrayModule.Exists<int>(new Field.SameIndex(i), this.flat_pwr_caught);
+            }
+        }
+        [Serializable]
+        internal class MarkCaught : OptimizedClosures.FSharpFunc<int, Powerup.State, Powerup.State>
+        {
+            public FSharpFunc<int, bool> pred_caught;
+            internal MarkCaught(FSharpFunc<int, bool> pred_caught)
+            {
+                this.pred_caught = pred_caught;
+            }
+            public override Powerup.State Invoke(int i, Powerup.State pwr)
+            {
+                if (this.pred_caught.Invoke(i))
+                {
+                    Powerup.State state = pwr;
+                    FSharpOption<HeavyObject.State> maybeHO = (FSharpOption<HeavyObject.State>)null;
+                    FSharpOption<float> maybeV = (FSharpOption<float>)null;
+                    FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
+                    FSharpOption<bool> maybeCaught = FSharpOption<bool>.Some(true);
+                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.aab), Operators.DefaultArg<float>(maybeV, state.aac), state.aad, Operators.DefaultArg<float>(maybeAngle, state.aae), Operators.DefaultArg<bool>(maybeCaught, state.aaf));
+                }
+                else
+                    return pwr;
+            }
+        }
+        internal class UpdateCamera : OptimizedClosures.FSharpFunc<int, Ship.State, Camera.CameraState>
+        {
+            public float dt;
+            public Field.State field;
+            public Vector3[] ship_impulses;
+            public float[] health_hits;
+            internal UpdateCamera(float dt, Field.State field, Vector3[] ship_impulses, float[] health_hits)
+            {
+                this.dt = dt;
+                this.field = field;
+                this.ship_impulses = ship_impulses;
+                this.health_hits = health_hits;
+            }
+            /// <summary>
+            /// Any impulse this frame starts a new shake. Otherwise a shaking camera is advanced by
+            /// dt, and other states are kept.
+            /// </summary>
+            public override Camera.CameraState Invoke(int i, Ship.State ship)
+            {
+                Vector3 impulse = this.ship_impulses[i];
+                Camera.CameraState cameraState = this.field._cameras[i];
+                float health_hit = this.health_hits[i];
+                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(impulse, Vector3.Zero))
+                {
+                    return Camera.newShakingFunc(health_hit, ship.zg, impulse);
+                }
+                else
+                {
+                    switch (cameraState)
+                    {
+                        case Camera.CameraState.Shaking local:
+                            FSharpFunc<float, Camera.CameraState> local_update = local.item2;
+                            return local_update.Invoke(this.dt);
+                        default:
+                            return cameraState;
+                    }
+                }
+            }
+        }
+        internal class UpdateShock : OptimizedClosures.FSharpFunc<int, float, float>
+        {
+            public float dt;
+            public float[] health_hits;
+            internal UpdateShock(float dt, float[] health_hits)
+            {
+                this.dt = dt;
+                this.health_hits = health_hits;
+            }
+            /// <summary>
+            /// Shock drops by 0.33 per second and rises by the health lost this frame. It never
+            /// goes below 0. For example, 0.5 at dt 1 with a 0.2 hit gives 0.37.
+            /// </summary>
+            public override float Invoke(int i, float shock_level)
+            {
+                float num = shock_level - this.dt * 0.33f + this.health_hits[i];
+                if (num < 0f)
+                    return 0.0f;
+                else
+                    return num;
+            }
+        }
+        [Serializable]
+        internal class KeepMissile : FSharpFunc<FSharpOption<Missile.State>, FSharpOption<Missile.State>>
+        {
+            internal KeepMissile()
+            {
+            }
+            public override FSharpOption<Missile.State> Invoke(FSharpOption<Missile.State> x)
+            {
+                return x;
+            }
+        }
+        [Serializable]
+        internal class ThreatFor : OptimizedClosures.FSharpFunc<FSharpOption<Missile.State>, Ship.State, FSharpOption<Missile.State>>
+        {
+            public int self;
+            internal ThreatFor(int self)
+            {
+                this.self = self;
+            }
+            /// <summary>
+            /// Keeps a ship's missile only if that ship's trigger is Fired at self.
+            /// </summary>
+            public override FSharpOption<Missile.State> Invoke(FSharpOption<Missile.State> missile, Ship.State ship)
+            {
+                Ship.MissileTriggerState.Fired fired = ship.zs as Ship.MissileTriggerState.Fired;
+                if (missile != null && fired != null)
+                {
+                    if (fired.item == this.self)
+                        return missile;
+                }
+                return (FSharpOption<Missile.State>)null;
+            }
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.Collections.Generic;
+
+using Microsoft.Xna.Framework;
+
+namespace StartupCode
+{
+    /// <summary>
+    /// Shared timing, frame, render-point and missile state, set up once by the static constructor
+    /// on first use of this type.
+    /// </summary>
+    static class Field
+    {
+        #region Timing
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal static readonly string[] timer_names = new string[]{"Missiles", "Collisions", "Misc", "Integrate", "SpacePart", "Collisions dynamic", "Collisions static"};
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal static readonly Stopwatch[] timers;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal static readonly string[] timerSource;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal static readonly int timerCount;
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal static readonly Stopwatch[] timerArray;
+        static Field()
+        {
+            timerSource = Asteroids.Field.timer_names;
+            // A null adh stops type setup here, so no timer fields get assigned.
+            if (Asteroids.Field.adh == null)
+            {
+                throw new System.ArgumentNullException("array");
+            }
+            timerCount = Asteroids.Field.adh.Length;
+            timerArray = new Stopwatch[Asteroids.Field.adi];
+            {
+                int count = Asteroids.Field.adi;
+                // Every slot below adi gets its own Stopwatch before timers is taken, so readers
+                // of timers never see a null entry within that range.
+                for (int index = 0; index < count; index++)
+                {
+                    Stopwatch[] result = Asteroids.Field.adj;
+                    result[index] = new Stopwatch();
+                }
+            }
+            // This stores the same array reference, so Stopwatches started through timers are the
+            // ones filled above.
+            timers = Asteroids.Field.adj;
+            // frames is a double, so it can count past int range without wrapping.
+            frames = 0.0;
+        }
+        #endregion
+
+        #region Frames
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal static double frames;
+        #endregion
+
+        #region Renderpoints
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal static readonly List<Vector3> render_points = new List<Vector3>();
+        #endregion
+
+        #region Missiles
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal static int missile_count;
+        #endregion
+    }
+}

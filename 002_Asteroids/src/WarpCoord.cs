@@ -1,0 +1,92 @@
+using Microsoft.Xna.Framework;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Asteroids
+{
+    public static partial class WarpCoord
+    {
+        /// <summary>
+        /// Wraps each component of pos through warp1 using the matching component of w.
+        /// </summary>
+        public static Vector3 warp(Vector3 w, Vector3 pos)
+        {
+            return new Vector3(warp1(w.X, pos.X), warp1(w.Y, pos.Y), warp1(w.Z, pos.Z));
+        }
+
+        /// <summary>
+        /// Squared distance between x and y along the shortest path across the wrapping edges.
+        /// Cheaper than dist when only comparisons are needed.
+        /// </summary>
+        public static float distSq(Vector3 w, Vector3 x, Vector3 y)
+        {
+            Vector3 a = warp(w, x - y);
+            Vector3 b = a;
+            return b.LengthSquared();
+        }
+
+        public static float dist(Vector3 w, Vector3 x, Vector3 y)
+        {
+            Vector3 a = warp(w, x - y);
+            Vector3 b = a;
+            return b.Length();
+        }
+
+        /// <summary>
+        /// Lists the eight offsets, including zero, that mirror pos across the edges it is heading
+        /// toward. On each axis the shift is 2*V away from the side dir points to. For example,
+        /// with V.X = 100 and dir.X &gt; 0 the X shift is -200. A zero component counts as not
+        /// positive, so the shift is +2*V.
+        /// </summary>
+        public static Vector3[] getAlternativePositions(Vector3 V, Vector3 pos, Vector3 dir)
+        {
+            Vector3 f = V;
+            float g = 2f;
+            Vector3 h;
+            if (dir.X > 0f)
+            {
+                h = -Vector3.UnitX * f.X;
+            }
+            else
+            {
+                h = Vector3.UnitX * f.X;
+            }
+            Vector3 difX = g * h;
+            float j = 2f;
+            Vector3 k;
+            if (dir.Y > 0f)
+            {
+                k = -Vector3.UnitY * f.Y;
+            }
+            else
+            {
+                k = Vector3.UnitY * f.Y;
+            }
+            Vector3 difY = j * k;
+            float l = 2f;
+            Vector3 m;
+            if (dir.Z > 0f)
+            {
+                m = -Vector3.UnitZ * f.Z;
+            }
+            else
+            {
+                m = Vector3.UnitZ * f.Z;
+            }
+            Vector3 difZ = l * m;
+            return alternativeOffsets(difX, difY, difZ).ToArray();
+        }
+
+        /// <summary>
+        /// Bits 0, 1 and 2 of i select the X, Y and Z shifts. i = 0 gives zero and i = 7 gives the
+        /// sum of all three.
+        /// </summary>
+        private static IEnumerable<Vector3> alternativeOffsets(Vector3 difX, Vector3 difY, Vector3 difZ)
+        {
+            for (int i = 0; i <= 7; i++)
+            {
+                yield return ((i & 1) != 0 ? difX : Vector3.Zero) + ((i & 2) != 0 ? difY : Vector3.Zero) + ((i & 4) != 0 ? difZ : Vector3.Zero);
+            }
+        }
+    }
+}
