@@ -89,9 +89,9 @@ namespace GameStateManagement
             // darkens toward black rather than showing what is behind it.
             byte fade = TransitionAlpha;
 
-            // With SpriteBlendMode.None the texture is drawn opaque and any alpha in the tint has
+            // With BlendState.Opaque the texture is drawn opaque and any alpha in the tint has
             // no effect.
-            spriteBatch.Begin(SpriteBlendMode.None);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
 
             spriteBatch.Draw(backgroundTexture, fullscreen,
                              new Color(fade, fade, fade));

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Storage;
 using GameStateManagement;
 
 namespace GameStateManagement
@@ -203,7 +202,7 @@ namespace GameStateManagement
 
             SpriteBatch batch = ScreenManager.SpriteBatch;
             SpriteFont font = ScreenManager.Font;
-            batch.Begin(SpriteBlendMode.AlphaBlend);
+            batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             batch.Draw(background, viewport, Color.White);
             Vector2 textSize = font.MeasureString(ItemNames[currentItem]);
             Vector2 itemPos = new Vector2(viewport.Left + (viewport.Width - textSize.X) / 2, viewport.Top + 0.5f * colHeight);

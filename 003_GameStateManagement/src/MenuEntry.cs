@@ -151,7 +151,7 @@ namespace GameStateManagement
                 r = MathHelper.Clamp(r, 0f, 255f);
                 g = MathHelper.Clamp(g, 0f, 255f);
                 b = MathHelper.Clamp(b, 0f, 255f);
-                color = new Color((byte)r, (byte)g, (byte)b, screen.TransitionAlpha);
+                color = new Color((byte)r, (byte)g, (byte)b) * (screen.TransitionAlpha / 255f);
 
 				// Draw text, centered on entry.
 	            ScreenManager sMan = screen.ScreenManager;

@@ -205,7 +205,7 @@ namespace GameStateManagement
                 position.Y += menuEntry.GetHeight(this);
 
             }
-            Color color = new Color(192, 192, 192, TransitionAlpha);
+            Color color = new Color(192, 192, 192) * (TransitionAlpha / 255f);
             float scale = 1.25f;
             // With a title-safe height of 648, the title is drawn at Y = -291.6.
             float positionY =

@@ -200,7 +200,7 @@ namespace GameStateManagement
 
 
             // Fade the popup alpha during transitions.
-            Color color = new Color(255, 255, 255, TransitionAlpha);
+            Color color = Color.White * (TransitionAlpha / 255f);
 
 
             spriteBatch.Begin();

@@ -256,7 +256,7 @@ namespace GameStateManagement
 			Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
 			Rectangle safeArea = viewport.TitleSafeArea;
 			//draw the overview (with text icons)
-			Color Normal = new Color(Color.White, TransitionAlpha);
+			Color Normal = Color.White * (TransitionAlpha / 255f);
 			if (categories != null)
 			{
 				var currentCategoryTitle = categories[category];
@@ -289,8 +289,8 @@ namespace GameStateManagement
 					// in yellow; activeRank stores 0-based ranks, and thus the "+ 1").
 					var highlightRankColor = activeRankCategory.HasValue && activeRankCategory == category &&
 											activeRank.HasValue && activeRank.Value + 1 == rank
-											? new Color(Color.Yellow, TransitionAlpha)
-											: new Color(Color.White, TransitionAlpha);
+											? Color.Yellow * (TransitionAlpha / 255f)
+											: Color.White * (TransitionAlpha / 255f);
 					Color color = highlightRankColor;
 					batch.DrawString(font, rank.ToString(), new Vector2(RankOffsetX, OffsetY), color);
 					// Write name

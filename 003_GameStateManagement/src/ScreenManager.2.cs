@@ -15,15 +15,4 @@ namespace GameStateManagement
 		Restricted,
 		Unrestricted,
 	}
-
-	/// <summary>
-    /// Enum describes the screen transition state.
-    /// </summary>
-    public enum ScreenState
-    {
-        TransitionOn,
-        Active,
-        TransitionOff,
-        Hidden,
-    }
 }

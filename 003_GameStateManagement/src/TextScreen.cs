@@ -192,7 +192,7 @@ namespace GameStateManagement
                         vp.TitleSafeArea.Top +  offset);
 
             ScreenManager.SpriteBatch.Begin();
-            Color tintColor = new Color(Color.White, TransitionAlpha);
+            Color tintColor = Color.White * (TransitionAlpha / 255f);
             lock (lines)
             {
                 foreach (string line in lines)

@@ -48,6 +48,51 @@ namespace XNAUtils
                 
         }
 
+        public static Queue<T> newQueue<T>(int capacity)
+        {
+            return new Queue<T>(0, 0, capacity, new T[capacity]);
+        }
+
+        public static bool isEmpty<T>(Queue<T> q)
+        {
+            return q.lenField == 0;
+        }
+
+        /// <summary>
+        /// Doubles the storage and lays the items out again from index 0, oldest first.
+        /// </summary>
+        public static void grow<T>(Queue<T> q)
+        {
+            int capacity = Math.Max(1, 2 * q.capacityField);
+            T[] content = new T[capacity];
+            for (int i = 0; i < q.lenField; i++)
+            {
+                content[i] = q.contentField[(q.firstField + i) % q.capacityField];
+            }
+            q.first = 0;
+            q.capacity = capacity;
+            q.content = content;
+        }
+
+        public static int compareQueues<T>(Queue<T> x, Queue<T> y, IComparer contentComparer)
+        {
+            return compareQueuesWith<T>(LanguagePrimitives.GenericComparer, x, y, contentComparer);
+        }
+
+        /// <summary>
+        /// Compares field by field in record order: first, len, capacity, then content.
+        /// </summary>
+        public static int compareQueuesWith<T>(IComparer comp, Queue<T> x, Queue<T> y, IComparer contentComparer)
+        {
+            int c = x.firstField.CompareTo(y.firstField);
+            if (c != 0) return c;
+            c = x.lenField.CompareTo(y.lenField);
+            if (c != 0) return c;
+            c = x.capacityField.CompareTo(y.capacityField);
+            if (c != 0) return c;
+            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<T[]>(contentComparer ?? comp, x.contentField, y.contentField);
+        }
+
         [CompilationMapping(SourceConstructFlags.RecordType)]
         [Serializable]
         public sealed class Queue<T> : IEquatable<Queue<T>>, IStructuralEquatable, IComparable<Queue<T>>, IComparable, IStructuralComparable
