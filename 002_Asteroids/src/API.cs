@@ -337,27 +337,27 @@ namespace Asteroids
           // When dt is not positive (paused), all ship event outputs are switched off instead of
           // reflecting the ship state.
           if (dt > 0f) {
-            Ship.State ship = current.sj[i];
+            Ship.State ship = current.ships[i];
             // A ship with negative health reports no afterburner, shooting or laser.
-            gen.AfterBurner = ship.zv && ship.zm >= 0f;
-            nz<Unit>(ship, ship.zc, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+            gen.AfterBurner = ship.afterburner && ship.health >= 0f;
+            nz<Unit>(ship, ship.jet_up, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
               gen.UpJet = x;
               gen.DownJet = y;
               return null;
             })));
-            nz<Unit>(ship, ship.zb, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+            nz<Unit>(ship, ship.jet_right, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
               gen.RightJet = x;
               gen.LeftJet = y;
               return null;
             })));
-            nz<Unit>(ship, ship.za, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+            nz<Unit>(ship, ship.jet_forward, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
               gen.ForwardJet = x;
               gen.RearJet = y;
               return null;
             })));
-            gen.Shooting = ship.zj && ship.zm >= 0f;
-            gen.Laser = ship.zk && ship.zm >= 0f;
-            var acquiring = ship.zs as Ship.MissileTriggerState.Acquiring;
+            gen.Shooting = ship.shooting && ship.health >= 0f;
+            gen.Laser = ship.laser_on && ship.health >= 0f;
+            var acquiring = ship.missile_trigger as Ship.MissileTriggerState.Acquiring;
             // Signals the lock once the remaining acquisition time falls below 0.02.
             if (acquiring != null && acquiring.item2 < 0.02f) {
               gen.MissileLock();
@@ -376,7 +376,7 @@ namespace Asteroids
         }
 
         internal static float calcDist(Ship.State ship, Vector3 fieldSize, Missile.State m) {
-          return WarpCoord.dist(fieldSize, ship.yz.abb, m.tx.yz.abb);
+          return WarpCoord.dist(fieldSize, ship.physx.pos, m.ship.physx.pos);
         }
 
         /// <summary>
@@ -423,14 +423,14 @@ namespace Asteroids
 
         internal static void queueSoundMissileHit(API.ae @this, Missile.State m, AsteroidSound.lt sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
-            sound.NewExplosion(m.tx.yz.abb, m.tx.yz.abc);
+            sound.NewExplosion(m.ship.physx.pos, m.ship.physx.speed);
             return null;
           }));
         }
 
         internal static void queueSoundMissileFailed(API.ae @this, Missile.State m, AsteroidSound.lt sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
-            sound.NewExplosion(m.tx.yz.abb, m.tx.yz.abc);
+            sound.NewExplosion(m.ship.physx.pos, m.ship.physx.speed);
             return null;
           }));
         }
@@ -930,8 +930,8 @@ namespace Asteroids
             internal FSharpFunc<Asteroid.AsteroidArrays, SpacePartitioning.Root> partition_stat;
             internal FSharpFunc<Asteroid.AsteroidArrays, SpacePartitioning.Root> partition_dyn;
             internal FSharpRef<FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>> queued_handlers;
-            internal Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap_dyn;
-            internal Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap_sta;
+            internal Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap_dyn;
+            internal Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap_sta;
             internal XNAUtils.JobQueueProcessor.Processor backgroundJobs;
             internal Score.DeathMatchScoring deathmatch_reporter;
             internal Score.CoopScoring coop_reporter;
@@ -1024,8 +1024,8 @@ namespace Asteroids
             this.partition_dyn = Asteroid.mk_partition(13, 24);
             this.queued_handlers = new FSharpRef<FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>>(FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>.Empty);
             // Each collision heap starts with 256 slots and zero entries.
-            this.heap_dyn = new Talvafen.Heap.nk<Asteroid.CollisionMilestone>(ArrayModule.ZeroCreate<Asteroid.CollisionMilestone>(256), 0);
-            this.heap_sta = new Talvafen.Heap.nk<Asteroid.CollisionMilestone>(ArrayModule.ZeroCreate<Asteroid.CollisionMilestone>(256), 0);
+            this.heap_dyn = new Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>(ArrayModule.ZeroCreate<Asteroid.CollisionMilestone>(256), 0);
+            this.heap_sta = new Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>(ArrayModule.ZeroCreate<Asteroid.CollisionMilestone>(256), 0);
             this.backgroundJobs = new XNAUtils.JobQueueProcessor.Processor(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
               // Background jobs pin themselves to processor 4 through the caller's affinity
               // callback.
@@ -1097,7 +1097,7 @@ namespace Asteroids
               return Microsoft.Xna.Framework.Matrix.Identity;
             }
             var f = current.Value;
-            var camState = f.su[idx];
+            var camState = f.cameras[idx];
             Matrix shake;
             if (camState is Camera.CameraState.Shaking) {
               shake = ((Camera.CameraState.Shaking)camState).item1;
@@ -1107,7 +1107,7 @@ namespace Asteroids
             }
             // Camera shake, when active, is applied on top of a look-at view from the origin, so
             // the scene is drawn relative to the ship.
-            return shake * (Microsoft.Xna.Framework.Matrix.CreateLookAt(Microsoft.Xna.Framework.Vector3.Zero, f.sj[idx].zg, f.sj[idx].zh));
+            return shake * (Microsoft.Xna.Framework.Matrix.CreateLookAt(Microsoft.Xna.Framework.Vector3.Zero, f.ships[idx].direction, f.ships[idx].up));
           }
           public Microsoft.Xna.Framework.Graphics.Viewport GetViewport(int idx) {
             return this.players.om[idx];
@@ -1125,13 +1125,13 @@ namespace Asteroids
             var f = current.Value;
             var view = GetView(ship);
             var viewport = this.players.om[ship];
-            Render.renderMissileHUD(batch, sprite, f.ss * Microsoft.Xna.Framework.Vector3.One, viewport, view, this.projection, f.sn, f.sj[ship].yz.abb);
+            Render.renderMissileHUD(batch, sprite, f.field_size * Microsoft.Xna.Framework.Vector3.One, viewport, view, this.projection, f.missiles, f.ships[ship].physx.pos);
             Missile.State[] missiles = ArrayModule.Choose<FSharpOption<Missile.State>, Missile.State>(
               FSharpFunc<FSharpOption<Missile.State>, FSharpOption<Missile.State>>.FromConverter(x => x),
               ArrayModule.Map2<FSharpOption<Missile.State>, Ship.State, FSharpOption<Missile.State>>(
                 FSharpFunc<FSharpOption<Missile.State>, FSharpFunc<Ship.State, FSharpOption<Missile.State>>>.FromConverter(maybeMissile =>
                   FSharpFunc<Ship.State, FSharpOption<Missile.State>>.FromConverter(enemy => {
-                    var fired = enemy.zs as Ship.MissileTriggerState.Fired;
+                    var fired = enemy.missile_trigger as Ship.MissileTriggerState.Fired;
                     // Keeps only missiles fired at this ship, pairing each missile slot with the
                     // ship that fired it.
                     if (maybeMissile != null && fired != null && fired.item == ship) {
@@ -1139,8 +1139,8 @@ namespace Asteroids
                     }
                     return null;
                   })),
-                f.sk, f.sj));
-            Render.renderMissileHUD(batch, sprite, f.ss * Microsoft.Xna.Framework.Vector3.One, viewport, view, this.projection, missiles, f.sj[ship].yz.abb);
+                f.ship_missiles, f.ships));
+            Render.renderMissileHUD(batch, sprite, f.field_size * Microsoft.Xna.Framework.Vector3.One, viewport, view, this.projection, missiles, f.ships[ship].physx.pos);
           }
           public ApiTypes.FrameStats UpdateAndRender(float dt, Microsoft.Xna.Framework.Graphics.SpriteBatch batch) {
             System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
@@ -1177,9 +1177,9 @@ namespace Asteroids
               // restoring the previous frame's back buffer first keeps the other half visible.
               this.restorePreviousBuffer();
               this.render_flip = !this.render_flip;
-              for (int i = 0; i < new_field.sj.Length; i++) {
+              for (int i = 0; i < new_field.ships.Length; i++) {
                 bool render_this;
-                if (!(new_field.sj.Length > 2)) {
+                if (!(new_field.ships.Length > 2)) {
                   render_this = true;
                 }
                 else {
@@ -1188,7 +1188,7 @@ namespace Asteroids
                   render_this = this.render_flip == (i < 2);
                 }
                 if (render_this) {
-                  var camState = new_field.su[i];
+                  var camState = new_field.cameras[i];
                   Microsoft.Xna.Framework.Matrix shake;
                   if (camState is Camera.CameraState.Shaking) {
                     shake = ((Camera.CameraState.Shaking)camState).item1;
@@ -1196,7 +1196,7 @@ namespace Asteroids
                   else {
                     shake = Microsoft.Xna.Framework.Matrix.Identity;
                   }
-                  Microsoft.Xna.Framework.Matrix view = shake * (Microsoft.Xna.Framework.Matrix.CreateLookAt(Microsoft.Xna.Framework.Vector3.Zero, new_field.sj[i].zg, new_field.sj[i].zh));
+                  Microsoft.Xna.Framework.Matrix view = shake * (Microsoft.Xna.Framework.Matrix.CreateLookAt(Microsoft.Xna.Framework.Vector3.Zero, new_field.ships[i].direction, new_field.ships[i].up));
                   dev.Viewport = this.players.om[i];
                   renderSkyBox.Invoke(new System.Tuple<Microsoft.Xna.Framework.Matrix, Microsoft.Xna.Framework.Matrix>(view, this.projection));
                   var q = this.quad;
@@ -1204,7 +1204,7 @@ namespace Asteroids
                   Render.renderScanGradient(dev.Viewport, batch, this.models.ox, this.scan_modes[i]);
                   var renderers = this.all_renderers[i];
                   for (int index = 0; index < renderers.Length; index++) {
-                    renderers[index].Draw(this.projection, Microsoft.Xna.Framework.Vector3.One * new_field.ss);
+                    renderers[index].Draw(this.projection, Microsoft.Xna.Framework.Vector3.One * new_field.field_size);
                   }
                   // Tag 0 (Hood) draws the radar; any other view type draws the cockpit model
                   // instead.
@@ -1224,14 +1224,14 @@ namespace Asteroids
                     }
                   }
                   else {
-                    dev.RenderState.AlphaBlendEnable = false;
-                    dev.RenderState.DepthBufferWriteEnable = true;
+                    dev.BlendState = BlendState.Opaque;
+                    dev.DepthStencilState = DepthStencilState.Default;
                     Render.renderCockpit(view, this.projection, shake, this.models.os);
                   }
                   // Render state is reset after each viewport so the next viewport starts from
                   // opaque drawing with depth writes enabled.
-                  dev.RenderState.AlphaBlendEnable = false;
-                  dev.RenderState.DepthBufferWriteEnable = true;
+                  dev.BlendState = BlendState.Opaque;
+                  dev.DepthStencilState = DepthStencilState.Default;
                   dev.Viewport = old_viewport;
                 }
               }
@@ -1239,19 +1239,19 @@ namespace Asteroids
               // redraw.
               this.backupRender();
               elapsed_render = elapsed_render + sw_submit.ElapsedMilliseconds;
-              for (int i = 0; i < new_field.sj.Length; i++) {
+              for (int i = 0; i < new_field.ships.Length; i++) {
                 var gen = this.ship_event_gen[i];
                 if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<ApiTypes.IShipEventGenerator>(gen, default(ApiTypes.IShipEventGenerator))) {
                   API.fireShipEvents(dt, new_field, i, gen);
                 }
               }
-              for (int i = 0; i < new_field.sj.Length; i++) {
-                Ship.State ship = new_field.sj[i];
-                if (ship.zm >= 0f && dt > 0f) {
+              for (int i = 0; i < new_field.ships.Length; i++) {
+                Ship.State ship = new_field.ships[i];
+                if (ship.health >= 0f && dt > 0f) {
                   // Look-ahead sphere: ship radius plus speed × the avoidance factor, so faster
                   // ships get warned about asteroids farther away.
-                  BoundingSphere aroundSphere = new Microsoft.Xna.Framework.BoundingSphere(ship.yz.abb, ship.yy.yk + ship.yz.abc.Length() * ShipAutoPilot.avoidanceParams.va);
-                  var aroundShip = Asteroid.getBoundingSpheresInSphere(new_field.sh, new_field.si, aroundSphere);
+                  BoundingSphere aroundSphere = new Microsoft.Xna.Framework.BoundingSphere(ship.physx.pos, ship.props.radius + ship.physx.speed.Length() * ShipAutoPilot.avoidanceParams.time_span);
+                  var aroundShip = Asteroid.getBoundingSpheresInSphere(new_field.static_asts, new_field.static_asts_part, aroundSphere);
                   var collisions = Asteroids.Ai.Steering.avoidAsteroids(ShipAutoPilot.avoidanceParams, ship, aroundShip.ToArray());
                   if (collisions.IsEmpty) {
                     this.warningHandlers[i].Invoke(false);
@@ -1260,14 +1260,14 @@ namespace Asteroids
                     this.warningHandlers[i].Invoke(true);
                   }
                 }
-                else if (ship.zm < 0f) {
+                else if (ship.health < 0f) {
                   this.warningHandlers[i].Invoke(false);
                 }
-                if (ship.zm >= 0f) {
-                  Microsoft.Xna.Framework.Vector3 fieldSize = new_field.ss * Microsoft.Xna.Framework.Vector3.One;
+                if (ship.health >= 0f) {
+                  Microsoft.Xna.Framework.Vector3 fieldSize = new_field.field_size * Microsoft.Xna.Framework.Vector3.One;
                   // Threats are the free missiles plus those fired at this ship; the handler gets
                   // the nearest distance, measured across the wrapped field.
-                  var others = ArrayModule.Concat<Missile.State>(FSharpList<Missile.State[]>.Cons(new_field.sn, FSharpList<Missile.State[]>.Cons(Field.getThreateningMissiles(i, new_field.sk, new_field.sj), FSharpList<Missile.State[]>.Empty)));
+                  var others = ArrayModule.Concat<Missile.State>(FSharpList<Missile.State[]>.Cons(new_field.missiles, FSharpList<Missile.State[]>.Cons(Field.getThreateningMissiles(i, new_field.ship_missiles, new_field.ships), FSharpList<Missile.State[]>.Empty)));
                   if (others.Length > 0) {
                     float minDist = API.calcDist(ship, fieldSize, others[0]);
                     for (int index = 1; index < others.Length; index++) {
@@ -1281,13 +1281,13 @@ namespace Asteroids
                 }
                 var renderers = this.all_renderers[i];
                 for (int index = 0; index < renderers.Length; index++) {
-                  renderers[index].SetShip(ship.yz.abb, ship.zg, ship.zh, ship.yz.abc);
+                  renderers[index].SetShip(ship.physx.pos, ship.direction, ship.up, ship.physx.speed);
                 }
                 var renderers_1 = this.all_renderers[i];
                 for (int index = 0; index < renderers_1.Length; index++) {
                   ((ApiTypes.IUpdatable)renderers_1[index]).Update(dt);
                 }
-                this.asteroid_sounds[i].SetShip(ship.yz.abb, ship.zg, ship.zh, ship.yz.abc);
+                this.asteroid_sounds[i].SetShip(ship.physx.pos, ship.direction, ship.up, ship.physx.speed);
                 // Advances every player's scan, wrapping to 0 once past 1. This inner loop runs
                 // once per ship, so scans advance by dt × the ship count each frame.
                 for (int k = 0; k <= this.players.ok - 1; k++) {
@@ -1321,15 +1321,15 @@ namespace Asteroids
             return new ApiTypes.FrameStats(this.thread_time.contents, frame_render, sw.ElapsedMilliseconds);
           }
           public float GetShipHealth(int idx) {
-            return this.field.Value.sj[idx].zm;
+            return this.field.Value.ships[idx].health;
           }
           public bool GetShipIsDead(int idx) {
-            return this.field.Value.sj[idx].zm <= 0f;
+            return this.field.Value.ships[idx].health <= 0f;
           }
           public float GetShockLevel(int idx) {
             var current = this.field;
             if (current != null) {
-              return current.Value.sv[idx];
+              return current.Value.shock_levels[idx];
             }
             else {
               return 0f;
@@ -1361,7 +1361,7 @@ namespace Asteroids
             if (current == null) {
               return 0;
             }
-            return current.Value.sj[idx].zr;
+            return current.Value.ships[idx].missile_ammo;
           }
           public FSharpOption<Ship.State> TryGetShipTarget(int idx) {
             var current = this.field;
@@ -1369,7 +1369,7 @@ namespace Asteroids
               return null;
             }
             var f = current.Value;
-            var state = f.sj[idx].zs;
+            var state = f.ships[idx].missile_trigger;
             var fired = state as Ship.MissileTriggerState.Fired;
             var acquiring = state as Ship.MissileTriggerState.Acquiring;
             int target;
@@ -1386,7 +1386,7 @@ namespace Asteroids
             if (target == -1) {
               return null;
             }
-            return FSharpOption<Ship.State>.Some(f.sj[target]);
+            return FSharpOption<Ship.State>.Some(f.ships[target]);
           }
           public Nullable<Vector2> GetShipAcquisition(int idx) {
             var current = this.field;
@@ -1396,17 +1396,17 @@ namespace Asteroids
             }
             else {
               var f = current.Value;
-              var state = f.sj[idx].zs;
+              var state = f.ships[idx].missile_trigger;
               var fired = state as Ship.MissileTriggerState.Fired;
               var acquiring = state as Ship.MissileTriggerState.Acquiring;
               Vector3 target;
               float progress;
               if (fired != null) {
-                target = f.sj[fired.item].yz.abb;
+                target = f.ships[fired.item].physx.pos;
                 progress = 1f;
               }
               else if (acquiring != null) {
-                target = f.sj[acquiring.item1].yz.abb;
+                target = f.ships[acquiring.item1].physx.pos;
                 // Remaining acquisition time maps to marker progress, e.g. 0.25 left gives 0.75.
                 // The marker is scaled toward the viewport corner by progress.
                 progress = 1f - (acquiring.item2 / 1f);
@@ -1418,10 +1418,10 @@ namespace Asteroids
               if (progress > 0f) {
                 Viewport viewport = this.players.om[idx];
                 Matrix view = GetView(idx);
-                Vector3 fieldSize = f.ss * Vector3.One;
+                Vector3 fieldSize = f.field_size * Vector3.One;
                 // Direction to the target is wrapped through the field bounds so the marker points
                 // along the shortest path.
-                Vector3 relative = WarpCoord.warp(fieldSize, target - f.sj[idx].yz.abb);
+                Vector3 relative = WarpCoord.warp(fieldSize, target - f.ships[idx].physx.pos);
                 Vector3 screen = viewport.Project(relative, this.projection, view, Matrix.Identity);
                 marker = FSharpOption<Vector2>.Some(progress * new Vector2(screen.X - viewport.X, screen.Y - viewport.Y));
               }
@@ -1437,11 +1437,11 @@ namespace Asteroids
               return;
             }
             var f = current.Value;
-            Vector3 size = new Vector3(f.ss, f.ss, f.ss);
+            Vector3 size = new Vector3(f.field_size, f.field_size, f.field_size);
             ShipAutoPilot.autoPilot(FSharpFunc<Ship.Control, Microsoft.FSharp.Core.Unit>.FromConverter(ctrl => {
               this.sendCtrl(idx, ctrl);
               return null;
-            }), size, f.sj[idx], f.sm, f.sh, f.si);
+            }), size, f.ships[idx], f.powerups, f.static_asts, f.static_asts_part);
           }
           public void ShipBrake(int idx) {
             var current = this.field;
@@ -1449,11 +1449,11 @@ namespace Asteroids
               return;
             }
             var f = current.Value;
-            Ship.State[] new_ships = ArrayModule.Copy<Ship.State>(f.sj);
+            Ship.State[] new_ships = ArrayModule.Copy<Ship.State>(f.ships);
             new_ships[idx] = ShipAutoPilot.applyBrakes(new_ships[idx]);
             // Replaces the whole field with a copy holding the braked ship. A physics step already
             // in flight started from the old field, and its commit can overwrite this change.
-            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.sf, f.sg, f.sh, f.si, new_ships, f.sk, f.sl, f.sm, f.sn, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw));
+            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           public void MinimapZoomOut(int idx) {
             // Zoom cycles 1, 2, 4, then back to 1; zooming in goes 4, 2, 1, then back to 4.
@@ -1474,8 +1474,8 @@ namespace Asteroids
               return;
             }
             var f = current.Value;
-            var missiles = Field.createMissiles(f.ss, f.sn, Util.Timer.NewTimer(0f));
-            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.sf, f.sg, f.sh, f.si, f.sj, f.sk, f.sl, f.sm, missiles, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw));
+            var missiles = Field.createMissiles(f.field_size, f.missiles, Util.Timer.NewTimer(0f));
+            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, f.ships, f.ship_missiles, f.fireballs, f.powerups, missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           /// <summary>
           /// Stop order matters: the stop flag is set before waking the thread so it exits instead
@@ -1513,7 +1513,7 @@ namespace Asteroids
               if (current == null) {
                 return 0;
               }
-              int[] ranks = current.Value.sf.wm;
+              int[] ranks = current.Value.asteroids.rank;
               if (ranks == null) {
                 throw new ArgumentNullException("array");
               }
@@ -1536,13 +1536,13 @@ namespace Asteroids
             var current = this.field;
             float[] healths_1;
             if (preserve_health && current != null) {
-              var ships = current.Value.sj;
+              var ships = current.Value.ships;
               if (ships == null) {
                 throw new ArgumentNullException("array");
               }
               healths_1 = new float[ships.Length];
               for (int index = 0; index < ships.Length; index++) {
-                healths_1[index] = ships[index].zm;
+                healths_1[index] = ships[index].health;
               }
             }
             else {
@@ -1562,19 +1562,19 @@ namespace Asteroids
             var f = Field.newField(this.partition_stat, this.partition_dyn, field_props.Size, field_props.MaxAsteroidSpeed, field_props.CollisionResponse, prop1, Math.Min(field_props.NumAsteroids, num_slots), num_slots, rank, this.models.ot.Length, prop2, field_props.NumStaticAsteroids, this.models.ot.Length, this.ship_props, powerup_setup, reset_health, field_props.MissilePeriod);
             var with_health = FSharpFunc<float, FSharpFunc<Ship.State, Ship.State>>.FromConverter(h =>
               FSharpFunc<Ship.State, Ship.State>.FromConverter(s =>
-                new Ship.State(s.yy, s.yz, s.za, s.zb, s.zc, s.zd, s.ze, s.zf, s.zg, s.zh, s.zi, s.zj, s.zk, s.zl, h, s.zn, s.zo, s.zp, s.zq, s.zr, s.zs, s.zt, s.zu, s.zv)));
-            Field.fk f_2 = new Field.fk(f.sf, f.sg, f.sh, f.si, ArrayModule.Map2<float, Ship.State, Ship.State>(with_health, healths_1, f.sj), f.sk, f.sl, f.sm, f.sn, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw);
+                new Ship.State(s.props, s.physx, s.jet_forward, s.jet_right, s.jet_up, s.pulling, s.rolling, s.turning, s.direction, s.up, s.right, s.shooting, s.laser_on, s.shooting_cooldown, h, s.fast_fireballs_ammo, s.fast_cooldown_ammo, s.multiple_fire_ammo, s.large_fire_ammo, s.missile_ammo, s.missile_trigger, s.fire_depressed, s.laser_time, s.afterburner)));
+            Field.fk f_2 = new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, ArrayModule.Map2<float, Ship.State, Ship.State>(with_health, healths_1, f.ships), f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time);
             // Both collision heaps are emptied before refilling them for the new field, so
             // milestones from the old field cannot carry over.
             this.heap_dyn.count = 0;
             this.heap_sta.count = 0;
             FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>[] heap_updates = new FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>[2];
             heap_updates[0] = FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
-              Asteroid.updateSelfCollisionHeap(this.heap_dyn, f_2.sf, 0f);
+              Asteroid.updateSelfCollisionHeap(this.heap_dyn, f_2.asteroids, 0f);
               return null;
             });
             heap_updates[1] = FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
-              Asteroid.updateCrossCollisionHeap(this.heap_sta, f_2.sf, f_2.sh, 0f);
+              Asteroid.updateCrossCollisionHeap(this.heap_sta, f_2.asteroids, f_2.static_asts, 0f);
               return null;
             });
             // The two heaps are independent, so they are built in parallel; both finish before the
@@ -1607,7 +1607,7 @@ namespace Asteroids
               return;
             }
             var f = current.Value;
-            int[] ranks = f.sf.wm;
+            int[] ranks = f.asteroids.rank;
             if (ranks == null) {
               throw new ArgumentNullException("array");
             }
@@ -1621,12 +1621,12 @@ namespace Asteroids
             }
             // Each piece produced by the break gets its collision milestones refreshed in both
             // heaps: among dynamic asteroids, and against the static ones.
-            foreach (int id in Asteroid.breakAsteroids(ids.ToArray(), f.sf)) {
-              Vector3 pos = f.sf.we[id];
-              Vector3 speed = f.sf.wf[id];
-              float radius = f.sf.wl[id];
-              FSharpFunc<float, float>.InvokeFast<Microsoft.FSharp.Core.Unit>(FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Microsoft.FSharp.Core.Unit>>>(Asteroid.updateOneExcludedCollisionHeap, this.heap_dyn, f.sf, id, pos, speed), radius, f.sw);
-              FSharpFunc<float, float>.InvokeFast<Microsoft.FSharp.Core.Unit>(FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Microsoft.FSharp.Core.Unit>>>(Asteroid.updateOneIncludedCollisionHeap, this.heap_sta, f.sh, id, pos, speed), radius, f.sw);
+            foreach (int id in Asteroid.breakAsteroids(ids.ToArray(), f.asteroids)) {
+              Vector3 pos = f.asteroids.pos[id];
+              Vector3 speed = f.asteroids.speed[id];
+              float radius = f.asteroids.radius[id];
+              FSharpFunc<float, float>.InvokeFast<Microsoft.FSharp.Core.Unit>(FSharpFunc<Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Microsoft.FSharp.Core.Unit>>>(Asteroid.updateOneExcludedCollisionHeap, this.heap_dyn, f.asteroids, id, pos, speed), radius, f.total_time);
+              FSharpFunc<float, float>.InvokeFast<Microsoft.FSharp.Core.Unit>(FSharpFunc<Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Microsoft.FSharp.Core.Unit>>>(Asteroid.updateOneIncludedCollisionHeap, this.heap_sta, f.static_asts, id, pos, speed), radius, f.total_time);
             }
           }
           public void SuperHealth() {
@@ -1635,7 +1635,7 @@ namespace Asteroids
               return;
             }
             var f = current.Value;
-            var ships = f.sj;
+            var ships = f.ships;
             if (ships == null) {
                 throw new ArgumentNullException("array");
             }
@@ -1643,7 +1643,7 @@ namespace Asteroids
             for (int index = 0; index < ships.Length; index++) {
                 new_ships[index] = API.oe(ships[index]);
             }
-            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.sf, f.sg, f.sh, f.si, new_ships, f.sk, f.sl, f.sm, f.sn, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw));
+            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           public void SetSkybox(ApiTypes.SkyboxTextures st) {
             this.renderSkyBox = this.mkRenderSkyBox(st);
@@ -1733,12 +1733,12 @@ namespace Asteroids
               jobs.AddJob(job);
               return null;
             });
-            float hide_max = powerupSetup.aag;
+            float hide_max = powerupSetup.visible_time;
             // Powerups are hidden first, then respawned, on each update.
             var hide = FSharpFunc<Powerup.State, Powerup.State>.FromConverter(s => Powerup.mutateHide(hide_max, s));
-            float respawn_max = powerupSetup.aah;
+            float respawn_max = powerupSetup.respawn_time;
             float field_size = field_props.Size;
-            float max_speed = powerupSetup.aaj;
+            float max_speed = powerupSetup.speed;
             var respawn = FSharpFunc<Powerup.State, Powerup.State>.FromConverter(s => Powerup.mutateRespawn(respawn_max, field_size, max_speed, s));
             var powerup_mutate = FSharpFunc<Powerup.State, Powerup.State>.FromConverter(s => respawn.Invoke(hide.Invoke(s)));
             float missile_period_k = field_props.MissilePeriodFactor;
@@ -1813,7 +1813,7 @@ namespace Asteroids
               foreach (var renderer in this.missile_hit_renderers) {
                 var r = renderer;
                 this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
-                  r.NewExplosion(m.tx.yz.abb, m.tx.yz.abc);
+                  r.NewExplosion(m.ship.physx.pos, m.ship.physx.speed);
                   return null;
                 }));
               }
@@ -1830,7 +1830,7 @@ namespace Asteroids
               foreach (var renderer in this.missile_failed_expl_renderers) {
                 var r = renderer;
                 this.queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
-                  r.NewExplosion(m.tx.yz.abb, m.tx.yz.abc);
+                  r.NewExplosion(m.ship.physx.pos, m.ship.physx.speed);
                   return null;
                 }));
               }
@@ -1862,8 +1862,8 @@ namespace Asteroids
               }
               return null;
             });
-            Talvafen.Heap.nk<Asteroid.CollisionMilestone> dyn_heap = this.heap_dyn;
-            Talvafen.Heap.nk<Asteroid.CollisionMilestone> sta_heap = this.heap_sta;
+            Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> dyn_heap = this.heap_dyn;
+            Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> sta_heap = this.heap_sta;
             // The returned function is curried: dt, then the impulses, then the previous field,
             // giving the next field.
             return FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>>.FromConverter(dt =>
@@ -1873,7 +1873,7 @@ namespace Asteroids
           }
           internal Asteroid.Properties mkAsteroidProps(ApiTypes.AsteroidProperties ast_props) {
             float mass = ast_props.mass;
-            Microsoft.Xna.Framework.Graphics.Color[] colors = ast_props.Colors;
+            Microsoft.Xna.Framework.Color[] colors = ast_props.Colors;
             return new Asteroid.Properties(ast_props.radius, mass, ast_props.HeatRate, colors);
           }
           /// <summary>
@@ -1892,21 +1892,21 @@ namespace Asteroids
               return;
             }
             var f = current.Value;
-            Ship.State[] new_ships = ArrayModule.Copy<Ship.State>(f.sj);
+            Ship.State[] new_ships = ArrayModule.Copy<Ship.State>(f.ships);
             new_ships[ship_idx] = Ship.sendControl(ctrl, new_ships[ship_idx]);
-            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.sf, f.sg, f.sh, f.si, new_ships, f.sk, f.sl, f.sm, f.sn, f.so, f.sp, f.sr, f.ss, f.su, f.sv, f.sw));
+            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           internal void backupRender() {
             this.dev.Viewport = this.players.ol;
             this.dev.ResolveBackBuffer(this.render_backup);
             this.batch.Begin();
-            this.batch.Draw(this.render_backup, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Graphics.Color.White);
+            this.batch.Draw(this.render_backup, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Color.White);
             this.batch.End();
           }
           internal void restorePreviousBuffer() {
             this.dev.Viewport = this.players.ol;
             this.batch.Begin();
-            this.batch.Draw(this.render_backup, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Graphics.Color.White);
+            this.batch.Draw(this.render_backup, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Color.White);
             this.batch.End();
           }
         }

@@ -192,6 +192,12 @@ namespace Asteroids
         mass = 1000;
         radius = 4;
       }
+
+      public float Mass
+      { get { return mass; } set { mass = value; } }
+
+      public float Radius
+      { get { return radius; } set { radius = value; } }
     }
 
     [Serializable()]
@@ -304,6 +310,11 @@ namespace Asteroids
         _render_time = r;
         _total_time = t;
       }
+    }
+
+    public interface IReporter
+    {
+      void reportError(string s);
     }
 
     public interface IUpdatable

@@ -76,7 +76,32 @@ namespace Asteroids
                     }
                 }
             }
+
+            /// <summary>
+            /// A cue plays only once, so one that has played is swapped for a fresh one.
+            /// </summary>
+            public void revive()
+            {
+                if (has_played)
+                {
+                    cue.contents.Dispose();
+                    cue.contents = sound_bank.GetCue(name);
+                    has_played = false;
+                }
+            }
+
+            public void Dispose()
+            {
+                cue.contents.Dispose();
+            }
         }
+
+        // Shield levels as the voice names them, for a health of 1 when full: each level holds
+        // the health up to its upper bound, and a dead ship (0 or less) is in none.
+        internal static bool is_critical(float health) { return health > 0f && health <= 0.25f; }
+        internal static bool is_low(float health) { return health > 0.25f && health <= 0.5f; }
+        internal static bool is_med(float health) { return health > 0.5f && health <= 0.75f; }
+        internal static bool is_full(float health) { return health > 0.75f; }
 
         /// <summary>
         /// Snapshot of the game values the assistant reacts to; the fields are only set in the
@@ -388,6 +413,44 @@ namespace Asteroids
                 // The current values become the baseline, so changes are measured only between one
                 // call and the next.
                 old_vals.contents = cur_vals.contents;
+            }
+
+            public float Health
+            {
+                set { Statuses s = cur_vals.contents; cur_vals.contents = new Statuses(s.collision_warning_on, value, s.mission_complete, s.mission_failure); }
+            }
+
+            public void SetMissionComplete()
+            {
+                Statuses s = cur_vals.contents;
+                cur_vals.contents = new Statuses(s.collision_warning_on, s.health_level, true, s.mission_failure);
+            }
+
+            public void SetMissionFailure()
+            {
+                Statuses s = cur_vals.contents;
+                cur_vals.contents = new Statuses(s.collision_warning_on, s.health_level, s.mission_complete, true);
+            }
+
+            public void ResetMission()
+            {
+                Statuses s = cur_vals.contents;
+                cur_vals.contents = new Statuses(s.collision_warning_on, s.health_level, false, false);
+            }
+
+            public void Pause()
+            {
+                foreach (EnduringCue cue in All_cues) cue.Pause();
+            }
+
+            public void Resume()
+            {
+                foreach (EnduringCue cue in All_cues) cue.Resume();
+            }
+
+            public void Dispose()
+            {
+                foreach (EnduringCue cue in All_cues) cue.Dispose();
             }
 
             internal bool someCuePlaying()

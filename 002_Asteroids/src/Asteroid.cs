@@ -384,6 +384,46 @@ namespace Asteroids
             }
         }
 
+        internal static bool vj(Asteroid.Properties @this, Asteroid.Properties obj, Unit unitVar)
+        {
+            return obj != null && @this._radius == obj._radius && @this._mass == obj._mass && @this._heat_rate == obj._heat_rate
+                && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Color[]>(@this._colors, obj._colors);
+        }
+
+        /// <summary>
+        /// The fields that AsteroidArrays.Equals(object, IEqualityComparer) leaves: heat_level on.
+        /// </summary>
+        internal static bool vl(Asteroid.AsteroidArrays @this, Asteroid.AsteroidArrays other, IEqualityComparer comp, Unit unitVar)
+        {
+            return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float[]>(comp, @this._heat_level, other._heat_level)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float[]>(comp, @this._mass, other._mass)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float[]>(comp, @this._radius, other._radius)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int[]>(comp, @this._rank, other._rank)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<int[]>(comp, @this._model_type, other._model_type)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float[]>(comp, @this._heat_rate, other._heat_rate)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Vector3[]>(comp, @this._color, other._color)
+                && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Vector3[]>(comp, @this._rank_color, other._rank_color);
+        }
+
+        /// <summary>
+        /// The fields that AsteroidArrays.Equals(AsteroidArrays) leaves: wpos on.
+        /// </summary>
+        internal static bool vm(Asteroid.AsteroidArrays @this, Asteroid.AsteroidArrays obj, Unit unitVar)
+        {
+            return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Quaternion[]>(@this._wpos, obj._wpos)
+                && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<BoundingSphere[]>(@this._bsph, obj._bsph)
+                && Asteroid.vl(@this, obj, LanguagePrimitives.GenericEqualityERComparer, null);
+        }
+
+        /// <summary>
+        /// +1 when the bit of the child number is set, else -1: the eight children take the
+        /// eight corners.
+        /// </summary>
+        internal static float vq(int child, int bit)
+        {
+            return (child & bit) != 0 ? 1f : -1f;
+        }
+
         internal static int hashArrays(IEqualityComparer comp, Asteroid.AsteroidArrays @this, Unit unitVar)
         {
             int num = 0;
@@ -634,6 +674,11 @@ namespace Asteroids
             {
                 this.arr = arr;
             }
+
+            public override FSharpList<int> Invoke(FSharpList<int> children, int broken)
+            {
+                return Asteroid.breakAsteroid(broken, children, this.arr);
+            }
         }
 
         [Serializable]
@@ -813,7 +858,7 @@ namespace Asteroids
         [Serializable]
         internal class InsertCollision : FSharpFunc<Unit, Unit>
         {
-            public Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap;
+            public Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap;
 
             public int idx1;
 
@@ -825,7 +870,7 @@ namespace Asteroids
 
             public float t;
 
-            internal InsertCollision(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, int idx1, int idx2, bool mirrored, float t0, float t)
+            internal InsertCollision(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, int idx1, int idx2, bool mirrored, float t0, float t)
             {
                 this.heap = heap;
                 this.idx1 = idx1;
@@ -879,7 +924,7 @@ namespace Asteroids
         {
             public bool mirrored;
 
-            public Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap;
+            public Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap;
 
             public int idx;
 
@@ -890,7 +935,7 @@ namespace Asteroids
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public float t;
 
-            internal InsertOneCollision(bool mirrored, Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, int idx, float t0, int i, float t)
+            internal InsertOneCollision(bool mirrored, Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, int idx, float t0, int i, float t)
             {
                 this.mirrored = mirrored;
                 this.heap = heap;
@@ -937,13 +982,13 @@ namespace Asteroids
         }
 
         [Serializable]
-        internal class ExcludedHeapUpdater : OptimizedClosures.FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays, int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>
+        internal class ExcludedHeapUpdater : OptimizedClosures.FSharpFunc<Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays, int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>
         {
             internal ExcludedHeapUpdater()
             {
             }
 
-            public override FSharpFunc<float, FSharpFunc<float, Unit>> Invoke(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel)
+            public override FSharpFunc<float, FSharpFunc<float, Unit>> Invoke(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel)
             {
                 return new Asteroid.ExcludedHeapUpdaterBody(this, heap, arr, idx, pos, vel);
             }
@@ -954,7 +999,7 @@ namespace Asteroids
         {
             public Asteroid.ExcludedHeapUpdater owner;
 
-            public Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap;
+            public Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap;
 
             public Asteroid.AsteroidArrays arr;
 
@@ -965,7 +1010,7 @@ namespace Asteroids
             public Vector3 vel;
 
             [DebuggerNonUserCode]
-            internal ExcludedHeapUpdaterBody(Asteroid.ExcludedHeapUpdater owner, Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel)
+            internal ExcludedHeapUpdaterBody(Asteroid.ExcludedHeapUpdater owner, Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel)
             {
                 this.owner = owner;
                 this.heap = heap;
@@ -978,7 +1023,7 @@ namespace Asteroids
             [DebuggerNonUserCode]
             public override Unit Invoke(float radius, float t0)
             {
-                Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap = this.heap;
+                Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap = this.heap;
                 Asteroid.AsteroidArrays asteroidArrays = this.arr;
                 int idx = this.idx;
                 Vector3 pos = this.pos;
@@ -1024,13 +1069,13 @@ namespace Asteroids
         }
 
         [Serializable]
-        internal class IncludedHeapUpdater : OptimizedClosures.FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays, int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>
+        internal class IncludedHeapUpdater : OptimizedClosures.FSharpFunc<Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>, Asteroid.AsteroidArrays, int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>
         {
             internal IncludedHeapUpdater()
             {
             }
 
-            public override FSharpFunc<float, FSharpFunc<float, Unit>> Invoke(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel)
+            public override FSharpFunc<float, FSharpFunc<float, Unit>> Invoke(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel)
             {
                 return new Asteroid.IncludedHeapUpdaterBody(this, heap, arr, idx, pos, vel);
             }
@@ -1041,7 +1086,7 @@ namespace Asteroids
         {
             public Asteroid.IncludedHeapUpdater owner;
 
-            public Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap;
+            public Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap;
 
             public Asteroid.AsteroidArrays arr;
 
@@ -1052,7 +1097,7 @@ namespace Asteroids
             public Vector3 vel;
 
             [DebuggerNonUserCode]
-            internal IncludedHeapUpdaterBody(Asteroid.IncludedHeapUpdater owner, Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel)
+            internal IncludedHeapUpdaterBody(Asteroid.IncludedHeapUpdater owner, Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel)
             {
                 this.owner = owner;
                 this.heap = heap;
@@ -1065,7 +1110,7 @@ namespace Asteroids
             [DebuggerNonUserCode]
             public override Unit Invoke(float radius, float t0)
             {
-                Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap = this.heap;
+                Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap = this.heap;
                 Asteroid.AsteroidArrays asteroidArrays = this.arr;
                 int idx = this.idx;
                 Vector3 pos = this.pos;
@@ -1362,11 +1407,11 @@ namespace Asteroids
                 if (leaf != null)
                 {
                     SpacePartitioning.NodeData leafData = leaf.item;
-                    // abr and abs give the start and count of this leaf's range in partition.abv,
+                    // abr and abs give the start and count of this leaf's range in partition.items,
                     // which holds asteroid slot indices.
-                    int last = leafData.abr + leafData.abs - 1;
-                    for (int index = leafData.abr; index <= last; ++index)
-                        Asteroid.addSphere(arr, marked, res, partition.abv[index]);
+                    int last = leafData.first + leafData.count - 1;
+                    for (int index = leafData.first; index <= last; ++index)
+                        Asteroid.addSphere(arr, marked, res, partition.items[index]);
                     return;
                 }
                 SpacePartitioning.Node.Internal inner = (SpacePartitioning.Node.Internal)node;
@@ -1390,11 +1435,11 @@ namespace Asteroids
                 // The query sphere reaches only the left side when its far edge, widened by the
                 // node's largest asteroid radius, stays below the split. The next branch is the
                 // mirror case for the right side.
-                if (coord + radius + data.abt < split)
+                if (coord + radius + data.radius < split)
                 {
                     node = left;
                 }
-                else if (coord - radius - data.abt > split)
+                else if (coord - radius - data.radius > split)
                 {
                     node = right;
                 }
@@ -1418,13 +1463,13 @@ namespace Asteroids
             System.Collections.Generic.List<BoundingSphere> res = new System.Collections.Generic.List<BoundingSphere>();
             Vector3 center = bsph.Center;
             float radius = bsph.Radius;
-            // The search starts from partition.abu. The returned list is fresh on every call.
-            Asteroid.collectSpheres(arr, partition, marked, res, center, radius, partition.abu);
+            // The search starts from partition.node. The returned list is fresh on every call.
+            Asteroid.collectSpheres(arr, partition, marked, res, center, radius, partition.node);
             return res;
         }
 
         [CompilationArgumentCounts(new int[] {1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1})]
-        public static void updateCollisionHeap(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, int idx1, Vector3 pos1, Vector3 vel1, float radius1, int idx2, Vector3 pos2, Vector3 vel2, float radius2, bool mirrored, float t0)
+        public static void updateCollisionHeap(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, int idx1, Vector3 pos1, Vector3 vel1, float radius1, int idx2, Vector3 pos2, Vector3 vel2, float radius2, bool mirrored, float t0)
         {
             // The returned time is relative to now. It is converted to an absolute time by adding
             // t0 when inserted.
@@ -1446,7 +1491,7 @@ namespace Asteroids
         /// at absolute time t0 + t.
         /// </summary>
         [CompilationArgumentCounts(new int[] {1, 1, 1, 1, 1, 1, 1, 1, 1})]
-        public static void updateOneCollisionHeap(bool exclude, bool mirrored, Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel, float radius, float t0)
+        public static void updateOneCollisionHeap(bool exclude, bool mirrored, Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, int idx, Vector3 pos, Vector3 vel, float radius, float t0)
         {
             for (int index = 0; index < arr.pos.Length; ++index)
             {
@@ -1478,12 +1523,12 @@ namespace Asteroids
         /// Shared curried updaters. They are built once and handed out through the properties
         /// below.
         /// </summary>
-        internal static readonly FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, FSharpFunc<Asteroid.AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> excludedHeapUpdater = new Asteroid.ExcludedHeapUpdater();
+        internal static readonly FSharpFunc<Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>, FSharpFunc<Asteroid.AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> excludedHeapUpdater = new Asteroid.ExcludedHeapUpdater();
 
-        internal static readonly FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, FSharpFunc<Asteroid.AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> includedHeapUpdater = new Asteroid.IncludedHeapUpdater();
+        internal static readonly FSharpFunc<Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>, FSharpFunc<Asteroid.AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> includedHeapUpdater = new Asteroid.IncludedHeapUpdater();
 
         [CompilationMapping(SourceConstructFlags.Value)]
-        public static FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, FSharpFunc<Asteroid.AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> updateOneExcludedCollisionHeap
+        public static FSharpFunc<Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>, FSharpFunc<Asteroid.AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> updateOneExcludedCollisionHeap
         {
             get
             {
@@ -1494,14 +1539,14 @@ namespace Asteroids
         /// <summary>
         /// Queues the hit as (idx, i) and as (i, idx), both at absolute time t0 + t.
         /// </summary>
-        internal static void insertExcludedPair(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, int idx, float t0, int i, float t, Unit unitVar0)
+        internal static void insertExcludedPair(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, int idx, float t0, int i, float t, Unit unitVar0)
         {
             Talvafen.Heap.insert<Asteroid.CollisionMilestone>(new Asteroid.ExcludedOrder(), heap, new Asteroid.CollisionMilestone(idx, i, t0 + t));
             Talvafen.Heap.insert<Asteroid.CollisionMilestone>(new Asteroid.MirroredExcludedOrder(), heap, new Asteroid.CollisionMilestone(i, idx, t0 + t));
         }
 
         [CompilationMapping(SourceConstructFlags.Value)]
-        public static FSharpFunc<Talvafen.Heap.nk<Asteroid.CollisionMilestone>, FSharpFunc<Asteroid.AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> updateOneIncludedCollisionHeap
+        public static FSharpFunc<Talvafen.Heap.HeapData<Asteroid.CollisionMilestone>, FSharpFunc<Asteroid.AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> updateOneIncludedCollisionHeap
         {
             get
             {
@@ -1509,7 +1554,7 @@ namespace Asteroids
             }
         }
 
-        internal static void insertIncluded(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, int idx, float t0, int i, float t, Unit unitVar0)
+        internal static void insertIncluded(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, int idx, float t0, int i, float t, Unit unitVar0)
         {
             Talvafen.Heap.insert<Asteroid.CollisionMilestone>(new Asteroid.IncludedOrder(), heap, new Asteroid.CollisionMilestone(idx, i, t0 + t));
         }
@@ -1517,14 +1562,14 @@ namespace Asteroids
         /// <summary>
         /// Queues the pair in both index orders at the same absolute time t0 + t.
         /// </summary>
-        internal static void insertSelfPair(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, float t0, int i, int j, float t, Unit unitVar0)
+        internal static void insertSelfPair(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, float t0, int i, int j, float t, Unit unitVar0)
         {
             Talvafen.Heap.insert<Asteroid.CollisionMilestone>(new Asteroid.SelfOrder(), heap, new Asteroid.CollisionMilestone(i, j, t0 + t));
             Talvafen.Heap.insert<Asteroid.CollisionMilestone>(new Asteroid.MirroredSelfOrder(), heap, new Asteroid.CollisionMilestone(j, i, t0 + t));
         }
 
         [CompilationArgumentCounts(new int[] {1, 1, 1})]
-        public static void updateSelfCollisionHeap(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, float t0)
+        public static void updateSelfCollisionHeap(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr, float t0)
         {
             // index2 starts past index1, so each unordered pair is tested once. insertSelfPair
             // then queues both orders.
@@ -1556,7 +1601,7 @@ namespace Asteroids
             }
         }
 
-        internal static void insertCrossPair(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, float t0, int i, int j, float t, Unit unitVar0)
+        internal static void insertCrossPair(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, float t0, int i, int j, float t, Unit unitVar0)
         {
             Talvafen.Heap.insert<Asteroid.CollisionMilestone>(new Asteroid.CrossOrder(), heap, new Asteroid.CollisionMilestone(i, j, t0 + t));
         }
@@ -1566,7 +1611,7 @@ namespace Asteroids
         /// to arr1 and idx2 to arr2, so only that one order is queued.
         /// </summary>
         [CompilationArgumentCounts(new int[] {1, 1, 1, 1})]
-        public static void updateCrossCollisionHeap(Talvafen.Heap.nk<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr1, Asteroid.AsteroidArrays arr2, float t0)
+        public static void updateCrossCollisionHeap(Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> heap, Asteroid.AsteroidArrays arr1, Asteroid.AsteroidArrays arr2, float t0)
         {
             for (int index1 = 0; index1 < arr1.pos.Length; ++index1)
             {

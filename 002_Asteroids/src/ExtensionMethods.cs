@@ -114,6 +114,13 @@ namespace Asteroids
                 this.fog_end = fog_end;
                 this.color = color;
             }
+            public override BasicEffect Invoke(BasicEffect effect) {
+                effect.FogEnabled = enabled;
+                effect.FogStart = fog_start;
+                effect.FogEnd = fog_end;
+                effect.FogColor = color;
+                return effect;
+            }
         }
 
         [Serializable]

@@ -104,15 +104,15 @@ namespace Asteroids
                 if (depth < 0)
                     return null;
                 // wm holds the rank an asteroid was placed with, or -1 while it is unplaced.
-                if (ArrayModule.ForAll<int>(new Field.IsPlaced(), asteroids.wm))
+                if (ArrayModule.ForAll<int>(new Field.IsPlaced(), asteroids.rank))
                     return FSharpOption<AsteroidArrays>.Some(asteroids);
-                Vector3[] positions_not_warped = ArrayModule.Map2<Vector3, int, Vector3>(new Field.RandomPositionIfUnplaced(field_size, field_vec), asteroids.we, asteroids.wm);
-                BoundingSphere[] bounding_spheres = ArrayModule.Map2<Vector3, float, BoundingSphere>(new Field.MakeSphere(), positions_not_warped, asteroids.wl);
+                Vector3[] positions_not_warped = ArrayModule.Map2<Vector3, int, Vector3>(new Field.RandomPositionIfUnplaced(field_size, field_vec), asteroids.pos, asteroids.rank);
+                BoundingSphere[] bounding_spheres = ArrayModule.Map2<Vector3, float, BoundingSphere>(new Field.MakeSphere(), positions_not_warped, asteroids.radius);
                 // Insertion goes through the shared octree, so an asteroid placed earlier in this
                 // pass blocks the ones after it.
                 int[] new_used = ArrayModule.MapIndexed<BoundingSphere, int>(new Field.TryInsert(rank, checkSelf, octree, asteroids, bounding_spheres), bounding_spheres);
                 depth -= 1;
-                asteroids = new AsteroidArrays(asteroids.wd, positions_not_warped, asteroids.wf, asteroids.wg, asteroids.wh, bounding_spheres, asteroids.wj, asteroids.wk, asteroids.wl, new_used, asteroids.wn, asteroids.wo, asteroids.wp, asteroids.wq);
+                asteroids = new AsteroidArrays(asteroids.num_asteroid_models, positions_not_warped, asteroids.speed, asteroids.wspeed, asteroids.wpos, bounding_spheres, asteroids.heat_level, asteroids.mass, asteroids.radius, new_used, asteroids.model_type, asteroids.heat_rate, asteroids.color, asteroids.rank_color);
             }
         }
         /// <summary>
@@ -208,38 +208,38 @@ namespace Asteroids
             Ship.State[] ships = ArrayModule.MapIndexed<Ship.Properties, Ship.State>(new Field.PlaceShip(ship_position), ship_props);
             BoundingSphere[] ships_bspheres = new BoundingSphere[ships.Length];
             for (int idx = 0; idx < ships.Length; ++idx)
-                ships_bspheres[idx] = new BoundingSphere(ships[idx].yz.abb, ships[idx].yy.yk);
+                ships_bspheres[idx] = new BoundingSphere(ships[idx].physx.pos, ships[idx].props.radius);
             FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>> check = new Field.SpheresApart();
             // Every static asteroid gets the last colour of its palette.
-            Vector3 static_color = static_ast_props.wc[static_ast_props.wc.Length - 1].ToVector3();
+            Vector3 static_color = static_ast_props.colors[static_ast_props.colors.Length - 1].ToVector3();
             // Static asteroids are placed first with rank 0, because the moving ones are then
             // checked against their spheres.
             AsteroidArrays static_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, vector, 0, num_static_asts_models, num_static_asts, num_static_asts, new Field.StaticMass(static_ast_props), new Field.StaticRadius(static_ast_props), new Field.StaticColor(static_color), no_speed, no_rot_speed, new Field.StaticPlacementCheck(field_size, ships_bspheres), check);
-            Vector3 dynamic_color = asteroid_props.wc[asteroid_props.wc.Length - 1].ToVector3();
+            Vector3 dynamic_color = asteroid_props.colors[asteroid_props.colors.Length - 1].ToVector3();
             AsteroidArrays dynamic_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, vector, rank, num_asts_models, num_asteroids, num_max, new Field.DynamicMass(asteroid_props), new Field.DynamicRadius(asteroid_props), new Field.DynamicColor(dynamic_color), new Field.RandomSpeed(max_speed), new Field.RandomRotSpeed(), new Field.DynamicPlacementCheck(field_size, ships_bspheres, static_asteroids), check);
 
             // Forces a full collection after the large set-up allocations, before play starts.
             GC.Collect();
             GC.WaitForPendingFinalizers();
-            Color[] dynamic_palette = asteroid_props.wc;
+            Color[] dynamic_palette = asteroid_props.colors;
             Vector3[] dynamic_colors = new Vector3[dynamic_palette.Length];
             for (int idx = 0; idx < dynamic_palette.Length; ++idx)
                 dynamic_colors[idx] = dynamic_palette[idx].ToVector3();
             // The state gets the whole palette as colours, while the partition below is built from
             // the arrays with the one-colour entry.
-            AsteroidArrays asteroids = new AsteroidArrays(dynamic_asteroids.wd, dynamic_asteroids.we, dynamic_asteroids.wf, dynamic_asteroids.wg, dynamic_asteroids.wh, dynamic_asteroids.wi, dynamic_asteroids.wj, dynamic_asteroids.wk, dynamic_asteroids.wl, dynamic_asteroids.wm, dynamic_asteroids.wn, dynamic_asteroids.wo, dynamic_asteroids.wp, dynamic_colors);
+            AsteroidArrays asteroids = new AsteroidArrays(dynamic_asteroids.num_asteroid_models, dynamic_asteroids.pos, dynamic_asteroids.speed, dynamic_asteroids.wspeed, dynamic_asteroids.wpos, dynamic_asteroids.bsph, dynamic_asteroids.heat_level, dynamic_asteroids.mass, dynamic_asteroids.radius, dynamic_asteroids.rank, dynamic_asteroids.model_type, dynamic_asteroids.heat_rate, dynamic_asteroids.color, dynamic_colors);
             Root asts_part = partition_dyn.Invoke(dynamic_asteroids);
 
-            Color[] static_palette = static_ast_props.wc;
+            Color[] static_palette = static_ast_props.colors;
             Vector3[] static_colors = new Vector3[static_palette.Length];
             for (int idx = 0; idx < static_palette.Length; ++idx)
                 static_colors[idx] = static_palette[idx].ToVector3();
-            AsteroidArrays static_asts = new AsteroidArrays(static_asteroids.wd, static_asteroids.we, static_asteroids.wf, static_asteroids.wg, static_asteroids.wh, static_asteroids.wi, static_asteroids.wj, static_asteroids.wk, static_asteroids.wl, static_asteroids.wm, static_asteroids.wn, static_asteroids.wo, static_asteroids.wp, static_colors);
+            AsteroidArrays static_asts = new AsteroidArrays(static_asteroids.num_asteroid_models, static_asteroids.pos, static_asteroids.speed, static_asteroids.wspeed, static_asteroids.wpos, static_asteroids.bsph, static_asteroids.heat_level, static_asteroids.mass, static_asteroids.radius, static_asteroids.rank, static_asteroids.model_type, static_asteroids.heat_rate, static_asteroids.color, static_colors);
             Root static_asts_part = partition_stat.Invoke(static_asteroids);
 
             FSharpOption<Missile.State>[] ship_missiles = ArrayModule.Create<FSharpOption<Missile.State>>(ships.Length, (FSharpOption<Missile.State>)null);
             Fireball.State[] fireballs = new Fireball.State[0];
-            Powerup.State[] powerupStateArray1 = powerups_setup.aai.Invoke(field_size);
+            Powerup.State[] powerupStateArray1 = powerups_setup.init_func.Invoke(field_size);
             // Full-shield powerups are removed when repair powerups are turned off.
             Powerup.State[] powerups = !has_repair_powerups ? ArrayModule.Filter<Powerup.State>(new Field.NotFullShield(), powerupStateArray1) : powerupStateArray1;
             Missile.State[] missiles = new Missile.State[0];
@@ -359,13 +359,13 @@ namespace Asteroids
         {
             CollisionMilestone collisionMilestone1 = arg00;
             CollisionMilestone collisionMilestone2 = arg01;
-            return collisionMilestone1.wt < collisionMilestone2.wt;
+            return collisionMilestone1.time < collisionMilestone2.time;
         }
         /// <summary>
         /// Restores min-heap order from idx down, with earlier wt on top. last is the live element
         /// count, so children at or past it are ignored.
         /// </summary>
-        internal static void siftDown(Talvafen.Heap.nk<CollisionMilestone> heap, int last, int idx)
+        internal static void siftDown(Talvafen.Heap.HeapData<CollisionMilestone> heap, int last, int idx)
         {
             while (true)
             {
@@ -379,19 +379,19 @@ namespace Asteroids
                 }
                 else if (num2 >= last)
                 {
-                    if (Field.earlierMilestone(heap.adf[idx], heap.adf[num1]))
+                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[num1]))
                         num3 = idx;
                     else
                         num3 = num1;
                 }
-                else if (Field.earlierMilestone(heap.adf[idx], heap.adf[num1]))
+                else if (Field.earlierMilestone(heap.arr[idx], heap.arr[num1]))
                 {
-                    if (Field.earlierMilestone(heap.adf[idx], heap.adf[num2]))
+                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[num2]))
                         num3 = idx;
                     else
                         num3 = num2;
                 }
-                else if (Field.earlierMilestone(heap.adf[num1], heap.adf[num2]))
+                else if (Field.earlierMilestone(heap.arr[num1], heap.arr[num2]))
                 {
                     num3 = num1;
                 }
@@ -413,49 +413,49 @@ namespace Asteroids
         /// asteroid of each pair that still collides. It stops at the first later milestone, which
         /// is valid only because the heap keeps the earliest time at index 0.
         /// </summary>
-        internal static FSList drainCollisionHeap(float response, Talvafen.Heap.nk<CollisionMilestone> heap, float t, AsteroidArrays asts1, AsteroidArrays asts2, FSList impulses)
+        internal static FSList drainCollisionHeap(float response, Talvafen.Heap.HeapData<CollisionMilestone> heap, float t, AsteroidArrays asts1, AsteroidArrays asts2, FSList impulses)
         {
             while (true)
             {
                 // An empty heap ends the drain with the impulses gathered so far.
-                if (heap.adg == 0)
+                if (heap.count == 0)
                     return impulses;
-                CollisionMilestone first = heap.adf[0];
-                if (!(first.wt <= t))
+                CollisionMilestone first = heap.arr[0];
+                if (!(first.time <= t))
                     break;
-                CollisionMilestone tupledArg = heap.adf[0];
+                CollisionMilestone tupledArg = heap.arr[0];
                 // The root is replaced by the last element and the count is shrunk before sifting,
                 // so siftDown compares only live entries.
-                int num = heap.adg - 1;
-                heap.adf[0] = heap.adf[num];
+                int num = heap.count - 1;
+                heap.arr[0] = heap.arr[num];
                 heap.count = num;
                 Field.siftDown(heap, num, 0);
                 bool flag1;
                 // A negative wm marks an asteroid slot that is not in play. Such pairs are dropped
                 // without a collision test.
-                if (!(asts1.wm[tupledArg.wr] < 0))
-                    flag1 = asts2.wm[tupledArg.ws] >= 0;
+                if (!(asts1.rank[tupledArg.idx1] < 0))
+                    flag1 = asts2.rank[tupledArg.idx2] >= 0;
                 else
                     flag1 = false;
                 if (flag1)
                 {
-                    Vector3 position_a = asts1.we[tupledArg.wr];
-                    Vector3 velocity_a = asts1.wf[tupledArg.wr];
-                    float radius_a = asts1.wl[tupledArg.wr];
-                    Vector3 position_b = asts2.we[tupledArg.ws];
-                    Vector3 velocity_b = asts2.wf[tupledArg.ws];
-                    float radius_b = asts2.wl[tupledArg.ws];
+                    Vector3 position_a = asts1.pos[tupledArg.idx1];
+                    Vector3 velocity_a = asts1.speed[tupledArg.idx1];
+                    float radius_a = asts1.radius[tupledArg.idx1];
+                    Vector3 position_b = asts2.pos[tupledArg.idx2];
+                    Vector3 velocity_b = asts2.speed[tupledArg.idx2];
+                    float radius_b = asts2.radius[tupledArg.idx2];
                     // The milestone is only a prediction, so the spheres are tested again at their
                     // current positions and speeds before any impulse is made.
                     if (Util.checkCollision_Spheres(position_a, radius_a, velocity_a, position_b, radius_b, velocity_b))
                     {
-                        float mass_a = asts1.wk[tupledArg.wr];
-                        float mass_b = asts2.wk[tupledArg.ws];
+                        float mass_a = asts1.mass[tupledArg.idx1];
+                        float mass_b = asts2.mass[tupledArg.idx2];
                         Tuple<Vector3, Vector3> tuple = Collision.collide_AA(response, position_a, velocity_a, mass_a, position_b, velocity_b, mass_b);
                         Vector3 item = tuple.Item1;
                         // Only the first asteroid's impulse is kept. The pair is expected to be
                         // queued from the other side as well if the second one should react.
-                        impulses = FSList.Cons(new Util.Pair<int, Vector3>(tupledArg.wr, item), impulses);
+                        impulses = FSList.Cons(new Util.Pair<int, Vector3>(tupledArg.idx1, item), impulses);
                     }
                 }
             }
@@ -466,7 +466,7 @@ namespace Asteroids
         /// asteroids into these same heaps through breakInBackground.
         /// </summary>
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
-        public static FSList handleCollisionHeap(float response, Talvafen.Heap.nk<CollisionMilestone> heap, float t, FSList impulses, AsteroidArrays asts1, AsteroidArrays asts2)
+        public static FSList handleCollisionHeap(float response, Talvafen.Heap.HeapData<CollisionMilestone> heap, float t, FSList impulses, AsteroidArrays asts1, AsteroidArrays asts2)
         {
             FSList returned;
 
@@ -492,12 +492,12 @@ namespace Asteroids
         internal static Vector3 shipAsteroidImpulse(float ast_response, float ship_response, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Ship.State ship)
         {
             float response = ast_response * ship_response;
-            return Field.computeImpulse<Ship.State>(new Field.ShipCollision(response), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, ship, new BoundingSphere(ship.yz.abb, ship.yy.yk));
+            return Field.computeImpulse<Ship.State>(new Field.ShipCollision(response), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, ship, new BoundingSphere(ship.physx.pos, ship.props.radius));
         }
         internal static Vector3 powerupAsteroidImpulse(float powerup_response, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Powerup.State pwr)
         {
-            if (!pwr.aaf)
-                return Field.computeImpulse<Powerup.State>(new Field.PowerupCollision(powerup_response), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, pwr, new BoundingSphere(pwr.aab.abb, 8f));
+            if (!pwr.hidden)
+                return Field.computeImpulse<Powerup.State>(new Field.PowerupCollision(powerup_response), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, pwr, new BoundingSphere(pwr.physx.pos, 8f));
             else
                 return Vector3.Zero;
         }
@@ -511,12 +511,12 @@ namespace Asteroids
         /// </summary>
         internal static FSharpOption<int> missileHit(Vector3 V, float dt, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Fireball.State[] fireballs, int i, Missile.State m)
         {
-            BoundingSphere boundingSphere = new BoundingSphere(m.tx.yz.abb, m.tx.yy.yk);
-            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.MissileCollision(), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, m.tx, boundingSphere);
+            BoundingSphere boundingSphere = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
+            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.MissileCollision(), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, m.ship, boundingSphere);
 
             if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
             {
-                BoundingSphere boundingSphere1 = new BoundingSphere(m.tx.yz.abb, m.tx.yy.yk);
+                BoundingSphere boundingSphere1 = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
                 if (ArrayModule.Exists<Fireball.State>(new Field.FireballHitsMissile(V, dt, m, boundingSphere1), fireballs))
                     return FSharpOption<int>.Some(i);
                 else
@@ -545,17 +545,17 @@ namespace Asteroids
                 for (int index4 = 0; index4 < ships.Length; ++index4)
                 {
                     Ship.State ship = ships[index4];
-                    FSharpOption<Vector3> fsharpOption = Util.checkFastCollision(dt, ship.yz.abb, ship.yz.abc, ship.yy.yk, fireball.vf, fireball.vg, fireball.vh);
+                    FSharpOption<Vector3> fsharpOption = Util.checkFastCollision(dt, ship.physx.pos, ship.physx.speed, ship.props.radius, fireball.pos, fireball.speed, fireball.radius);
                     if (fsharpOption != null)
                     {
                         Vector3 vector = fsharpOption.Value;
                         // A fireball hit is reported as a shot from the fireball's owner on ship
                         // index4 before the push is added.
-                        deathmatch_reporter.RegisterShot(fireball.vi, index4);
+                        deathmatch_reporter.RegisterShot(fireball.owner, index4);
                         // The fireball is treated as a body of mass 5 for the push.
-                        Vector3 b = Collision.collide_gen(ship_response, ship.yz.abb, ship.yz.abc, ship.yy.yj.aay, vector, fireball.vg, 5f);
+                        Vector3 b = Collision.collide_gen(ship_response, ship.physx.pos, ship.physx.speed, ship.props.physx.mass, vector, fireball.speed, 5f);
                         impulses[index4] = impulses[index4] + b;
-                        Vector3 hp = ship.yz.abc;
+                        Vector3 hp = ship.physx.speed;
                         Util.Pair<Vector3, Vector3> cp = new Util.Pair<Vector3, Vector3>(vector, hp);
                         pairList.Add(new Util.Pair<int, Util.Pair<Vector3, Vector3>>(index3, cp));
                     }
@@ -567,15 +567,15 @@ namespace Asteroids
                 for (int index4 = index5 + 1; index4 < ships.Length; ++index4)
                 {
                     Ship.State ship2 = ships[index4];
-                    if (Util.checkFastCollision(dt, ship1.yz.abb, ship1.yz.abc, ship1.yy.yk, ship2.yz.abb, ship2.yz.abc, ship2.yy.yk) != null)
+                    if (Util.checkFastCollision(dt, ship1.physx.pos, ship1.physx.speed, ship1.props.radius, ship2.physx.pos, ship2.physx.speed, ship2.props.radius) != null)
                     {
-                        Vector3 vector3_1 = Collision.collide_gen(ship_response, ship1.yz.abb, ship1.yz.abc,
-                                                                  ship1.yy.yj.aay, ship2.yz.abb, ship2.yz.abc,
-                                                                  ship2.yy.yj.aay);
+                        Vector3 vector3_1 = Collision.collide_gen(ship_response, ship1.physx.pos, ship1.physx.speed,
+                                                                  ship1.props.physx.mass, ship2.physx.pos, ship2.physx.speed,
+                                                                  ship2.props.physx.mass);
                         // The second ship gets an opposite impulse scaled by the mass ratio. With
                         // masses 2 and 4 and a first impulse of (1,0,0), the second gets
                         // (-0.5,0,0).
-                        Vector3 vector3_2 = -vector3_1 * ship1.yy.yj.aay / ship2.yy.yj.aay;
+                        Vector3 vector3_2 = -vector3_1 * ship1.props.physx.mass / ship2.props.physx.mass;
                         impulses[index5] = impulses[index5] + vector3_1;
                         impulses[index4] = impulses[index4] + vector3_2;
                     }
@@ -602,10 +602,10 @@ namespace Asteroids
                         int index6 = array1[index4];
                         // Undoes the -index-1 encoding. -1 gives 0, and -5 gives 4.
                         int index7 = -(index5 + 1);
-                        BoundingSphere boundingSphere = static_asts.wi[index7];
-                        Vector3 direction = fireballs[index6].vg;
+                        BoundingSphere boundingSphere = static_asts.bsph[index7];
+                        Vector3 direction = fireballs[index6].speed;
                         direction.Normalize();
-                        Ray ray = new Ray(fireballs[index6].vf - Vector3.Multiply(direction, -100f), direction);
+                        Ray ray = new Ray(fireballs[index6].pos - Vector3.Multiply(direction, -100f), direction);
 
                         float? nullable = ray.Intersects(boundingSphere);
 
@@ -617,7 +617,7 @@ namespace Asteroids
                         }
                         else
                         {
-                            list1.Add(fireballs[index6].vf - Vector3.Multiply(direction, boundingSphere.Radius));
+                            list1.Add(fireballs[index6].pos - Vector3.Multiply(direction, boundingSphere.Radius));
                         }
                     }
                 }
@@ -644,15 +644,15 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1 })]
         public static void applyHeat<a, b>(float dt, Vector3 V, Ship.State ship, a part, AsteroidArrays asts, b static_part, AsteroidArrays static_asts)
         {
-            switch (Laser.getHit(V, static_asts, asts, new Missile.State[0], ship.yz.abb, ship.zg))
+            switch (Laser.getHit(V, static_asts, asts, new Missile.State[0], ship.physx.pos, ship.direction))
             {
                 case Laser.LaserHit.DynamicAsteroid local:
                     int index = local.item;
-                    float num1 = asts.wj[index];
-                    float num2 = asts.wo[index];
+                    float num1 = asts.heat_level[index];
+                    float num2 = asts.heat_rate[index];
                     // The laser heats the dynamic asteroid it hits by 5 times dt times that
                     // asteroid's wo rate. Other hit kinds do nothing.
-                    asts.wj[index] = num1 + 5f * dt * num2;
+                    asts.heat_level[index] = num1 + 5f * dt * num2;
                     break;
             }
         }
@@ -673,7 +673,7 @@ namespace Asteroids
         /// </summary>
         internal static Tuple<Ship.State, Vector3> applyBlast(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse, float matchValue, Unit unitVar)
         {
-            Vector3 vector1 = WarpCoord.warp(V, ship.yz.abb - m.tx.yz.abb);
+            Vector3 vector1 = WarpCoord.warp(V, ship.physx.pos - m.ship.physx.pos);
 
             Vector3 vector2;
             // Below 0.001 the direction cannot be normalised safely, so it is pushed straight up.
@@ -683,9 +683,9 @@ namespace Asteroids
                 vector2 = Vector3.UnitY;
             Vector3 input = vector2;
 
-            float num = MathHelper.Lerp(1f, 0f, matchValue / m.tw.ts) * m.tw.tr;
+            float num = MathHelper.Lerp(1f, 0f, matchValue / m.props.explosion_radius) * m.props.explosion_damage;
             Vector3 vector3 = input * num;
-            Ship.State state2 = new Ship.State(ship.yy, ship.yz.ApplyCenterImpulse(vector3), ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, ship.zm, ship.zn, ship.zo, ship.zp, ship.zq, ship.zr, ship.zs, ship.zt, ship.zu, ship.zv);
+            Ship.State state2 = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(vector3), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             return new Tuple<Ship.State, Vector3>(state2, impulse + vector3);
         }
         /// <summary>
@@ -693,8 +693,8 @@ namespace Asteroids
         /// </summary>
         internal static Tuple<Ship.State, Vector3> blastShip(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse)
         {
-            float num1 = WarpCoord.dist(V, ship.yz.abb, m.tx.yz.abb);
-            float num2 = m.tw.ts;
+            float num1 = WarpCoord.dist(V, ship.physx.pos, m.ship.physx.pos);
+            float num2 = m.props.explosion_radius;
             if (num1 <= num2)
                 return Field.applyBlast(V, m, ship, impulse, num1, (Unit)null);
             else
@@ -715,20 +715,20 @@ namespace Asteroids
         public static Tuple<Ship.State, float> damageShip(FSharpFunc<Vector3, FSharpFunc<float, Unit>> onCollision, Vector3 impulse, Ship.State ship)
         {
             float targetProp;
-            float num1 = ship.yy.yx * impulse.Length();
+            float num1 = ship.props.damage_factor * impulse.Length();
             float num2;
             if (num1 < 0.1f)
                 num2 = 0.0f;
             else
                 num2 = num1;
             targetProp = num2;
-            float num = ship.zm - targetProp;
+            float num = ship.health - targetProp;
             if (targetProp > 0.1f)
             {
                 FSharpFunc<Vector3, float>.InvokeFast<Unit>(onCollision, impulse, targetProp);
             }
 
-            Ship.State state1 = new Ship.State(ship.yy, ship.yz, ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, num, ship.zn, ship.zo, ship.zp, ship.zq, ship.zr, ship.zs, ship.zt, ship.zu, ship.zv);
+            Ship.State state1 = new Ship.State(ship.props, ship.physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, num, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             return new Tuple<Ship.State, float>(state1, targetProp);
         }
         [CompilationArgumentCounts(new int[] { 1, 1 })]
@@ -748,15 +748,15 @@ namespace Asteroids
         internal static Missile.State[] spawnPebble(float field_size, Missile.State[] missiles, Unit unitVar)
         {
             Missile.State state_1 = Missile.newState(Missile.pebble_class);
-            Missile.Properties properies1 = state_1.tw;
-            Ship.State state1 = state_1.tx;
-            Ship.Properties properties = state1.yy;
-            HeavyObject.State state = state1.yz;
+            Missile.Properties properies1 = state_1.props;
+            Ship.State state1 = state_1.ship;
+            Ship.Properties properties = state1.props;
+            HeavyObject.State state = state1.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(Util.rndVec() * field_size);
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.aba, Operators.DefaultArg<Vector3>(maybePos, state.abb), Operators.DefaultArg<Vector3>(maybeVel, state.abc), Operators.DefaultArg<Vector3>(maybeAcc, state.abd), Operators.DefaultArg<Vector3>(maybeRot, state.abe)), state1.za, state1.zb, state1.zc, state1.zd, state1.ze, state1.zf, state1.zg, state1.zh, state1.zi, state1.zj, state1.zk, state1.zl, state1.zm, state1.zn, state1.zo, state1.zp, state1.zq, state1.zr, state1.zs, state1.zt, state1.zu, state1.zv), state_1.ty, state_1.tz);
+            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.props, Operators.DefaultArg<Vector3>(maybePos, state.pos), Operators.DefaultArg<Vector3>(maybeVel, state.speed), Operators.DefaultArg<Vector3>(maybeAcc, state.impulses), Operators.DefaultArg<Vector3>(maybeRot, state.force)), state1.jet_forward, state1.jet_right, state1.jet_up, state1.pulling, state1.rolling, state1.turning, state1.direction, state1.up, state1.right, state1.shooting, state1.laser_on, state1.shooting_cooldown, state1.health, state1.fast_fireballs_ammo, state1.fast_cooldown_ammo, state1.multiple_fire_ammo, state1.large_fire_ammo, state1.missile_ammo, state1.missile_trigger, state1.fire_depressed, state1.laser_time, state1.afterburner), state_1.fuel, state_1.is_detonating);
             return Field.appendTo<Missile.State>(state_2, missiles);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -779,42 +779,42 @@ namespace Asteroids
         internal static void fireFrom(List<Fireball.State> fireballs_out, int i, Ship.State ship, Unit unitVar)
         {
             float num1;
-            if (ship.zn > 0)
+            if (ship.fast_fireballs_ammo > 0)
                 num1 = 1.5f;
             else
                 num1 = 1f;
             float num2;
-            if (ship.zp > 0)
+            if (ship.multiple_fire_ammo > 0)
                 num2 = 2f;
             else
                 num2 = 1f;
             float num3 = num1 * num2;
-            float num4 = ship.yy.yw;
+            float num4 = ship.props.fireball_radius;
             float num5;
-            if (ship.zq > 0)
+            if (ship.large_fire_ammo > 0)
                 num5 = 3f;
             else
                 num5 = 1f;
             float num6 = num4 * num5;
-            float num7 = ship.yy.yv / num3;
-            Vector3 vector31 = ship.yz.abb - 1.5f * ship.zh;
-            Vector3 vector32 = ship.yz.abc;
-            Vector3 vector33 = ship.zg;
+            float num7 = ship.props.fireball_lifetime / num3;
+            Vector3 vector31 = ship.physx.pos - 1.5f * ship.up;
+            Vector3 vector32 = ship.physx.speed;
+            Vector3 vector33 = ship.direction;
             float num8;
-            if (ship.zn > 0)
+            if (ship.fast_fireballs_ammo > 0)
                 num8 = 2f;
             else
                 num8 = 1f;
-            Vector3 vector35 = vector32 + vector33 * num8 * ship.yy.yu;
+            Vector3 vector35 = vector32 + vector33 * num8 * ship.props.fireball_speed;
             Fireball.State state1 = new Fireball.State(num7, vector31, vector35, num6, i);
             // With zp active, three fireballs go out, the straight one plus two tilted about zh by
             // small random angles of opposite sign.
-            if (ship.zp > 0)
+            if (ship.multiple_fire_ammo > 0)
             {
-                Quaternion rotation = Quaternion.CreateFromAxisAngle(ship.zh, 0.005f + 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
-                Fireball.State state2 = new Fireball.State(state1.ve, state1.vf, Vector3.Transform(state1.vg, rotation), state1.vh, state1.vi);
-                Quaternion quaternion2 = Quaternion.CreateFromAxisAngle(ship.zh, -0.005f - 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
-                Fireball.State state3 = new Fireball.State(state1.ve, state1.vf, Vector3.Transform(state1.vg, quaternion2), state1.vh, state1.vi);
+                Quaternion rotation = Quaternion.CreateFromAxisAngle(ship.up, 0.005f + 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
+                Fireball.State state2 = new Fireball.State(state1.life_time_left, state1.pos, Vector3.Transform(state1.speed, rotation), state1.radius, state1.owner);
+                Quaternion quaternion2 = Quaternion.CreateFromAxisAngle(ship.up, -0.005f - 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
+                Fireball.State state3 = new Fireball.State(state1.life_time_left, state1.pos, Vector3.Transform(state1.speed, quaternion2), state1.radius, state1.owner);
                 fireballs_out.Add(state2);
                 fireballs_out.Add(state1);
                 fireballs_out.Add(state3);
@@ -870,55 +870,55 @@ namespace Asteroids
         internal static Ship.State moveShip(Vector3 V, float dt, Ship.State ship)
         {
             Ship.State updatedState = Ship.update(dt, ship);
-            Ship.Properties properties = updatedState.yy;
-            HeavyObject.State state1 = updatedState.yz;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, updatedState.yz.abb));
+            Ship.Properties properties = updatedState.props;
+            HeavyObject.State state1 = updatedState.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, updatedState.physx.pos));
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            HeavyObject.State state2 = new HeavyObject.State(state1.aba, Operators.DefaultArg<Vector3>(maybePos, state1.abb), Operators.DefaultArg<Vector3>(maybeVel, state1.abc), Operators.DefaultArg<Vector3>(maybeAcc, state1.abd), Operators.DefaultArg<Vector3>(maybeRot, state1.abe));
-            return new Ship.State(properties, state2, updatedState.za, updatedState.zb, updatedState.zc, updatedState.zd, updatedState.ze, updatedState.zf, updatedState.zg, updatedState.zh, updatedState.zi, updatedState.zj, updatedState.zk, updatedState.zl, updatedState.zm, updatedState.zn, updatedState.zo, updatedState.zp, updatedState.zq, updatedState.zr, updatedState.zs, updatedState.zt, updatedState.zu, updatedState.zv);
+            HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state1.force));
+            return new Ship.State(properties, state2, updatedState.jet_forward, updatedState.jet_right, updatedState.jet_up, updatedState.pulling, updatedState.rolling, updatedState.turning, updatedState.direction, updatedState.up, updatedState.right, updatedState.shooting, updatedState.laser_on, updatedState.shooting_cooldown, updatedState.health, updatedState.fast_fireballs_ammo, updatedState.fast_cooldown_ammo, updatedState.multiple_fire_ammo, updatedState.large_fire_ammo, updatedState.missile_ammo, updatedState.missile_trigger, updatedState.fire_depressed, updatedState.laser_time, updatedState.afterburner);
         }
         internal static Powerup.State movePowerup(Vector3 V, Powerup.State s)
         {
-            Vector3 vector = WarpCoord.warp(V, s.aab.abb);
+            Vector3 vector = WarpCoord.warp(V, s.physx.pos);
             Powerup.State state1 = s;
             FSharpOption<HeavyObject.State> maybeHO;
-            HeavyObject.State state2_1 = s.aab;
+            HeavyObject.State state2_1 = s.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector);
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.aba, Operators.DefaultArg<Vector3>(maybePos, state2_1.abb), Operators.DefaultArg<Vector3>(maybeVel, state2_1.abc), Operators.DefaultArg<Vector3>(maybeAcc, state2_1.abd), Operators.DefaultArg<Vector3>(maybeRot, state2_1.abe)));
+            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state2_1.force)));
             FSharpOption<float> maybeV = (FSharpOption<float>)null;
             FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
             FSharpOption<bool> maybeCaught = (FSharpOption<bool>)null;
-            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.aab), Operators.DefaultArg<float>(maybeV, state1.aac), state1.aad, Operators.DefaultArg<float>(maybeAngle, state1.aae), Operators.DefaultArg<bool>(maybeCaught, state1.aaf));
+            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.physx), Operators.DefaultArg<float>(maybeV, state1.age), state1.kind, Operators.DefaultArg<float>(maybeAngle, state1.radius), Operators.DefaultArg<bool>(maybeCaught, state1.hidden));
             return state2;
         }
         internal static Missile.State moveMissile(Vector3 V, float dt, Missile.State m)
         {
-            Missile.State state1 = new Missile.State(m.tw, Ship.update(dt, m.tx), m.ty, m.tz);
-            Missile.Properties properies1 = state1.tw;
-            Ship.State state = state1.tx;
-            Ship.Properties properties = state.yy;
-            HeavyObject.State state2 = state.yz;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, state.yz.abb));
+            Missile.State state1 = new Missile.State(m.props, Ship.update(dt, m.ship), m.fuel, m.is_detonating);
+            Missile.Properties properies1 = state1.props;
+            Ship.State state = state1.ship;
+            Ship.Properties properties = state.props;
+            HeavyObject.State state2 = state.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, state.physx.pos));
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            HeavyObject.State state3 = new HeavyObject.State(state2.aba, Operators.DefaultArg<Vector3>(maybePos, state2.abb), Operators.DefaultArg<Vector3>(maybeVel, state2.abc), Operators.DefaultArg<Vector3>(maybeAcc, state2.abd), Operators.DefaultArg<Vector3>(maybeRot, state2.abe));
-            Ship.State state4 = new Ship.State(properties, state3, state.za, state.zb, state.zc, state.zd, state.ze, state.zf, state.zg, state.zh, state.zi, state.zj, state.zk, state.zl, state.zm, state.zn, state.zo, state.zp, state.zq, state.zr, state.zs, state.zt, state.zu, state.zv);
-            Missile.State state5 = new Missile.State(properies1, state4, state1.ty, state1.tz);
+            HeavyObject.State state3 = new HeavyObject.State(state2.props, Operators.DefaultArg<Vector3>(maybePos, state2.pos), Operators.DefaultArg<Vector3>(maybeVel, state2.speed), Operators.DefaultArg<Vector3>(maybeAcc, state2.impulses), Operators.DefaultArg<Vector3>(maybeRot, state2.force));
+            Ship.State state4 = new Ship.State(properties, state3, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
+            Missile.State state5 = new Missile.State(properies1, state4, state1.fuel, state1.is_detonating);
             return state5;
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
-        public static Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> moveObjects(Vector3 V, FSharpFunc<Powerup.State, Powerup.State> mutate, float dt, float t0, AsteroidArrays dynamic_asts, AsteroidArrays static_asts, FSList dyn_impulses, Ship.State[] ships, Powerup.State[] powerups, Fireball.State[] fireballs, Missile.State[] missiles, FSharpOption<Missile.State>[] ship_missiles, Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta)
+        public static Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> moveObjects(Vector3 V, FSharpFunc<Powerup.State, Powerup.State> mutate, float dt, float t0, AsteroidArrays dynamic_asts, AsteroidArrays static_asts, FSList dyn_impulses, Ship.State[] ships, Powerup.State[] powerups, Fireball.State[] fireballs, Missile.State[] missiles, FSharpOption<Missile.State>[] ship_missiles, Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn, Talvafen.Heap.HeapData<CollisionMilestone> heap_sta)
         {
             // Warp flags are taken from positions before wrapping. Only asteroids that crossed the
             // field edge have their collision heap entries rebuilt.
             AsteroidArrays asteroids1 = Asteroid.integrate(dt, dyn_impulses, dynamic_asts);
-            Vector3[] rawPos = asteroids1.we;
+            Vector3[] rawPos = asteroids1.pos;
             bool[] warpedFlags = new bool[rawPos.Length];
             for (int index1 = 0; index1 < rawPos.Length; ++index1)
                 warpedFlags[index1] = Field.outsideField(V, rawPos[index1]);
@@ -927,7 +927,7 @@ namespace Asteroids
             for (int index3 = 0; index3 < rawPos.Length; ++index3)
                 normalizedPos[index3] = WarpCoord.warp(V, rawPos[index3]);
 
-            AsteroidArrays asteroids2 = new AsteroidArrays(asteroids1.wd, normalizedPos, asteroids1.wf, asteroids1.wg, asteroids1.wh, asteroids1.wi, asteroids1.wj, asteroids1.wk, asteroids1.wl, asteroids1.wm, asteroids1.wn, asteroids1.wo, asteroids1.wp, asteroids1.wq);
+            AsteroidArrays asteroids2 = new AsteroidArrays(asteroids1.num_asteroid_models, normalizedPos, asteroids1.speed, asteroids1.wspeed, asteroids1.wpos, asteroids1.bsph, asteroids1.heat_level, asteroids1.mass, asteroids1.radius, asteroids1.rank, asteroids1.model_type, asteroids1.heat_rate, asteroids1.color, asteroids1.rank_color);
             // Heap updates use the wrapped positions in normalizedPos, because predictions made
             // from the old side of the field no longer apply.
             ArrayModule.IterateIndexed<bool>(new Field.RequeueWarped(t0, static_asts, heap_dyn, heap_sta, normalizedPos, asteroids2), warpedFlags);
@@ -964,7 +964,7 @@ namespace Asteroids
         }
         internal static float missileDistSq(Vector3 V, Missile.State m, Ship.State ship)
         {
-            return WarpCoord.distSq(V, m.tx.yz.abb, ship.yz.abb);
+            return WarpCoord.distSq(V, m.ship.physx.pos, ship.physx.pos);
         }
         internal static void markOnce(bool[] marked, FSharpRef<FSharpList<int>> results, int idx)
         {
@@ -987,12 +987,12 @@ namespace Asteroids
                 {
                     SpacePartitioning.Node.Leaf leaf1 = (SpacePartitioning.Node.Leaf)node;
                     NodeData nodeData = leaf1.item;
-                    int num2 = nodeData.abr;
-                    int num3 = nodeData.abr + nodeData.abs - 1;
+                    int num2 = nodeData.first;
+                    int num3 = nodeData.first + nodeData.count - 1;
                     // Leaf items are the abs entries of abv starting at abr. markOnce keeps an
                     // asteroid found in several leaves from being listed twice.
                     for (; num2 <= num3; ++num2)
-                        Field.markOnce(marked, results, static_asts_part.abv[num2]);
+                        Field.markOnce(marked, results, static_asts_part.items[num2]);
                     return;
                 }
                 SpacePartitioning.Node.Internal internal1 = (SpacePartitioning.Node.Internal)node;
@@ -1009,11 +1009,11 @@ namespace Asteroids
                 else
                     coord = pos.Z;
 
-                if (coord + radius + splitData.abt < position)
+                if (coord + radius + splitData.radius < position)
                 {
                     node = node3;
                 }
-                else if (coord - radius - splitData.abt > position)
+                else if (coord - radius - splitData.radius > position)
                 {
                     node = node2;
                 }
@@ -1048,13 +1048,13 @@ namespace Asteroids
                 }
             }
             ship = state1;
-            int length = static_asts.we.Length;
+            int length = static_asts.pos.Length;
             bool[] marked = new bool[length];
             for (int index3 = 0; index3 < length; ++index3)
                 marked[index3] = false;
             FSharpRef<FSharpList<int>> results = new FSharpRef<FSharpList<int>>(FSharpList<int>.Empty);
 
-            Field.collectNearby(static_asts_part, marked, results, m.tx.yz.abb, m.tx.yy.yk, static_asts_part.abu);
+            Field.collectNearby(static_asts_part, marked, results, m.ship.physx.pos, m.ship.props.radius, static_asts_part.node);
             BoundingSphere[] array = ArrayModule.OfList<BoundingSphere>(ListModule.Map<int, BoundingSphere>(new Field.StaticSphere(static_asts), results.contents));
             return Field.reactMissile(dt, m, Missile.autoPilot(V, array, ship, m));
         }
@@ -1086,20 +1086,20 @@ namespace Asteroids
             Ship.MissileTriggerState fired = Ship.MissileTriggerState.NewFired(target);
             Missile.State state1 = Missile.newState(Missile.toothless_class);
             Ship.State state2 = ships[i];
-            Missile.Properties properties1 = state1.tw;
-            Ship.State state = state1.tx;
-            Ship.Properties properties = state.yy;
-            HeavyObject.State state3 = state.yz;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(state2.yz.abb + 2f * state2.zg);
-            FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(state2.yz.abc + 20f * state2.zg);
+            Missile.Properties properties1 = state1.props;
+            Ship.State state = state1.ship;
+            Ship.Properties properties = state.props;
+            HeavyObject.State state3 = state.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(state2.physx.pos + 2f * state2.direction);
+            FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(state2.physx.speed + 20f * state2.direction);
             FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.aba, Operators.DefaultArg<Vector3>(maybePos, state3.abb), Operators.DefaultArg<Vector3>(maybeVel, state3.abc), Operators.DefaultArg<Vector3>(maybeAcc, state3.abd), Operators.DefaultArg<Vector3>(maybeRot, state3.abe)), state.za, state.zb, state.zc, state.zd, state.ze, state.zf, state2.zg, state2.zh, state2.zi, state.zj, state.zk, state.zl, state.zm, state.zn, state.zo, state.zp, state.zq, state.zr, state.zs, state.zt, state.zu, state.zv), state1.ty, state1.tz);
+            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeAcc, state3.impulses), Operators.DefaultArg<Vector3>(maybeRot, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(state4));
         }
         internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> _arg1)
         {
-            if (_arg1 != null && _arg1.Value.tz)
+            if (_arg1 != null && _arg1.Value.is_detonating)
             {
                 Missile.State state = _arg1.Value;
                 onMissileDetonation.Invoke(state);
@@ -1114,26 +1114,26 @@ namespace Asteroids
         internal static Ship.State respawnShip(Score.DeathMatchScoring deathmatch_reporter, Field.State field, Vector3 V, int i, Ship.State ship, Unit unitVar)
         {
             Vector3 vector1 = WarpCoord.warp(V, V * Util.rndVec());
-            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, ship, new BoundingSphere(ship.yz.abb, ship.yy.yk));
+            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, ship, new BoundingSphere(ship.physx.pos, ship.props.radius));
 
             if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
             {
                 deathmatch_reporter.RegisterHasRespawned(i);
-                Ship.Properties properties = ship.yy;
-                HeavyObject.State state1 = ship.yz;
+                Ship.Properties properties = ship.props;
+                HeavyObject.State state1 = ship.physx;
                 FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector1);
                 FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(Vector3.Zero);
                 FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
                 FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-                HeavyObject.State state2 = new HeavyObject.State(state1.aba, Operators.DefaultArg<Vector3>(maybePos, state1.abb), Operators.DefaultArg<Vector3>(maybeVel, state1.abc), Operators.DefaultArg<Vector3>(maybeAcc, state1.abd), Operators.DefaultArg<Vector3>(maybeRot, state1.abe));
-                return new Ship.State(properties, state2, ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, 1f, 0, 0, 0, 0, 0, ship.zs, ship.zt, ship.zu, ship.zv);
+                HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state1.force));
+                return new Ship.State(properties, state2, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, 1f, 0, 0, 0, 0, 0, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             }
             else
                 return ship;
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
-        public static Field.State update(FSharpFunc<FSharpFunc<Unit, Unit>, Unit> breakInBackground, FSharpFunc<Powerup.State, Powerup.State> powerup_mutate, float missile_period_k, Score.CoopScoring coop_reporter, Score.DeathMatchScoring deathmatch_reporter, FSharpFunc<AsteroidArrays, Root> partition, FSharpFunc<Tuple<Vector3, Vector3>, Unit> onAsteroidBreak, FSharpFunc<Vector3, Unit> onFireballPlink, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<float, Unit>>> onCollision, FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpFunc<Missile.State, Unit> onMissileDestroyed, FSharpFunc<Powerup.Kind, Unit> onPowerupCaught, FSharpFunc<Tuple<Vector3, Vector3>, Unit> onFireballShipHit, Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta, float dt, FSList dynamic_impulses, Field.State field)
+        public static Field.State update(FSharpFunc<FSharpFunc<Unit, Unit>, Unit> breakInBackground, FSharpFunc<Powerup.State, Powerup.State> powerup_mutate, float missile_period_k, Score.CoopScoring coop_reporter, Score.DeathMatchScoring deathmatch_reporter, FSharpFunc<AsteroidArrays, Root> partition, FSharpFunc<Tuple<Vector3, Vector3>, Unit> onAsteroidBreak, FSharpFunc<Vector3, Unit> onFireballPlink, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<float, Unit>>> onCollision, FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpFunc<Missile.State, Unit> onMissileDestroyed, FSharpFunc<Powerup.Kind, Unit> onPowerupCaught, FSharpFunc<Tuple<Vector3, Vector3>, Unit> onFireballShipHit, Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn, Talvafen.Heap.HeapData<CollisionMilestone> heap_sta, float dt, FSList dynamic_impulses, Field.State field)
         {
             // The timers array is indexed 0 to 6 across this method and checkCollisions, so the
             // profiler needs at least seven stopwatches, with names paired in the same order.
@@ -1146,7 +1146,7 @@ namespace Asteroids
             Ship.State[] oldShips = field._ships;
             Vector3[] targs = new Vector3[oldShips.Length];
             for (int index1 = 0; index1 < oldShips.Length; ++index1)
-                targs[index1] = oldShips[index1].yz.abb;
+                targs[index1] = oldShips[index1].physx.pos;
 
             Ship.State[] ships_targ = new Ship.State[oldShips.Length];
             for (int index3 = 0; index3 < oldShips.Length; ++index3)
@@ -1175,7 +1175,7 @@ namespace Asteroids
             int[] explo_missiles = tuple1.Item7;
 
             foreach (Util.Pair<int, Util.Pair<Vector3, Vector3>> pair1 in fbShipHits)
-                onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(pair1.acv.acu, pair1.acv.acv));
+                onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(pair1.snd.fst, pair1.snd.snd));
             // Fireballs to remove are those that hit ships plus those that hit asteroids.
             // removeFrom later sorts these and skips repeats.
             int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), (IEnumerable<Util.Pair<int, Util.Pair<Vector3, Vector3>>>)fbShipHits)), fireballsOnAsteroids);
@@ -1217,26 +1217,26 @@ namespace Asteroids
             {
                 // A kill is counted only when health crosses from above 0 to below 0 this frame.
                 // Landing exactly on 0 is not a kill, but Alive still treats it as alive.
-                if (shipsNew[index8].zm > 0f && ships1[index8].zm < 0f)
+                if (shipsNew[index8].health > 0f && ships1[index8].health < 0f)
                 {
                     coop_reporter.RegisterKilled(index8);
                     deathmatch_reporter.RegisterKill(index8);
                 }
             }
             Ship.State[] onTiredOrRespawned = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, vector1), ships1);
-            float[] onTiredHeats = Field.applyCooldown(dt, field._asteroids.wo, field._asteroids.wj);
+            float[] onTiredHeats = Field.applyCooldown(dt, field._asteroids.heat_rate, field._asteroids.heat_level);
             AsteroidArrays asteroidArrays0 = field._asteroids;
-            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.wd, asteroidArrays0.we, asteroidArrays0.wf, asteroidArrays0.wg, asteroidArrays0.wh, asteroidArrays0.wi, onTiredHeats, asteroidArrays0.wk, asteroidArrays0.wl, asteroidArrays0.wm, asteroidArrays0.wn, asteroidArrays0.wo, asteroidArrays0.wp, asteroidArrays0.wq);
+            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.num_asteroid_models, asteroidArrays0.pos, asteroidArrays0.speed, asteroidArrays0.wspeed, asteroidArrays0.wpos, asteroidArrays0.bsph, onTiredHeats, asteroidArrays0.mass, asteroidArrays0.radius, asteroidArrays0.rank, asteroidArrays0.model_type, asteroidArrays0.heat_rate, asteroidArrays0.color, asteroidArrays0.rank_color);
             for (int index9 = 0; index9 < onTiredOrRespawned.Length; ++index9)
             {
                 Ship.State ship = onTiredOrRespawned[index9];
-                if (ship.zk)
+                if (ship.laser_on)
                     Field.applyHeat<Root, Root>(dt, vector1, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
             }
             Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), onTiredHeats));
             int[] newAsteroids = new int[array4.Length];
             for (int index11 = 0; index11 < array4.Length; ++index11)
-                newAsteroids[index11] = array4[index11].acu;
+                newAsteroids[index11] = array4[index11].fst;
             // Fireball hits and overheating are merged, sorted and made unique, so an asteroid hit
             // both ways breaks and scores once.
             int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>((IEnumerable<int[]>)FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
@@ -1244,16 +1244,16 @@ namespace Asteroids
             for (int min4 = 0; min4 < i_asteroids.Length; ++min4)
             {
                 int at = i_asteroids[min4];
-                Vector3 position = asteroidArrays1.we[at];
-                Vector3 velocity = asteroidArrays1.wf[at];
+                Vector3 position = asteroidArrays1.pos[at];
+                Vector3 velocity = asteroidArrays1.speed[at];
                 onAsteroidBreak.Invoke(new Tuple<Vector3, Vector3>(position, velocity));
-                coop_reporter.RegisterAsteroid(asteroidArrays1.wl[at]);
+                coop_reporter.RegisterAsteroid(asteroidArrays1.radius[at]);
             }
             AsteroidArrays asteroidArrays2;
             // The two index arrays get fresh copies before breaking. The previous state's arrays
             // are then no longer the ones handed to breakAsteroids.
             if (i_asteroids.Length > 0)
-                asteroidArrays2 = new AsteroidArrays(asteroidArrays1.wd, asteroidArrays1.we, asteroidArrays1.wf, asteroidArrays1.wg, asteroidArrays1.wh, asteroidArrays1.wi, asteroidArrays1.wj, asteroidArrays1.wk, asteroidArrays1.wl, ArrayModule.Copy<int>(asteroidArrays1.wm), ArrayModule.Copy<int>(asteroidArrays1.wn), asteroidArrays1.wo, asteroidArrays1.wp, asteroidArrays1.wq);
+                asteroidArrays2 = new AsteroidArrays(asteroidArrays1.num_asteroid_models, asteroidArrays1.pos, asteroidArrays1.speed, asteroidArrays1.wspeed, asteroidArrays1.wpos, asteroidArrays1.bsph, asteroidArrays1.heat_level, asteroidArrays1.mass, asteroidArrays1.radius, ArrayModule.Copy<int>(asteroidArrays1.rank), ArrayModule.Copy<int>(asteroidArrays1.model_type), asteroidArrays1.heat_rate, asteroidArrays1.color, asteroidArrays1.rank_color);
             else
                 asteroidArrays2 = asteroidArrays1;
 
@@ -1286,7 +1286,7 @@ namespace Asteroids
             for (int rmin = 0; rmin < flat_caught.Length; ++rmin)
             {
                 int num = flat_caught[rmin];
-                onPowerupCaught.Invoke(field._powerups[num].aad);
+                onPowerupCaught.Invoke(field._powerups[num].kind);
             }
             Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), onTiredOrRespawned);
             FSharpFunc<int, bool> localP;
@@ -1642,9 +1642,9 @@ namespace Asteroids
             /// </summary>
             public override int Invoke(int i, BoundingSphere bsph)
             {
-                int num = this.asteroids.wm[i];
+                int num = this.asteroids.rank[i];
                 if (num >= 0)
-                    return this.asteroids.wm[i];
+                    return this.asteroids.rank[i];
                 if (this.checkSelf.Invoke(bsph))
                 {
                     if (!XNAUtils.Octree.checkIntersection<int>(new Field.BoxTouchesSphere(bsph), new Field.ItemTouchesSphere(this.spheres, bsph), this.octree.contents))
@@ -1798,7 +1798,7 @@ namespace Asteroids
             }
             public override float Invoke(Unit unitVar0)
             {
-                return this.static_ast_props.wa;
+                return this.static_ast_props.mass;
             }
         }
         [Serializable]
@@ -1811,7 +1811,7 @@ namespace Asteroids
             }
             public override float Invoke(Unit unitVar0)
             {
-                return this.static_ast_props.vz * (0.5f + (float)Util.rnd.NextDouble());
+                return this.static_ast_props.radius * (0.5f + (float)Util.rnd.NextDouble());
             }
         }
         [Serializable]
@@ -1854,7 +1854,7 @@ namespace Asteroids
             }
             public override float Invoke(Unit unitVar0)
             {
-                return this.asteroid_props.wa;
+                return this.asteroid_props.mass;
             }
         }
         [Serializable]
@@ -1867,7 +1867,7 @@ namespace Asteroids
             }
             public override float Invoke(Unit unitVar0)
             {
-                return this.asteroid_props.vz;
+                return this.asteroid_props.radius;
             }
         }
         [Serializable]
@@ -1930,7 +1930,7 @@ namespace Asteroids
                 if (Field.insideField(this.field_size, ast))
                 {
                     if (Field.clearOfShips(this.ships_sph, ast))
-                        return SeqModule.ForAll<BoundingSphere>(Field.apartFrom(ast), (IEnumerable<BoundingSphere>)this.static_asts.wi);
+                        return SeqModule.ForAll<BoundingSphere>(Field.apartFrom(ast), (IEnumerable<BoundingSphere>)this.static_asts.bsph);
                     else
                         return false;
                 }
@@ -1946,7 +1946,7 @@ namespace Asteroids
             }
             public override bool Invoke(Powerup.State state)
             {
-                return !state.aad.Equals((object)Powerup.Kind.FullShield, LanguagePrimitives.GenericEqualityComparer);
+                return !state.kind.Equals((object)Powerup.Kind.FullShield, LanguagePrimitives.GenericEqualityComparer);
             }
         }
         [Serializable]
@@ -1970,7 +1970,7 @@ namespace Asteroids
             }
             public override int[] Invoke(NodeData data)
             {
-                return ArrayModule.GetSubArray<int>(this.partition.abv, data.abr, data.abs);
+                return ArrayModule.GetSubArray<int>(this.partition.items, data.first, data.count);
             }
         }
         [Serializable]
@@ -1995,12 +1995,12 @@ namespace Asteroids
             /// </summary>
             public override Vector3 Invoke(Vector3 impulses, int idx)
             {
-                BoundingSphere boundingSphere = this.asts.wi[idx];
+                BoundingSphere boundingSphere = this.asts.bsph[idx];
                 if (this.ob_sph.Intersects(boundingSphere))
                 {
-                    Vector3 position_b = this.asts.we[idx];
-                    Vector3 velocity_b = this.asts.wf[idx];
-                    float mass_b = this.asts.wk[idx];
+                    Vector3 position_b = this.asts.pos[idx];
+                    Vector3 velocity_b = this.asts.speed[idx];
+                    float mass_b = this.asts.mass[idx];
                     return impulses + FSharpFunc<a, Vector3>.InvokeFast<Vector3, float, Vector3>(this.collision_fun, this.ob, position_b, velocity_b, mass_b);
                 }
                 else
@@ -2120,9 +2120,9 @@ namespace Asteroids
             /// </summary>
             public override FSharpOption<int> Invoke(int i, Powerup.State pwr)
             {
-                if (!pwr.aaf)
+                if (!pwr.hidden)
                 {
-                    if (Util.checkCollision_Spheres(this.ship.yz.abb, this.ship.yy.yk * 3f, this.ship.yz.abc, pwr.aab.abb, pwr.aae, pwr.aab.abc))
+                    if (Util.checkCollision_Spheres(this.ship.physx.pos, this.ship.props.radius * 3f, this.ship.physx.speed, pwr.physx.pos, pwr.radius, pwr.physx.speed))
                         return FSharpOption<int>.Some(i);
                     else
                         return (FSharpOption<int>)null;
@@ -2165,14 +2165,14 @@ namespace Asteroids
             /// </summary>
             public override bool Invoke(Fireball.State fb)
             {
-                float num1 = WarpCoord.distSq(this.V, this.m.tx.yz.abb, fb.vf);
-                float num2 = this.m.tx.yy.yk + fb.vh;
+                float num1 = WarpCoord.distSq(this.V, this.m.ship.physx.pos, fb.pos);
+                float num2 = this.m.ship.props.radius + fb.radius;
                 if (num1 < num2 * num2)
                     return true;
-                float num3 = fb.vg.Length();
-                Vector3 vector3_1 = fb.vg / num3;
+                float num3 = fb.speed.Length();
+                Vector3 vector3_1 = fb.speed / num3;
                 float num4 = num3 * this.dt;
-                Ray ray = new Ray(fb.vf, vector3_1);
+                Ray ray = new Ray(fb.pos, vector3_1);
 
                 FSharpOption<float> fsharpOption = Util.acp<float>(ray.Intersects(this.sph));
                 if (fsharpOption != null)
@@ -2279,9 +2279,9 @@ namespace Asteroids
             /// </summary>
             public override int[] Invoke(int[] collided_missiles, Ship.State ship)
             {
-                if (ship.zk)
+                if (ship.laser_on)
                 {
-                    switch (Laser.getHit(this.V, this.static_asts, this.dynamic_asts, this.missiles, ship.yz.abb, ship.zg))
+                    switch (Laser.getHit(this.V, this.static_asts, this.dynamic_asts, this.missiles, ship.physx.pos, ship.direction))
                     {
                         case Laser.LaserHit.Missile local:
                             int missile = local.item;
@@ -2314,7 +2314,7 @@ namespace Asteroids
             }
             public override Ship.State Invoke(int i, Ship.State ship)
             {
-                return new Ship.State(ship.yy, ship.yz.ApplyCenterImpulse(this.impulses[i]), ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, ship.zm, ship.zn, ship.zo, ship.zp, ship.zq, ship.zr, ship.zs, ship.zt, ship.zu, ship.zv);
+                return new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(this.impulses[i]), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             }
         }
         internal class PushPowerup : OptimizedClosures.FSharpFunc<int, Powerup.State, Powerup.State>
@@ -2332,13 +2332,13 @@ namespace Asteroids
                 Vector3 vector3_1 = this.pwr_imps[i];
                 if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector3_1, Vector3.Zero))
                     return pwr;
-                HeavyObject.State state1 = pwr.aab.ApplyCenterImpulse(vector3_1);
+                HeavyObject.State state1 = pwr.physx.ApplyCenterImpulse(vector3_1);
                 Powerup.State state2 = pwr;
                 FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(state1);
                 FSharpOption<float> maybeV = (FSharpOption<float>)null;
                 FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
                 FSharpOption<bool> maybeCaught = (FSharpOption<bool>)null;
-                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.aab), Operators.DefaultArg<float>(maybeV, state2.aac), state2.aad, Operators.DefaultArg<float>(maybeAngle, state2.aae), Operators.DefaultArg<bool>(maybeCaught, state2.aaf));
+                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.physx), Operators.DefaultArg<float>(maybeV, state2.age), state2.kind, Operators.DefaultArg<float>(maybeAngle, state2.radius), Operators.DefaultArg<bool>(maybeCaught, state2.hidden));
             }
         }
         [Serializable]
@@ -2352,7 +2352,7 @@ namespace Asteroids
             public override Tuple<Ship.State, Vector3>[] Invoke(Tuple<Ship.State, Vector3>[] ships_and_impulses, Missile.State m)
             {
                 // Only detonated missiles, those with tz set, push ships.
-                if (m.tz)
+                if (m.is_detonating)
                 {
                     int length = ships_and_impulses.Length;
                     Tuple<Ship.State, Vector3>[] tupleArray = new Tuple<Ship.State, Vector3>[length];
@@ -2399,7 +2399,7 @@ namespace Asteroids
             public override Unit Invoke(int i, Ship.State ship)
             {
                 // zj controls whether this ship fires this frame.
-                if (ship.zj)
+                if (ship.shooting)
                 {
                     Field.fireFrom(this.fireballs_out, i, ship, (Unit)null);
                     return null;
@@ -2417,18 +2417,18 @@ namespace Asteroids
             }
             public override Ship.State Invoke(Ship.State state, int i)
             {
-                return Ship.applyPowerup(this.powerups[i].aad, state);
+                return Ship.applyPowerup(this.powerups[i].kind, state);
             }
         }
         internal class RequeueWarped : OptimizedClosures.FSharpFunc<int, bool, Unit>
         {
             public float t0;
             public AsteroidArrays static_asts;
-            public Talvafen.Heap.nk<CollisionMilestone> heap_dyn;
-            public Talvafen.Heap.nk<CollisionMilestone> heap_sta;
+            public Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn;
+            public Talvafen.Heap.HeapData<CollisionMilestone> heap_sta;
             public Vector3[] pos;
             public AsteroidArrays asts;
-            internal RequeueWarped(float t0, AsteroidArrays static_asts, Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta, Vector3[] pos, AsteroidArrays asts)
+            internal RequeueWarped(float t0, AsteroidArrays static_asts, Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn, Talvafen.Heap.HeapData<CollisionMilestone> heap_sta, Vector3[] pos, AsteroidArrays asts)
             {
                 this.t0 = t0;
                 this.static_asts = static_asts;
@@ -2442,12 +2442,12 @@ namespace Asteroids
                 if (warped)
                 {
                     Vector3 position = this.pos[idx];
-                    Vector3 velocity = this.asts.wf[idx];
-                    float r = this.asts.wl[idx];
-                    FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
-                    FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.asts, idx, position, velocity), r, this.t0);
-                    FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
-                    return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.static_asts, idx, position, velocity), r, this.t0);
+                    Vector3 velocity = this.asts.speed[idx];
+                    float r = this.asts.radius[idx];
+                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
+                    FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.asts, idx, position, velocity), r, this.t0);
+                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
+                    return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.static_asts, idx, position, velocity), r, this.t0);
                 }
                 else
                     return (Unit)null;
@@ -2471,22 +2471,22 @@ namespace Asteroids
                 {
                     case Missile.Control.Steer local:
                         Ship.Control control = local.item;
-                        Missile.State state1 = new Missile.State(m.tw, Ship.sendControl(control, m.tx), m.ty, m.tz);
-                        Missile.Properties properies1 = state1.tw;
-                        Ship.State state = state1.tx;
+                        Missile.State state1 = new Missile.State(m.props, Ship.sendControl(control, m.ship), m.fuel, m.is_detonating);
+                        Missile.Properties properies1 = state1.props;
+                        Ship.State state = state1.ship;
                         float num1;
                         switch (control)
                         {
                             case Ship.Control.Forward local0:
-                                num1 = state1.ty - Math.Abs(local0.item) * this.dt;
+                                num1 = state1.fuel - Math.Abs(local0.item) * this.dt;
                                 break;
                             default:
-                                num1 = state1.ty;
+                                num1 = state1.fuel;
                                 break;
                         }
-                        return new Missile.State(properies1, state, num1, state1.tz);
+                        return new Missile.State(properies1, state, num1, state1.is_detonating);
                     default:
-                        return new Missile.State(m.tw, m.tx, m.ty, true);
+                        return new Missile.State(m.props, m.ship, m.fuel, true);
                 }
             }
         }
@@ -2501,7 +2501,7 @@ namespace Asteroids
             }
             public override BoundingSphere Invoke(int idx)
             {
-                return this.static_asts.wi[idx];
+                return this.static_asts.bsph[idx];
             }
         }
         internal class ShipMissileTrigger : OptimizedClosures.FSharpFunc<int, FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>
@@ -2522,7 +2522,7 @@ namespace Asteroids
             /// </summary>
             public override Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>> Invoke(int i, FSharpOption<Missile.State> maybeMissile)
             {
-                Ship.MissileTriggerState zStypeTrigger = this.ships[i].zs;
+                Ship.MissileTriggerState zStypeTrigger = this.ships[i].missile_trigger;
                 switch (zStypeTrigger.Tag)
                 {
                     case Ship.MissileTriggerState.Tags.Ready:
@@ -2537,7 +2537,7 @@ namespace Asteroids
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
                         int target = ((Ship.MissileTriggerState.Fired)zStypeTrigger).item;
                         Missile.State m = maybeMissile.Value;
-                        if (!m.tz)
+                        if (!m.is_detonating)
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, FSharpOption<Missile.State>.Some(Field.reactMissile(this.dt, m, Missile.autoPilot(this.V, new BoundingSphere[0], this.ships[target], m))));
                         else
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
@@ -2545,7 +2545,7 @@ namespace Asteroids
                         if (maybeMissile == null)
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, (FSharpOption<Missile.State>)null);
                         Missile.State detonated = maybeMissile.Value;
-                        Missile.State state1 = new Missile.State(detonated.tw, detonated.tx, detonated.ty, true);
+                        Missile.State state1 = new Missile.State(detonated.props, detonated.ship, detonated.fuel, true);
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(state1));
                     default:
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, (FSharpOption<Missile.State>)null);
@@ -2560,7 +2560,7 @@ namespace Asteroids
             }
             public override Ship.State Invoke(Ship.State ship, Ship.MissileTriggerState trigger)
             {
-                return new Ship.State(ship.yy, ship.yz, ship.za, ship.zb, ship.zc, ship.zd, ship.ze, ship.zf, ship.zg, ship.zh, ship.zi, ship.zj, ship.zk, ship.zl, ship.zm, ship.zn, ship.zo, ship.zp, ship.zq, ship.zr, trigger, ship.zt, ship.zu, ship.zv);
+                return new Ship.State(ship.props, ship.physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             }
         }
         [Serializable]
@@ -2571,7 +2571,7 @@ namespace Asteroids
             }
             public override int Invoke(Util.Pair<int, Util.Pair<Vector3, Vector3>> pair)
             {
-                return pair.acu;
+                return pair.fst;
             }
         }
         [Serializable]
@@ -2642,7 +2642,7 @@ namespace Asteroids
             /// </summary>
             public override bool Invoke(Util.Pair<int, float> p)
             {
-                float num = p.acv;
+                float num = p.snd;
                 return num >= 1f;
             }
         }
@@ -2660,11 +2660,11 @@ namespace Asteroids
         [Serializable]
         internal class RequeueAsteroid : FSharpFunc<int, Unit>
         {
-            public Talvafen.Heap.nk<CollisionMilestone> heap_dyn;
-            public Talvafen.Heap.nk<CollisionMilestone> heap_sta;
+            public Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn;
+            public Talvafen.Heap.HeapData<CollisionMilestone> heap_sta;
             public Field.State field;
             public AsteroidArrays dynamic_asts;
-            internal RequeueAsteroid(Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta, Field.State field, AsteroidArrays dynamic_asts)
+            internal RequeueAsteroid(Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn, Talvafen.Heap.HeapData<CollisionMilestone> heap_sta, Field.State field, AsteroidArrays dynamic_asts)
             {
                 this.heap_dyn = heap_dyn;
                 this.heap_sta = heap_sta;
@@ -2677,24 +2677,24 @@ namespace Asteroids
             /// </summary>
             public override Unit Invoke(int idx)
             {
-                Vector3 position = this.dynamic_asts.we[idx];
-                Vector3 velocity = this.dynamic_asts.wf[idx];
-                float radius = this.dynamic_asts.wl[idx];
-                FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
-                FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.dynamic_asts, idx, position, velocity), radius, this.field._total_time);
-                FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
-                return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.nk<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.field._static_asts, idx, position, velocity), radius, this.field._total_time);
+                Vector3 position = this.dynamic_asts.pos[idx];
+                Vector3 velocity = this.dynamic_asts.speed[idx];
+                float radius = this.dynamic_asts.radius[idx];
+                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
+                FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.dynamic_asts, idx, position, velocity), radius, this.field._total_time);
+                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
+                return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.field._static_asts, idx, position, velocity), radius, this.field._total_time);
             }
         }
         [Serializable]
         internal class RequeueBroken : FSharpFunc<Unit, Unit>
         {
-            public Talvafen.Heap.nk<CollisionMilestone> heap_dyn;
-            public Talvafen.Heap.nk<CollisionMilestone> heap_sta;
+            public Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn;
+            public Talvafen.Heap.HeapData<CollisionMilestone> heap_sta;
             public Field.State field;
             public AsteroidArrays dynamic_asts;
             public FSharpList<int> new_asteroids;
-            internal RequeueBroken(Talvafen.Heap.nk<CollisionMilestone> heap_dyn, Talvafen.Heap.nk<CollisionMilestone> heap_sta, Field.State field, AsteroidArrays dynamic_asts, FSharpList<int> new_asteroids)
+            internal RequeueBroken(Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn, Talvafen.Heap.HeapData<CollisionMilestone> heap_sta, Field.State field, AsteroidArrays dynamic_asts, FSharpList<int> new_asteroids)
             {
                 this.heap_dyn = heap_dyn;
                 this.heap_sta = heap_sta;
@@ -2716,7 +2716,7 @@ namespace Asteroids
             }
             public override bool Invoke(Ship.State ship)
             {
-                float num = ship.zm;
+                float num = ship.health;
                 return num >= 0f;
             }
         }
@@ -2788,7 +2788,7 @@ namespace Asteroids
                     FSharpOption<float> maybeV = (FSharpOption<float>)null;
                     FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
                     FSharpOption<bool> maybeCaught = FSharpOption<bool>.Some(true);
-                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.aab), Operators.DefaultArg<float>(maybeV, state.aac), state.aad, Operators.DefaultArg<float>(maybeAngle, state.aae), Operators.DefaultArg<bool>(maybeCaught, state.aaf));
+                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.physx), Operators.DefaultArg<float>(maybeV, state.age), state.kind, Operators.DefaultArg<float>(maybeAngle, state.radius), Operators.DefaultArg<bool>(maybeCaught, state.hidden));
                 }
                 else
                     return pwr;
@@ -2818,7 +2818,7 @@ namespace Asteroids
                 float health_hit = this.health_hits[i];
                 if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(impulse, Vector3.Zero))
                 {
-                    return Camera.newShakingFunc(health_hit, ship.zg, impulse);
+                    return Camera.newShakingFunc(health_hit, ship.direction, impulse);
                 }
                 else
                 {
@@ -2879,7 +2879,7 @@ namespace Asteroids
             /// </summary>
             public override FSharpOption<Missile.State> Invoke(FSharpOption<Missile.State> missile, Ship.State ship)
             {
-                Ship.MissileTriggerState.Fired fired = ship.zs as Ship.MissileTriggerState.Fired;
+                Ship.MissileTriggerState.Fired fired = ship.missile_trigger as Ship.MissileTriggerState.Fired;
                 if (missile != null && fired != null)
                 {
                     if (fired.item == this.self)

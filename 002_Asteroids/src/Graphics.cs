@@ -76,6 +76,34 @@ namespace Asteroids
             return new Graphics.MatricesSetter(view, world);
         }
 
+        /// <summary>
+        /// Lights the effect with one directional light of the given colour.
+        /// </summary>
+        public static BasicEffect setLight0(Vector3 direction, Vector3 color, BasicEffect effect)
+        {
+            effect.LightingEnabled = true;
+            effect.DirectionalLight0.Enabled = true;
+            effect.DirectionalLight0.Direction = Vector3.Normalize(direction);
+            effect.DirectionalLight0.DiffuseColor = color;
+            return effect;
+        }
+
+        /// <summary>
+        /// Blends what is drawn next by its alpha over what is already there.
+        /// </summary>
+        public static void enableTransparency(GraphicsDevice dev)
+        {
+            dev.BlendState = BlendState.NonPremultiplied;
+        }
+
+        /// <summary>
+        /// Adds what is drawn next, weighted by its alpha, to what is already there.
+        /// </summary>
+        public static void enableAdditiveTransparency(GraphicsDevice dev)
+        {
+            dev.BlendState = BlendState.Additive;
+        }
+
         [Serializable]
         internal class MeshDrawer : FSharpFunc<ModelMesh, Unit>
         {

@@ -449,9 +449,9 @@ namespace Asteroids
         /// pos itself.
         /// </summary>
         public static Microsoft.FSharp.Core.FSharpOption<Tuple<int,float>> getAsteroidHit(Microsoft.Xna.Framework.Vector3 V, Asteroid.AsteroidArrays asts, Microsoft.Xna.Framework.Vector3 pos, Microsoft.Xna.Framework.Vector3 dir) {
-          // Holds one best distance per asteroid, sized from asts.we. PositiveInfinity means "not
+          // Holds one best distance per asteroid, sized from asts.pos. PositiveInfinity means "not
           // struck", which the folder below relies on to skip an entry.
-          float[] dists = Microsoft.FSharp.Collections.ArrayModule.Create<float>(asts.we.Length, float.PositiveInfinity);
+          float[] dists = Microsoft.FSharp.Collections.ArrayModule.Create<float>(asts.pos.Length, float.PositiveInfinity);
           float[] minDists;
           // Every entry is used as an offset added to pos. The ray direction is never changed, so
           // all copies of the beam are parallel.
@@ -463,12 +463,12 @@ namespace Asteroids
             // carry over to the next offset, so each entry ends up as the minimum over all
             // offsets.
             minDists = dists;
-            for (int i_1 = 0; i_1 < asts.we.Length; i_1++) {
-              int mi = asts.wm[i_1];
-              // Only entries whose asts.wm value is zero or more are tested. The others keep
+            for (int i_1 = 0; i_1 < asts.pos.Length; i_1++) {
+              int mi = asts.rank[i_1];
+              // Only entries whose asts.rank value is zero or more are tested. The others keep
               // PositiveInfinity and can never be returned.
               if (mi >= 0) {
-                BoundingSphere bs = asts.wi[i_1];
+                BoundingSphere bs = asts.bsph[i_1];
                 Nullable<float> m = ray.Intersects(bs);
                 // Turns the nullable result of Ray.Intersects into an option, so a miss shows up
                 // as null here.
@@ -492,7 +492,7 @@ namespace Asteroids
           FSharpFunc<int,FSharpFunc<float,Microsoft.FSharp.Core.Unit>> folder = new AsteroidHitFolder(res);
           // Picks the smallest finite entry. On a tie the lower index wins, because only a
           // strictly smaller distance replaces the current one. If every entry is infinite, or
-          // asts.we is empty, the result stays null.
+          // asts.pos is empty, the result stays null.
           ArrayModule.IterateIndexed<float>(folder, dists);
           return res.contents;
         }
@@ -568,8 +568,8 @@ namespace Asteroids
             }
             public override Microsoft.FSharp.Core.Unit Invoke(int i, Missile.State m) {
               // The sphere is rebuilt from the missile state on every call. Its centre comes from
-              // m.tx.yz.abb and its radius from m.tx.yy.yk.
-              BoundingSphere bsm = new BoundingSphere(m.tx.yz.abb, m.tx.yy.yk);
+              // m.ship.physx.pos and its radius from m.ship.props.radius.
+              BoundingSphere bsm = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
               for (int i_1 = 0; i_1 < rays.Length; i_1++) {
                 Ray r = rays[i_1];
                 Nullable<float> m_1 = r.Intersects(bsm);

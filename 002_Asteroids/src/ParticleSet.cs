@@ -57,7 +57,7 @@ namespace Asteroids
       // length zero) gives a division by zero here.
       Microsoft.Xna.Framework.Matrix M = Microsoft.Xna.Framework.Matrix.CreateWorld(vp, vp / -vp.Length(), Microsoft.Xna.Framework.Vector3.UnitY);
       Microsoft.Xna.Framework.Graphics.GraphicsDevice p = dev;
-      Microsoft.Xna.Framework.Graphics.Color x = particle.color;
+      Microsoft.Xna.Framework.Color x = particle.color;
       FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f4 = new SetDiffuseColor(x.ToVector3());
       FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f5 = new SetTexture(texture);
       FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f6 = new ComposeEffect(f4, f5);
@@ -91,7 +91,7 @@ namespace Asteroids
     internal float radius;
     internal float grow_t;
     internal float die_t;
-    internal Microsoft.Xna.Framework.Graphics.Color color;
+    internal Microsoft.Xna.Framework.Color color;
     internal Microsoft.Xna.Framework.Vector3 pos;
     internal float scale;
     internal float alpha;
@@ -100,7 +100,7 @@ namespace Asteroids
     /// A new particle always starts at full scale and full alpha with its time at zero; grow_t and
     /// die_t are only stored here.
     /// </summary>
-    public Particle(Microsoft.Xna.Framework.Vector3 pos, Microsoft.Xna.Framework.Vector3 speed, float radius, Microsoft.Xna.Framework.Graphics.Color color, float grow_t, float die_t) {
+    public Particle(Microsoft.Xna.Framework.Vector3 pos, Microsoft.Xna.Framework.Vector3 speed, float radius, Microsoft.Xna.Framework.Color color, float grow_t, float die_t) {
     this.speed = speed;
     this.radius = radius;
     this.color = color;
@@ -110,6 +110,17 @@ namespace Asteroids
     this.scale = 1f;
     this.alpha = 1f;
     this.t = 0f;
+    }
+    /// <summary>
+    /// Moves the particle; after grow_t it shrinks and fades, to nothing die_t later.
+    /// </summary>
+    public void update(float dt) {
+    this.t = this.t + dt;
+    this.pos = this.pos + dt * this.speed;
+    if (this.t > this.grow_t) {
+      this.scale = 1f - (this.t - this.grow_t) / this.die_t;
+      this.alpha = Math.Max(this.scale, 0f);
+    }
     }
   }
   [global::System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}"), global::System.Serializable(), 
@@ -384,8 +395,7 @@ namespace Asteroids
       Graphics.enableAdditiveTransparency(_dev);
       // Depth writes are off so overlapping translucent quads do not hide each other, while depth
       // testing stays on so solid geometry drawn earlier still hides particles behind it.
-      _dev.RenderState.DepthBufferWriteEnable = false;
-      _dev.RenderState.DepthBufferEnable = true;
+      _dev.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.DepthRead;
       // Null check comes after the render state was already changed, so a null array leaves
       // additive blending on and depth writes off.
       if (particles == null) { throw new System.ArgumentNullException("array"); }
@@ -396,7 +406,7 @@ namespace Asteroids
       }
       // Depth writes are turned back on for whatever is drawn next; additive blending set above is
       // not undone here.
-      _dev.RenderState.DepthBufferWriteEnable = true;
+      _dev.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.Default;
       return null;
     }
   }

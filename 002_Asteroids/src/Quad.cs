@@ -18,12 +18,16 @@ namespace Asteroids {
     [CompilationArgumentCounts(new int[] { 1, 4, 1 })] 
     public static void drawQuads<a>(GraphicsDevice dev, VertexPositionNormalTexture[] quad_0, int[] quad_1, VertexDeclaration quad_2, BasicEffect quad_3, 
                                  System.Collections.Generic.IEnumerable<FSharpFunc<BasicEffect, a>> effectSetters) {
-      // The vertex declaration is set once, before the loop, because every setter draws the same
-      // quad layout.
-      dev.VertexDeclaration=quad_2;
       // Runs the draw closure once per effect setter, in the order the sequence yields them; an
       // empty sequence draws nothing.
       SeqModule.Iterate<FSharpFunc<BasicEffect, a>>(new ly<a>(dev, quad_0, quad_1, quad_3), effectSetters);
+    }
+
+    /// <summary>
+    /// Draws the quad once, with the effect as the setter leaves it.
+    /// </summary>
+    public static void drawQuad<a>(GraphicsDevice dev, FSharpFunc<BasicEffect, a> effectSetter, VertexPositionNormalTexture[] quad_0, int[] quad_1, VertexDeclaration quad_2, BasicEffect quad_3) {
+      new ly<a>(dev, quad_0, quad_1, quad_3).Invoke(effectSetter);
     }
 
     internal partial class ly<a> : FSharpFunc<FSharpFunc<BasicEffect, a>, Unit> {
@@ -37,6 +41,15 @@ namespace Asteroids {
         this.quad_0 = quad_0;
         this.quad_1 = quad_1;
         this.quad_3 = quad_3;
+      }
+
+      public override Unit Invoke(FSharpFunc<BasicEffect, a> setter) {
+        setter.Invoke(quad_3);
+        foreach (EffectPass pass in quad_3.CurrentTechnique.Passes) {
+          pass.Apply();
+          dev.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, quad_0, 0, quad_0.Length, quad_1, 0, quad_1.Length / 3);
+        }
+        return null;
       }
     }
 
@@ -65,7 +78,7 @@ namespace Asteroids {
       var verts = Array.ConvertAll(ArrayModule.Zip(vects, texs), xyz => new VertexPositionNormalTexture (xyz.Item1, Vector3.UnitZ, xyz.Item2));
       // Indexes 0,1,2 and 2,3,0 split the quad into two triangles that share the diagonal from
       // corner 0 to corner 2.
-      return new Tuple<VertexPositionNormalTexture[], int[], VertexDeclaration, BasicEffect>(verts, new int[]{0,1,2,2,3,0}, new VertexDeclaration(dev, VertexPositionNormalTexture.VertexElements), new BasicEffect(dev, null));
+      return new Tuple<VertexPositionNormalTexture[], int[], VertexDeclaration, BasicEffect>(verts, new int[]{0,1,2,2,3,0}, VertexPositionNormalTexture.VertexDeclaration, new BasicEffect(dev));
     }
   }
 }

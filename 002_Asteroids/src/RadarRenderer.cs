@@ -132,7 +132,7 @@ namespace Asteroids
         Vector2 center = new Microsoft.Xna.Framework.Vector2(centerX - size, centerY - size);
         Rectangle area = new Rectangle((Int32)(center.X - size), (Int32)(center.Y - size), (Int32)(2.0F * size), (Int32)(2.0F * size));
         batch.Draw(background, area, Color.Gray);
-        Color w = new Color(Microsoft.Xna.Framework.Graphics.Color.DarkKhaki, (Byte)250);
+        Color w = new Color(Microsoft.Xna.Framework.Color.DarkKhaki, (Byte)250);
         // The caption sits half a radius below the disc center, which is inside the lower part of
         // the disc.
         Vector2 O = new Vector2(center.X, center.Y + (0.5F * size));
@@ -145,7 +145,7 @@ namespace Asteroids
     
     public static
     void
-    renderSpots<a>(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D spot_texture, Microsoft.Xna.Framework.Vector3 V, System.Single range, Microsoft.FSharp.Core.FSharpFunc<a, Microsoft.Xna.Framework.Vector3> getPos, Asteroids.RadarRenderer.Radar radar, Microsoft.Xna.Framework.Graphics.Color color, System.Single t, a[] items)
+    renderSpots<a>(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D spot_texture, Microsoft.Xna.Framework.Vector3 V, System.Single range, Microsoft.FSharp.Core.FSharpFunc<a, Microsoft.Xna.Framework.Vector3> getPos, Asteroids.RadarRenderer.Radar radar, Microsoft.Xna.Framework.Color color, System.Single t, a[] items)
     {
       try {
         // Additive blending makes overlapping dots add up in brightness, which gives the glow.
@@ -174,7 +174,7 @@ namespace Asteroids
           // dim once per unit of t, and dots at different distances pulse out of step, like a
           // sweeping ring.
           Single colour = MathHelper.Lerp(1.0F, 0.2F, (System.Single)(1.0D - phase + System.Math.Floor(phase)));
-          batch.Draw(spot_texture, r, new Microsoft.Xna.Framework.Graphics.Color(color.ToVector3() * colour));
+          batch.Draw(spot_texture, r, new Microsoft.Xna.Framework.Color(color.ToVector3() * colour));
         }
         
       }
@@ -195,110 +195,110 @@ namespace Asteroids
     renderAsteroids(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.fk field, Int32 ship_idx)
     {
       // The radar follows this ship's position and orientation, so the display turns with it.
-      Ship.State state = field.sj[ship_idx];
-      var body = state.yz;
-      var shipPos = body.abb;
-      var shipForward = state.zg;
-      var shipUp = state.zh;
+      Ship.State state = field.ships[ship_idx];
+      var body = state.physx;
+      var shipPos = body.pos;
+      var shipForward = state.direction;
+      var shipUp = state.up;
       RadarRenderer.Radar rdr = new RadarRenderer.Radar(shipPos, shipForward, shipUp, "rocks");
       renderBackground(batch, viewport, background, font, rdr);
       // Only positions whose matching rank is zero or more are kept as live rocks.
-      Vector3[] rocks = Util.arrayFilterP<Int32, Microsoft.Xna.Framework.Vector3>(new IsValidRank(), field.sf.wm, field.sf.we);
+      Vector3[] rocks = Util.arrayFilterP<Int32, Microsoft.Xna.Framework.Vector3>(new IsValidRank(), field.asteroids.rank, field.asteroids.pos);
       // Every axis of the world period is set to the same value, so the world wraps as a cube.
-      renderSpots<Vector3>(batch, viewport, spot, field.ss * Vector3.One, range, identity<Vector3>(), rdr, Color.YellowGreen, ((Single)(field.sw)), rocks);
+      renderSpots<Vector3>(batch, viewport, spot, field.field_size * Vector3.One, range, identity<Vector3>(), rdr, Color.YellowGreen, ((Single)(field.total_time)), rocks);
     }
     public static
     void
     renderPowerups(Asteroids.Render.PowerupColors colors, Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.fk field, Int32 ship_idx)
     {
-      Ship.State state = field.sj[ship_idx];
-      var body = state.yz;
-      var shipPos = body.abb;
-      var shipForward = state.zg;
-      var shipUp = state.zh;
+      Ship.State state = field.ships[ship_idx];
+      var body = state.physx;
+      var shipPos = body.pos;
+      var shipForward = state.direction;
+      var shipUp = state.up;
       RadarRenderer.Radar rdr = new RadarRenderer.Radar(shipPos, shipForward, shipUp, "supply");
       var getPos = (FSharpFunc<Powerup.State, Microsoft.Xna.Framework.Vector3>)(new PowerupPosition());
-      Single which_radius = field.ss;
+      Single which_radius = field.field_size;
       renderBackground(batch, viewport, background, font, rdr);
       // Each kind gets its own pass so it can take its own colour, and only powerups with aaf
       // false are shown.
       var all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
-       if(p.aad.Equals(Asteroids.Powerup.Kind.FullShield, LanguagePrimitives.GenericEqualityComparer))
-      return !p.aaf;
+       if(p.kind.Equals(Asteroids.Powerup.Kind.FullShield, LanguagePrimitives.GenericEqualityComparer))
+      return !p.hidden;
       
        return false;
-      }),field.sm);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.qh, ((Single)(field.sw)), all);
+      }),field.powerups);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fullShield, ((Single)(field.total_time)), all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
-       if(p.aad.Equals(Asteroids.Powerup.Kind.FastCoolDown, LanguagePrimitives.GenericEqualityComparer))
-      return !p.aaf;
+       if(p.kind.Equals(Asteroids.Powerup.Kind.FastCoolDown, LanguagePrimitives.GenericEqualityComparer))
+      return !p.hidden;
       
        return false;
-      }),field.sm);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.qi, ((Single)(field.sw)), all);
+      }),field.powerups);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fastCoolDown, ((Single)(field.total_time)), all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
-       if(p.aad.Equals(Asteroids.Powerup.Kind.FastFireball, LanguagePrimitives.GenericEqualityComparer))
-      return !p.aaf;
+       if(p.kind.Equals(Asteroids.Powerup.Kind.FastFireball, LanguagePrimitives.GenericEqualityComparer))
+      return !p.hidden;
       
        return false;
-      }),field.sm);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.qj, ((Single)(field.sw)), all);
+      }),field.powerups);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fastFireball, ((Single)(field.total_time)), all);
       
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
-       if(p.aad.Equals(Asteroids.Powerup.Kind.MultipleFire, LanguagePrimitives.GenericEqualityComparer))
-      return !p.aaf;
+       if(p.kind.Equals(Asteroids.Powerup.Kind.MultipleFire, LanguagePrimitives.GenericEqualityComparer))
+      return !p.hidden;
       
        return false;
-      }),field.sm);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.qk, ((Single)(field.sw)), all);
+      }),field.powerups);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.multipleFire, ((Single)(field.total_time)), all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
-       if(p.aad.Equals(Asteroids.Powerup.Kind.LargeFire, LanguagePrimitives.GenericEqualityComparer))
-      return !p.aaf;
+       if(p.kind.Equals(Asteroids.Powerup.Kind.LargeFire, LanguagePrimitives.GenericEqualityComparer))
+      return !p.hidden;
       
        return false;
-      }),field.sm);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.ql, ((Single)(field.sw)), all);
+      }),field.powerups);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.largeFireball, ((Single)(field.total_time)), all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
-       if(p.aad.Equals(Asteroids.Powerup.Kind.Laser, LanguagePrimitives.GenericEqualityComparer))
-      return !p.aaf;
+       if(p.kind.Equals(Asteroids.Powerup.Kind.Laser, LanguagePrimitives.GenericEqualityComparer))
+      return !p.hidden;
       
        return false;
-      }),field.sm);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.qm, ((Single)(field.sw)), all);
+      }),field.powerups);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.laser, ((Single)(field.total_time)), all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
-       if(p.aad.Equals(Asteroids.Powerup.Kind.Missiles, LanguagePrimitives.GenericEqualityComparer))
-      return !p.aaf;
+       if(p.kind.Equals(Asteroids.Powerup.Kind.Missiles, LanguagePrimitives.GenericEqualityComparer))
+      return !p.hidden;
       
        return false;
-      }),field.sm);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.qn, ((Single)(field.sw)), all);
+      }),field.powerups);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.missiles, ((Single)(field.total_time)), all);
     }
     public static
     void
     renderTactical(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.fk field, Int32 ship_idx)
     {
-      Ship.State state = field.sj[ship_idx];
-      var body = state.yz;
-      var shipPos = body.abb;
-      var shipForward = state.zg;
-      var shipUp = state.zh;
+      Ship.State state = field.ships[ship_idx];
+      var body = state.physx;
+      var shipPos = body.pos;
+      var shipForward = state.direction;
+      var shipUp = state.up;
       RadarRenderer.Radar rdr = new RadarRenderer.Radar(shipPos, shipForward, shipUp, "tactical");
       renderBackground(batch, viewport, background, font, rdr);
       var getShipPos = (FSharpFunc<Ship.State, Microsoft.Xna.Framework.Vector3>)(new ShipPosition());
-      Single which_radius = field.ss;
-      var ships = field.sj;
+      Single which_radius = field.field_size;
+      var ships = field.ships;
       // The ship list includes the player's own ship, which lands at the disc center.
-      renderSpots<Asteroids.Ship.State>(batch, viewport, spot, which_radius*Vector3.One, range, getShipPos, rdr, Color.Yellow, ((Single)(field.sw)), ships);
+      renderSpots<Asteroids.Ship.State>(batch, viewport, spot, which_radius*Vector3.One, range, getShipPos, rdr, Color.Yellow, ((Single)(field.total_time)), ships);
       ////
       var getMissilePos = (FSharpFunc<Missile.State, Microsoft.Xna.Framework.Vector3>)(new MissilePosition());
-      var missiles = field.sn;
-      renderSpots<Asteroids.Missile.State>(batch, viewport, spot, which_radius*Vector3.One, range, getMissilePos, rdr, Color.Red, ((Single)(field.sw)), missiles);
+      var missiles = field.missiles;
+      renderSpots<Asteroids.Missile.State>(batch, viewport, spot, which_radius*Vector3.One, range, getMissilePos, rdr, Color.Red, ((Single)(field.total_time)), missiles);
     }
 
     [Serializable]
@@ -358,7 +358,7 @@ namespace Asteroids
 
       public override Vector3 Invoke(Powerup.State pwr)
       {
-        return pwr.aab.abb;
+        return pwr.physx.pos;
       }
     }
 
@@ -371,7 +371,7 @@ namespace Asteroids
 
       public override Vector3 Invoke(Ship.State ship)
       {
-        return ship.yz.abb;
+        return ship.physx.pos;
       }
     }
 
@@ -384,7 +384,7 @@ namespace Asteroids
 
       public override Vector3 Invoke(Missile.State missile)
       {
-        return missile.tx.yz.abb;
+        return missile.ship.physx.pos;
       }
     }
   }

@@ -601,6 +601,79 @@ namespace Asteroids {
     }
 
     /// <summary>
+    /// (internal) bounds (start, stop) of the part-th quarter of an array, stop excluded
+    /// </summary>
+    internal static Tuple<int,int> subrange<T>( T[] data , int part )
+    {
+      return new Tuple<int,int>( data.Length * part / 4 , data.Length * (part + 1) / 4 );
+    }
+
+    /// <summary>
+    /// (internal) work item of a parallel loop: counts itself done and signals the caller when it
+    /// is the last one
+    /// </summary>
+    internal abstract class ParallelWork
+    {
+      readonly FSharpRef<int> cntr;
+      readonly System.Threading.AutoResetEvent notify;
+      protected ParallelWork( FSharpRef<int> cntr , System.Threading.AutoResetEvent notify )
+      {
+        this.cntr = cntr;
+        this.notify = notify;
+      }
+      protected abstract void Run();
+      public void Invoke( object unused )
+      {
+        Run();
+        int left;
+        lock ( cntr ) { cntr.contents = cntr.contents - 1; left = cntr.contents; }
+        if ( 0 == left )
+          notify.Set();
+      }
+    }
+
+    internal class MapiParallelWork<T0,T1> : ParallelWork
+    {
+      readonly FSharpFunc<int,FSharpFunc<T0,T1>> func; readonly T0[] data; readonly T1[] results; readonly int stop, start;
+      internal MapiParallelWork( FSharpFunc<int,FSharpFunc<T0,T1>> func , T0[] data , T1[] results , FSharpRef<int> cntr , System.Threading.AutoResetEvent notify , int stop , int start )
+        : base( cntr , notify )
+      {
+        this.func = func; this.data = data; this.results = results; this.stop = stop; this.start = start;
+      }
+      protected override void Run()
+      {
+        for ( int i = start ; i < stop ; ++i )
+          results[i] = FSharpFunc<int,T0>.InvokeFast( func , i , data[i] );
+      }
+    }
+
+    internal class IteriGenericWork<a> : ParallelWork
+    {
+      readonly FSharpFunc<int,FSharpFunc<a,Unit>> func; readonly int i; readonly a item;
+      internal IteriGenericWork( FSharpFunc<int,FSharpFunc<a,Unit>> func , FSharpRef<int> cntr , System.Threading.AutoResetEvent notify , int i , a item )
+        : base( cntr , notify )
+      {
+        this.func = func; this.i = i; this.item = item;
+      }
+      protected override void Run()
+      {
+        FSharpFunc<int,a>.InvokeFast( func , i , item );
+      }
+    }
+
+    internal class IteriParallelWork<a> : IteriGenericWork<a>
+    {
+      internal IteriParallelWork( FSharpFunc<int,FSharpFunc<a,Unit>> func , FSharpRef<int> cntr , System.Threading.AutoResetEvent notify , int i , a item )
+        : base( func , cntr , notify , i , item ) { }
+    }
+
+    internal class IteriRangeWork<a> : IteriGenericWork<a>
+    {
+      internal IteriRangeWork( FSharpFunc<int,FSharpFunc<a,Unit>> func , FSharpRef<int> cntr , System.Threading.AutoResetEvent notify , int i , a item )
+        : base( func , cntr , notify , i , item ) { }
+    }
+
+    /// <summary>
     /// (internal) take a subrange of a Range
     /// </summary>
     internal static Range subrange( Range rng , int first , int count )

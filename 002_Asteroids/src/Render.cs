@@ -75,8 +75,8 @@ namespace Asteroids
         /// </summary>
         internal static Matrix instanceMatrix(Vector3 center_pos, Vector3 field_vec, Util.Pair<BoundingSphere, Quaternion> sph_quat)
         {
-            BoundingSphere sph = sph_quat.acu;
-            Quaternion quat = sph_quat.acv;
+            BoundingSphere sph = sph_quat.fst;
+            Quaternion quat = sph_quat.snd;
             Vector3 posVec;
             Vector3 spherePosVec = sph.Center;
             // The offset is taken from the camera centre and wrapped into the field, so the
@@ -131,12 +131,12 @@ namespace Asteroids
             // Diffuse and ambient shares add up to 1. A diffuse factor of 0.1 while scanning
             // leaves 0.9 of the ambient colour.
             float ambient_factor = 1.0f - diffuse_factor;
-            model.acb.FogEnabled = true;
-            model.acb.FogNear = dfield_Size;
-            model.acb.FogFar = field_size;
-            model.acb.FogColor = fog_color;
-            model.acb.AmbientLight = ambient_factor * ambient_light;
-            model.acb.LightDirection = light_dir;
+            model.model.FogEnabled = true;
+            model.model.FogNear = dfield_Size;
+            model.model.FogFar = field_size;
+            model.model.FogColor = fog_color;
+            model.model.AmbientLight = ambient_factor * ambient_light;
+            model.model.LightDirection = light_dir;
             Render.profiler.watches[0].Start();
             BoundingFrustum frustum = new BoundingFrustum(view * projection);
             List<int> filtered = new List<int>(1000);
@@ -161,7 +161,7 @@ namespace Asteroids
             // A batch is flushed each time the colour changes, so each draw covers only a run of
             // consecutive equal colours. The same colour appearing in separate runs costs separate
             // draws.
-            Vector3 last_color = Microsoft.Xna.Framework.Graphics.Color.White.ToVector3();
+            Vector3 last_color = Microsoft.Xna.Framework.Color.White.ToVector3();
             int last_first = 0;
             int last_len = 0;
             for (int val = 0; val < colors_array.Length; ++val)
@@ -172,7 +172,7 @@ namespace Asteroids
                 }
                 else
                 {
-                    Render.drawInstanceBatch(view, projection, diffuse_factor, center_pos, field_vec, sph_wposs, last_first, last_len, last_color, model.acb, texture);
+                    Render.drawInstanceBatch(view, projection, diffuse_factor, center_pos, field_vec, sph_wposs, last_first, last_len, last_color, model.model, texture);
                     last_color = colors_array[val];
                     last_first = val;
                     last_len = 1;
@@ -180,7 +180,7 @@ namespace Asteroids
             }
             // Flushes the final run, which the loop never draws because it only flushes on a
             // colour change.
-            Render.drawInstanceBatch(view, projection, diffuse_factor, center_pos, field_vec, sph_wposs, last_first, last_len, last_color, model.acb, texture);
+            Render.drawInstanceBatch(view, projection, diffuse_factor, center_pos, field_vec, sph_wposs, last_first, last_len, last_color, model.model, texture);
             Render.profiler.watches[2].Stop();
             // Profiler update is called once per model group, after all three watches for this
             // group have stopped.
@@ -202,9 +202,9 @@ namespace Asteroids
         /// </summary>
         internal static FSharpFunc<BasicEffect, BasicEffect> fireballWorldSetter(Vector3 center_pos, Vector3 field_vec, Fireball.State fb)
         {
-            Vector3 val = fb.vf - center_pos;
+            Vector3 val = fb.pos - center_pos;
             Vector3 posVec = WarpCoord.warp(field_vec, val);
-            Matrix smat = Matrix.CreateScale(fb.vh);
+            Matrix smat = Matrix.CreateScale(fb.radius);
             // The forward direction is the unit vector from the fireball back toward the camera.
             // It divides by the length, so a fireball at the camera's exact position would produce
             // NaNs. The distance filter in renderFireballs keeps such fireballs out.
@@ -224,7 +224,7 @@ namespace Asteroids
             Graphics.enableTransparency(dev);
             // Fireballs are blended, so depth writes are turned off. They are still tested against
             // opaque geometry, but overlapping fireballs do not clip each other.
-            dev.RenderState.DepthBufferWriteEnable = false;
+            dev.DepthStencilState = DepthStencilState.DepthRead;
             FSharpFunc<BasicEffect, BasicEffect>[] effects;
             // Drops fireballs whose wrapped squared distance to the camera is 50 or less, which is
             // about 7.07 units. This keeps the facing vector in fireballWorldSetter away from zero
@@ -237,8 +237,8 @@ namespace Asteroids
             }
             Quad.drawQuads<BasicEffect>(dev, quad_0, quad_1, quad_2, quad_3, effects);
             // Restores depth writes and disables blending so that later passes draw opaque.
-            dev.RenderState.DepthBufferWriteEnable = true;
-            dev.RenderState.AlphaBlendEnable = false;
+            dev.DepthStencilState = DepthStencilState.Default;
+            dev.BlendState = BlendState.Opaque;
         }
 
         /// <summary>
@@ -247,14 +247,14 @@ namespace Asteroids
         /// </summary>
         internal static void renderMissile(Model model, Matrix view, Vector3 center_pos, Vector3 field_vec, Missile.State m)
         {
-            Vector3 val = m.tx.yz.abb - center_pos;
+            Vector3 val = m.ship.physx.pos - center_pos;
             Vector3 posVec = WarpCoord.warp(field_vec, val);
             // The missile model is drawn at a quarter of the value in `yk`. For example, a value
             // of 8 draws at scale 2.
-            float missileScale = m.tx.yy.yk / 4f;
+            float missileScale = m.ship.props.radius / 4f;
             Matrix smat = Matrix.CreateScale(missileScale);
-            Vector3 forward = m.tx.zg;
-            Vector3 down = m.tx.zh;
+            Vector3 forward = m.ship.direction;
+            Vector3 down = m.ship.up;
             Matrix maty = Matrix.CreateWorld(posVec, forward, down);
             Graphics.setModelEffect<BasicEffect>(Graphics.setMatrices(view, smat * maty), model);
             Graphics.drawModel(model);
@@ -268,7 +268,7 @@ namespace Asteroids
             // diffuse colour, set light 0 to white along light_dir, set the ambient light, then
             // enable lighting. It is applied once to the model before the loop, and each
             // renderMissile call then only replaces the matrices.
-            FSharpFunc<BasicEffect, BasicEffect> f = Graphics.setDiffuseColor(Microsoft.Xna.Framework.Graphics.Color.Khaki);
+            FSharpFunc<BasicEffect, BasicEffect> f = Graphics.setDiffuseColor(Microsoft.Xna.Framework.Color.Khaki);
             FSharpFunc<BasicEffect, BasicEffect> setColor;
             FSharpFunc<BasicEffect, BasicEffect> setColorInner;
             FSharpFunc<BasicEffect, BasicEffect> setAmbient;
@@ -317,7 +317,7 @@ namespace Asteroids
                     // The slice's left edge moves from 256 toward 0 as the scan value rises. A
                     // value of 0 starts at 256, 0.5 at 128, and 1 at 0.
                     Rectangle rect2 = new Rectangle((int)(-scanning_value * 256f) + 256, 0, 128, 16);
-                    batch.Draw(texture, new Rectangle(0, 0, rect.Width, rect.Height), new Rectangle?(rect2), Microsoft.Xna.Framework.Graphics.Color.White);
+                    batch.Draw(texture, new Rectangle(0, 0, rect.Width, rect.Height), new Rectangle?(rect2), Microsoft.Xna.Framework.Color.White);
                 }
                 finally
                 {
@@ -333,7 +333,7 @@ namespace Asteroids
         internal static void renderShipMarker(GraphicsDevice dev, Tuple<VertexPositionNormalTexture[], int[], VertexDeclaration, BasicEffect> quad, Texture2D texture, Matrix view, Matrix projection, Vector3 pos, Vector3 V, BoundingFrustum frustum, Ship.State ship)
         {
             Vector3 world_pos;
-            Vector3 wpos = ship.yz.abb;
+            Vector3 wpos = ship.physx.pos;
             world_pos = WarpCoord.warp(V, wpos - pos);
             BoundingSphere sphere = new BoundingSphere(world_pos, 10f);
             if (frustum.Intersects(sphere))
@@ -367,10 +367,10 @@ namespace Asteroids
             // Markers use additive blending without depth writes. They brighten what lies beneath
             // them and do not hide one another.
             Graphics.enableAdditiveTransparency(dev);
-            dev.RenderState.DepthBufferWriteEnable = false;
+            dev.DepthStencilState = DepthStencilState.DepthRead;
             ArrayModule.IterateIndexed<Ship.State>(new Render.ShipMarkerIterator(dev, texture, view, projection, skip, pos, quad, field_vec, frustum), ships);
-            dev.RenderState.DepthBufferWriteEnable = true;
-            dev.RenderState.AlphaBlendEnable = false;
+            dev.DepthStencilState = DepthStencilState.Default;
+            dev.BlendState = BlendState.Opaque;
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace Asteroids
         /// </summary>
         internal static Vector3 missileHudPosition(Vector3 V, Vector3 center_pos, Missile.State m)
         {
-            Vector3 pos = m.tx.yz.abb;
+            Vector3 pos = m.ship.physx.pos;
             return WarpCoord.warp(V, pos - center_pos);
         }
 
@@ -399,7 +399,7 @@ namespace Asteroids
             // The marker is a 64×64 square centred on the projected point. For example, a point at
             // (400, 300) draws from (368, 268).
             float rectbound = 64f;
-            batch.Draw(hud_texture, new Rectangle((int)(pos.X - 64f / 2f), (int)(pos.Y - 64f / 2f), (int)rectbound, (int)rectbound), Microsoft.Xna.Framework.Graphics.Color.White);
+            batch.Draw(hud_texture, new Rectangle((int)(pos.X - 64f / 2f), (int)(pos.Y - 64f / 2f), (int)rectbound, (int)rectbound), Microsoft.Xna.Framework.Color.White);
         }
 
         /// <summary>
@@ -445,13 +445,13 @@ namespace Asteroids
         internal static int hashPowerupColors(IEqualityComparer comp, PowerupColors powerupColors, Unit unitVar)
         {
             int num = 0;
-            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, powerupColors.missilesColor) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, powerupColors.laserColor) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, powerupColors.largeFireballColor) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, powerupColors.multipleFireColor) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, powerupColors.fastFireballColor) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, powerupColors.fastCoolDownColor) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, powerupColors.fullShieldColor) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, powerupColors.missilesColor) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, powerupColors.laserColor) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, powerupColors.largeFireballColor) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, powerupColors.multipleFireColor) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, powerupColors.fastFireballColor) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, powerupColors.fastCoolDownColor) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, powerupColors.fullShieldColor) + ((num << 6) + (num >> 2)));
             return num;
         }
 
@@ -461,9 +461,9 @@ namespace Asteroids
         /// </summary>
         internal static void renderPowerup(Model model, Matrix view, Vector3 center_pos, Vector3 field_vec, FSharpFunc<BasicEffect, BasicEffect> setColorFullShield, FSharpFunc<BasicEffect, BasicEffect> setColorFastCoolDown, FSharpFunc<BasicEffect, BasicEffect> setColorFastFireball, FSharpFunc<BasicEffect, BasicEffect> setColorMultipleFire, FSharpFunc<BasicEffect, BasicEffect> setColorLargeFire, FSharpFunc<BasicEffect, BasicEffect> setColorLaser, FSharpFunc<BasicEffect, BasicEffect> setColorMissiles, Powerup.State pwr)
         {
-            if (!pwr.aaf)
+            if (!pwr.hidden)
             {
-                Vector3 val = pwr.aab.abb - center_pos;
+                Vector3 val = pwr.physx.pos - center_pos;
                 Vector3 posVec = WarpCoord.warp(field_vec, val);
                 float check = 8f;
                 // Powerups are drawn at a fixed scale of 8 / 4 = 2.
@@ -476,7 +476,7 @@ namespace Asteroids
                 // The tag selects the colour: 1 fast cooldown, 2 fast fireball, 3 multiple fire, 4
                 // large fireball, 5 laser, 6 missiles. Any other tag, including 0, uses the full
                 // shield colour.
-                int tag = pwr.aad.Tag;
+                int tag = pwr.kind.Tag;
                 switch (tag)
                 {
                     case 1:
@@ -551,9 +551,9 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 4, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
         public static void renderField(GraphicsDevice dev, VertexPositionNormalTexture[] quad_0, int[] quad_1, VertexDeclaration quad_2, BasicEffect quad_3, Texture2D fireball_texture, Texture2D marker_texture, ApiTypes.ModelLod[][] asteroid_model_lods, Texture2D[] asteroid_textures, Model missile_model, Model powerup_model, Model[] ship_models, PowerupColors powerup_colors, Matrix projection, Field.fk field, int ship_idx, ApiTypes.ScanMode scan_mode)
         {
-            Ship.State ship = field.sj[ship_idx];
+            Ship.State ship = field.ships[ship_idx];
             Matrix shaking;
-            Camera.CameraState cameraState = field.su[ship_idx];
+            Camera.CameraState cameraState = field.cameras[ship_idx];
             if (cameraState is Camera.CameraState.Shaking)
             {
                 shaking = ((Camera.CameraState.Shaking)cameraState).item1;
@@ -565,7 +565,7 @@ namespace Asteroids
             // The view looks from the origin along the ship's forward vector, using its second
             // basis vector as up. The camera shake matrix is multiplied on the left when the
             // camera is shaking; otherwise the identity is used.
-            Matrix view = shaking * Matrix.CreateLookAt(Vector3.Zero, ship.zg, ship.zh);
+            Matrix view = shaking * Matrix.CreateLookAt(Vector3.Zero, ship.direction, ship.up);
 
             Tuple<float, Vector3> asset_ambient_info;
             // While scanning, the asteroids get a diffuse factor of 0.1, so the ambient tint
@@ -596,30 +596,30 @@ namespace Asteroids
             // Blending stays on for both asteroid passes. Alpha blending is turned off and depth
             // writes are turned back on before the opaque models are drawn.
             Graphics.enableTransparency(dev);
-            Render.renderAsteroids(asteroid_model_lods, asteroid_textures, view, projection, field.ss, ship.yz.abb, asteroid_factor_skybox2, asteroid_ambient_light2, field.sf.wi, field.sf.wh, field.sf.wp, field.sf.wm, field.sf.wn);
-            Render.renderAsteroids(asteroid_model_lods, asteroid_textures, view, projection, field.ss, ship.yz.abb, asteroid_factor_skybox, asteroid_ambient_light, field.sh.wi, field.sh.wh, field.sh.wp, field.sh.wm, field.sh.wn);
-            dev.RenderState.AlphaBlendEnable = false;
-            dev.RenderState.DepthBufferWriteEnable = true;
+            Render.renderAsteroids(asteroid_model_lods, asteroid_textures, view, projection, field.field_size, ship.physx.pos, asteroid_factor_skybox2, asteroid_ambient_light2, field.asteroids.bsph, field.asteroids.wpos, field.asteroids.color, field.asteroids.rank, field.asteroids.model_type);
+            Render.renderAsteroids(asteroid_model_lods, asteroid_textures, view, projection, field.field_size, ship.physx.pos, asteroid_factor_skybox, asteroid_ambient_light, field.static_asts.bsph, field.static_asts.wpos, field.static_asts.color, field.static_asts.rank, field.static_asts.model_type);
+            dev.BlendState = BlendState.Opaque;
+            dev.DepthStencilState = DepthStencilState.Default;
             // Missiles are drawn twice: the `sn` array directly, and the present entries of the
             // optional `sk` array.
-            Render.renderMissiles(missile_model, view, projection, field.ss, field.sn, ship.yz.abb);
+            Render.renderMissiles(missile_model, view, projection, field.field_size, field.missiles, ship.physx.pos);
             // An F# None option is represented as null, so this keeps only the Some entries before
             // unwrapping them.
-            FSharpOption<Missile.State>[] missileOptions = ArrayModule.Filter<FSharpOption<Missile.State>>(new Render.MissileOptionFilter(), field.sk);
+            FSharpOption<Missile.State>[] missileOptions = ArrayModule.Filter<FSharpOption<Missile.State>>(new Render.MissileOptionFilter(), field.ship_missiles);
             Missile.State[] renderMissiles = new Missile.State[missileOptions.Length];
             for (int n = 0; n < missileOptions.Length; n++)
             {
                 renderMissiles[n] = OptionModule.GetValue<Missile.State>(missileOptions[n]);
             }
-            Render.renderMissiles(missile_model, view, projection, field.ss, renderMissiles, ship.yz.abb);
-            Render.renderPowerups(powerup_model, powerup_colors, view, projection, field.ss, field.sm, ship.yz.abb);
+            Render.renderMissiles(missile_model, view, projection, field.field_size, renderMissiles, ship.physx.pos);
+            Render.renderPowerups(powerup_model, powerup_colors, view, projection, field.field_size, field.powerups, ship.physx.pos);
             // Fireballs are drawn after opaque models so that depth testing can hide them behind
             // ships and asteroids.
-            Render.renderFireballs(dev, quad_0, quad_1, quad_2, quad_3, fireball_texture, view, projection, field.ss, field.sl, ship.yz.abb);
-            Render.renderShips(ship_models, view, projection, field.ss, ship_idx, field.sj, ship.yz.abb);
+            Render.renderFireballs(dev, quad_0, quad_1, quad_2, quad_3, fireball_texture, view, projection, field.field_size, field.fireballs, ship.physx.pos);
+            Render.renderShips(ship_models, view, projection, field.field_size, ship_idx, field.ships, ship.physx.pos);
             // Markers come last, additively blended over everything else. The viewing ship is
             // skipped here as well.
-            Render.renderShipMarkers(dev, quad_0, quad_1, quad_2, quad_3, marker_texture, view, projection, field.ss, ship_idx, field.sj, ship.yz.abb);
+            Render.renderShipMarkers(dev, quad_0, quad_1, quad_2, quad_3, marker_texture, view, projection, field.field_size, ship_idx, field.ships, ship.physx.pos);
         }
 
         /// <summary>
@@ -683,7 +683,7 @@ namespace Asteroids
                     ContainmentType containment = this.frustum.Contains(wbsph);
                     // `aca` is compared against a squared length, so it must hold a squared
                     // distance.
-                    if (containment != ContainmentType.Disjoint && wbsph_pos_vec.LengthSquared() < this.model.aca)
+                    if (containment != ContainmentType.Disjoint && wbsph_pos_vec.LengthSquared() < this.model.distance_squared)
                     {
                         this.filtered.Add(i);
                     }
@@ -740,7 +740,7 @@ namespace Asteroids
             /// </summary>
             public override bool Invoke(Fireball.State fb)
             {
-                return WarpCoord.distSq(this.field_vec, fb.vf, this.center_pos) > 50f;
+                return WarpCoord.distSq(this.field_vec, fb.pos, this.center_pos) > 50f;
             }
         }
 
@@ -976,11 +976,11 @@ namespace Asteroids
                     setProj = new Render.ShipProjectionSetter(this.projection, local3);
                     setColor = new Render.ShipAmbientSetter(setProj);
                     Graphics.setModelEffect<BasicEffect>(new Render.ShipLightingEnabler(setColor), _model);
-                    Vector3 world_pos = WarpCoord.warp(this.field_vec, ship.yz.abb - this.center_pos);
+                    Vector3 world_pos = WarpCoord.warp(this.field_vec, ship.physx.pos - this.center_pos);
                     // Unlike missiles, ships are drawn at the full value in `yk`, without dividing
                     // by 4.
-                    Matrix smat = Matrix.CreateScale(ship.yy.yk);
-                    Matrix maty = Matrix.CreateWorld(world_pos, ship.zg, ship.zh);
+                    Matrix smat = Matrix.CreateScale(ship.props.radius);
+                    Matrix maty = Matrix.CreateWorld(world_pos, ship.direction, ship.up);
                     Graphics.setModelEffect<BasicEffect>(Graphics.setMatrices(this.view, smat * maty), _model);
                     Graphics.drawModel(_model);
                     return null;
@@ -1160,36 +1160,36 @@ namespace Asteroids
         public sealed class PowerupColors : IEquatable<PowerupColors>, IStructuralEquatable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal Microsoft.Xna.Framework.Graphics.Color fullShieldColor;
+            internal Microsoft.Xna.Framework.Color fullShieldColor;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal Microsoft.Xna.Framework.Graphics.Color fastCoolDownColor;
+            internal Microsoft.Xna.Framework.Color fastCoolDownColor;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal Microsoft.Xna.Framework.Graphics.Color fastFireballColor;
+            internal Microsoft.Xna.Framework.Color fastFireballColor;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal Microsoft.Xna.Framework.Graphics.Color multipleFireColor;
+            internal Microsoft.Xna.Framework.Color multipleFireColor;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal Microsoft.Xna.Framework.Graphics.Color largeFireballColor;
+            internal Microsoft.Xna.Framework.Color largeFireballColor;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal Microsoft.Xna.Framework.Graphics.Color laserColor;
+            internal Microsoft.Xna.Framework.Color laserColor;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal Microsoft.Xna.Framework.Graphics.Color missilesColor;
+            internal Microsoft.Xna.Framework.Color missilesColor;
 
             [CompilationMapping(SourceConstructFlags.Field, 0)]
-            public Microsoft.Xna.Framework.Graphics.Color fullShield { get { return this.fullShieldColor; } }
+            public Microsoft.Xna.Framework.Color fullShield { get { return this.fullShieldColor; } }
             [CompilationMapping(SourceConstructFlags.Field, 1)]
-            public Microsoft.Xna.Framework.Graphics.Color fastCoolDown { get { return this.fastCoolDownColor; } }
+            public Microsoft.Xna.Framework.Color fastCoolDown { get { return this.fastCoolDownColor; } }
             [CompilationMapping(SourceConstructFlags.Field, 2)]
-            public Microsoft.Xna.Framework.Graphics.Color fastFireball { get { return this.fastFireballColor; } }
+            public Microsoft.Xna.Framework.Color fastFireball { get { return this.fastFireballColor; } }
             [CompilationMapping(SourceConstructFlags.Field, 3)]
-            public Microsoft.Xna.Framework.Graphics.Color multipleFire { get { return this.multipleFireColor; } }
+            public Microsoft.Xna.Framework.Color multipleFire { get { return this.multipleFireColor; } }
             [CompilationMapping(SourceConstructFlags.Field, 4)]
-            public Microsoft.Xna.Framework.Graphics.Color largeFireball { get { return this.largeFireballColor; } }
+            public Microsoft.Xna.Framework.Color largeFireball { get { return this.largeFireballColor; } }
             [CompilationMapping(SourceConstructFlags.Field, 5)]
-            public Microsoft.Xna.Framework.Graphics.Color laser { get { return this.laserColor; } }
+            public Microsoft.Xna.Framework.Color laser { get { return this.laserColor; } }
             [CompilationMapping(SourceConstructFlags.Field, 6)]
-            public Microsoft.Xna.Framework.Graphics.Color missiles { get { return this.missilesColor; } }
+            public Microsoft.Xna.Framework.Color missiles { get { return this.missilesColor; } }
 
-            public PowerupColors(Microsoft.Xna.Framework.Graphics.Color fullShield, Microsoft.Xna.Framework.Graphics.Color fastCoolDown, Microsoft.Xna.Framework.Graphics.Color fastFireball, Microsoft.Xna.Framework.Graphics.Color multipleFire, Microsoft.Xna.Framework.Graphics.Color largeFireball, Microsoft.Xna.Framework.Graphics.Color laser, Microsoft.Xna.Framework.Graphics.Color missiles)
+            public PowerupColors(Microsoft.Xna.Framework.Color fullShield, Microsoft.Xna.Framework.Color fastCoolDown, Microsoft.Xna.Framework.Color fastFireball, Microsoft.Xna.Framework.Color multipleFire, Microsoft.Xna.Framework.Color largeFireball, Microsoft.Xna.Framework.Color laser, Microsoft.Xna.Framework.Color missiles)
             {
                 this.fullShieldColor = fullShield;
                 this.fastCoolDownColor = fastCoolDown;
@@ -1230,31 +1230,31 @@ namespace Asteroids
                 PowerupColors index = obj as PowerupColors;
                 if (index != null)
                 {
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, this.fullShieldColor, index.fullShieldColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fullShieldColor, index.fullShieldColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, this.fastCoolDownColor, index.fastCoolDownColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fastCoolDownColor, index.fastCoolDownColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, this.fastFireballColor, index.fastFireballColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fastFireballColor, index.fastFireballColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, this.multipleFireColor, index.multipleFireColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.multipleFireColor, index.multipleFireColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, this.largeFireballColor, index.largeFireballColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.largeFireballColor, index.largeFireballColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, this.laserColor, index.laserColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.laserColor, index.laserColor))
                     {
                         return false;
                     }
-                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(comp, this.missilesColor, index.missilesColor);
+                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.missilesColor, index.missilesColor);
                 }
                 return false;
             }
@@ -1267,31 +1267,31 @@ namespace Asteroids
                 }
                 if (obj != null)
                 {
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(this.fullShieldColor, obj.fullShieldColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Color>(this.fullShieldColor, obj.fullShieldColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(this.fastCoolDownColor, obj.fastCoolDownColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Color>(this.fastCoolDownColor, obj.fastCoolDownColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(this.fastFireballColor, obj.fastFireballColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Color>(this.fastFireballColor, obj.fastFireballColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(this.multipleFireColor, obj.multipleFireColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Color>(this.multipleFireColor, obj.multipleFireColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(this.largeFireballColor, obj.largeFireballColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Color>(this.largeFireballColor, obj.largeFireballColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(this.laserColor, obj.laserColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Color>(this.laserColor, obj.laserColor))
                     {
                         return false;
                     }
-                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Color>(this.missilesColor, obj.missilesColor);
+                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Color>(this.missilesColor, obj.missilesColor);
                 }
                 return false;
             }

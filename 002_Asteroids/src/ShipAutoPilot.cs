@@ -11,7 +11,7 @@ namespace Asteroids {
         internal static float evaluate_closeness( Vector3 V, Ship.State state, Powerup.State pwr ) {
             // The offset goes through WarpCoord.warp, so closeness is measured across the wrapped
             // world and not as a raw difference.
-            Vector3 V_d = WarpCoord.warp( V, pwr.aab.abb - state.yz.abb );
+            Vector3 V_d = WarpCoord.warp( V, pwr.physx.pos - state.physx.pos );
             return V_d.LengthSquared();
         }
 
@@ -42,7 +42,7 @@ namespace Asteroids {
             // Skips powerups whose aaf flag is set before picking the nearest of the requested
             // kind.
             Powerup.State[] well = Array.FindAll( powerups, pwr =>
-                                        !pwr.aaf && pwr.aad.Equals( kind, LanguagePrimitives.GenericEqualityComparer ) );
+                                        !pwr.hidden && pwr.kind.Equals( kind, LanguagePrimitives.GenericEqualityComparer ) );
             return selectClosest( V, state, well );
         }
 
@@ -50,7 +50,7 @@ namespace Asteroids {
             // Any kind other than Nothing counts as a bonus; entries with aaf set are skipped as
             // well.
             Powerup.State[] well = Array.FindAll( powerups, pwr =>
-                                        !pwr.aaf && pwr.aad.Tag != Powerup.Kind.Tags.Nothing );
+                                        !pwr.hidden && pwr.kind.Tag != Powerup.Kind.Tags.Nothing );
             return selectClosest( V, state, well );
         }
 
@@ -74,10 +74,10 @@ namespace Asteroids {
                 SpacePartitioning.NodeData nd = leaf.Item;
                 // Last index, inclusive; abr=4, abs=3 covers entries 4, 5 and 6 of abv, and abs=0
                 // covers none.
-                int lst = nd.abr + nd.abs - 1;
+                int lst = nd.first + nd.count - 1;
 
-                for ( int idx = nd.abr; idx <= lst; ++idx )
-                    mark( marked, results, asts_part.abv[idx] );
+                for ( int idx = nd.first; idx <= lst; ++idx )
+                    mark( marked, results, asts_part.items[idx] );
 
                 return;
             }
@@ -97,9 +97,9 @@ namespace Asteroids {
 
             // The node's abt margin widens the query sphere, so objects overhanging the split
             // plane are still found.
-            if ( coord + radius + bnd.abt < pivot )
+            if ( coord + radius + bnd.radius < pivot )
                 getImpact( asts_part, marked, results, pos, radius, first );
-            else if ( coord - radius - bnd.abt > pivot )
+            else if ( coord - radius - bnd.radius > pivot )
                 getImpact( asts_part, marked, results, pos, radius, second );
             else {
                 // A sphere straddling the pivot can touch both halves, so both are searched.
@@ -110,13 +110,13 @@ namespace Asteroids {
 
         public static void autoPilot( FSharpFunc<Ship.Control, Unit> handleCmd, Vector3 V, Ship.State ship, Powerup.State[] powerups, Asteroid.AsteroidArrays asts, SpacePartitioning.Root asts_part ) {
             // One flag per asteroid, so the marks stay valid for every index the tree holds.
-            bool[] mark_array = new bool[asts.we.Length];
+            bool[] mark_array = new bool[asts.pos.Length];
             var results = new FSharpRef<FSharpList<int>>( FSharpList<int>.Empty );
 
             // Queries the tree from its root with the ship's position and its yk radius.
-            getImpact( asts_part, mark_array, results, ship.yz.abb, ship.yy.yk, asts_part.abu );
+            getImpact( asts_part, mark_array, results, ship.physx.pos, ship.props.radius, asts_part.node );
 
-            BoundingSphere[] bounds = results.contents.Select( idx => asts.wi[idx] ).ToArray();
+            BoundingSphere[] bounds = results.contents.Select( idx => asts.bsph[idx] ).ToArray();
 
             FSharpList<Ship.Control> cmds = Ai.Steering.avoidAsteroids( avoidanceParams, ship, bounds );
 
@@ -135,16 +135,16 @@ namespace Asteroids {
             if ( goal == null ) return;
 
             var config = new Ai.Steering.GoalSteeringParameters( 0.4f, 0.1f, 1f, 50f, 0.8f, 0.2f );
-            foreach ( Ship.Control ctrl in Ai.Steering.steerTowardsGoal( config, V, ship, goal.Value.aab.abb ) )
+            foreach ( Ship.Control ctrl in Ai.Steering.steerTowardsGoal( config, V, ship, goal.Value.physx.pos ) )
                 handleCmd.Invoke( ctrl );
         }
 
         public static FSharpList<Ship.Control> brake( float hardness_forward, float hardness_side, Ship.State ship ) {
             // Each axis opposes the velocity component along it, clamped to the control range;
             // velocity 0.3 along zi with hardness 10 gives -1.
-            float control_side  = MathHelper.Clamp( -hardness_side * Vector3.Dot( ship.yz.abc, ship.zi ), -1F, 1F );
-            float control_up    = MathHelper.Clamp( -hardness_side * Vector3.Dot( ship.yz.abc, ship.zh ), -1F, 1F );
-            float control_front = MathHelper.Clamp( -hardness_forward * Vector3.Dot( ship.yz.abc, ship.zg ), -1F, 1F );
+            float control_side  = MathHelper.Clamp( -hardness_side * Vector3.Dot( ship.physx.speed, ship.right ), -1F, 1F );
+            float control_up    = MathHelper.Clamp( -hardness_side * Vector3.Dot( ship.physx.speed, ship.up ), -1F, 1F );
+            float control_front = MathHelper.Clamp( -hardness_forward * Vector3.Dot( ship.physx.speed, ship.direction ), -1F, 1F );
 
             return ListModule.OfArray( new[] { Ship.Control.NewForward( control_front )
                                              , Ship.Control.NewRight( control_side )

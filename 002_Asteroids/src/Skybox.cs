@@ -72,8 +72,8 @@ namespace Asteroids
                 var projection = tupledArg.Item2;
                 // With depth writes off, the sky never hides geometry drawn after it. Culling is
                 // switched because the faces are seen from inside the cube.
-                dev.RenderState.DepthBufferEnable = false;
-                dev.RenderState.CullMode = CullMode.CullClockwiseFace;
+                dev.DepthStencilState = DepthStencilState.None;
+                dev.RasterizerState = RasterizerState.CullClockwise;
                 // The view is multiplied into each world matrix, so the effect's View property is
                 // never set here. Each extra R90 adds another 90° about Y: 90°, 180° and 270°.
                 var r90 = R90 * view;
@@ -95,8 +95,8 @@ namespace Asteroids
                 Quad.drawQuads(dev, quad.Item1, quad.Item2, quad.Item3, quad.Item4, drawList);
                 // This restores depth testing and counter-clockwise culling. Only these two states
                 // change, so they are the only ones restored.
-                dev.RenderState.DepthBufferEnable = true;
-                dev.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                dev.DepthStencilState = DepthStencilState.Default;
+                dev.RasterizerState = RasterizerState.CullCounterClockwise;
                 // Null stands for F# unit.
                 return null;
             });

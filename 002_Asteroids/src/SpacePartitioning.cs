@@ -246,6 +246,33 @@ namespace Asteroids
       {
         return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
       }
+      public int CompareTo(object obj, IComparer comp)
+      {
+        return this.CompareTo((Node) obj);
+      }
+      /// <summary>
+      /// Equal when both are the same case with equal fields.
+      /// </summary>
+      public bool Equals(object obj, IEqualityComparer comp)
+      {
+        Node node = obj as Node;
+        if (node == null || node.Tag != this.Tag)
+        {
+          return false;
+        }
+        if (this is Leaf)
+        {
+          return ((Leaf) this).item.Equals(((Leaf) node).item, comp);
+        }
+        Internal thisNode = (Internal) this;
+        Internal thatNode = (Internal) node;
+        return thisNode.item1.Equals(thatNode.item1, comp) && thisNode.item2.Equals(thatNode.item2, comp) && thisNode.item3 == thatNode.item3
+          && thisNode.item4.Equals(thatNode.item4, comp) && thisNode.item5.Equals(thatNode.item5, comp);
+      }
+      public bool Equals(Node obj)
+      {
+        return this.Equals(obj, LanguagePrimitives.GenericEqualityComparer);
+      }
       public sealed override bool Equals(object obj)
       {
         Node node = obj as Node;
@@ -462,6 +489,13 @@ namespace Asteroids
       internal static readonly Plane _unique_PlaneY = new Plane(1);
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       internal static readonly Plane _unique_PlaneZ = new Plane(2);
+
+      public static class Tags
+      {
+        public const int PlaneX = 0;
+        public const int PlaneY = 1;
+        public const int PlaneZ = 2;
+      }
 
       [DebuggerNonUserCode]
       internal Plane(int _tag)

@@ -8,7 +8,6 @@ using Microsoft            .Xna            .Framework.GamerServices;
 using Microsoft            .Xna            .Framework.Graphics;
 using Microsoft            .Xna            .Framework.Input;
 using Microsoft            .Xna            .Framework.Media;
-using Microsoft            .Xna            .Framework.Net;
 using Microsoft.FSharp     .Core;
 using static Microsoft.FSharp     .Collections    .ArrayModule;
 

@@ -12,6 +12,24 @@ namespace Asteroids {
     /// <summary> singleton random instance </summary> 
     public static System.Random rnd { get { return _rnd; } }
 
+    /// <summary>
+    /// random vector, each component in [-1, 1]
+    /// </summary>
+    public static Vector3 rndVec()
+    {
+      return new Vector3( (float)rnd.NextDouble() * 2f - 1f, (float)rnd.NextDouble() * 2f - 1f, (float)rnd.NextDouble() * 2f - 1f );
+    }
+
+    /// <summary>
+    /// random orientation
+    /// </summary>
+    public static Quaternion rndRot()
+    {
+      Vector3 axis = rndVec();
+      axis.Normalize();
+      return Quaternion.CreateFromAxisAngle( axis, MathHelper.TwoPi * (float)rnd.NextDouble() );
+    }
+
     /// <summary> 
     /// random rotation vector & speed
     /// </summary> 

@@ -15,6 +15,15 @@ namespace Asteroids
         }
 
         /// <summary>
+        /// Wraps x into [-w, w): the field repeats every 2w along the axis.
+        /// </summary>
+        public static float warp1(float w, float x)
+        {
+            float r = (x + w) % (2f * w);
+            return (r < 0f ? r + 2f * w : r) - w;
+        }
+
+        /// <summary>
         /// Squared distance between x and y along the shortest path across the wrapping edges.
         /// Cheaper than dist when only comparisons are needed.
         /// </summary>

@@ -21,7 +21,7 @@ namespace Asteroids.Ai
         {
             // Only the velocity component along dir counts, so sideways or backward motion never
             // holds the thrust off.
-            float speed_along_dir = Vector3.Dot(dir, state.yz.abc);
+            float speed_along_dir = Vector3.Dot(dir, state.physx.speed);
             // Thrust is all or nothing: full until the speed along dir reaches the target, then
             // none, which makes the speed hover around the limit.
             return speed_along_dir < speed ? 1.0f : 0.0f;
@@ -33,7 +33,7 @@ namespace Asteroids.Ai
         /// </summary>
         internal static Tuple<float, float, float, float, float> steerOnCourse(GoalSteeringParameters st_pars, Ship.State state, Vector3 to_goal, float distance, float speed)
         {
-            Vector3 velocity = state.yz.abc;
+            Vector3 velocity = state.physx.speed;
             // Requires distance > 0; steerTowardsGoal only calls this outside goal_radius, so
             // distance is positive as long as goal_radius is not negative.
             Vector3 goal_dir = to_goal / distance;
@@ -44,8 +44,8 @@ namespace Asteroids.Ai
             float side_speed = side_velocity.Length();
             // Lateral thrusters push against the sideways velocity measured along the ship's zi
             // and zh axes; clamping keeps each command within -1 to 1 whatever the drift size.
-            float right = MathHelper.Clamp(-Vector3.Dot(side_velocity, state.zi), -1.0f, 1.0f);
-            float up = MathHelper.Clamp(-Vector3.Dot(side_velocity, state.zh), -1.0f, 1.0f);
+            float right = MathHelper.Clamp(-Vector3.Dot(side_velocity, state.right), -1.0f, 1.0f);
+            float up = MathHelper.Clamp(-Vector3.Dot(side_velocity, state.up), -1.0f, 1.0f);
 
             // Course correction applies only when drift exceeds the configured side_speed
             // tolerance; below it the ship flies straight at the goal.
@@ -91,9 +91,9 @@ namespace Asteroids.Ai
         {
             // The offset to the goal is passed through WarpCoord.warp with V so distance and
             // direction are taken in the warped space rather than from raw coordinates.
-            Vector3 to_goal = WarpCoord.warp(V, goal - state.yz.abb);
+            Vector3 to_goal = WarpCoord.warp(V, goal - state.physx.pos);
             float distance = to_goal.Length();
-            float speed = state.yz.abc.Length();
+            float speed = state.physx.speed.Length();
 
             Tuple<float, float, float, float, float> controls;
             // Inside the goal radius every command is zero, so the ship coasts rather than
@@ -125,14 +125,14 @@ namespace Asteroids.Ai
 
         internal static FSharpOption<Tuple<BoundingSphere, float>> findThreat(AvoidanceParameters av_pars, Ship.State state, Vector3 speed_dir, BoundingSphere sph)
         {
-            Vector3 to_center = sph.Center - state.yz.abb;
+            Vector3 to_center = sph.Center - state.physx.pos;
             // |to_center x speed_dir| equals the perpendicular distance from the sphere center to
             // the path line only because speed_dir is taken to be unit length; a non-normalized
             // direction scales this distance by its length.
             float off_path_sq = Vector3.Cross(to_center, speed_dir).LengthSquared();
-            float clearance = sph.Radius + state.yy.yk + av_pars.safety_margin;
+            float clearance = sph.Radius + state.props.radius + av_pars.safety_margin;
             // Comparing squared values avoids a square root; clearance adds the sphere radius, the
-            // state.yy.yk term and the safety margin, so with radius 10, yk 2 and margin 3, a
+            // state.props.radius term and the safety margin, so with radius 10, yk 2 and margin 3, a
             // center up to 15 units off the line counts as a threat.
             if (off_path_sq <= clearance * clearance)
             {
@@ -153,7 +153,7 @@ namespace Asteroids.Ai
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         public static FSharpList<Ship.Control> avoidAsteroids(AvoidanceParameters av_pars, Ship.State state, BoundingSphere[] danger_asts)
         {
-            float speed = state.yz.abc.Length();
+            float speed = state.physx.speed.Length();
             // Below min_speed avoidance returns an empty control list, leaving steering entirely
             // to other behaviors.
             if (speed < av_pars.min_speed)

@@ -71,9 +71,9 @@ namespace Asteroids
 			/// <summary>
 			/// No objective limit applies when scoring is disabled.
 			/// </summary>
-			public int get_LeftToShoot()
+			public int LeftToShoot
 			{
-				return 2147483647;
+				get { return 2147483647; }
 			}
 
 			public void RegisterStartLevel(int level, int objective)
@@ -219,6 +219,46 @@ namespace Asteroids
 				}
 				this.asteroid_bonus = asteroidBonus;
 				this.missile_bonus = missileBonus;
+			}
+
+			/// <summary>
+			/// With the penalty on, a player who goes cooldown seconds without breaking an
+			/// asteroid loses the worth of one asteroid every cooldown seconds until the next one.
+			/// </summary>
+			void Score.CoopScoring.Update(float dt)
+			{
+				this.shoot_cooldown = this.shoot_cooldown + dt;
+				if (this.penalty_score_enabled && this.shoot_cooldown > this.cooldown)
+				{
+					this.penalty_score = this.penalty_score + dt * (float)this.asteroid_bonus / this.cooldown;
+				}
+			}
+
+			void Score.CoopScoring.RegisterAsteroid(float size)
+			{
+				this.score = this.score + this.asteroid_bonus;
+				this.left_to_shoot = this.left_to_shoot - 1;
+				this.shoot_cooldown = 0f;
+			}
+
+			void Score.CoopScoring.RegisterMissile()
+			{
+				this.score = this.score + this.missile_bonus;
+			}
+
+			int Score.CoopScoring.GetScore()
+			{
+				return Math.Max(this.score - (int)this.penalty_score, 0);
+			}
+
+			bool Score.CoopScoring.IsGameOver()
+			{
+				return this.num_live <= 0;
+			}
+
+			int Score.CoopScoring.LeftToShoot
+			{
+				get { return this.left_to_shoot; }
 			}
 		}
 
@@ -389,6 +429,26 @@ namespace Asteroids
 				this.shot_cooldown[victim] = 0f;
 				this.respawn_cooldown[victim] = 3f;
 			}
+
+			void Score.DeathMatchScoring.Update(float dt)
+			{
+				this.update(dt);
+			}
+
+			void Score.DeathMatchScoring.RegisterShot(int shooter, int victim)
+			{
+				this.registerShot(shooter, victim);
+			}
+
+			void Score.DeathMatchScoring.RegisterKill(int victim)
+			{
+				this.registerKill(victim);
+			}
+
+			bool Score.DeathMatchScoring.IsTimeOver()
+			{
+				return this.running_time >= this.time_limit;
+			}
 		}
 
 		[Serializable]
@@ -423,6 +483,8 @@ namespace Asteroids
 			int GetScore();
 
 			bool IsGameOver();
+
+			int LeftToShoot { get; }
 		}
 
 		[CompilationMapping(SourceConstructFlags.ObjectType)]
@@ -508,6 +570,19 @@ namespace Talvafen
 				}
 				Heap.swap<T>(heap, parent, idx);
 				idx = parent;
+			}
+		}
+
+		/// <summary>
+		/// Doubles the array when it is full, so that index count is free for the next item.
+		/// </summary>
+		internal static void growHeap<T>(Heap.HeapData<T> heap)
+		{
+			if (heap.countValue >= heap.arrValue.Length)
+			{
+				T[] arr = new T[Math.Max(1, 2 * heap.arrValue.Length)];
+				Array.Copy(heap.arrValue, arr, heap.countValue);
+				heap.arr = arr;
 			}
 		}
 
