@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Util;
+using static Asteroids.Util;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 #if PSM
@@ -29,15 +29,15 @@ namespace Asteroids
             #region Iterate over all boxes
             foreach (var box in boxes)
             {
-                for (int i = box.curObjectBalIdx; i < (box.curObjectBalIdx + box.numObjectsPart); ++i)
+                for (int i = box.first; i < (box.first + box.count); ++i)
                 {
-                    var idx = partition.balance[i];
+                    var idx = partition.items[i];
                     var bsph1 = bsph[idx];
 
                     #region Compare to all items in this box
-                    for (int j = i + 1; j <= (box.curObjectBalIdx + box.numObjectsPart - 1); ++j)
+                    for (int j = i + 1; j <= (box.first + box.count - 1); ++j)
                     {
-                        var idx2 = partition.balance[j];
+                        var idx2 = partition.items[j];
                         var bsph2 = bsph[idx2];
 
 
@@ -60,6 +60,20 @@ namespace Asteroids
         #endregion
 
         #region Collision helpers
+        /// <summary>
+        /// Size of the impulse along pos1 - pos2 (not normalised) that bounces two bodies with
+        /// the given restitution; 0 when they are already moving apart.
+        /// </summary>
+        public static float collisionFactor<V>(FSharpFunc<Tuple<V, V>, float> dot, FSharpFunc<Tuple<V, V>, V> sub, float response,
+            V pos1, V pos2, V speed1, V speed2, float inv_mass1, float inv_mass2)
+        {
+            V normal = sub.Invoke(Tuple.Create(pos1, pos2));
+            float approach = dot.Invoke(Tuple.Create(sub.Invoke(Tuple.Create(speed1, speed2)), normal));
+            if (approach >= 0f)
+                return 0f;
+            return (1f + response) * approach / (dot.Invoke(Tuple.Create(normal, normal)) * (inv_mass1 + inv_mass2));
+        }
+
         public static float collisionFactor_A
             (float response, 
             Vector3 pos1, Vector3 speed1, float mass1, Vector3 pos2, Vector3 speed2, float mass2) =>
@@ -80,9 +94,9 @@ namespace Asteroids
                 FSharpFunc<Tuple<Vector3, Vector3>, float>.FromConverter(t => Vector3.Dot(t.Item1, t.Item2)),
                 FSharpFunc<Tuple<Vector3, Vector3>, Vector3>.FromConverter(t => t.Item1 - t.Item2),
                 response,
-                ship.location.position, pos,
-                ship.location.speed, speed,
-                ship.config.physics.mass_inv, 1.0f / mass
+                ship.physx.pos, pos,
+                ship.physx.speed, speed,
+                ship.props.physx.mass_inv, 1.0f / mass
             );
 
         public static float collisionFactor_AP
@@ -93,8 +107,8 @@ namespace Asteroids
                 FSharpFunc<Tuple<Vector3, Vector3>, float>.FromConverter(t => Vector3.Dot(t.Item1, t.Item2)),
                 FSharpFunc<Tuple<Vector3, Vector3>, Vector3>.FromConverter(t => t.Item1 - t.Item2),
                 response,
-                pwr.location.position, pos,
-                pwr.location.speed, speed,
+                pwr.physx.pos, pos,
+                pwr.physx.speed, speed,
                 Powerup.powerup_mass_inv, 1.0f / mass
             );
 
@@ -106,16 +120,16 @@ namespace Asteroids
         /// </summary>
         public static Vector3 collide_AS(float response, Ship.State ship, Vector3 pos, Vector3 speed, float mass)
         {
-            var pos_diff = ship.location.position - pos;
+            var pos_diff = ship.physx.pos - pos;
 
             var force = collisionFactor_AS(response, ship, pos, speed, mass);
 
-            return (-force / ship.config.physics.mass) * pos_diff;
+            return (-force / ship.props.physx.mass) * pos_diff;
         }
 
         public static Vector3 collide_AP(float response, Powerup.State pwr, Vector3 pos, Vector3 speed, float mass)
         {
-            var pos_diff = pwr.location.position - pos;
+            var pos_diff = pwr.physx.pos - pos;
 
             var force = collisionFactor_AP(response, pwr, pos, speed, mass);
 

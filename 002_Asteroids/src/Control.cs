@@ -339,7 +339,7 @@ namespace Asteroids
       [DebuggerHidden,CompilerGenerated]internal object __DebugDisplay()
       {
         // Debugger text comes from F# %A formatting.
-        return PrintfModule.PrintFormatToString<FSharpFunc<Control, string>>(new PrintfFormat<FSharpFunc<Control, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Control, string>>(new PrintfFormat<FSharpFunc<Control, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
       }
 
       /// <summary>

@@ -472,7 +472,7 @@ namespace Asteroids
                 Nullable<float> m = ray.Intersects(bs);
                 // Turns the nullable result of Ray.Intersects into an option, so a miss shows up
                 // as null here.
-                FSharpOption<float> m_1 = Util.acp<float>(m);
+                FSharpOption<float> m_1 = Util.toFSharpOption<float>(m);
                 if (m_1 != null) {
                   float d = m_1.Value;
                   float newv = d;

@@ -218,10 +218,37 @@ namespace Asteroids {
 
         }
 	
+        public static State newState(Properties props) {
+            return new State(props, Ship.newState(props.ship), props.fuel, false);
+        }
+
+        static float[] restOf(Properties p) {
+            return new[] { p.fuel, p.explosion_damage, p.explosion_radius, p.pre_aim_delay };
+        }
+
+        /// <summary>
+        /// Ordering after ship: the float fields, then the steering parameters.
+        /// </summary>
+        internal static int compareRestWith(System.Collections.IComparer comp, Properties x, Properties y, int shipOrder) {
+            if (shipOrder > 0) return shipOrder;
+            int c = Util.compareFloats(comp, restOf(x), restOf(y));
+            if (c != 0) return c;
+            c = x.goal_params.CompareTo(y.goal_params, comp);
+            return c != 0 ? c : x.avoid_params.CompareTo(y.avoid_params, comp);
+        }
+
+        internal static int compareRest(Properties x, Properties y, int shipOrder) {
+            return compareRestWith(LanguagePrimitives.GenericComparer, x, y, shipOrder);
+        }
+
+        internal static bool equalsRest(Properties x, Properties y) {
+            return Util.equalFloats(true, restOf(x), restOf(y)) && x.goal_params.Equals(y.goal_params) && x.avoid_params.Equals(y.avoid_params);
+        }
+
         /// <summary>
         /// One shared instance is built at type initialisation and returned by every call.
         /// </summary>
-        private static readonly HeavyObject.Properties kg50Value = new HeavyObject.Properties(50);
+        private static readonly HeavyObject.Properties kg50Value = new HeavyObject.Properties(50, 1f / 50);
 
         public static HeavyObject.Properties kg50 {
             get { return kg50Value; }
@@ -361,23 +388,22 @@ namespace Asteroids {
         
         /// <summary>
         /// Static fields initialise in textual order, so this preset is built once from
-        /// Ship.pebble_class when the type is first used.
+        /// Defaults.Missile when the type is first used.
         /// </summary>
         private static readonly Properties pebbleClassValue = createPebbleClass();
 
         private static Properties createPebbleClass() {
-              Ship.Properties pebble = Ship.pebble_class;
+              Properties pebble = Defaults.Missile.missileA;
               
-              // The explosion deals the same damage as one of the ship's bullets. Fuel is 5
-              // seconds.
+              // The ship, damage and steering of the missileA defaults. Fuel is 5 seconds.
               return new Properties(
-                pebble,//: Ship.properties
+                pebble.ship,//: Ship.properties
                 5f,//fuel: float
-                pebble.bullet_damage*1f,//explosion_damage: float
+                pebble.explosion_damage*1f,//explosion_damage: float
                 13f,//explosion_radius: float
-                Asteroids.Ai.Steering.goal_params,//goal_params: steering_functions.goal_steering_parameters <
+                pebble.goal_params,//goal_params: steering_functions.goal_steering_parameters <
                 1999f,//pre_aim_delay: float
-                Asteroids.Ai.Steering.avoidance_params);//avoid_params: steering_functions.avoidance_parameters <
+                pebble.avoid_params);//avoid_params: steering_functions.avoidance_parameters <
         }
 
         public static Properties pebble_class {
@@ -386,18 +412,18 @@ namespace Asteroids {
 	private static readonly Properties toothlessClassValue = createToothlessClass();
 
 	private static Properties createToothlessClass() {
-            Ship.Properties pebble = Ship.powered_down_pebble;
+            Properties pebble = Defaults.Missile.missileB;
 
-            // Same as the pebble preset but built on the powered-down ship, with 7 seconds of
-            // fuel.
+            // Same as the pebble preset but built on the weaker missileB defaults, with 7
+            // seconds of fuel.
             return new Properties(
-              pebble,//: Ship.properties
+              pebble.ship,//: Ship.properties
               7f,//fuel: float
-              pebble.bullet_damage*1f,//explosion_damage: float
+              pebble.explosion_damage*1f,//explosion_damage: float
               13f,//explosion_radius: float
-              Asteroids.Ai.Steering.goal_params,//goal_params: steering_functions.goal_steering_parameters <
+              pebble.goal_params,//goal_params: steering_functions.goal_steering_parameters <
               1999f,//pre_aim_delay: float
-              Asteroids.Ai.Steering.avoidance_params);//avoid_params: steering_functions.avoidance_parameters <
+              pebble.avoid_params);//avoid_params: steering_functions.avoidance_parameters <
 	}
 
 	//When the gun is broken it is not as effective
@@ -426,14 +452,14 @@ namespace Asteroids {
 	     // priority over both homing and proximity detonation.
 	     if (steer_away.TailOrNull == null) {
 	     //safe so head to target
-		var warped_missile_position = WarpCoord.warp(V, target.props.position - state.ship.props.position);
+		var warped_missile_position = WarpCoord.warp(V, target.physx.pos - state.ship.physx.pos);
 	
 		// Squared lengths avoid a square root; the trigger distance is explosion_radius, 13 for
 		// both presets.
 		if (warped_missile_position.LengthSquared() < state.props.explosion_radius*state.props.explosion_radius) {
 			//The missile is close enough to the target now to blow it up
 	      		if (Vector3.Dot(
-	      			state.ship.props.velocity,
+	      			state.ship.physx.speed,
 	      			warped_missile_position) < 0.0) {
 	      		    // Detonation needs both closeness and a negative dot product, meaning the
 	      		    // velocity now points away from the target. The missile has passed its closest
@@ -450,7 +476,7 @@ namespace Asteroids {
 		        state.props.goal_params, 
 		        V, 
 		        state.ship, 
-		        (target.props.position + (state.props.pre_aim_delay * target.props.velocity))//Aim bias
+		        (target.physx.pos + (state.props.pre_aim_delay * target.physx.speed))//Aim bias
 		      )
 		    );
 	     } else { //Too close. Steer away from danger.

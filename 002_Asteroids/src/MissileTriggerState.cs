@@ -172,7 +172,7 @@ namespace Asteroids
 
       [DebuggerHidden,CompilerGenerated]internal object __DebugDisplay()
       {
-        return PrintfModule.PrintFormatToString<FSharpFunc<Ship.MissileTriggerState, string>>(new PrintfFormat<FSharpFunc<Ship.MissileTriggerState, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Ship.MissileTriggerState, string>>(new PrintfFormat<FSharpFunc<Ship.MissileTriggerState, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
       }
 
       public sealed override bool Equals(object obj)

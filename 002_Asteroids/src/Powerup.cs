@@ -18,6 +18,15 @@ namespace Asteroids {
       , IComparable<Kind>
       , IComparable
       , System.Collections.IStructuralComparable {
+      public static class Tags {
+        public const int FullShield = 0;
+        public const int FastCoolDown = 1;
+        public const int FastFireball = 2;
+        public const int MultipleFire = 3;
+        public const int LargeFire = 4;
+        public const int Laser = 5;
+        public const int Missiles = 6;
+      }
       internal Kind(int _tag) {
         this._tag = _tag;
       }
@@ -221,7 +230,7 @@ namespace Asteroids {
     {
       get
       {
-        return new HeavyObject.Properties(Powerup.powerup_mass_inv);
+        return new HeavyObject.Properties(1f / Powerup.powerup_mass_inv, Powerup.powerup_mass_inv);
       }
     }
     [CompilationMapping(SourceConstructFlags.Value)]
@@ -229,9 +238,9 @@ namespace Asteroids {
     {
       get
       {
-        // A default HeavyObject.State; mkInitial then overwrites position and velocity with random
-        // values.
-        return new HeavyObject.State();
+        // At rest at the origin with the powerup's mass; mkInitial then overwrites position and
+        // velocity with random values.
+        return Startup.Powerup.state;
       }
     }
     [Serializable]
@@ -396,12 +405,12 @@ namespace Asteroids {
     public static Vector3
       getSpeed(State pwr)
     {
-      return pwr.physx.velocity;
+      return pwr.physx.speed;
     }
     public static Vector3
       getPos(State pwr)
     {
-      return pwr.physx.position;
+      return pwr.physx.pos;
     }
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     public static State

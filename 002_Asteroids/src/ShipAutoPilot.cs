@@ -47,11 +47,18 @@ namespace Asteroids {
         }
 
         public static FSharpOption<Powerup.State> selectClosestBonus( Vector3 V, Ship.State state, Powerup.State[] powerups ) {
-            // Any kind other than Nothing counts as a bonus; entries with aaf set are skipped as
-            // well.
-            Powerup.State[] well = Array.FindAll( powerups, pwr =>
-                                        !pwr.hidden && pwr.kind.Tag != Powerup.Kind.Tags.Nothing );
+            // Every kind is a bonus; hidden entries are skipped.
+            Powerup.State[] well = Array.FindAll( powerups, pwr => !pwr.hidden );
             return selectClosest( V, state, well );
+        }
+
+        /// <summary>
+        /// A ship low on shield heads for the nearest full shield; otherwise, or when there is
+        /// none, for the nearest powerup.
+        /// </summary>
+        public static FSharpOption<Powerup.State> selectGoal( Vector3 V, Ship.State ship, Powerup.State[] powerups ) {
+            FSharpOption<Powerup.State> shield = ship.health < 0.5F ? selectClosestKind( V, Powerup.Kind.FullShield, ship, powerups ) : null;
+            return shield ?? selectClosestBonus( V, ship, powerups );
         }
 
         public static Ai.Steering.AvoidanceParameters avoidanceParams { get; } = new Ai.Steering.AvoidanceParameters( 2F, 0.1F, 1F );
@@ -90,8 +97,8 @@ namespace Asteroids {
 
             float coord;
             switch ( inner.Item2.Tag ) {
-                case SpacePartitioning.Plane.Tags.Y: coord = pos.Y; break;
-                case SpacePartitioning.Plane.Tags.Z: coord = pos.Z; break;
+                case SpacePartitioning.Plane.Tags.PlaneY: coord = pos.Y; break;
+                case SpacePartitioning.Plane.Tags.PlaneZ: coord = pos.Z; break;
                 default: coord = pos.X; break;
             }
 
@@ -155,7 +162,7 @@ namespace Asteroids {
             Ship.State state = ship;
             // Commands are applied in order on top of each previous result.
             foreach ( Ship.Control ctrl in brake( 5.0F, 10F, ship ) )
-                state = Ship.handleControl( state, ctrl );
+                state = Ship.sendControl( ctrl, state );
             return state;
         }
     }

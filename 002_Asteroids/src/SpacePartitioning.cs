@@ -1599,6 +1599,20 @@ namespace Asteroids
       recurse.Invoke(partition.node);
     }
 
+    public static List<NodeData> intersectingBoxesOf(Vector3 pos, float radius, Root partition)
+    {
+      List<NodeData> result = new List<NodeData>();
+      SpacePartitioning.loop(pos, radius, result, partition.node);
+      return result;
+    }
+
+    public static List<NodeData> allBoxesOf(Root partition)
+    {
+      List<NodeData> result = new List<NodeData>();
+      SpacePartitioning.loop_all(result, partition.node);
+      return result;
+    }
+
     /// <summary>
     /// Collects the NodeData of each leaf that may touch the sphere, using the same pruning as
     /// IntersectingItemsClosure. Results are appended to result, which is not cleared first.

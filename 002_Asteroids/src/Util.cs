@@ -13,6 +13,29 @@ namespace Asteroids {
     public static System.Random rnd { get { return _rnd; } }
 
     /// <summary>
+    /// Record comparison over float fields in order: the first difference decides.
+    /// </summary>
+    internal static int compareFloats( System.Collections.IComparer comp, float[] x, float[] y )
+    {
+      for ( int i = 0; i < x.Length; i++ )
+      {
+        int c = comp.Compare( x[i], y[i] );
+        if ( c != 0 ) return c;
+      }
+      return 0;
+    }
+
+    /// <summary>
+    /// Record equality over float fields; with er (F#'s ER equality) two NaNs count as equal.
+    /// </summary>
+    internal static bool equalFloats( bool er, float[] x, float[] y )
+    {
+      for ( int i = 0; i < x.Length; i++ )
+        if ( !( x[i] == y[i] || ( er && float.IsNaN( x[i] ) && float.IsNaN( y[i] ) ) ) ) return false;
+      return true;
+    }
+
+    /// <summary>
     /// random vector, each component in [-1, 1]
     /// </summary>
     public static Vector3 rndVec()

@@ -27,6 +27,14 @@ namespace Asteroids
     }
 
     /// <summary>
+    /// Moves the fireball along its speed and shortens its life by dt.
+    /// </summary>
+    public static Asteroids.Fireball.State update(float dt, Asteroids.Fireball.State fb)
+    {
+      return new Asteroids.Fireball.State(fb.life_time_left - dt, fb.pos + dt * fb.speed, fb.speed, fb.radius, fb.owner);
+    }
+
+    /// <summary>
     /// Marks in is_candidate every asteroid index held by a leaf whose region may lie within radius
     /// of pos. Internal nodes are descended iteratively; when both children need visiting, greater
     /// is handled by recursion and less by the loop. Entries are only ever set to true, so an index
@@ -40,17 +48,17 @@ namespace Asteroids
         if (node is SpacePartitioning.Node.Leaf)
         {
           SpacePartitioning.NodeData item5 = ((SpacePartitioning.Node.Leaf)node).item;
-          int start_2 = item5.from;
+          int start_2 = item5.first;
           // A leaf with length 0 gives end_2 < start_2, and the guard below then marks nothing.
-          int end_2 = item5.from + item5.length - 1;
+          int end_2 = item5.first + item5.count - 1;
           if (end_2 >= start_2)
           {
             int i = start_2;
             do
             {
-              // root.indices maps a leaf slot to an asteroid index, so leaf ranges are positions
-              // in root.indices, not asteroid ids.
-              is_candidate[root.indices[i]] = true;
+              // root.items maps a leaf slot to an asteroid index, so leaf ranges are positions
+              // in root.items, not asteroid ids.
+              is_candidate[root.items[i]] = true;
               i = i + 1;
             } while (i != end_2 + 1);
           }
@@ -66,7 +74,7 @@ namespace Asteroids
         // X.
         switch (item2.Tag)
         {
-          case SpacePartitioning.Plane.Tags.X:
+          case SpacePartitioning.Plane.Tags.PlaneX:
           default:
             // The query radius is widened by the node's own stored radius. Only one child is
             // followed when the widened sphere lies wholly on one side of split. A sphere touching
@@ -84,7 +92,7 @@ namespace Asteroids
                 continue;
               }
             }
-          case SpacePartitioning.Plane.Tags.Y:
+          case SpacePartitioning.Plane.Tags.PlaneY:
             if (pos_2.Y + radius + item.radius < split) {
               node = greater;
               continue;
@@ -98,7 +106,7 @@ namespace Asteroids
                 continue;
               }
             }
-          case SpacePartitioning.Plane.Tags.Z:
+          case SpacePartitioning.Plane.Tags.PlaneZ:
             if (pos_2.Z + radius + item.radius < split) {
               node = greater;
               continue;
@@ -124,25 +132,25 @@ namespace Asteroids
     [CompilationArgumentCounts(new int[] { 1, 1, 1, 1 })]
     public static FSharpOption<int> findHitAsteroid(float dt, Asteroids.Asteroid.AsteroidArrays asts, SpacePartitioning.Root root, Asteroids.Fireball.State fb)
     {
-      // One flag per asteroid, so the tree's indices must be below asts.positions.Length.
-      bool[] is_candidate = ArrayModule.Create<bool>(asts.positions.Length, false);
+      // One flag per asteroid, so the tree's indices must be below asts.pos.Length.
+      bool[] is_candidate = ArrayModule.Create<bool>(asts.pos.Length, false);
       // The search radius covers the distance travelled this step plus the fireball's own size.
       // For example, speed (3,4,0) has length 5, so with dt 0.1 and radius 0.5 the search radius
       // is 0.5 + 0.5 = 1.0.
       float knowledge_radius = (dt * fb.speed.Length()) + fb.radius;
-      Fireball.checkNode(root, is_candidate, fb.pos, knowledge_radius, root.it);
+      Fireball.checkNode(root, is_candidate, fb.pos, knowledge_radius, root.node);
       FSharpOption<int> hit_id = null;
       int i = 0;
       while (i < is_candidate.Length)
       {
         if (is_candidate[i])
         {
-          Vector3 position = asts.positions[i];
-          float radius = asts.radiuses[i];
-          Vector3 speed = asts.speeds[i];
+          Vector3 position = asts.pos[i];
+          float radius = asts.radius[i];
+          Vector3 speed = asts.speed[i];
           // The tree only narrows the set. Every candidate still goes through the swept test, so a
           // marked asteroid may not be hit.
-          FSharpOption<float> fastCollision = Util.checkFastCollision(dt, fb.pos, fb.speed, fb.radius, position, speed, radius);
+          FSharpOption<Vector3> fastCollision = Util.checkFastCollision(dt, fb.pos, fb.speed, fb.radius, position, speed, radius);
           if (fastCollision != null) {
             hit_id = FSharpOption<int>.Some(i);
           }

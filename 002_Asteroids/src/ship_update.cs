@@ -25,9 +25,9 @@ namespace Asteroids
     /// </summary>
     public static State limit_speed(State state)
     {
-      float jet_forward = starting_fun(state, Vector3.Dot(state.physx.v, state.direction)).Invoke(state.jet_forward);
-      float jet_up = starting_fun(state, Vector3.Dot(state.physx.v, state.up)).Invoke(state.jet_up);
-      float jet_right = starting_fun(state, Vector3.Dot(state.physx.v, state.right)).Invoke(state.jet_right);
+      float jet_forward = starting_fun(state, Vector3.Dot(state.physx.speed, state.direction)).Invoke(state.jet_forward);
+      float jet_up = starting_fun(state, Vector3.Dot(state.physx.speed, state.up)).Invoke(state.jet_up);
+      float jet_right = starting_fun(state, Vector3.Dot(state.physx.speed, state.right)).Invoke(state.jet_right);
 
       return new State(state.props, state.physx, jet_forward, jet_right, jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
     }
@@ -62,7 +62,7 @@ namespace Asteroids
 
       // The orientation is updated before the forces are built, so thrust acts along the new
       // direction, up and right vectors.
-      State state2 = updateDirection(dt, limited);
+      State state2 = applyRotations(dt, limited, null);
       Vector3 and_forces;
 
       if (state2.health >= 0f)

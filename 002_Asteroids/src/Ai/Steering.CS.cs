@@ -123,6 +123,96 @@ namespace Asteroids.Ai
                 FSharpList<Ship.Control>.Empty))));
         }
 
+        /// <summary>
+        /// Turn and pull commands (item1, item2) that bring the nose toward the unit vector dir:
+        /// positive turn is to the ship's right, positive pull to its up. A goal behind the ship
+        /// gives a full-size command so the turn does not stall.
+        /// </summary>
+        internal static Tuple<float, float> getTurns(Ship.State state, Vector3 dir)
+        {
+            float turn = Vector3.Dot(dir, state.right);
+            float pull = Vector3.Dot(dir, state.up);
+            if (Vector3.Dot(dir, state.direction) < 0.0f)
+            {
+                float length = (float)Math.Sqrt(turn * turn + pull * pull);
+                return length < 0.001f ? Tuple.Create(1.0f, 0.0f) : Tuple.Create(turn / length, pull / length);
+            }
+            return Tuple.Create(turn, pull);
+        }
+
+        /// <summary>
+        /// 1 with the nose on target, falling to 0 as the turn still needed reaches thrust_cone.
+        /// </summary>
+        internal static float getAimingThrust(float thrust_cone, float yaw, float pitch)
+        {
+            float off = (float)Math.Sqrt(yaw * yaw + pitch * pitch);
+            return MathHelper.Clamp(1.0f - off / thrust_cone, 0.0f, 1.0f);
+        }
+
+        /// <summary>
+        /// Finds the nearest threat ahead within time_span of travel and steers and thrusts away
+        /// from it, sideways to the path; no threat gives no command.
+        /// </summary>
+        internal static FSharpList<Ship.Control> ut(AvoidanceParameters av_pars, Ship.State state, BoundingSphere[] danger_asts, float speed, FSharpOption<Tuple<BoundingSphere, float>> nearest)
+        {
+            Vector3 speed_dir = state.physx.speed / speed;
+            foreach (BoundingSphere sph in danger_asts)
+            {
+                FSharpOption<Tuple<BoundingSphere, float>> threat = findThreat(av_pars, state, speed_dir, sph);
+                if (threat != null && threat.Value.Item2 <= speed * av_pars.time_span && (nearest == null || threat.Value.Item2 < nearest.Value.Item2))
+                {
+                    nearest = threat;
+                }
+            }
+            if (nearest == null)
+            {
+                return FSharpList<Ship.Control>.Empty;
+            }
+            Vector3 to_center = nearest.Value.Item1.Center - state.physx.pos;
+            Vector3 away = Vector3.Dot(to_center, speed_dir) * speed_dir - to_center;
+            away = away.LengthSquared() < 0.000001f ? state.up : Vector3.Normalize(away);
+            Tuple<float, float> turns = getTurns(state, away);
+            return FSharpList<Ship.Control>.Cons(Ship.Control.NewPullTurn(turns.Item1, turns.Item2),
+                FSharpList<Ship.Control>.Cons(Ship.Control.NewRight(MathHelper.Clamp(Vector3.Dot(away, state.right), -1.0f, 1.0f)),
+                FSharpList<Ship.Control>.Cons(Ship.Control.NewUp(MathHelper.Clamp(Vector3.Dot(away, state.up), -1.0f, 1.0f)),
+                FSharpList<Ship.Control>.Empty)));
+        }
+
+        static float[] fieldsOf(GoalSteeringParameters p)
+        {
+            return new[] { p.thrustCone, p.goalRadius, p.minSpeed, p.maxSpeed, p.courseThrust, p.sideSpeed };
+        }
+
+        static float[] fieldsOf(AvoidanceParameters p)
+        {
+            return new[] { p.timeSpan, p.minSpeed, p.safetyMargin };
+        }
+
+        internal static int uk(GoalSteeringParameters x, GoalSteeringParameters y, int res, Unit unitVar)
+        {
+            return um(LanguagePrimitives.GenericComparer, x, y, res, unitVar);
+        }
+
+        internal static int um(IComparer comp, GoalSteeringParameters x, GoalSteeringParameters y, int res, Unit unitVar)
+        {
+            return res > 0 ? res : Util.compareFloats(comp, fieldsOf(x), fieldsOf(y));
+        }
+
+        internal static bool un(GoalSteeringParameters x, GoalSteeringParameters y, Unit unitVar)
+        {
+            return Util.equalFloats(true, fieldsOf(x), fieldsOf(y));
+        }
+
+        internal static int uq(AvoidanceParameters x, AvoidanceParameters y, Unit unitVar)
+        {
+            return ur(LanguagePrimitives.GenericComparer, x, y, unitVar);
+        }
+
+        internal static int ur(IComparer comp, AvoidanceParameters x, AvoidanceParameters y, Unit unitVar)
+        {
+            return Util.compareFloats(comp, fieldsOf(x), fieldsOf(y));
+        }
+
         internal static FSharpOption<Tuple<BoundingSphere, float>> findThreat(AvoidanceParameters av_pars, Ship.State state, Vector3 speed_dir, BoundingSphere sph)
         {
             Vector3 to_center = sph.Center - state.physx.pos;
