@@ -23,10 +23,83 @@ namespace Asteroids
           return new ParticleSet.Particle((k_rnd_pos * Util.rndVec()) + pos, (k_speed * speed) + ((k_rnd_speed * (speed2.Length())) * Util.rndVec()), min_size + (k_rnd_size * (float)Util.rnd.NextDouble()), Color.White, 0.1f, 0.5f);
         }
 
+        /// <summary>
+        /// A plink is a still explosion particle at the hit point.
+        /// </summary>
+        internal static ParticleSet.Particle np(float min_size, float k_rnd_size, Vector3 pos, int index)
+        {
+          return newExplosionParticle(min_size, 0f, 0f, k_rnd_size, 0f, Vector3.Zero, pos, index);
+        }
+
+        internal static object[] fieldsOf(API.Models m)
+        {
+          return new object[] { m.oq, m.os, m.ot, m.ou, m.ov, m.ow, m.ox, m.oy, m.oz, m.pa, m.pb, m.pd, m.pe, m.pf, m.pg, m.ph };
+        }
+
+        internal static bool ns(API.Models x, API.Models y, IEqualityComparer comp, Unit unitVar)
+        {
+          return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<object[]>(comp, fieldsOf(x), fieldsOf(y));
+        }
+
+        internal static bool nt(API.Models x, API.Models y, Unit unitVar)
+        {
+          return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<object[]>(fieldsOf(x), fieldsOf(y));
+        }
+
+        /// <summary>
+        /// Splits a jet command into its positive and its negative part, both 0 for a dead ship.
+        /// </summary>
+        internal static a nz<a>(Ship.State ship, float jet, FSharpFunc<float, FSharpFunc<float, a>> set)
+        {
+          bool alive = ship.health >= 0f;
+          return FSharpFunc<float, float>.InvokeFast(set, alive ? Math.Max(jet, 0f) : 0f, alive ? Math.Max(-jet, 0f) : 0f);
+        }
+
+        /// <summary>
+        /// The ship with the health of the "only one ship" mode.
+        /// </summary>
+        internal static Ship.State oe(Ship.State s)
+        {
+          return new Ship.State(s.props, s.physx, s.jet_forward, s.jet_right, s.jet_up, s.pulling, s.rolling, s.turning, s.direction, s.up, s.right, s.shooting, s.laser_on, s.shooting_cooldown, 3f, s.fast_fireballs_ammo, s.fast_cooldown_ammo, s.multiple_fire_ammo, s.large_fire_ammo, s.missile_ammo, s.missile_trigger, s.fire_depressed, s.laser_time, s.afterburner);
+        }
+
+        /// <summary>
+        /// The physics thread: each time UpdateAndRender signals, it gathers the asteroid
+        /// collisions due by the end of the step from both heaps, runs the field update on the
+        /// field it was sent and signals that updated_field is ready, until Kill stops it.
+        /// </summary>
+        internal sealed class ai {
+          readonly API.ae api;
+          readonly ApiTypes.SetProcAffinity setProcAffinity;
+          internal ai(API.ae api, ApiTypes.SetProcAffinity setProcAffinity) {
+            this.api = api;
+            this.setProcAffinity = setProcAffinity;
+          }
+          internal void Invoke() {
+            setProcAffinity.Invoke(3);
+            var sw = new Stopwatch();
+            while (true) {
+              api.thread_run.WaitOne();
+              if (api.thread_stop.contents) {
+                return;
+              }
+              sw.Restart();
+              Field.State f = api.field_sent_to_thread;
+              float dt = api.dt_sent_to_thread;
+              float t = f.total_time + dt;
+              var impulses = Field.handleCollisionHeap(f.collision_response, api.heap_dyn, t, FSharpList<Util.Pair<int, Vector3>>.Empty, f.asteroids, f.asteroids);
+              impulses = Field.handleCollisionHeap(f.collision_response, api.heap_sta, t, impulses, f.asteroids, f.static_asts);
+              api.updated_field = FSharpFunc<float, FSharpList<Util.Pair<int, Vector3>>>.InvokeFast(api.field_update_fun.Value, dt, impulses, f);
+              api.thread_time.contents = sw.ElapsedMilliseconds;
+              api.thread_done.Set();
+            }
+          }
+        }
+
         internal static AsteroidSound.IExplosionRenderer newExplosionParticleRenderer(int max_rnd_parts, float k_rnd_pos, float k_speed, float k_rnd_speed, float min_size, float k_rnd_size, GraphicsDevice device, Texture2D texture, Viewport viewport)
         {
             var func = ParticleSet.newRenderer(device);
-            var particleSets = new FSharpRef<FSharpList<ParticleSet.lj>>(FSharpList<ParticleSet.lj>.Empty);
+            var particleSets = new FSharpRef<FSharpList<ParticleSet.T>>(FSharpList<ParticleSet.T>.Empty);
             var pos = new FSharpRef<Vector3>(Vector3.Zero);
             var dir = new FSharpRef<Vector3>(-1f * Vector3.UnitZ);
             var up = new FSharpRef<Vector3>(Vector3.UnitY);
@@ -59,11 +132,11 @@ namespace Asteroids
           readonly Texture2D texture;
           readonly Viewport viewport;
           readonly FSharpFunc<Vector3, FSharpFunc<Texture2D, FSharpFunc<Matrix, FSharpFunc<Matrix, FSharpFunc<Vector3, FSharpFunc<ParticleSet.Particle[], Unit>>>>>> render;
-          readonly FSharpRef<FSharpList<ParticleSet.lj>> particleSets;
+          readonly FSharpRef<FSharpList<ParticleSet.T>> particleSets;
           readonly FSharpRef<Vector3> pos;
           readonly FSharpRef<Vector3> dir;
           readonly FSharpRef<Vector3> up;
-          public ParticleExplosionRenderer(int max_rnd_parts, float k_rnd_pos, float k_speed, float k_rnd_speed, float min_size, float k_rnd_size, GraphicsDevice device, Texture2D texture, Viewport viewport, FSharpFunc<Vector3, FSharpFunc<Texture2D, FSharpFunc<Matrix, FSharpFunc<Matrix, FSharpFunc<Vector3, FSharpFunc<ParticleSet.Particle[], Unit>>>>>> render, FSharpRef<FSharpList<ParticleSet.lj>> particleSets, FSharpRef<Vector3> pos, FSharpRef<Vector3> dir, FSharpRef<Vector3> up) {
+          public ParticleExplosionRenderer(int max_rnd_parts, float k_rnd_pos, float k_speed, float k_rnd_speed, float min_size, float k_rnd_size, GraphicsDevice device, Texture2D texture, Viewport viewport, FSharpFunc<Vector3, FSharpFunc<Texture2D, FSharpFunc<Matrix, FSharpFunc<Matrix, FSharpFunc<Vector3, FSharpFunc<ParticleSet.Particle[], Unit>>>>>> render, FSharpRef<FSharpList<ParticleSet.T>> particleSets, FSharpRef<Vector3> pos, FSharpRef<Vector3> dir, FSharpRef<Vector3> up) {
             this.max_rnd_parts = max_rnd_parts;
             this.k_rnd_pos = k_rnd_pos;
             this.k_speed = k_speed;
@@ -82,9 +155,9 @@ namespace Asteroids
           void ApiTypes.IUpdatable.Update(float dt) {
             // Dead particle sets are dropped before the survivors are advanced by dt, so the list
             // does not grow without bound.
-            particleSets.contents = ListModule.Map<ParticleSet.lj, ParticleSet.lj>(
-              FSharpFunc<ParticleSet.lj, ParticleSet.lj>.FromConverter(set => ParticleSet.update(dt, set)),
-              ListModule.Filter<ParticleSet.lj>(FSharpFunc<ParticleSet.lj, bool>.FromConverter(set => ParticleSet.isAlive(set)), particleSets.contents));
+            particleSets.contents = ListModule.Map<ParticleSet.T, ParticleSet.T>(
+              FSharpFunc<ParticleSet.T, ParticleSet.T>.FromConverter(set => ParticleSet.update(dt, set)),
+              ListModule.Filter<ParticleSet.T>(FSharpFunc<ParticleSet.T, bool>.FromConverter(set => ParticleSet.isAlive(set)), particleSets.contents));
           }
           void ApiTypes.IDrawable.Draw(Matrix projection, Vector3 fieldSize) {
             // The renderer draws into its own player's viewport and restores the caller's viewport
@@ -107,14 +180,14 @@ namespace Asteroids
             for (int index = 0; index < count; index++) {
               particles[index] = API.newExplosionParticle(min_size, k_speed, k_rnd_speed, k_rnd_size, k_rnd_pos, speed, position, index);
             }
-            particleSets.contents = FSharpList<ParticleSet.lj>.Cons(ParticleSet.lj.NewParticleSet(particles), particleSets.contents);
+            particleSets.contents = FSharpList<ParticleSet.T>.Cons(ParticleSet.T.NewParticleSet(particles), particleSets.contents);
           }
           public void NewPlink(Vector3 position) {
             ParticleSet.Particle[] particles = new ParticleSet.Particle[2];
             for (int index = 0; index < 2; index++) {
               particles[index] = API.np(min_size, k_rnd_size, position, index);
             }
-            particleSets.contents = FSharpList<ParticleSet.lj>.Cons(ParticleSet.lj.NewParticleSet(particles), particleSets.contents);
+            particleSets.contents = FSharpList<ParticleSet.T>.Cons(ParticleSet.T.NewParticleSet(particles), particleSets.contents);
           }
           /// <summary>
           /// Collisions have no visual effect in this renderer.
@@ -333,7 +406,7 @@ namespace Asteroids
           return Ship.newProperties(ship.mass, ship.radius, ship.JetForce, ship.SideJetForce, ship.AfterBurner, ship.MaxSpeed, ship.PullRate, ship.RollRate, ship.TurnRate, ship.ShootingCooldown, ship.DamageFactor, ship.FireballRadius, ship.FireballSpeed);
         }
 
-        internal static void fireShipEvents(float dt, Field.fk current, int i, ApiTypes.IShipEventGenerator gen) {
+        internal static void fireShipEvents(float dt, Field.State current, int i, ApiTypes.IShipEventGenerator gen) {
           // When dt is not positive (paused), all ship event outputs are switched off instead of
           // reflecting the ship state.
           if (dt > 0f) {
@@ -400,35 +473,35 @@ namespace Asteroids
             }
         }
 
-        internal static void queueSoundExplosion(API.ae @this, Vector3 speed, Vector3 pos, AsteroidSound.lt sound) {
+        internal static void queueSoundExplosion(API.ae @this, Vector3 speed, Vector3 pos, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewExplosion(pos, speed);
             return null;
           }));
         }
 
-        internal static void queueSoundPlink(API.ae @this, Vector3 hit_pos, AsteroidSound.lt sound) {
+        internal static void queueSoundPlink(API.ae @this, Vector3 hit_pos, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewPlink(hit_pos);
             return null;
           }));
         }
 
-        internal static void queueSoundCollision(API.ae @this, Vector3 impulse, float damage, AsteroidSound.lt sound) {
+        internal static void queueSoundCollision(API.ae @this, Vector3 impulse, float damage, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewCollision(impulse, damage);
             return null;
           }));
         }
 
-        internal static void queueSoundMissileHit(API.ae @this, Missile.State m, AsteroidSound.lt sound) {
+        internal static void queueSoundMissileHit(API.ae @this, Missile.State m, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewExplosion(m.ship.physx.pos, m.ship.physx.speed);
             return null;
           }));
         }
 
-        internal static void queueSoundMissileFailed(API.ae @this, Missile.State m, AsteroidSound.lt sound) {
+        internal static void queueSoundMissileFailed(API.ae @this, Missile.State m, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewExplosion(m.ship.physx.pos, m.ship.physx.speed);
             return null;
@@ -917,7 +990,7 @@ namespace Asteroids
             internal Matrix projection;
             internal Render.PowerupColors powerup_colors;
             internal ApiTypes.IShipEventGenerator[] ship_event_gen;
-            internal AsteroidSound.lt[] asteroid_sounds;
+            internal AsteroidSound.SoundPlayer[] asteroid_sounds;
             internal AsteroidSound.IExplosionRenderer[] asteroid_explosion_renderers;
             internal AsteroidSound.IExplosionRenderer[] missile_failed_expl_renderers;
             internal AsteroidSound.IExplosionRenderer[] missile_hit_renderers;
@@ -935,9 +1008,9 @@ namespace Asteroids
             internal XNAUtils.JobQueueProcessor.Processor backgroundJobs;
             internal Score.DeathMatchScoring deathmatch_reporter;
             internal Score.CoopScoring coop_reporter;
-            internal FSharpOption<FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>>> field_update_fun;
+            internal FSharpOption<FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.State, Field.State>>>> field_update_fun;
             [Microsoft.FSharp.Core.VolatileField]
-            internal FSharpOption<Field.fk> field;
+            internal FSharpOption<Field.State> field;
             internal FSharpRef<Microsoft.Xna.Framework.Vector3> fieldSizeV;
             internal Ship.Properties[] ship_props;
             internal System.Threading.AutoResetEvent thread_done;
@@ -945,17 +1018,17 @@ namespace Asteroids
             [Microsoft.FSharp.Core.VolatileField]
             internal float dt_sent_to_thread;
             [Microsoft.FSharp.Core.VolatileField]
-            internal Field.fk field_sent_to_thread;
+            internal Field.State field_sent_to_thread;
             internal FSharpRef<System.Int64> thread_time;
             internal FSharpRef<bool> thread_stop;
             internal Thread thread;
             [Microsoft.FSharp.Core.VolatileField]
-            internal Field.fk updated_field;
+            internal Field.State updated_field;
             internal float time;
             internal float[] minimap_zooms;
             internal API.MinimapType[] minimap_types;
             internal bool render_flip;
-            internal ResolveTexture2D render_backup;
+            internal Texture2D render_backup;
             internal SpriteBatch batch;        
           public ae(ApiTypes.IReporter reporter, GraphicsDevice dev, Players players, ScoreReporter score_reporter, Models models, ApiTypes.SetProcAffinity setProcAffinity, ApiTypes.CollisionWarningHandler[] warningHandlers, ApiTypes.MissileWarningHandler[] missileHandlers, PowerupCaughtHandler powerupHandler)  {
             this.dev = dev;
@@ -993,7 +1066,7 @@ namespace Asteroids
             }
             this.powerup_colors = new Render.PowerupColors(this.models.pa.FullShield, this.models.pa.FastCoolDown, this.models.pa.FastFireball, this.models.pa.MultipleFire, this.models.pa.LargeFireball, this.models.pa.Laser, this.models.pa.Missiles);
             this.ship_event_gen = ArrayModule.ZeroCreate<ApiTypes.IShipEventGenerator>(this.players.ok);
-            this.asteroid_sounds = ArrayModule.ZeroCreate<AsteroidSound.lt>(this.players.ok);
+            this.asteroid_sounds = ArrayModule.ZeroCreate<AsteroidSound.SoundPlayer>(this.players.ok);
             var viewports = this.players.om;
             if (viewports == null) {
                 throw new ArgumentNullException("array");
@@ -1057,11 +1130,11 @@ namespace Asteroids
             this.thread_done = new AutoResetEvent(false);
             this.thread_run = new AutoResetEvent(false);
             this.dt_sent_to_thread = 0f;
-            this.field_sent_to_thread = default(Field.fk);
+            this.field_sent_to_thread = default(Field.State);
             this.thread_time = new FSharpRef<System.Int64>(0L);
             this.thread_stop = new FSharpRef<bool>(false);
             this.thread = default(Thread);
-            this.updated_field = default(Field.fk);
+            this.updated_field = default(Field.State);
             this.time = 0f;
             this.minimap_zooms = ArrayModule.Create<float>(this.ship_props.Length, 1f);
             this.minimap_types = ArrayModule.Create<API.MinimapType>(this.ship_props.Length, API.MinimapType.Powerups);
@@ -1069,7 +1142,7 @@ namespace Asteroids
             var presentationParameters = this.dev.PresentationParameters;
             // Back buffer sized copy used by backupRender and restorePreviousBuffer to keep
             // viewports not redrawn this frame.
-            this.render_backup = new Microsoft.Xna.Framework.Graphics.ResolveTexture2D(this.dev, presentationParameters.BackBufferWidth, presentationParameters.BackBufferHeight, 1, SurfaceFormat.Bgr32);
+            this.render_backup = new Texture2D(this.dev, presentationParameters.BackBufferWidth, presentationParameters.BackBufferHeight, false, SurfaceFormat.Color);
             this.batch = new SpriteBatch(this.dev);
             // The physics thread is started last, after every field it reads is set; starting it
             // earlier could let it see unset heaps, handlers or update function.
@@ -1453,7 +1526,7 @@ namespace Asteroids
             new_ships[idx] = ShipAutoPilot.applyBrakes(new_ships[idx]);
             // Replaces the whole field with a copy holding the braked ship. A physics step already
             // in flight started from the old field, and its commit can overwrite this change.
-            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
+            this.field = FSharpOption<Field.State>.Some(new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           public void MinimapZoomOut(int idx) {
             // Zoom cycles 1, 2, 4, then back to 1; zooming in goes 4, 2, 1, then back to 4.
@@ -1475,7 +1548,7 @@ namespace Asteroids
             }
             var f = current.Value;
             var missiles = Field.createMissiles(f.field_size, f.missiles, Util.Timer.NewTimer(0f));
-            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, f.ships, f.ship_missiles, f.fireballs, f.powerups, missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
+            this.field = FSharpOption<Field.State>.Some(new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, f.ships, f.ship_missiles, f.fireballs, f.powerups, missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           /// <summary>
           /// Stop order matters: the stop flag is set before waking the thread so it exits instead
@@ -1555,7 +1628,7 @@ namespace Asteroids
                 healths_1[index] = initial_health;
               }
             }
-            this.field_update_fun = FSharpOption<FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>>>.Some(this.mkUpdateFun(field_props, powerup_setup));
+            this.field_update_fun = FSharpOption<FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.State, Field.State>>>>.Some(this.mkUpdateFun(field_props, powerup_setup));
             bool reset_health = preserve_health == false;
             // reset_health is the inverse of preserve_health; the explicit health map below then
             // overrides the health of every ship in the new field.
@@ -1563,7 +1636,7 @@ namespace Asteroids
             var with_health = FSharpFunc<float, FSharpFunc<Ship.State, Ship.State>>.FromConverter(h =>
               FSharpFunc<Ship.State, Ship.State>.FromConverter(s =>
                 new Ship.State(s.props, s.physx, s.jet_forward, s.jet_right, s.jet_up, s.pulling, s.rolling, s.turning, s.direction, s.up, s.right, s.shooting, s.laser_on, s.shooting_cooldown, h, s.fast_fireballs_ammo, s.fast_cooldown_ammo, s.multiple_fire_ammo, s.large_fire_ammo, s.missile_ammo, s.missile_trigger, s.fire_depressed, s.laser_time, s.afterburner)));
-            Field.fk f_2 = new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, ArrayModule.Map2<float, Ship.State, Ship.State>(with_health, healths_1, f.ships), f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time);
+            Field.State f_2 = new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, ArrayModule.Map2<float, Ship.State, Ship.State>(with_health, healths_1, f.ships), f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time);
             // Both collision heaps are emptied before refilling them for the new field, so
             // milestones from the old field cannot carry over.
             this.heap_dyn.count = 0;
@@ -1582,14 +1655,14 @@ namespace Asteroids
             Util.run_parallel(heap_updates);
             this.fieldSizeV.contents = field_props.Size * Microsoft.Xna.Framework.Vector3.One;
             for (int index = 0; index <= this.players.ok - 1; index++) {
-              this.asteroid_sounds[index] = new AsteroidSound.lt(this.models.pg, this.models.ph, field_props.Size);
+              this.asteroid_sounds[index] = new AsteroidSound.SoundPlayer(this.models.pg, this.models.ph, field_props.Size);
             }
             foreach (var rumbler in this.rumblers) {
               rumbler.Reset();
             }
             // The field is published last, after the update function, heaps, sounds and rumble are
             // ready for it.
-            this.field = FSharpOption<Field.fk>.Some(f_2);
+            this.field = FSharpOption<Field.State>.Some(f_2);
           }
           /// <summary>
           /// Runs ResetField on a thread pool thread and calls doneCallback when it returns. The
@@ -1643,7 +1716,7 @@ namespace Asteroids
             for (int index = 0; index < ships.Length; index++) {
                 new_ships[index] = API.oe(ships[index]);
             }
-            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
+            this.field = FSharpOption<Field.State>.Some(new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           public void SetSkybox(ApiTypes.SkyboxTextures st) {
             this.renderSkyBox = this.mkRenderSkyBox(st);
@@ -1727,7 +1800,7 @@ namespace Asteroids
           internal void queueHandler(FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit> h) {
             this.queued_handlers.contents = FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>.Cons(h, this.queued_handlers.contents);
           }
-          internal FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>> mkUpdateFun(ApiTypes.FieldProperties field_props, Powerup.Setup powerupSetup) {
+          internal FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.State, Field.State>>> mkUpdateFun(ApiTypes.FieldProperties field_props, Powerup.Setup powerupSetup) {
             XNAUtils.JobQueueProcessor.Processor jobs = this.backgroundJobs;
             var breakInBackground = FSharpFunc<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>, Microsoft.FSharp.Core.Unit>.FromConverter(job => {
               jobs.AddJob(job);
@@ -1866,9 +1939,9 @@ namespace Asteroids
             Talvafen.Heap.HeapData<Asteroid.CollisionMilestone> sta_heap = this.heap_sta;
             // The returned function is curried: dt, then the impulses, then the previous field,
             // giving the next field.
-            return FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>>.FromConverter(dt =>
-              FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.fk, Field.fk>>.FromConverter(dynamic_impulses =>
-                FSharpFunc<Field.fk, Field.fk>.FromConverter(old_field =>
+            return FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.State, Field.State>>>.FromConverter(dt =>
+              FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.State, Field.State>>.FromConverter(dynamic_impulses =>
+                FSharpFunc<Field.State, Field.State>.FromConverter(old_field =>
                   Field.update(breakInBackground, powerup_mutate, missile_period_k, coop, deathmatch, partition, onAsteroidBreak, onFireballPlink, onCollision, onMissileDetonation, onMissileDestroyed, onPowerupCaught, onFireballShipHit, dyn_heap, sta_heap, dt, dynamic_impulses, old_field))));
           }
           internal Asteroid.Properties mkAsteroidProps(ApiTypes.AsteroidProperties ast_props) {
@@ -1880,7 +1953,7 @@ namespace Asteroids
           /// Publishes the physics thread's result; only called after thread_done is signalled.
           /// </summary>
           internal void commitUpdatedField() {
-            this.field = FSharpOption<Field.fk>.Some(this.updated_field);
+            this.field = FSharpOption<Field.State>.Some(this.updated_field);
           }
           /// <summary>
           /// Controls are applied to a copied ship array and a new field, never by mutating the
@@ -1894,11 +1967,13 @@ namespace Asteroids
             var f = current.Value;
             Ship.State[] new_ships = ArrayModule.Copy<Ship.State>(f.ships);
             new_ships[ship_idx] = Ship.sendControl(ctrl, new_ships[ship_idx]);
-            this.field = FSharpOption<Field.fk>.Some(new Field.fk(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
+            this.field = FSharpOption<Field.State>.Some(new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           internal void backupRender() {
             this.dev.Viewport = this.players.ol;
-            this.dev.ResolveBackBuffer(this.render_backup);
+            var pixels = new Microsoft.Xna.Framework.Color[this.render_backup.Width * this.render_backup.Height];
+            this.dev.GetBackBufferData(pixels);
+            this.render_backup.SetData(pixels);
             this.batch.Begin();
             this.batch.Draw(this.render_backup, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Color.White);
             this.batch.End();

@@ -424,6 +424,40 @@ namespace Asteroids
             return (child & bit) != 0 ? 1f : -1f;
         }
 
+        /// <summary>
+        /// Adds free slots (rank -1) up to num_slots, so that breaking asteroids have room for
+        /// their children.
+        /// </summary>
+        public static Asteroid.AsteroidArrays growArrays(int num_slots, Asteroid.AsteroidArrays arr)
+        {
+            int n = arr.pos.Length;
+            if (num_slots <= n)
+                return arr;
+            T[] grow<T>(T[] a, T fill)
+            {
+                T[] b = ArrayModule.Create<T>(num_slots, fill);
+                Array.Copy(a, b, n);
+                return b;
+            }
+            return new Asteroid.AsteroidArrays(arr.num_asteroid_models, grow(arr.pos, Vector3.Zero), grow(arr.speed, Vector3.Zero), grow(arr.wspeed, Vector3.Zero), grow(arr.wpos, Quaternion.Identity), grow(arr.bsph, new BoundingSphere()), grow(arr.heat_level, 0f), grow(arr.mass, 0f), grow(arr.radius, 0f), grow(arr.rank, -1), grow(arr.model_type, 0), grow(arr.heat_rate, 0f), grow(arr.color, Vector3.Zero), arr.rank_color);
+        }
+
+        /// <summary>
+        /// One step: impulses change the speeds, then positions, orientations and bounding spheres
+        /// move on by dt.
+        /// </summary>
+        public static Asteroid.AsteroidArrays integrate(float dt, FSharpList<Util.Pair<int, Vector3>> impulses, Asteroid.AsteroidArrays arr)
+        {
+            Vector3[] speed = ArrayModule.Copy<Vector3>(arr.speed);
+            foreach (Util.Pair<int, Vector3> impulse in impulses)
+                speed[impulse.fst] += impulse.snd;
+            Vector3[] pos = ArrayModule.Map2<Vector3, Vector3, Vector3>(new Asteroid.AdvancePosition(dt), arr.pos, speed);
+            Quaternion[] rot = ArrayModule.Map<Vector3, Quaternion>(FSharpFunc<Vector3, Quaternion>.FromConverter(w => new Quaternion(dt * w, 0f)), arr.wspeed);
+            Quaternion[] wpos = ArrayModule.Map2<Quaternion, Quaternion, Quaternion>(new Asteroid.AdvanceRotation(), arr.wpos, rot);
+            BoundingSphere[] bsph = ArrayModule.Map2<Vector3, float, BoundingSphere>(new Asteroid.MakeBoundingSphere(), pos, arr.radius);
+            return new Asteroid.AsteroidArrays(arr.num_asteroid_models, pos, speed, arr.wspeed, wpos, bsph, arr.heat_level, arr.mass, arr.radius, arr.rank, arr.model_type, arr.heat_rate, arr.color, arr.rank_color);
+        }
+
         internal static int hashArrays(IEqualityComparer comp, Asteroid.AsteroidArrays @this, Unit unitVar)
         {
             int num = 0;

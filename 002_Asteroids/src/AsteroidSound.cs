@@ -188,6 +188,32 @@ namespace Asteroids
             }
 
             /// <summary>
+            /// A breaking asteroid: a full-strength crash that stays where it happened; SetShip
+            /// places it around the ship and starts it.
+            /// </summary>
+            public void NewExplosion(Vector3 pos, Vector3 speed)
+            {
+                Track(pos, speed, 100f);
+            }
+
+            /// <summary>
+            /// A fireball glancing off a static asteroid: a faint crash at the hit point.
+            /// </summary>
+            public void NewPlink(Vector3 pos)
+            {
+                Track(pos, Vector3.Zero, 10f);
+            }
+
+            internal void Track(Vector3 pos, Vector3 speed, float violence)
+            {
+                Cue cue = sound_bank.GetCue("Crash");
+                cue.SetVariable("CollisionViolence", violence);
+                AudioEmitter emitter = new AudioEmitter();
+                emitter.Velocity = speed;
+                active.Add(new CueAndEmitter(cue, emitter, pos));
+            }
+
+            /// <summary>
             /// Places the crash one unit from the listener on the side opposite the impulse. A zero
             /// impulse normalizes to NaN components.
             /// </summary>

@@ -115,6 +115,22 @@ namespace Asteroids
 
 
         /// <summary>
+        /// The impulse (a change of speed) that a collision gives body 1.
+        /// </summary>
+        public static Vector3 collide_gen(float response, Vector3 pos1, Vector3 speed1, float mass1, Vector3 pos2, Vector3 speed2, float mass2)
+        {
+            return (-collisionFactor_A(response, pos1, speed1, mass1, pos2, speed2, mass2) / mass1) * (pos1 - pos2);
+        }
+
+        /// <summary>
+        /// Collides two asteroids; the impulses on the first and the second.
+        /// </summary>
+        public static Tuple<Vector3, Vector3> collide_AA(float response, Vector3 pos1, Vector3 speed1, float mass1, Vector3 pos2, Vector3 speed2, float mass2)
+        {
+            return Tuple.Create(collide_gen(response, pos1, speed1, mass1, pos2, speed2, mass2), collide_gen(response, pos2, speed2, mass2, pos1, speed1, mass1));
+        }
+
+        /// <summary>
         /// Collides a ship with an asteroid.
         /// Return value is the response on the ship.
         /// </summary>

@@ -24,46 +24,46 @@ namespace Asteroids
         {
             get
             {
-                return Field.ta;
+                return global::StartupCode.Field.timer_names;
             }
         }
         public static Stopwatch[] timers
         {
             get
             {
-                return Field.tb;
+                return global::StartupCode.Field.timers;
             }
         }
         internal static string[] timerLabels
         {
             get
             {
-                return Field.tc;
+                return global::StartupCode.Field.timerSource;
             }
         }
         internal static int timerCount
         {
             get
             {
-                return Field.td;
+                return global::StartupCode.Field.timerCount;
             }
         }
         internal static Stopwatch[] timerWatches
         {
             get
             {
-                return Field.te;
+                return global::StartupCode.Field.timerArray;
             }
         }
         public static double acc_time
         {
             get
             {
-                return Field.tf;
+                return global::StartupCode.Field.frames;
             }
             set
             {
-                Field.tf = value;
+                global::StartupCode.Field.frames = value;
             }
         }
         /// <summary>
@@ -160,6 +160,44 @@ namespace Asteroids
             while (placed.contents == null)
                 placed.contents = Field.tryPlaceAsteroids(field_size, field_vec, rank, checkSelf, octree, 10, asteroids);
             return Asteroid.growArrays(num_slots, OptionModule.GetValue<AsteroidArrays>(placed.contents));
+        }
+        /// <summary>
+        /// The sphere's extent along one axis lies within [-field_size, field_size].
+        /// </summary>
+        internal static bool ra(float field_size, float radius, float coord)
+        {
+            return coord - radius >= -field_size && coord + radius <= field_size;
+        }
+        /// <summary>
+        /// Sum of the impulses that every asteroid, static or dynamic, touching sph gives obj.
+        /// </summary>
+        internal static Vector3 computeImpulse<T>(FSharpFunc<T, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, Vector3>>>> collide, AsteroidArrays static_asts, Root static_asts_part, AsteroidArrays dynamic_asts, Root dynamic_asts_part, T obj, BoundingSphere sph)
+        {
+            Vector3 impulse = Vector3.Zero;
+            foreach (Tuple<AsteroidArrays, Root> asts in new[] { Tuple.Create(static_asts, static_asts_part), Tuple.Create(dynamic_asts, dynamic_asts_part) })
+            {
+                AsteroidArrays arr = asts.Item1;
+                SpacePartitioning.intersectingItemsOf(sph.Center, sph.Radius, asts.Item2, FSharpFunc<int, Unit>.FromConverter(i =>
+                {
+                    if (arr.rank[i] >= 0 && arr.bsph[i].Intersects(sph))
+                        impulse += FSharpFunc<T, Vector3>.InvokeFast(collide, obj, arr.pos[i], arr.speed[i], arr.mass[i]);
+                    return null;
+                }));
+            }
+            return impulse;
+        }
+        internal static Fireball.State ru(Vector3 V, Fireball.State fb)
+        {
+            return new Fireball.State(fb.life_time_left, WarpCoord.warp(V, fb.pos), fb.speed, fb.radius, fb.owner);
+        }
+        internal static FSharpOption<Missile.State> rw(Vector3 V, float dt, FSharpOption<Missile.State> m)
+        {
+            return m == null ? null : FSharpOption<Missile.State>.Some(Field.moveMissile(V, dt, m.Value));
+        }
+        internal static void sc(FSharpFunc<Missile.State, Unit> onMissileDetonation, Missile.State m)
+        {
+            if (m.is_detonating)
+                onMissileDetonation.Invoke(m);
         }
         internal static bool clearOfShips(BoundingSphere[] ships_sph, BoundingSphere ast_sph)
         {
@@ -486,7 +524,7 @@ namespace Asteroids
         {
             get
             {
-                return Field.tg;
+                return global::StartupCode.Field.render_points;
             }
         }
         internal static Vector3 shipAsteroidImpulse(float ast_response, float ship_response, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Ship.State ship)
@@ -2174,7 +2212,7 @@ namespace Asteroids
                 float num4 = num3 * this.dt;
                 Ray ray = new Ray(fb.pos, vector3_1);
 
-                FSharpOption<float> fsharpOption = Util.acp<float>(ray.Intersects(this.sph));
+                FSharpOption<float> fsharpOption = Util.toFSharpOption<float>(ray.Intersects(this.sph));
                 if (fsharpOption != null)
                 {
                     float num5 = fsharpOption.Value;
@@ -2304,6 +2342,13 @@ namespace Asteroids
             {
                 this.dt = dt;
             }
+            /// <summary>
+            /// An asteroid loses heat at its own rate, down to 0.
+            /// </summary>
+            public override float Invoke(float heat_level, float heat_rate)
+            {
+                return Math.Max(0f, heat_level - this.dt * heat_rate);
+            }
         }
         internal class PushShip : OptimizedClosures.FSharpFunc<int, Ship.State, Ship.State>
         {
@@ -2380,12 +2425,20 @@ namespace Asteroids
             internal MissileActive()
             {
             }
+            public override bool Invoke(Missile.State m)
+            {
+                return !m.is_detonating;
+            }
         }
         [Serializable]
         internal partial class FireballActive : FSharpFunc<Fireball.State, bool>
         {
             internal FireballActive()
             {
+            }
+            public override bool Invoke(Fireball.State fb)
+            {
+                return fb.life_time_left > 0f;
             }
         }
         [Serializable]
@@ -2417,7 +2470,7 @@ namespace Asteroids
             }
             public override Ship.State Invoke(Ship.State state, int i)
             {
-                return Ship.applyPowerup(this.powerups[i].kind, state);
+                return Ship.applyPowerup(this.powerups[i].kind, state, null);
             }
         }
         internal class RequeueWarped : OptimizedClosures.FSharpFunc<int, bool, Unit>

@@ -442,6 +442,25 @@ namespace Asteroids
             }
         }
         /// <summary>
+        /// What the beam from pos along dir strikes first: a static asteroid, a dynamic asteroid
+        /// or a missile.
+        /// </summary>
+        public static LaserHit getHit(Microsoft.Xna.Framework.Vector3 V, Asteroid.AsteroidArrays static_asts, Asteroid.AsteroidArrays asts, Missile.State[] missiles, Microsoft.Xna.Framework.Vector3 pos, Microsoft.Xna.Framework.Vector3 dir) {
+          LaserHit hit = LaserHit.NoHit;
+          float nearest = float.PositiveInfinity;
+          foreach (var candidate in new[] {
+              Tuple.Create(getAsteroidHit(V, static_asts, pos, dir), FSharpFunc<int, LaserHit>.FromConverter(LaserHit.NewStaticAsteroid)),
+              Tuple.Create(getAsteroidHit(V, asts, pos, dir), FSharpFunc<int, LaserHit>.FromConverter(LaserHit.NewDynamicAsteroid)),
+              Tuple.Create(getMissileHit(V, missiles, pos, dir), FSharpFunc<int, LaserHit>.FromConverter(LaserHit.NewMissile)) }) {
+            if (candidate.Item1 != null && candidate.Item1.Value.Item2 < nearest) {
+              nearest = candidate.Item1.Value.Item2;
+              hit = candidate.Item2.Invoke(candidate.Item1.Value.Item1);
+            }
+          }
+          return hit;
+        }
+
+        /// <summary>
         /// Returns the index and distance of the nearest asteroid the beam strikes, or null when
         /// nothing is struck. The beam is cast once from each position returned by
         /// WarpCoord.getAlternativePositions, so a target seen only through a wrapped-around edge

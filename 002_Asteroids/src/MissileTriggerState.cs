@@ -150,6 +150,15 @@ namespace Asteroids
         }
       }
 
+      public static class Tags
+      {
+        public const int Ready = 0;
+        public const int Acquiring = 1;
+        public const int Launching = 2;
+        public const int Fired = 3;
+        public const int Detonate = 4;
+      }
+
       [DebuggerHidden]internal MissileTriggerState(int _tag)
       {
         this._tag = _tag;

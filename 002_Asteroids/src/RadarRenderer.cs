@@ -54,6 +54,25 @@ namespace Asteroids
       {
         return GetHashCode(LanguagePrimitives.GenericEqualityComparer);
       }
+
+      public Int32 GetHashCode(IEqualityComparer comp)
+      {
+        int num = 0;
+        num = -1640531527 + (comp.GetHashCode(this._label ?? "") + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (comp.GetHashCode(this._up) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (comp.GetHashCode(this._forward) + ((num << 6) + (num >> 2)));
+        return -1640531527 + (comp.GetHashCode(this._pos) + ((num << 6) + (num >> 2)));
+      }
+
+      public Boolean Equals(Object obj, IEqualityComparer comp)
+      {
+        return this.Equals(obj as Radar);
+      }
+
+      public Boolean Equals(Radar that)
+      {
+        return !object.ReferenceEquals(that, null) && this._pos == that._pos && this._forward == that._forward && this._up == that._up && this._label == that._label;
+      }
       
       public sealed override Boolean Equals(Object obj)
       {
@@ -112,13 +131,18 @@ namespace Asteroids
       return result;
     }
     
+    internal static void renderTextCentered(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.SpriteFont font, Vector2 center, String text, Color color)
+    {
+      batch.DrawString(font, text, center - 0.5F * font.MeasureString(text), color);
+    }
+
     public static
     void
     renderBackground(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.SpriteFont font, Asteroids.RadarRenderer.Radar radar)
     {
       try {
         // End runs in finally, so a failed draw does not leave the batch open for the next Begin.
-        batch.Begin(SpriteBlendMode.AlphaBlend);
+        batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
         Int32 halfWidth = viewport.Width / 2;
         // The center sits midway between the viewport center and the title-safe half-size, so the
         // panel lies near the lower right of the safe area.
@@ -149,7 +173,7 @@ namespace Asteroids
     {
       try {
         // Additive blending makes overlapping dots add up in brightness, which gives the glow.
-        batch.Begin(SpriteBlendMode.Additive);
+        batch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
         Int32 halfWidth = viewport.Width / 2;
         // This must match renderBackground exactly, or dots drift off the backdrop.
         System.Single centerX = (System.Single) (halfWidth + (viewport.TitleSafeArea.Width / 2));
@@ -192,7 +216,7 @@ namespace Asteroids
     }
     public static
     void
-    renderAsteroids(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.fk field, Int32 ship_idx)
+    renderAsteroids(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.State field, Int32 ship_idx)
     {
       // The radar follows this ship's position and orientation, so the display turns with it.
       Ship.State state = field.ships[ship_idx];
@@ -209,7 +233,7 @@ namespace Asteroids
     }
     public static
     void
-    renderPowerups(Asteroids.Render.PowerupColors colors, Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.fk field, Int32 ship_idx)
+    renderPowerups(Asteroids.Render.PowerupColors colors, Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.State field, Int32 ship_idx)
     {
       Ship.State state = field.ships[ship_idx];
       var body = state.physx;
@@ -281,7 +305,7 @@ namespace Asteroids
     }
     public static
     void
-    renderTactical(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.fk field, Int32 ship_idx)
+    renderTactical(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Microsoft.Xna.Framework.Graphics.Viewport viewport, Microsoft.Xna.Framework.Graphics.Texture2D background, Microsoft.Xna.Framework.Graphics.Texture2D spot, Microsoft.Xna.Framework.Graphics.SpriteFont font, System.Single range, Asteroids.Field.State field, Int32 ship_idx)
     {
       Ship.State state = field.ships[ship_idx];
       var body = state.physx;
@@ -332,6 +356,11 @@ namespace Asteroids
     {
       internal Identity()
       {
+      }
+
+      public override T Invoke(T item)
+      {
+        return item;
       }
     }
 

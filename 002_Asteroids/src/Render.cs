@@ -7,7 +7,7 @@ using Microsoft.FSharp.Core;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using InstancedModelSample;
-using Talvafen.Profiling;
+using static Talvafen.Profiling;
 
 namespace Asteroids
 {
@@ -19,7 +19,7 @@ namespace Asteroids
         {
             get
             {
-                return e.l.Render.qo;
+                return Rendering.Render.renderProfile;
             }
         }
 
@@ -28,7 +28,7 @@ namespace Asteroids
         {
             get
             {
-                return e.l.Render.qp;
+                return Rendering.Render.lightDirection;
             }
         }
 
@@ -37,7 +37,7 @@ namespace Asteroids
         {
             get
             {
-                return e.l.Render.qq;
+                return Rendering.Render.blueTint;
             }
         }
 
@@ -46,7 +46,7 @@ namespace Asteroids
         {
             get
             {
-                return e.l.Render.qr;
+                return Rendering.Render.greenTint;
             }
         }
 
@@ -55,7 +55,7 @@ namespace Asteroids
         {
             get
             {
-                return e.l.Render.qs;
+                return Rendering.Render.dimAmbientLight;
             }
         }
 
@@ -313,7 +313,7 @@ namespace Asteroids
                 float scanning_value = scanning.item;
                 try
                 {
-                    batch.Begin(SpriteBlendMode.Additive);
+                    batch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
                     // The slice's left edge moves from 256 toward 0 as the scan value rises. A
                     // value of 0 starts at 256, 0.5 at 128, and 1 at 0.
                     Rectangle rect2 = new Rectangle((int)(-scanning_value * 256f) + 256, 0, 128, 16);
@@ -549,7 +549,7 @@ namespace Asteroids
         /// wrapped offset from that ship, so the camera always sits at the origin.
         /// </summary>
         [CompilationArgumentCounts(new int[] { 1, 4, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
-        public static void renderField(GraphicsDevice dev, VertexPositionNormalTexture[] quad_0, int[] quad_1, VertexDeclaration quad_2, BasicEffect quad_3, Texture2D fireball_texture, Texture2D marker_texture, ApiTypes.ModelLod[][] asteroid_model_lods, Texture2D[] asteroid_textures, Model missile_model, Model powerup_model, Model[] ship_models, PowerupColors powerup_colors, Matrix projection, Field.fk field, int ship_idx, ApiTypes.ScanMode scan_mode)
+        public static void renderField(GraphicsDevice dev, VertexPositionNormalTexture[] quad_0, int[] quad_1, VertexDeclaration quad_2, BasicEffect quad_3, Texture2D fireball_texture, Texture2D marker_texture, ApiTypes.ModelLod[][] asteroid_model_lods, Texture2D[] asteroid_textures, Model missile_model, Model powerup_model, Model[] ship_models, PowerupColors powerup_colors, Matrix projection, Field.State field, int ship_idx, ApiTypes.ScanMode scan_mode)
         {
             Ship.State ship = field.ships[ship_idx];
             Matrix shaking;
@@ -720,6 +720,18 @@ namespace Asteroids
                 this.colors = colors;
                 this.rank = rank;
                 this.model_idxs = model_idxs;
+            }
+
+            /// <summary>
+            /// Draws the asteroids of one model with each of its levels of detail in turn.
+            /// </summary>
+            public override Unit Invoke(int model_idx, ApiTypes.ModelLod[] lods, Texture2D texture)
+            {
+                foreach (ApiTypes.ModelLod lod in lods)
+                {
+                    Render.renderAsteroidsGroup(model_idx, lod, texture, this.view, this.projection, this.field_size, this.center_pos, this.factor, this.ambient_light, this.bsph, this.wpos, this.colors, this.rank, this.model_idxs);
+                }
+                return null;
             }
         }
 

@@ -36,6 +36,34 @@ namespace Asteroids {
     }
 
     /// <summary>
+    /// Two spheres touch or overlap now. (The speeds are not needed for that.)
+    /// </summary>
+    public static bool checkCollision_Spheres( Vector3 pos1, float radius1, Vector3 speed1, Vector3 pos2, float radius2, Vector3 speed2 )
+    {
+      return Vector3.DistanceSquared( pos1, pos2 ) <= ( radius1 + radius2 ) * ( radius1 + radius2 );
+    }
+
+    /// <summary>
+    /// Merges two sorted arrays into one sorted array.
+    /// </summary>
+    public static T[] mergeSorted<T>( T[] a, T[] b )
+    {
+      T[] result = new T[a.Length + b.Length];
+      System.Array.Copy( a, result, a.Length );
+      System.Array.Copy( b, 0, result, a.Length, b.Length );
+      System.Array.Sort( result );
+      return result;
+    }
+
+    /// <summary>
+    /// Runs the jobs on the thread pool and returns when all have finished.
+    /// </summary>
+    public static void run_parallel( FSharpFunc<Unit, Unit>[] jobs )
+    {
+      System.Threading.Tasks.Parallel.ForEach( jobs, job => job.Invoke( null ) );
+    }
+
+    /// <summary>
     /// random vector, each component in [-1, 1]
     /// </summary>
     public static Vector3 rndVec()

@@ -1,5 +1,5 @@
 namespace Asteroids.Rendering {
-    using Talvafen.Profiling; //ProfileData
+    using static Talvafen.Profiling; //ProfileData
     using System.Diagnostics; // DebuggerBrowsable/State
     using Microsoft.Xna.Framework; //Vector3
 

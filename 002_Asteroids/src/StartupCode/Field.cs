@@ -27,25 +27,25 @@ namespace StartupCode
         {
             timerSource = Asteroids.Field.timer_names;
             // A null adh stops type setup here, so no timer fields get assigned.
-            if (Asteroids.Field.adh == null)
+            if (timerSource == null)
             {
                 throw new System.ArgumentNullException("array");
             }
-            timerCount = Asteroids.Field.adh.Length;
-            timerArray = new Stopwatch[Asteroids.Field.adi];
+            timerCount = timerSource.Length;
+            timerArray = new Stopwatch[timerCount];
             {
-                int count = Asteroids.Field.adi;
+                int count = timerCount;
                 // Every slot below adi gets its own Stopwatch before timers is taken, so readers
                 // of timers never see a null entry within that range.
                 for (int index = 0; index < count; index++)
                 {
-                    Stopwatch[] result = Asteroids.Field.adj;
+                    Stopwatch[] result = timerArray;
                     result[index] = new Stopwatch();
                 }
             }
             // This stores the same array reference, so Stopwatches started through timers are the
             // ones filled above.
-            timers = Asteroids.Field.adj;
+            timers = timerArray;
             // frames is a double, so it can count past int range without wrapping.
             frames = 0.0;
         }
