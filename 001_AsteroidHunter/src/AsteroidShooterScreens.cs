@@ -3,7 +3,7 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Asteroids;
-using Asteroids.ApiTypes;
+using static Asteroids.ApiTypes;
 using GameStateManagement;
 
 namespace AsteroidHunter
@@ -79,13 +79,13 @@ namespace AsteroidHunter
             PlayerIndex playerIndex = default(PlayerIndex);
             // With only one level unlocked there is nothing to choose, so the game starts
             // immediately without waiting for select.
-            if (OptionsMenuScreen.HighestLevel == 1 || input.IsMenuSelect(ControllingPlayer, ref playerIndex))
+            if (OptionsMenuScreen.HighestLevel == 1 || input.IsMenuSelect(ControllingPlayer, out playerIndex))
             {
                 // ControllingPlayer.Value assumes this screen was added with a controlling player.
                 GameScreen gameplayScreen = GameplayScreen.NewSinglePlayer(ScreenManager.GraphicsDevice, ControllingPlayer.Value, ship, reticle, shipModel, OptionsMenuScreen.thumbControl, OptionsMenuScreen.triggerControl, OptionsMenuScreen.Options.invertY == Choice.YES, gameMode, level);
                 LoadingScreen.Load(ScreenManager, true, ControllingPlayer, new GameScreen[] { gameplayScreen });
             }
-            if (input.IsMenuCancel(ControllingPlayer, ref playerIndex))
+            if (input.IsMenuCancel(ControllingPlayer, out playerIndex))
                 ExitScreen();
         }
 

@@ -1,7 +1,7 @@
 namespace AsteroidHunter
 {
     using Asteroids;
-    using Asteroids.ApiTypes;
+    using static Asteroids.ApiTypes;
     using Microsoft.Xna.Framework.Graphics;
 
     /// <summary>
@@ -44,7 +44,7 @@ namespace AsteroidHunter
             dynAstProps.Radius = 4F;
             dynAstProps.Mass = 100000F;
             dynAstProps.HeatRate = 1.0F;
-            dynAstProps.Colors = new Microsoft.Xna.Framework.Graphics.Color[]
+            dynAstProps.Colors = new Microsoft.Xna.Framework.Color[]
             {
                 OptionsMenuScreen.SmallAsteroidColor,
                 OptionsMenuScreen.BigAsteroidColor,
@@ -54,7 +54,7 @@ namespace AsteroidHunter
             statAstProps.Radius = 12F;
             // This is about 1e20, which is well inside the float range of about 3.4e38.
             statAstProps.Mass = 100000000000000000000.0F; // Mass makes it immovable.
-            statAstProps.Colors = new Microsoft.Xna.Framework.Graphics.Color[]
+            statAstProps.Colors = new Microsoft.Xna.Framework.Color[]
             {
                 OptionsMenuScreen.StaticAsteroidColor,
             };

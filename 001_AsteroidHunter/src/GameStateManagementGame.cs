@@ -3,7 +3,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
-using Asteroids.ApiTypes;
+using static Asteroids.ApiTypes;
 using XNAUtils.StorageComponent;
 
 using Microsoft.FSharp.Control;
@@ -137,7 +137,7 @@ namespace AsteroidHunter
             }
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             if ((screenManager != null) && (screenManager.ReportedException != null))
             {

@@ -13,8 +13,8 @@ using Microsoft.FSharp.Core;
 using GameStateManagement;
 using BloomPostprocess;
 using Asteroids;
-using Asteroids.AssistantVoices;
-using Asteroids.Score;
+using static Asteroids.AssistantVoices;
+using static Asteroids.Score;
 using static Asteroids.ApiTypes;
 using static Asteroids.Util;
 
@@ -82,7 +82,7 @@ namespace AsteroidHunter {
     private int numAsteroidsGoal;
     private int completionBonus;
     private GameplayStatus gameplayStatus;
-    private API.API api;
+    private API.ae api;
 
     private int frame_count = 0;
     private double fps = 0.0;
@@ -107,7 +107,7 @@ namespace AsteroidHunter {
     private String deadText;
 
     private ProcessKeyboard processKeyboard;
-    private ResolveTexture2D resolveTexture;
+    private Texture2D resolveTexture;
     private BloomComponent Bloom;
     private float initial_health = 1f;
     private bool forceNextLevel;
@@ -411,7 +411,7 @@ namespace AsteroidHunter {
         }
       }
 
-      var powerupSetupRookie = API.API.PowerupSetupRookie;
+      var powerupSetupRookie = API.ae.PowerupSetupRookie;
 
       DifficultySetting setting;
       // Picks the starting difficulty from the mode and player count. The checks are ordered so
@@ -477,16 +477,16 @@ namespace AsteroidHunter {
         });
       }
 
-      var api_player = API.newPlayers(NumActive, full_viewport, viewports, screenOrder, shipProperties);
+      var api_player = new API.Players(NumActive, full_viewport, viewports, screenOrder, shipProperties);
       var api_models =
-        API.newModels(shipModels, cockpit, asteroidModelLods, asteroidTextures, fireball, shipMarker, scanGradient,
+        new API.Models(shipModels, cockpit, asteroidModelLods, asteroidTextures, fireball, shipMarker, scanGradient,
                       missileModel, powerupModel, powerupColors,
                       radar, radarSpot, radarFont,
                       explosion, soundBank, waveBank);
       // Exactly one of coopScoring and deathMatchScoring is non-null, and the factory methods
       // guarantee this. That choice fixes the mode everywhere else.
       var scoreReporter = coopScoring != null ? API.ScoreReporter.NewCoop(coopScoring) : API.ScoreReporter.NewDeathmatch(deathMatchScoring);
-      this.api = new API.API(new Logger(), graphicsDevice, api_player, scoreReporter, api_models, setProcAffinity, collisionWarningHandlers, missileWarningHandlers, PowerupPickupHandler);
+      this.api = new API.ae(new Logger(), graphicsDevice, api_player, scoreReporter, api_models, setProcAffinity, collisionWarningHandlers, missileWarningHandlers, PowerupPickupHandler);
 
       var field = setting.Field;
       for (int i = 0; i < NumSlots; i++) {
@@ -582,15 +582,24 @@ namespace AsteroidHunter {
       // The texture holds the previous frame. Draw blends it over the new frame to produce a trail
       // while the ship is shocked or dead. Clearing to black first means the first blend starts
       // from an empty image.
-      resolveTexture = new ResolveTexture2D(graphicsDevice, gdpp.BackBufferWidth, gdpp.BackBufferHeight, 1, SurfaceFormat.Bgr32);
+      resolveTexture = new Texture2D(graphicsDevice, gdpp.BackBufferWidth, gdpp.BackBufferHeight, false, SurfaceFormat.Color);
       graphicsDevice.Clear(Color.Black);
-      graphicsDevice.ResolveBackBuffer(resolveTexture);
+      ResolveBackBuffer(resolveTexture);
 
       Bloom = new BloomComponent(ScreenManager.GraphicsDevice);
       Bloom.LoadContent(content);
       Bloom.Settings = BloomSettings.PresetSettings[0];
 
       ScreenManager.Game.ResetElapsedTime();
+    }
+
+    /// <summary>
+    /// Copies the back buffer into the texture.
+    /// </summary>
+    private void ResolveBackBuffer(Texture2D target) {
+      var pixels = new Color[target.Width * target.Height];
+      graphicsDevice.GetBackBufferData(pixels);
+      target.SetData(pixels);
     }
 
     private void LoadAsteroidModels(params string[] names) {
@@ -1076,8 +1085,8 @@ namespace AsteroidHunter {
       }
 
       frame_count++;
-      var ts = gameTime.ElapsedRealTime;
-      fps_time += gameTime.ElapsedRealTime.TotalMilliseconds;
+      var ts = gameTime.ElapsedGameTime;
+      fps_time += gameTime.ElapsedGameTime.TotalMilliseconds;
       // Averages are taken over windows of about 125 ms of real time. For example, 8 frames in 130
       // ms gives 1000*8/130 ≈ 61.5 fps.
       if (fps_time > fps_period) {
@@ -1090,17 +1099,16 @@ namespace AsteroidHunter {
         acc_render_time = acc_total_time = acc_update_time = 0;
       }
 
-      graphicsDevice.RenderState.DepthBufferEnable = true;
-      graphicsDevice.RenderState.AlphaBlendEnable = false;
-      graphicsDevice.RenderState.AlphaTestEnable = false;
+      graphicsDevice.DepthStencilState = DepthStencilState.Default;
+      graphicsDevice.BlendState = BlendState.Opaque;
 
       if (gameplayStatus != GameplayStatus.BuildingLevel) {
         var gt = isSimulationActive ? (float) gameTime.ElapsedGameTime.TotalSeconds : 0f;
         var render = api.UpdateAndRender(gt, hudText);
 
-        acc_render_time += render.RenderTime;
-        acc_total_time += render.TotalTime;
-        acc_update_time += render.UpdateTime;
+        acc_render_time += render.render_time;
+        acc_total_time += render.total_time;
+        acc_update_time += render.update_time;
 
         var proj = api.Projection;
         foreach (var drawable in drawables) {
@@ -1118,9 +1126,9 @@ namespace AsteroidHunter {
           drawAlpha = 200;
         }
       }
-      hudText.Draw(resolveTexture, Vector2.Zero, new Color(0xFF, 0xFF, 0xFF, drawAlpha));
+      hudText.Draw(resolveTexture, Vector2.Zero, Color.White * (drawAlpha / 255f));
       hudText.End();
-      graphicsDevice.ResolveBackBuffer(resolveTexture);
+      ResolveBackBuffer(resolveTexture);
 
       hudText.Begin();
       hudText.Draw(resolveTexture, Vector2.Zero, Color.White);
@@ -1197,7 +1205,7 @@ namespace AsteroidHunter {
               hudText.End();
 
               if (api.GetShipIsDead(idx)) {
-                hudText.Begin(SpriteBlendMode.Additive, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+                hudText.Begin(SpriteSortMode.Immediate, BlendState.Additive);
                 // Cracked glass is scaled to the viewport width and centred vertically. It is
                 // clamped to the top when it is taller than the viewport.
                 var aspect = ((float)graphicsDevice.Viewport.Width) / crackedGlass.Width;
@@ -1224,7 +1232,7 @@ namespace AsteroidHunter {
                 }
               }
 
-              hudText.Begin(SpriteBlendMode.Additive, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+              hudText.Begin(SpriteSortMode.Immediate, BlendState.Additive);
 
               // The reticle is scaled to one eighth of the viewport width and centred.
               var aspect2 = (0.125f * graphicsDevice.Viewport.Width) / sights[i].Width;

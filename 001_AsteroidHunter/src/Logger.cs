@@ -1,4 +1,4 @@
-using Asteroids.ApiTypes;
+using static Asteroids.ApiTypes;
 
 namespace AsteroidHunter
 {

@@ -27,9 +27,9 @@ namespace AsteroidHunter
             // These availability flags control when an entry can be used. Multiplayer entries
             // depend on the Live requirement and Buy on the Full flag, both interpreted by
             // MenuEntry.
-            multiPlayGameMenuEntry.Availability = FeatureAvailability.NeedsEnterLiveForMultiPlayer;
-            deathMatchGameMenuEntry.Availability = FeatureAvailability.NeedsEnterLiveForMultiPlayer;
-            buyMenuEntry.Availability = FeatureAvailability.Full;
+            multiPlayGameMenuEntry.Availability = FeatureAvailability.Restricted;
+            deathMatchGameMenuEntry.Availability = FeatureAvailability.Restricted;
+            buyMenuEntry.Availability = FeatureAvailability.UpSale;
 
             playGameMenuEntry.Selected += PlayGameMenuEntrySelected;
             multiPlayGameMenuEntry.Selected += multiPlayGameMenuEntry_Selected;

@@ -5,11 +5,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Audio;
 using XNAUtils;
-using XNAUtils.TextIcons;
-using Asteroids.ApiTypes;
+using TextIcons = XNAUtils.TextIcons;
+using static Asteroids.ApiTypes;
 
 namespace AsteroidHunter
 {
@@ -390,9 +389,8 @@ namespace AsteroidHunter
                         {
                             // SpriteBatch.Begin turns depth testing off and blending on, so the 3D
                             // preview needs these states reset each frame before it is drawn.
-                            ScreenManager.GraphicsDevice.RenderState.DepthBufferEnable = true;
-                            ScreenManager.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-                            ScreenManager.GraphicsDevice.RenderState.AlphaTestEnable = false;
+                            ScreenManager.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+                            ScreenManager.GraphicsDevice.BlendState = BlendState.Opaque;
 
                             // Draw the preview.
                             shipSelectors[slot].Draw(gameTime);

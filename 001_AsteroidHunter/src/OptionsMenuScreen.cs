@@ -195,19 +195,19 @@ namespace AsteroidHunter {
 		}
 
 		void ControlMenuEntrySelected(object sender, PlayerIndexEventArgs e) {
-			// Steps to the next scheme and wraps to the first one once the count marker
-			// NB_THUMB_SCHEMES is reached.
+			// Steps to the next scheme and wraps to the first one once the count marker LAST is
+			// reached.
 			thumbControl = (ThumbControlSchemes)(((int)thumbControl) + 1);
-			if (thumbControl >= ThumbControlSchemes.NB_THUMB_SCHEMES) {
+			if (thumbControl >= ThumbControlSchemes.LAST) {
 				thumbControl = 0;
 			}
 			SetMenuEntryText();
 		}
 
 		void triggerControlMenuEntry_Selected(object sender, PlayerIndexEventArgs e) {
-			// Cycles the same way, wrapping at NB_TRIGGER_SCHEMES.
+			// Cycles the same way, wrapping at LAST.
 			triggerControl = (TriggerControlSchemes)(((int)triggerControl) + 1);
-			if (triggerControl >= TriggerControlSchemes.NB_TRIGGER_SCHEMES) {
+			if (triggerControl >= TriggerControlSchemes.LAST) {
 				triggerControl = 0;
 			}
 			SetMenuEntryText();
@@ -394,7 +394,7 @@ namespace AsteroidHunter {
 			SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
 			// The alpha follows the screen transition, so the hint fades in and out with the menu.
-			Color color = new Color(255, 255, 255, TransitionAlpha);
+			Color color = Color.White * (TransitionAlpha / 255f);
 			// Placed 48 pixels above the bottom of the title-safe area so it stays visible on TVs
 			// that crop the picture edges.
 			Vector2 usageLoc = new Vector2(safeArea.Left, safeArea.Bottom - 48);

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Asteroids;
-using Asteroids.ApiTypes;
+using static Asteroids.ApiTypes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -152,7 +152,7 @@ namespace AsteroidHunter
                 Matrix.CreateScale(scales[currentModel]) * rotation *
                 Matrix.CreateTranslation(-5, 0, 0)
             );
-            shipModels [currentModel].Draw();
+            Asteroids.Graphics.drawModel(shipModels [currentModel]);
 
             nameBatch.Begin();
             const float blinkTime = .4f;

@@ -1,8 +1,6 @@
 using System;
 using Asteroids;
-using Asteroids.ApiTypes;
-using Asteroids.Nml;
-using Asteroids.XNA;
+using static Asteroids.ApiTypes;
 using GameStateManagement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -108,19 +106,18 @@ namespace AsteroidHunter
             // depth testing.
             if (TransitionPosition == 0)
             {
-                ScreenManager.GraphicsDevice.RenderState.DepthBufferEnable = true;
-                ScreenManager.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-                ScreenManager.GraphicsDevice.RenderState.AlphaTestEnable = false;
+                ScreenManager.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+                ScreenManager.GraphicsDevice.BlendState = BlendState.Opaque;
             }
             else
             {
-                ScreenManager.GraphicsDevice.RenderState.DepthBufferEnable = false;
-                ScreenManager.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                ScreenManager.GraphicsDevice.RenderState.AlphaSourceBlend = Blend.BlendFactor;
-                ScreenManager.GraphicsDevice.RenderState.BlendFactor = new Color(TransitionPosition * Vector3.One);
-                ScreenManager.GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
-                ScreenManager.GraphicsDevice.RenderState.DestinationBlend = Blend.BlendFactor;
-                ScreenManager.GraphicsDevice.RenderState.SourceBlend = Blend.InverseBlendFactor;
+                ScreenManager.GraphicsDevice.DepthStencilState = DepthStencilState.None;
+                ScreenManager.GraphicsDevice.BlendState = new BlendState {
+                    AlphaSourceBlend = Blend.BlendFactor,
+                    BlendFactor = new Color(TransitionPosition * Vector3.One),
+                    ColorBlendFunction = BlendFunction.Add,
+                    ColorDestinationBlend = Blend.BlendFactor,
+                    ColorSourceBlend = Blend.InverseBlendFactor };
             }
 
             if (shipSelector != null)

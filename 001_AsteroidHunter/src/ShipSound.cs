@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework;
-using Asteroids.ApiTypes;
+using static Asteroids.ApiTypes;
 namespace AsteroidHunter
 {
     /// <summary>
@@ -213,7 +213,7 @@ namespace AsteroidHunter
         // the sound
         Microsoft.Xna.Framework.Audio.SoundEffect sound;
         // a queue that holds currently playing, and dead instanceS
-        XNAUtils.CircularQueue.CircularQueue<SoundEffectInstance> active = XNAUtils.CircularQueue.newQueue<SoundEffectInstance>(16), dead = XNAUtils.CircularQueue.newQueue<SoundEffectInstance>(16);
+        XNAUtils.CircularQueue.Queue<SoundEffectInstance> active = XNAUtils.CircularQueue.newQueue<SoundEffectInstance>(16), dead = XNAUtils.CircularQueue.newQueue<SoundEffectInstance>(16);
 
         public SoundEffectInstancePool(SoundEffect sound)
         {

@@ -32,4 +32,13 @@ namespace AsteroidHunter {
     enum ReticleType { ShapeRound, ShapeX, ShapeV }
 
     enum SlotState { Empty, ShipSelection, ControlSettings, Ready }
+
+    /// <summary>
+    /// The colours the colour chooser edits, in the order of its ItemNames.
+    /// </summary>
+    enum KeyColor
+    {
+        STATIC_ASTEROID, BIG_ASTEROID, SMALL_ASTEROID, PICKUP_FULLSHIELD, PICKUP_FASTLOADER,
+        PICKUP_FASTBULLET, PICKUP_MULTIFIRE, PICKUP_LARGEBULLET, PICKUP_MISSILES
+    }
 }

@@ -180,6 +180,23 @@ namespace Asteroids {
       }
 
       /// <summary>
+      /// Runs the operation once the delay is over, a single time; until then reports the time
+      /// still to wait.
+      /// </summary>
+      public void CheckAndDo()
+      {
+        if ( !enabled )
+          return;
+        if ( remaining > 0f )
+        {
+          while_waiting.Invoke( remaining );
+          return;
+        }
+        enabled = false;
+        operation.Invoke( null );
+      }
+
+      /// <summary>
       /// count the remaining delay down by dt, not below zero
       /// </summary>
       public void Update( float dt )
