@@ -957,6 +957,8 @@ namespace AsteroidHunter {
           if (pad_state.IsConnected) {
             foreach (var process_pad in pads)
               process_pad(pad_state);
+          } else if (processKeyboard != null && i == playerNumber) {
+            processKeyboard(kb);
           }
 
           if (input.IsNewKeyPress(Keys.Tab, playerIdx, out playerIndex) ||

@@ -1406,7 +1406,7 @@ namespace Asteroids
             // Only an asteroid of rank 1 or more splits. The parent's state is read from the
             // arrays here, before spawnChildren can overwrite the slot, because the first child
             // may land in that same slot.
-            return num >= 1 ? Asteroid.spawnChildren(arr, num, arr.pos[broken], arr.speed[broken], arr.radius[broken], arr.mass[broken], arr.wspeed[broken], arr.wpos[broken], arr.color[broken], arr.heat_rate[broken], 0, 0, children) : FSharpList<int>.Empty;
+            return num >= 1 ? Asteroid.spawnChildren(arr, num, arr.pos[broken], arr.speed[broken], arr.radius[broken], arr.mass[broken], arr.wspeed[broken], arr.wpos[broken], arr.color[broken], arr.heat_rate[broken], 0, 0, children) : children;
         }
 
         [CompilationArgumentCounts(new int[] {1, 1})]
