@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using AsteroidHunter;
 using GameStateManagement;
@@ -19,16 +18,8 @@ namespace Tests
     /// </summary>
     public class GameTests
     {
-        [DllImport("libc")]
-        static extern int setenv(string name, string value, int overwrite);
-
         static GameStateManagementGame NewGame(bool freshStorage = true)
         {
-            // With no sound device, openal-soft writes the game's sound to a file. It reads the
-            // process environment, which Environment.SetEnvironmentVariable leaves alone.
-            string config = Path.Combine(Path.GetTempPath(), "menus-alsoft.conf");
-            File.WriteAllText(config, "[general]\ndrivers=wave\n[wave]\nfile=/tmp/menus.wav\n");
-            setenv("ALSOFT_CONF", config, 0);
             if (freshStorage)
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
             return new GameStateManagementGame();

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -16,6 +18,22 @@ namespace Tests
     /// </summary>
     public static class TestGame
     {
+        [DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
+
+        /// <summary>
+        /// With no sound device, openal-soft writes the sound to a file. It reads the process
+        /// environment, which Environment.SetEnvironmentVariable leaves alone, and only once, so
+        /// this runs before any test.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void SoundToFile()
+        {
+            string config = Path.Combine(Directory.CreateTempSubdirectory().FullName, "alsoft.conf");
+            File.WriteAllText(config, "[general]\ndrivers=wave\n[wave]\nfile=" + Path.ChangeExtension(config, "wav") + "\n");
+            setenv("ALSOFT_CONF", config, 0);
+        }
+
         static readonly Lazy<Game> game = new Lazy<Game>(() =>
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);

@@ -2451,8 +2451,8 @@ namespace Asteroids
             }
             public override Unit Invoke(int i, Ship.State ship)
             {
-                // zj controls whether this ship fires this frame.
-                if (ship.shooting)
+                // A shooting ship fires once its cooldown has run out.
+                if (ship.shooting && ship.shooting_cooldown <= 0f)
                 {
                     Field.fireFrom(this.fireballs_out, i, ship, (Unit)null);
                     return null;

@@ -148,13 +148,8 @@ namespace Asteroids {
         if(flg != null && flg.Value < dt * length)
         {
           var t = flg.Value;
-          var entry = pos2 + t * direction;
-          // The hit point must lie strictly inside the grown sphere; an entry exactly on its
-          // surface is rejected.
-          if ( ( Vector3.Distance( entry , pos1 ) < radius1 + radius2 ) )
-          {
-            return FSharpOption<Vector3>.Some( entry );
-          }
+          // The ray meets the grown sphere on its surface, which is where the two first touch.
+          return FSharpOption<Vector3>.Some( pos2 + t * direction );
         }
         return null;
       }

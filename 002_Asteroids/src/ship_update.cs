@@ -95,8 +95,9 @@ namespace Asteroids
       float laser_time_from_clock_to_clock;
       float func1 = state2.shooting_cooldown;
 
-      // With fast-cooldown ammo the cooldown drains 1.5 times faster. The counter is not
-      // decremented here, and the cooldown is not clamped, so it can go below zero.
+      // With fast-cooldown ammo the cooldown drains 1.5 times faster. A ship that fires this step
+      // (Field fires shooting ships whose cooldown has run out) starts a new cooldown and uses one
+      // of each powerup's ammunition; otherwise the cooldown is not clamped and can go below zero.
       if (state2.fast_cooldown_ammo > 0)
       {
         laser_time_from_clock_to_clock = 1.5f * dt;
@@ -106,12 +107,14 @@ namespace Asteroids
         laser_time_from_clock_to_clock = dt;
       }
 
-      float shooting_cooldown3 = func1 - laser_time_from_clock_to_clock;
+      bool fired = state2.shooting && func1 <= 0f;
+      float shooting_cooldown3 = fired ? state2.props.shooting_cooldown : func1 - laser_time_from_clock_to_clock;
+      Func<int, int> used = ammo => fired && ammo > 0 ? ammo - 1 : ammo;
       // The afterburner flag is true only when a boost was actually applied this step.
       bool afterburner2 = (afterburner > 0f);
 
       // laser_time counts down by dt only while the laser is on.
-      return new State(state2.props, state3, state2.jet_forward, state2.jet_right, state2.jet_up, state2.pulling, state2.rolling, state2.turning, state2.direction, state2.up, state2.right, state2.shooting, state2.laser_on, shooting_cooldown3, state2.health, state2.fast_fireballs_ammo, state2.fast_cooldown_ammo, state2.multiple_fire_ammo, state2.large_fire_ammo, state2.missile_ammo, state2.missile_trigger, state2.fire_depressed, state2.laser_on ? state2.laser_time - dt : state2.laser_time, afterburner2);
+      return new State(state2.props, state3, state2.jet_forward, state2.jet_right, state2.jet_up, state2.pulling, state2.rolling, state2.turning, state2.direction, state2.up, state2.right, state2.shooting, state2.laser_on, shooting_cooldown3, state2.health, used(state2.fast_fireballs_ammo), used(state2.fast_cooldown_ammo), used(state2.multiple_fire_ammo), used(state2.large_fire_ammo), state2.missile_ammo, state2.missile_trigger, state2.fire_depressed, state2.laser_on ? state2.laser_time - dt : state2.laser_time, afterburner2);
     }
 
     [Serializable]
