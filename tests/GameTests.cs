@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using AsteroidHunter;
 using GameStateManagement;
@@ -18,26 +19,34 @@ namespace Tests
     /// </summary>
     public class GameTests
     {
-        static GameStateManagementGame NewGame(bool freshStorage = true)
+        [DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
+
+        internal static GameStateManagementGame NewGame(bool freshStorage = true)
         {
+            // With no sound device, openal-soft writes the game's sound to a file. It reads the
+            // process environment, which Environment.SetEnvironmentVariable leaves alone.
+            string config = Path.Combine(Path.GetTempPath(), "menus-alsoft.conf");
+            File.WriteAllText(config, "[general]\ndrivers=wave\n[wave]\nfile=/tmp/menus.wav\n");
+            setenv("ALSOFT_CONF", config, 0);
             if (freshStorage)
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
             return new GameStateManagementGame();
         }
 
-        static GameStateManagementGame AtMainMenu(GameStateManagementGame game)
+        internal static GameStateManagementGame AtMainMenu(GameStateManagementGame game)
         {
             game.RunOneFrame();
             Press(game, Keys.Enter);
             return game;
         }
 
-        static GameScreen Top(GameStateManagementGame game)
+        internal static GameScreen Top(GameStateManagementGame game)
         {
             return game.ScreenManager.GetScreens().Last();
         }
 
-        static void Send(GameStateManagementGame game, Keys key, Buttons button = 0)
+        internal static void Send(GameStateManagementGame game, Keys key, Buttons button = 0)
         {
             var input = new InputState();
             input.CurrentKeyboardStates[0] = new KeyboardState(key);
@@ -48,13 +57,13 @@ namespace Tests
         /// <summary>
         /// Sends the press and runs frames until no screen is in a transition.
         /// </summary>
-        static void Press(GameStateManagementGame game, Keys key, Buttons button = 0)
+        internal static void Press(GameStateManagementGame game, Keys key, Buttons button = 0)
         {
             Send(game, key, button);
             TickUntil(game, () => game.ScreenManager.GetScreens().All(s => s.ScreenState == ScreenState.Active || s.ScreenState == ScreenState.Hidden));
         }
 
-        static void TickUntil(GameStateManagementGame game, Func<bool> done)
+        internal static void TickUntil(GameStateManagementGame game, Func<bool> done)
         {
             var deadline = DateTime.UtcNow.AddSeconds(30);
             do game.Tick();
