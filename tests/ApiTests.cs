@@ -125,7 +125,8 @@ namespace Tests
             api.ShipForward(0, 1f);
             Run(5);
             Assert.Equal(5 * Frame, Now.total_time, 4);
-            Assert.All(Enumerable.Range(0, asteroids.Length), i => Assert.NotEqual(asteroids[i], Now.asteroids.pos[i]));
+            // A random speed can be too small to move an asteroid by a float step in five frames.
+            Assert.All(Enumerable.Range(0, asteroids.Length).Where(i => Now.asteroids.speed[i].Length() > 0.01f), i => Assert.NotEqual(asteroids[i], Now.asteroids.pos[i]));
             Assert.All(Enumerable.Range(0, powerups.Length), i => Assert.NotEqual(powerups[i], Now.powerups[i].physx.pos));
             Vector3 ship = Now.ships[0].physx.pos;
             Assert.True(ship.Z < -0.1f && ship.X == 0f && ship.Y == 0f, "the ship flies along its heading, -Z: " + ship);

@@ -13,8 +13,7 @@ using XNAUtils.StorageComponent;
 namespace Tests
 {
     /// <summary>
-    /// One game for the whole run (MonoGame opens its window on the display that CI's Xvfb gives),
-    /// with storage kept in a fresh folder.
+    /// One game for the whole run (MonoGame opens its window on the display that CI's Xvfb gives).
     /// </summary>
     public static class TestGame
     {
@@ -34,16 +33,16 @@ namespace Tests
             setenv("ALSOFT_CONF", config, 0);
         }
 
-        static readonly Lazy<Game> game = new Lazy<Game>(() =>
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
-            return new Game();
-        });
+        static readonly Lazy<Game> game = new Lazy<Game>(() => new Game());
 
         public static Game Game { get { return game.Value; } }
 
+        /// <summary>
+        /// A storage component on the plain game, keeping its files in a fresh folder.
+        /// </summary>
         public static StorageComponent NewStorage()
         {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
             Game.Components.Clear();
             StorageComponent storage = new StorageComponent(Game);
             Game.Components.Add(storage);
