@@ -331,6 +331,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ClosingTheWindowDuringALevelLeavesNoThreadThatKeepsTheProcessAlive()
+        {
+            API.ae api;
+            using (var game = AtMainMenu(NewGame()))
+            {
+                api = Api(Play(game, false));
+                game.Exit();   // as closing the window does; the next frame exits the game
+                game.Tick();
+            }
+            var jobs = (Thread)typeof(XNAUtils.JobQueueProcessor.Processor).GetField("thread", Private).GetValue(api.backgroundJobs);
+            Assert.All(new[] { api.thread, jobs }, thread => Assert.True(!thread.IsAlive || thread.IsBackground));
+        }
+
+        [Fact]
         public void LevelNumbersPickTheirLevelsOrHellAndBriefingsStateTheGoalAndMinePeriod()
         {
             var levels = Enumerable.Range(0, 13).Select(DifficultySetting.GetLevel).ToArray();

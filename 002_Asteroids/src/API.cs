@@ -66,7 +66,8 @@ namespace Asteroids
         /// <summary>
         /// The physics thread: each time UpdateAndRender signals, it gathers the asteroid
         /// collisions due by the end of the step from both heaps, runs the field update on the
-        /// field it was sent and signals that updated_field is ready, until Kill stops it.
+        /// field it was sent and signals that updated_field is ready, until Kill stops it. It runs
+        /// in the background, so a game that exits without Kill still ends.
         /// </summary>
         internal sealed class ai {
           readonly API.ae api;
@@ -76,6 +77,7 @@ namespace Asteroids
             this.setProcAffinity = setProcAffinity;
           }
           internal void Invoke() {
+            Thread.CurrentThread.IsBackground = true;
             setProcAffinity.Invoke(3);
             var sw = new Stopwatch();
             while (true) {

@@ -9,7 +9,8 @@ namespace XNAUtils
     {
         /// <summary>
         /// Runs jobs one after another, in the order they were added, on a thread of its own that
-        /// first runs threadInit. AddJob does not wait for the job.
+        /// first runs threadInit. AddJob does not wait for the job. The thread is a background
+        /// one, so a game that exits without killing it still ends.
         /// </summary>
         public class Processor
         {
@@ -26,6 +27,7 @@ namespace XNAUtils
                     while ((job = NextJob()) != null)
                         job.Invoke(null);
                 });
+                thread.IsBackground = true;
                 thread.Start();
             }
 
