@@ -25,8 +25,8 @@ namespace AsteroidHunter
             var exitMenuEntry = new MenuEntry("Exit");
 
             // These availability flags control when an entry can be used. Multiplayer entries
-            // depend on the Live requirement and Buy on the Full flag, both interpreted by
-            // MenuEntry.
+            // are Restricted (full game only) and Buy is UpSale (offered in trial), both
+            // interpreted by MenuEntry.
             multiPlayGameMenuEntry.Availability = FeatureAvailability.Restricted;
             deathMatchGameMenuEntry.Availability = FeatureAvailability.Restricted;
             buyMenuEntry.Availability = FeatureAvailability.UpSale;

@@ -1441,7 +1441,7 @@ namespace Asteroids
                 if (leaf != null)
                 {
                     SpacePartitioning.NodeData leafData = leaf.item;
-                    // abr and abs give the start and count of this leaf's range in partition.items,
+                    // first and count give the start and count of this leaf's range in partition.items,
                     // which holds asteroid slot indices.
                     int last = leafData.first + leafData.count - 1;
                     for (int index = leafData.first; index <= last; ++index)

@@ -94,7 +94,7 @@ namespace Asteroids
         }
         /// <summary>
         /// Tries up to depth+1 passes to give every asteroid a position. Each pass draws new random
-        /// positions only for entries whose wm is negative, and placed ones keep theirs. Returns
+        /// positions only for entries whose rank is negative, and placed ones keep theirs. Returns
         /// null once depth drops below zero with some still unplaced.
         /// </summary>
         internal static FSharpOption<AsteroidArrays> tryPlaceAsteroids(float field_size, Vector3 field_vec, int rank, FSharpFunc<BoundingSphere, bool> checkSelf, FSharpRef<XNAUtils.Octree.Node<int>> octree, int depth, AsteroidArrays asteroids)
@@ -103,7 +103,7 @@ namespace Asteroids
             {
                 if (depth < 0)
                     return null;
-                // wm holds the rank an asteroid was placed with, or -1 while it is unplaced.
+                // rank holds the rank an asteroid was placed with, or -1 while it is unplaced.
                 if (ArrayModule.ForAll<int>(new Field.IsPlaced(), asteroids.rank))
                     return FSharpOption<AsteroidArrays>.Some(asteroids);
                 Vector3[] positions_not_warped = ArrayModule.Map2<Vector3, int, Vector3>(new Field.RandomPositionIfUnplaced(field_size, field_vec), asteroids.pos, asteroids.rank);
@@ -400,7 +400,7 @@ namespace Asteroids
             return collisionMilestone1.time < collisionMilestone2.time;
         }
         /// <summary>
-        /// Restores min-heap order from idx down, with earlier wt on top. last is the live element
+        /// Restores min-heap order from idx down, with earlier time on top. last is the live element
         /// count, so children at or past it are ignored.
         /// </summary>
         internal static void siftDown(Talvafen.Heap.HeapData<CollisionMilestone> heap, int last, int idx)
@@ -469,7 +469,7 @@ namespace Asteroids
                 heap.count = num;
                 Field.siftDown(heap, num, 0);
                 bool flag1;
-                // A negative wm marks an asteroid slot that is not in play. Such pairs are dropped
+                // A negative rank marks an asteroid slot that is not in play. Such pairs are dropped
                 // without a collision test.
                 if (!(asts1.rank[tupledArg.idx1] < 0))
                     flag1 = asts2.rank[tupledArg.idx2] >= 0;
@@ -689,7 +689,7 @@ namespace Asteroids
                     float num1 = asts.heat_level[index];
                     float num2 = asts.heat_rate[index];
                     // The laser heats the dynamic asteroid it hits by 5 times dt times that
-                    // asteroid's wo rate. Other hit kinds do nothing.
+                    // asteroid's heat_rate rate. Other hit kinds do nothing.
                     asts.heat_level[index] = num1 + 5f * dt * num2;
                     break;
             }
@@ -705,8 +705,8 @@ namespace Asteroids
             return new Tuple<Ship.State[], Powerup.State[]>(ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.PushShip(impulses), ships), ArrayModule.MapIndexed<Powerup.State, Powerup.State>(new Field.PushPowerup(pwr_imps), powerups));
         }
         /// <summary>
-        /// Pushes the ship away from the missile. The strength falls linearly from tr at distance 0
-        /// to 0 at distance ts. With ts 10 and tr 8, a ship 5 away gets 4. The push goes into both
+        /// Pushes the ship away from the missile. The strength falls linearly from explosion_damage at distance 0
+        /// to 0 at distance explosion_radius. With explosion_radius 10 and explosion_damage 8, a ship 5 away gets 4. The push goes into both
         /// the ship state and the returned impulse.
         /// </summary>
         internal static Tuple<Ship.State, Vector3> applyBlast(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse, float matchValue, Unit unitVar)
@@ -727,7 +727,7 @@ namespace Asteroids
             return new Tuple<Ship.State, Vector3>(state2, impulse + vector3);
         }
         /// <summary>
-        /// Ships farther than the blast radius ts are returned unchanged.
+        /// Ships farther than the blast radius explosion_radius are returned unchanged.
         /// </summary>
         internal static Tuple<Ship.State, Vector3> blastShip(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse)
         {
@@ -746,7 +746,7 @@ namespace Asteroids
             return ArrayModule.Unzip<Ship.State, Vector3>(ArrayModule.Fold<Missile.State, Tuple<Ship.State, Vector3>[]>(new Field.MissileBlast(V), tupleArray, missiles));
         }
         /// <summary>
-        /// Damage is yx times the impulse length. Amounts under 0.1 are treated as 0 and do not
+        /// Damage is damage_factor times the impulse length. Amounts under 0.1 are treated as 0 and do not
         /// call onCollision. The returned float is the health lost.
         /// </summary>
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -810,9 +810,9 @@ namespace Asteroids
                 return missiles;
         }
         /// <summary>
-        /// Fireball lifetime is yv divided by 1.5 when zn is active and by 2 when zp is active, so
-        /// 3 when both are. Damage yw is tripled while zq is active. The fireball starts 1.5 units
-        /// behind the ship along zh, and zn doubles its speed along the heading.
+        /// Fireball lifetime is fireball_lifetime divided by 1.5 when fast_fireballs_ammo is active and by 2 when multiple_fire_ammo is active, so
+        /// 3 when both are. Damage fireball_radius is tripled while large_fire_ammo is active. The fireball starts 1.5 units
+        /// behind the ship along up, and fast_fireballs_ammo doubles its speed along the heading.
         /// </summary>
         internal static void fireFrom(List<Fireball.State> fireballs_out, int i, Ship.State ship, Unit unitVar)
         {
@@ -845,7 +845,7 @@ namespace Asteroids
                 num8 = 1f;
             Vector3 vector35 = vector32 + vector33 * num8 * ship.props.fireball_speed;
             Fireball.State state1 = new Fireball.State(num7, vector31, vector35, num6, i);
-            // With zp active, three fireballs go out, the straight one plus two tilted about zh by
+            // With multiple_fire_ammo active, three fireballs go out, the straight one plus two tilted about up by
             // small random angles of opposite sign.
             if (ship.multiple_fire_ammo > 0)
             {
@@ -1015,7 +1015,7 @@ namespace Asteroids
         /// <summary>
         /// Walks the static partition tree and marks every static asteroid whose leaf may lie
         /// within radius of pos. A side is skipped only when the sphere, widened by the node margin
-        /// abt, lies wholly on the other side of the split.
+        /// radius, lies wholly on the other side of the split.
         /// </summary>
         internal static void collectNearby(Root static_asts_part, bool[] marked, FSharpRef<FSharpList<int>> results, Vector3 pos, float radius, SpacePartitioning.Node node)
         {
@@ -1027,7 +1027,7 @@ namespace Asteroids
                     NodeData nodeData = leaf1.item;
                     int num2 = nodeData.first;
                     int num3 = nodeData.first + nodeData.count - 1;
-                    // Leaf items are the abs entries of abv starting at abr. markOnce keeps an
+                    // Leaf items are the count entries of items starting at first. markOnce keeps an
                     // asteroid found in several leaves from being listed twice.
                     for (; num2 <= num3; ++num2)
                         Field.markOnce(marked, results, static_asts_part.items[num2]);
@@ -1828,7 +1828,7 @@ namespace Asteroids
         {
             public Asteroid.Properties static_ast_props;
             /// <summary>
-            /// Static asteroid radius is vz times a random factor in [0.5, 1.5).
+            /// Static asteroid radius is radius times a random factor in [0.5, 1.5).
             /// </summary>
             internal StaticMass(Asteroid.Properties static_ast_props)
             {
@@ -2312,7 +2312,7 @@ namespace Asteroids
                 this.missiles = missiles;
             }
             /// <summary>
-            /// Only ships with zk set fire a laser. A missile it hits is added to the list of
+            /// Only ships with laser_on set fire a laser. A missile it hits is added to the list of
             /// exploded missiles.
             /// </summary>
             public override int[] Invoke(int[] collided_missiles, Ship.State ship)
@@ -2396,7 +2396,7 @@ namespace Asteroids
             }
             public override Tuple<Ship.State, Vector3>[] Invoke(Tuple<Ship.State, Vector3>[] ships_and_impulses, Missile.State m)
             {
-                // Only detonated missiles, those with tz set, push ships.
+                // Only detonated missiles, those with is_detonating set, push ships.
                 if (m.is_detonating)
                 {
                     int length = ships_and_impulses.Length;
@@ -2515,8 +2515,8 @@ namespace Asteroids
                 this.dt = dt;
             }
             /// <summary>
-            /// Forward uses up ty by the absolute thrust times dt. For example, thrust 0.5 over 0.1
-            /// s costs 0.05. Any command other than Steer sets tz, which detonates the missile.
+            /// Forward uses up fuel by the absolute thrust times dt. For example, thrust 0.5 over 0.1
+            /// s costs 0.05. Any command other than Steer sets is_detonating, which detonates the missile.
             /// </summary>
             public override Missile.State Invoke(Missile.State m, Missile.Control cmd)
             {

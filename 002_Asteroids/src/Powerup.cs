@@ -18,15 +18,6 @@ namespace Asteroids {
       , IComparable<Kind>
       , IComparable
       , System.Collections.IStructuralComparable {
-      public static class Tags {
-        public const int FullShield = 0;
-        public const int FastCoolDown = 1;
-        public const int FastFireball = 2;
-        public const int MultipleFire = 3;
-        public const int LargeFire = 4;
-        public const int Laser = 5;
-        public const int Missiles = 6;
-      }
       internal Kind(int _tag) {
         this._tag = _tag;
       }

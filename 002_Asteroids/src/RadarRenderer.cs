@@ -244,7 +244,7 @@ namespace Asteroids
       var getPos = (FSharpFunc<Powerup.State, Microsoft.Xna.Framework.Vector3>)(new PowerupPosition());
       Single which_radius = field.field_size;
       renderBackground(batch, viewport, background, font, rdr);
-      // Each kind gets its own pass so it can take its own colour, and only powerups with aaf
+      // Each kind gets its own pass so it can take its own colour, and only powerups with hidden
       // false are shown.
       var all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
        if(p.kind.Equals(Asteroids.Powerup.Kind.FullShield, LanguagePrimitives.GenericEqualityComparer))

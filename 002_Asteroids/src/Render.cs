@@ -249,7 +249,7 @@ namespace Asteroids
         {
             Vector3 val = m.ship.physx.pos - center_pos;
             Vector3 posVec = WarpCoord.warp(field_vec, val);
-            // The missile model is drawn at a quarter of the value in `yk`. For example, a value
+            // The missile model is drawn at a quarter of the value in `radius`. For example, a value
             // of 8 draws at scale 2.
             float missileScale = m.ship.props.radius / 4f;
             Matrix smat = Matrix.CreateScale(missileScale);
@@ -456,7 +456,7 @@ namespace Asteroids
         }
 
         /// <summary>
-        /// Draws one powerup unless its `aaf` flag is set. Shared lighting and projection must
+        /// Draws one powerup unless its `hidden` flag is set. Shared lighting and projection must
         /// already be on the model; each powerup sets only its diffuse colour and matrices.
         /// </summary>
         internal static void renderPowerup(Model model, Matrix view, Vector3 center_pos, Vector3 field_vec, FSharpFunc<BasicEffect, BasicEffect> setColorFullShield, FSharpFunc<BasicEffect, BasicEffect> setColorFastCoolDown, FSharpFunc<BasicEffect, BasicEffect> setColorFastFireball, FSharpFunc<BasicEffect, BasicEffect> setColorMultipleFire, FSharpFunc<BasicEffect, BasicEffect> setColorLargeFire, FSharpFunc<BasicEffect, BasicEffect> setColorLaser, FSharpFunc<BasicEffect, BasicEffect> setColorMissiles, Powerup.State pwr)
@@ -569,7 +569,7 @@ namespace Asteroids
 
             Tuple<float, Vector3> asset_ambient_info;
             // While scanning, the asteroids get a diffuse factor of 0.1, so the ambient tint
-            // supplies 90% of their colour. The `sh` set uses the static scan colour, and the `sf`
+            // supplies 90% of their colour. The `static_asts` set uses the static scan colour, and the `asteroids`
             // set uses the dynamic one.
             if (scan_mode is ApiTypes.ScanMode.Scanning)
             {
@@ -600,8 +600,8 @@ namespace Asteroids
             Render.renderAsteroids(asteroid_model_lods, asteroid_textures, view, projection, field.field_size, ship.physx.pos, asteroid_factor_skybox, asteroid_ambient_light, field.static_asts.bsph, field.static_asts.wpos, field.static_asts.color, field.static_asts.rank, field.static_asts.model_type);
             dev.BlendState = BlendState.Opaque;
             dev.DepthStencilState = DepthStencilState.Default;
-            // Missiles are drawn twice: the `sn` array directly, and the present entries of the
-            // optional `sk` array.
+            // Missiles are drawn twice: the `missiles` array directly, and the present entries of the
+            // optional `ship_missiles` array.
             Render.renderMissiles(missile_model, view, projection, field.field_size, field.missiles, ship.physx.pos);
             // An F# None option is represented as null, so this keeps only the Some entries before
             // unwrapping them.
@@ -650,7 +650,7 @@ namespace Asteroids
         /// <summary>
         /// Per-asteroid cull test. It appends the index `i` to `filtered` when the asteroid has a
         /// non-negative rank, uses this model, its wrapped sphere touches the frustum, and its
-        /// squared wrapped distance is below `aca`.
+        /// squared wrapped distance is below `distance_squared`.
         /// </summary>
         internal class VisibleAsteroidIterator : OptimizedClosures.FSharpFunc<int, int, BoundingSphere, Unit>
         {
@@ -681,7 +681,7 @@ namespace Asteroids
                     Vector3 wbsph_pos_vec = WarpCoord.warp(this.field_vec, posVec);
                     BoundingSphere wbsph = new BoundingSphere(wbsph_pos_vec, bsph.Radius);
                     ContainmentType containment = this.frustum.Contains(wbsph);
-                    // `aca` is compared against a squared length, so it must hold a squared
+                    // `distance_squared` is compared against a squared length, so it must hold a squared
                     // distance.
                     if (containment != ContainmentType.Disjoint && wbsph_pos_vec.LengthSquared() < this.model.distance_squared)
                     {
@@ -989,7 +989,7 @@ namespace Asteroids
                     setColor = new Render.ShipAmbientSetter(setProj);
                     Graphics.setModelEffect<BasicEffect>(new Render.ShipLightingEnabler(setColor), _model);
                     Vector3 world_pos = WarpCoord.warp(this.field_vec, ship.physx.pos - this.center_pos);
-                    // Unlike missiles, ships are drawn at the full value in `yk`, without dividing
+                    // Unlike missiles, ships are drawn at the full value in `radius`, without dividing
                     // by 4.
                     Matrix smat = Matrix.CreateScale(ship.props.radius);
                     Matrix maty = Matrix.CreateWorld(world_pos, ship.direction, ship.up);

@@ -39,7 +39,7 @@ namespace Asteroids {
         }
 
         public static FSharpOption<Powerup.State> selectClosestKind( Vector3 V, Powerup.Kind kind, Ship.State state, Powerup.State[] powerups ) {
-            // Skips powerups whose aaf flag is set before picking the nearest of the requested
+            // Skips powerups whose hidden flag is set before picking the nearest of the requested
             // kind.
             Powerup.State[] well = Array.FindAll( powerups, pwr =>
                                         !pwr.hidden && pwr.kind.Equals( kind, LanguagePrimitives.GenericEqualityComparer ) );
@@ -79,7 +79,7 @@ namespace Asteroids {
 
             if ( leaf != null ) {
                 SpacePartitioning.NodeData nd = leaf.Item;
-                // Last index, inclusive; abr=4, abs=3 covers entries 4, 5 and 6 of abv, and abs=0
+                // Last index, inclusive; first=4, count=3 covers entries 4, 5 and 6 of items, and count=0
                 // covers none.
                 int lst = nd.first + nd.count - 1;
 
@@ -102,7 +102,7 @@ namespace Asteroids {
                 default: coord = pos.X; break;
             }
 
-            // The node's abt margin widens the query sphere, so objects overhanging the split
+            // The node's radius margin widens the query sphere, so objects overhanging the split
             // plane are still found.
             if ( coord + radius + bnd.radius < pivot )
                 getImpact( asts_part, marked, results, pos, radius, first );
@@ -120,7 +120,7 @@ namespace Asteroids {
             bool[] mark_array = new bool[asts.pos.Length];
             var results = new FSharpRef<FSharpList<int>>( FSharpList<int>.Empty );
 
-            // Queries the tree from its root with the ship's position and its yk radius.
+            // Queries the tree from its root with the ship's position and its radius radius.
             getImpact( asts_part, mark_array, results, ship.physx.pos, ship.props.radius, asts_part.node );
 
             BoundingSphere[] bounds = results.contents.Select( idx => asts.bsph[idx] ).ToArray();
@@ -148,7 +148,7 @@ namespace Asteroids {
 
         public static FSharpList<Ship.Control> brake( float hardness_forward, float hardness_side, Ship.State ship ) {
             // Each axis opposes the velocity component along it, clamped to the control range;
-            // velocity 0.3 along zi with hardness 10 gives -1.
+            // velocity 0.3 along right with hardness 10 gives -1.
             float control_side  = MathHelper.Clamp( -hardness_side * Vector3.Dot( ship.physx.speed, ship.right ), -1F, 1F );
             float control_up    = MathHelper.Clamp( -hardness_side * Vector3.Dot( ship.physx.speed, ship.up ), -1F, 1F );
             float control_front = MathHelper.Clamp( -hardness_forward * Vector3.Dot( ship.physx.speed, ship.direction ), -1F, 1F );

@@ -42,8 +42,8 @@ namespace Asteroids.Ai
             Vector3 course_velocity = Vector3.Dot(goal_dir, velocity) * goal_dir;
             Vector3 side_velocity = velocity - course_velocity;
             float side_speed = side_velocity.Length();
-            // Lateral thrusters push against the sideways velocity measured along the ship's zi
-            // and zh axes; clamping keeps each command within -1 to 1 whatever the drift size.
+            // Lateral thrusters push against the sideways velocity measured along the ship's right
+            // and up axes; clamping keeps each command within -1 to 1 whatever the drift size.
             float right = MathHelper.Clamp(-Vector3.Dot(side_velocity, state.right), -1.0f, 1.0f);
             float up = MathHelper.Clamp(-Vector3.Dot(side_velocity, state.up), -1.0f, 1.0f);
 
@@ -222,7 +222,7 @@ namespace Asteroids.Ai
             float off_path_sq = Vector3.Cross(to_center, speed_dir).LengthSquared();
             float clearance = sph.Radius + state.props.radius + av_pars.safety_margin;
             // Comparing squared values avoids a square root; clearance adds the sphere radius, the
-            // state.props.radius term and the safety margin, so with radius 10, yk 2 and margin 3, a
+            // state.props.radius term and the safety margin, so with radius 10, state.props.radius 2 and margin 3, a
             // center up to 15 units off the line counts as a threat.
             if (off_path_sq <= clearance * clearance)
             {

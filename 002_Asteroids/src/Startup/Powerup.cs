@@ -14,6 +14,15 @@ namespace Asteroids.Startup
 	internal static class Powerup
 	{
 		/// <summary>
+		/// Inverse of the 100-unit mass used by props; keep both in step if the mass changes.
+		/// </summary>
+		internal static  readonly float mass_inv= 1f/100f;
+		/// <summary>
+		/// Mass 100 with inverse 0.01. The inverse is passed in, not computed, so a changed mass
+		/// needs a matching second argument.
+		/// </summary>
+		internal static  readonly HeavyObject.Properties props= new HeavyObject.Properties(100f,1f/100f);
+		/// <summary>
 		/// Each vector falls back to Vector3.Zero when its option is None, so a None option gives a
 		/// body at rest at the origin with no pending impulse or force.
 		/// </summary>

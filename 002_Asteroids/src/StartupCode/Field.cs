@@ -26,7 +26,7 @@ namespace StartupCode
         static Field()
         {
             timerSource = Asteroids.Field.timer_names;
-            // A null adh stops type setup here, so no timer fields get assigned.
+            // A null timerSource stops type setup here, so no timer fields get assigned.
             if (timerSource == null)
             {
                 throw new System.ArgumentNullException("array");
@@ -35,7 +35,7 @@ namespace StartupCode
             timerArray = new Stopwatch[timerCount];
             {
                 int count = timerCount;
-                // Every slot below adi gets its own Stopwatch before timers is taken, so readers
+                // Every slot below timerCount gets its own Stopwatch before timers is taken, so readers
                 // of timers never see a null entry within that range.
                 for (int index = 0; index < count; index++)
                 {
