@@ -184,6 +184,29 @@ namespace Tests
         }
 
         [Fact]
+        public void EachShipsScanAdvancesByTheFrameTime()
+        {
+            Start(DifficultySetting.NewDeathmatch(), ships: 2);
+            api.SetScanMode(0, true);
+            Run(3);
+            Assert.Equal(3 * Frame, ((ApiTypes.ScanMode.Scanning)api.scan_modes[0]).item, 4);
+        }
+
+        [Fact]
+        public void ARespawnedShipAppearsClearOfEveryAsteroid()
+        {
+            Start(DifficultySetting.GetLevel(3));
+            var field = Now;
+            var ship = field.ships[0];
+            var match = new Score.MultiplayerDeathMatch(1, 10000, 300f);
+            var spots = Enumerable.Range(0, 2000).Select(n => Field.respawnShip(match, field, api.FieldSizeVector, 0, ship, null))
+                .Where(respawned => respawned != ship).Select(respawned => new BoundingSphere(respawned.physx.pos, ship.props.radius)).ToArray();
+            Assert.NotEmpty(spots);
+            foreach (var asteroids in new[] { field.static_asts, field.asteroids })
+                Assert.All(spots, spot => Assert.DoesNotContain(Enumerable.Range(0, asteroids.rank.Length), i => asteroids.rank[i] >= 0 && asteroids.bsph[i].Intersects(spot)));
+        }
+
+        [Fact]
         public void AShipHitHardEnoughDies()
         {
             Start(DifficultySetting.GetLevel(1));

@@ -131,6 +131,23 @@ namespace Tests
             {
                 Assert.True(SpinWait.SpinUntil(() => OptionsMenuScreen.Options != current && game.ScreenManager.MusicVolumeFactor == saved.Item4, 10000));
                 Assert.Equal(saved, Settings());
+
+                // A file from a newer build loads, and closing the options leaves it as it was.
+                string file = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), Assembly.GetEntryAssembly().GetName().Name, "Player1", "options", "options");
+                File.WriteAllText(file, File.ReadAllText(file).Replace("<version>8</version>", "<version>9</version>"));
+                current = OptionsMenuScreen.Options;
+                game.StorageComponent.RequestUserStorage(PlayerIndex.One);
+                TickUntil(game, () => OptionsMenuScreen.Options != current);
+                Press(game, Keys.Down);
+                Press(game, Keys.Enter);
+                Press(game, Keys.Escape);
+                using (var written = new ManualResetEventSlim())
+                {
+                    game.StorageComponent.DoUserStorageIO("options", "options", FileMode.Open, s => { }, written.Set, e => written.Set());
+                    Assert.True(written.Wait(10000));
+                }
+                OptionsMenuScreen.Options.version = 8;   // the options shared with the next tests
+                Assert.Contains("<version>9</version>", File.ReadAllText(file));
             }
         }
 
@@ -210,7 +227,9 @@ namespace Tests
                 game.Exiting += (s, e) => exiting = true;
                 Press(game, Keys.Up);   // Play alone wraps round to Exit
                 Press(game, Keys.Enter);
-                Assert.IsType<MessageBoxScreen>(Top(game));
+                var box = Assert.IsType<MessageBoxScreen>(Top(game));
+                box.AddUsage(Buttons.X, "no icon");   // drawn as its text alone
+                game.Tick();
                 Assert.False(exiting);
                 Send(game, Keys.Enter);
                 game.Tick();

@@ -331,6 +331,44 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSonarBeepsFasterAsAMissileClosesInAndNoFasterOnceItHasStruck()
+        {
+            using (var game = AtMainMenu(NewGame()))
+            {
+                var sonar = Api(Play(game, false)).missileHandlers[0];
+                var state = (SonarState)sonar.Target.GetType().GetField("state").GetValue(sonar.Target);
+                sonar(0.1f, 0f);   // the distance at impact
+                sonar(0.1f, 100f);
+                Assert.InRange(state.sonarTimeAcc, 0, 0.66 * 2);   // under the interval at 100
+            }
+        }
+
+        [Fact]
+        public void TheAssistantAnnouncesAChangeOnceTheClipPlayingEndsAndWarnsOfCollisions()
+        {
+            using (var game = AtMainMenu(NewGame()))
+            {
+                // The level's first frame announced the full shield; no more frames run here.
+                var assistant = (AssistantVoices.Assistant)typeof(GameplayScreen).GetField("assistant", Private).GetValue(Play(game, false));
+                Assert.True(SpinWait.SpinUntil(() => !assistant.someCuePlaying(), 10000));
+                assistant.Health = 0.6f;
+                assistant.Update(0.1f);
+                Assert.True(assistant.cue_field_medium.IsPlaying);
+                assistant.SetMissionComplete();
+                assistant.Update(0.1f);
+                Assert.False(assistant.cue_mission_complete.has_played);
+                Assert.True(SpinWait.SpinUntil(() => !assistant.someCuePlaying(), 10000));
+                assistant.Update(0.1f);
+                Assert.True(assistant.cue_mission_complete.has_played);
+
+                Assert.True(SpinWait.SpinUntil(() => !assistant.someCuePlaying(), 10000));
+                assistant.cur_vals.contents = new AssistantVoices.Statuses(true, 0.6f, true, false);
+                assistant.Update(0.1f);
+                Assert.True(assistant.cue_warning.has_played);
+            }
+        }
+
+        [Fact]
         public void ClosingTheWindowDuringALevelLeavesNoThreadThatKeepsTheProcessAlive()
         {
             API.ae api;

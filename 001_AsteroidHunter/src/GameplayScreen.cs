@@ -352,9 +352,9 @@ namespace AsteroidHunter {
     private void SonarSoundHandler(SonarState state, float dt, float distance) {
       state.sonarTimeAcc += dt;
       // The beep interval grows with the log of the distance. At distance 100 it is 0.66*2 = 1.32
-      // s, at 10 it is 0.66 s. At distance 1 the interval is 0 and a beep plays on every update.
-      // Below 1 the interval is negative, and the accumulator keeps growing by dt.
-      var interval = 0.66f * (float)Math.Log10(distance);
+      // s, at 10 it is 0.66 s. At distance 1 or closer the interval is 0 and a beep plays on every
+      // update.
+      var interval = 0.66f * (float)Math.Log10(Math.Max(distance, 1f));
       if (state.sonarTimeAcc >= interval) {
         // Subtracting rather than zeroing keeps the leftover time, so the beep cadence does not
         // drift with frame timing.
@@ -633,6 +633,12 @@ namespace AsteroidHunter {
         this.assistant.Dispose();
       }
       api.Kill();
+      // The physics thread has stopped, so nothing plays or draws with these any more.
+      soundBank.Dispose();
+      waveBank.Dispose();
+      engine.Dispose();
+      resolveTexture.Dispose();
+      hudText.Dispose();
     }
 
     private void UpdateAssistant(float dt) {

@@ -185,13 +185,13 @@ namespace AsteroidHunter
             PlayerIndex i_PlayerIndex;
             for (int slot = 0; slot < 4; slot++)
             {
+                // Sampled before the disconnect reset below, so a freed slot counts as a change.
+                SlotState oldState = slots[slot];
                 // Device disconnected: free the slot.
                 if (!input.CurrentGamePadStates[slot].IsConnected && input.LastGamePadStates[slot].IsConnected)
                     slots[slot] = SlotState.Empty;
 
                 PlayerIndex? i_PlayerIndexSlot = (PlayerIndex)slot;
-                // Sampled after the disconnect reset above.
-                SlotState oldState = slots[slot];
                 switch (slots[slot])
                 {
                     // If we're empty, but a button is pressed, we join and go to ship selection.

@@ -448,7 +448,7 @@ namespace AsteroidHunter {
 		public static void Save(StorageComponent storage) {
 			storage.DoUserStorageIO(
 				"options", "options",
-				FileMode.Create,
+				FileMode.OpenOrCreate,
 				SaveOptions,
 				() => { },
 				exc => {
@@ -469,9 +469,11 @@ namespace AsteroidHunter {
 			try {
 				XmlSerializer xml = new XmlSerializer(typeof(OptionsData));
 				data = (OptionsData)xml.Deserialize(stream);
-				// Stamping the current version right after loading means that once the stream
-				// holds older data, the next save writes it out as this version.
-				data.version = version;
+				// Older data is stamped with the current version, so the next save writes it out as
+				// this version; data from a newer build keeps its version and is not saved over.
+				if (data.version < version) {
+					data.version = version;
+				}
 				// NONE is not kept after loading; it becomes NO, so a loaded file never shows
 				// "Player's default".
 				if (data.invertY == Choice.NONE) {
@@ -485,6 +487,7 @@ namespace AsteroidHunter {
 				Trace.WriteLine("Options data loaded.");
 			} catch (Exception exc) {
 				Trace.WriteLine("Failed to load options data: " + exc.Message);
+				throw;
 			} finally {
 				// Both LoadOptions and SaveOptions close the stream themselves in finally, whether
 				// or not serialization succeeded.
@@ -499,6 +502,7 @@ namespace AsteroidHunter {
 				// newer data intact.
 				if(data.version <= version) {
 					data.version = version;
+					stream.SetLength(0);
 					XmlSerializer xml = new XmlSerializer(typeof(OptionsData));
 					xml.Serialize(stream, data);
 					Trace.WriteLine("Options data saved.");
@@ -508,6 +512,7 @@ namespace AsteroidHunter {
 				}
 			} catch (Exception exc) {
 				Trace.WriteLine("Failed to save options data: " + exc.Message);
+				throw;
 			} finally {
 				stream.Close();
 			}

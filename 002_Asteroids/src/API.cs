@@ -1363,14 +1363,12 @@ namespace Asteroids
                   ((ApiTypes.IUpdatable)renderers_1[index]).Update(dt);
                 }
                 this.asteroid_sounds[i].SetShip(ship.physx.pos, ship.direction, ship.up, ship.physx.speed);
-                // Advances every player's scan, wrapping to 0 once past 1. This inner loop runs
-                // once per ship, so scans advance by dt × the ship count each frame.
-                for (int k = 0; k <= this.players.ok - 1; k++) {
-                  var scanning = this.scan_modes[k] as ApiTypes.ScanMode.Scanning;
-                  if (scanning != null) {
-                    var progress = scanning.item + dt;
-                    this.scan_modes[k] = ApiTypes.ScanMode.NewScanning(progress > 1f ? 0f : progress);
-                  }
+                // Advances this ship's scan, wrapping to 0 once past 1, so every scan advances by dt
+                // each frame.
+                var scanning = this.scan_modes[i] as ApiTypes.ScanMode.Scanning;
+                if (scanning != null) {
+                  var progress = scanning.item + dt;
+                  this.scan_modes[i] = ApiTypes.ScanMode.NewScanning(progress > 1f ? 0f : progress);
                 }
               }
               // Blocks until the physics thread finishes the step signalled above, then publishes

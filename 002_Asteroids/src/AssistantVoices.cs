@@ -332,13 +332,14 @@ namespace Asteroids
                 if (field_timer >= 0.0f) field_timer = field_timer + dt;
                 if (mission_timer >= 0.0f) mission_timer = mission_timer + dt;
 
-                // A timer equals its timeout only on the call where its flag goes from false to
-                // true; on every other call it is -1.
-                warning_timer = (!old_vals.contents.collision_warning_on && cur_vals.contents.collision_warning_on) ? warning_timeout : -1.0f;
+                // A timer is set to its timeout on the call where its flag goes from false to true;
+                // on every other call it keeps counting, so an announcement that waits for a clip
+                // still playing is made once that clip ends.
+                warning_timer = (!old_vals.contents.collision_warning_on && cur_vals.contents.collision_warning_on) ? warning_timeout : warning_timer;
                 // Entering any of the four shield levels counts as a change. Staying inside one
                 // level does not.
-                field_timer = ((!is_low(old_vals.contents.health_level) && is_low(cur_vals.contents.health_level)) || (!is_critical(old_vals.contents.health_level) && is_critical(cur_vals.contents.health_level)) || (!is_med(old_vals.contents.health_level) && is_med(cur_vals.contents.health_level)) || (!is_full(old_vals.contents.health_level) && is_full(cur_vals.contents.health_level))) ? field_timeout : -1.0f;
-                mission_timer = ((!old_vals.contents.mission_complete && cur_vals.contents.mission_complete) || (!old_vals.contents.mission_failure && cur_vals.contents.mission_failure)) ? mission_timeout : -1.0f;
+                field_timer = ((!is_low(old_vals.contents.health_level) && is_low(cur_vals.contents.health_level)) || (!is_critical(old_vals.contents.health_level) && is_critical(cur_vals.contents.health_level)) || (!is_med(old_vals.contents.health_level) && is_med(cur_vals.contents.health_level)) || (!is_full(old_vals.contents.health_level) && is_full(cur_vals.contents.health_level))) ? field_timeout : field_timer;
+                mission_timer = ((!old_vals.contents.mission_complete && cur_vals.contents.mission_complete) || (!old_vals.contents.mission_failure && cur_vals.contents.mission_failure)) ? mission_timeout : mission_timer;
 
                 // Only one clip plays at a time. While any cue plays, no new clip starts.
                 if (!someCuePlaying())
@@ -406,7 +407,13 @@ namespace Asteroids
                     }
                     else if (warning_timer >= warning_timeout)
                     {
-                        // Clears the warning trigger. No clip is started in this branch.
+                        if (cur_vals.contents.collision_warning_on)
+                        {
+                            EnduringCue cue_x = cue_warning;
+                            cue_x.revive();
+                            FSharpRef<Cue> status = cue_x.cue;
+                            cue_x.has_played = true; status.contents.Play();
+                        }
                         warning_timer = 0.0f;
                     }
                 }

@@ -101,11 +101,11 @@ namespace Asteroids
         {
             while (true)
             {
-                if (depth < 0)
-                    return null;
                 // rank holds the rank an asteroid was placed with, or -1 while it is unplaced.
                 if (ArrayModule.ForAll<int>(new Field.IsPlaced(), asteroids.rank))
                     return FSharpOption<AsteroidArrays>.Some(asteroids);
+                if (depth < 0)
+                    return null;
                 Vector3[] positions_not_warped = ArrayModule.Map2<Vector3, int, Vector3>(new Field.RandomPositionIfUnplaced(field_size, field_vec), asteroids.pos, asteroids.rank);
                 BoundingSphere[] bounding_spheres = ArrayModule.Map2<Vector3, float, BoundingSphere>(new Field.MakeSphere(), positions_not_warped, asteroids.radius);
                 // Insertion goes through the shared octree, so an asteroid placed earlier in this
@@ -643,7 +643,7 @@ namespace Asteroids
                         BoundingSphere boundingSphere = static_asts.bsph[index7];
                         Vector3 direction = fireballs[index6].speed;
                         direction.Normalize();
-                        Ray ray = new Ray(fireballs[index6].pos - Vector3.Multiply(direction, -100f), direction);
+                        Ray ray = new Ray(fireballs[index6].pos - Vector3.Multiply(direction, 100f), direction);
 
                         float? nullable = ray.Intersects(boundingSphere);
 
@@ -1152,7 +1152,7 @@ namespace Asteroids
         internal static Ship.State respawnShip(Score.DeathMatchScoring deathmatch_reporter, Field.State field, Vector3 V, int i, Ship.State ship, Unit unitVar)
         {
             Vector3 vector1 = WarpCoord.warp(V, V * Util.rndVec());
-            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, ship, new BoundingSphere(ship.physx.pos, ship.props.radius));
+            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, Ship.setPos(vector1, ship), new BoundingSphere(vector1, ship.props.radius));
 
             if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
             {
@@ -2660,7 +2660,8 @@ namespace Asteroids
             }
             public override Vector3 Invoke(Ship.State ship, Vector3 pos, Vector3 speed, float mass)
             {
-                return Collision.collide_AS(1f, ship, pos, speed, mass);
+                // Every asteroid that the sphere touches counts, however the two move.
+                return ship.physx.pos - pos;
             }
         }
         [Serializable]

@@ -21,7 +21,7 @@ namespace Asteroids {
             return period;
           } else if (n >= 31) {
               //underflow
-              return period / Int32.MinValue;
+              return period / -(float)Int32.MinValue;
           } else {
               // This branch only sees n from 1 to 30; a shift of 31 would produce Int32.MinValue,
               // and larger counts wrap modulo 32, which is why the branch above stops at 31.

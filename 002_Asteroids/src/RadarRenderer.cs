@@ -103,8 +103,9 @@ namespace Asteroids
       // range lands on the rim of the backdrop.
       Vector2 pos2d = (flat * radius) / range + center;
       // X and Y are the screen position, Z is the distance over range, used as a pulse phase, and
-      // W is the view-space depth over range, between -1 and 1 for items in range.
-      return new Vector4(pos2d.X, pos2d.Y, dist / range, viewPos.Z / range);
+      // W is the depth ahead of the radar over range (the look-at view looks down -Z), between -1
+      // and 1 for items in range.
+      return new Vector4(pos2d.X, pos2d.Y, dist / range, -viewPos.Z / range);
     }
 
     public static

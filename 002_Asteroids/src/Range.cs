@@ -441,6 +441,7 @@ namespace Asteroids {
         bool flag = System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new MapiParallelWork<T0,T1>(func, data, results, cntr, notify, stop, start).Invoke));
       }
       bool flag2 = notify.WaitOne();
+      ((IDisposable)notify).Dispose();
       return results;
     }
 

@@ -615,8 +615,8 @@ namespace Asteroids
             Render.renderPowerups(powerup_model, powerup_colors, view, projection, field.field_size, field.powerups, ship.physx.pos);
             // Fireballs are drawn after opaque models so that depth testing can hide them behind
             // ships and asteroids.
-            Render.renderFireballs(dev, quad_0, quad_1, quad_2, quad_3, fireball_texture, view, projection, field.field_size, field.fireballs, ship.physx.pos);
             Render.renderShips(ship_models, view, projection, field.field_size, ship_idx, field.ships, ship.physx.pos);
+            Render.renderFireballs(dev, quad_0, quad_1, quad_2, quad_3, fireball_texture, view, projection, field.field_size, field.fireballs, ship.physx.pos);
             // Markers come last, additively blended over everything else. The viewing ship is
             // skipped here as well.
             Render.renderShipMarkers(dev, quad_0, quad_1, quad_2, quad_3, marker_texture, view, projection, field.field_size, ship_idx, field.ships, ship.physx.pos);

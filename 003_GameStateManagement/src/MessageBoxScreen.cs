@@ -77,8 +77,8 @@ namespace GameStateManagement
         /// <param name="txt">the usage to explain this button</param>
         public void AddUsage(Buttons button, string txt)
         {
-            // Only A, B, Back and Start have icons in Draw. Any other button leaves the icon
-            // texture null.
+            // Only A, B, Back and Start have icons in Draw. Any other button's row shows its text
+            // alone.
             buttonUsage.Add(new KeyValuePair<Buttons, string>(button, txt));
         }
 
@@ -230,7 +230,8 @@ namespace GameStateManagement
                 Rectangle buttonRectangle = new Rectangle((int)textPosition.X,
                         (int)(textPosition.Y + buttonOffset + heightDiff),//keep button at top, use heightDiff to correct
                         (int)size.X, (int)size.Y);
-                spriteBatch.Draw(texture, buttonRectangle, color);
+                if (texture != null)
+                    spriteBatch.Draw(texture, buttonRectangle, color);
                 // now the text
                 Vector2 buttonString = new Vector2(
                     textPosition.X + size.X + font.Spacing,
