@@ -101,6 +101,16 @@ namespace Tests
         [Fact]
         public void OptionsEntriesChangeTheirSettingsWhichTheNextGameLoads()
         {
+            void WaitForTheSave(GameStateManagementGame game)
+            {
+                using (var written = new ManualResetEventSlim())
+                {
+                    // Storage IO runs in order, so this read ends after the save.
+                    game.StorageComponent.DoUserStorageIO("options", "options", FileMode.Open, s => { }, written.Set, e => written.Set());
+                    Assert.True(written.Wait(10000));
+                }
+            }
+
             var saved = Settings();
             using (var game = AtMainMenu(NewGame()))
             {
@@ -119,12 +129,7 @@ namespace Tests
 
                 Press(game, Keys.Escape);   // leaving saves to user storage
                 Assert.IsType<MainMenuScreen>(Top(game));
-                using (var written = new ManualResetEventSlim())
-                {
-                    // Storage IO runs in order, so this read ends after the save.
-                    game.StorageComponent.DoUserStorageIO("options", "options", FileMode.Open, s => { }, written.Set, e => written.Set());
-                    Assert.True(written.Wait(10000));
-                }
+                WaitForTheSave(game);
             }
             var current = OptionsMenuScreen.Options;
             using (var game = AtMainMenu(NewGame(freshStorage: false)))
@@ -141,11 +146,7 @@ namespace Tests
                 Press(game, Keys.Down);
                 Press(game, Keys.Enter);
                 Press(game, Keys.Escape);
-                using (var written = new ManualResetEventSlim())
-                {
-                    game.StorageComponent.DoUserStorageIO("options", "options", FileMode.Open, s => { }, written.Set, e => written.Set());
-                    Assert.True(written.Wait(10000));
-                }
+                WaitForTheSave(game);
                 OptionsMenuScreen.Options.version = 8;   // the options shared with the next tests
                 Assert.Contains("<version>9</version>", File.ReadAllText(file));
             }
