@@ -28,7 +28,7 @@ namespace GameStateManagement
 			this.softwareVersion = version;
 			this.exceptionType = type;
 			// Reduce verbosity of stack trace: make it include only call site and function name.
-			foreach( string line in trace.Split( '\n' ) )
+			foreach( string line in trace.Replace( "\r", "" ).Split( '\n' ) )
 			{
 				// Each trace line keeps everything up to its first ')' plus everything from its
 				// last ':'. For example, "at A.B(Int32 x) in C:\src\f.cs:line 12" becomes "at
