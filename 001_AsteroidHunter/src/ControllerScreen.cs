@@ -16,7 +16,7 @@ namespace AsteroidHunter
         /// Indices into texts, extraHelp and textPositions; all three arrays must keep these eleven
         /// slots in the same order.
         /// </summary>
-        static readonly int leftTtrigger = 0;
+        static readonly int leftTrigger = 0;
         static readonly int leftBumper   = 1;
         static readonly int leftStick    = 2;
         static readonly int dpadLeft     = 3;
@@ -129,14 +129,14 @@ namespace AsteroidHunter
             switch (OptionsMenuScreen.triggerControl)
             {
                 case TriggerControlSchemes.TRIGGER_VERTICAL:
-                    texts[leftTtrigger] = "Down thrust";
-                    extraHelp[leftTtrigger] = "Vertical movement";
+                    texts[leftTrigger] = "Down thrust";
+                    extraHelp[leftTrigger] = "Vertical movement";
                     texts[rightTrigger] = "Up thrust";
                     extraHelp[rightTrigger] = "Vertical movement";
                     break;
                 case TriggerControlSchemes.TRIGGER_THRUST:
-                    texts[leftTtrigger] = "Brake thrust";
-                    extraHelp[leftTtrigger] = "Progressive";
+                    texts[leftTrigger] = "Brake thrust";
+                    extraHelp[leftTrigger] = "Progressive";
                     texts[rightTrigger] = "Forward thrust";
                     extraHelp[rightTrigger] = "Triggers afterburner when fully pressed";
                     break;
