@@ -210,14 +210,14 @@ namespace AsteroidHunter {
       var thumbControls = new ThumbControlSchemes[4];
       var triggerControls = new TriggerControlSchemes[4];
       var invertYControls = new bool[] { false, false, false, false };
-      var szController = (int)controllingPlayer;
+      var playerSlot = (int)controllingPlayer;
 
-      ships[szController] = ship;
-      allShipModels[szController] = model;
-      reticleTypes[szController] = reticleType ;
-      thumbControls[szController] = thumbControl;
-      triggerControls[szController] = triggerControl;
-      invertYControls[szController] = invertY;
+      ships[playerSlot] = ship;
+      allShipModels[playerSlot] = model;
+      reticleTypes[playerSlot] = reticleType ;
+      thumbControls[playerSlot] = thumbControl;
+      triggerControls[playerSlot] = triggerControl;
+      invertYControls[playerSlot] = invertY;
 
       var coopScoring = new MultiplayerCoop(1, gameMode == GameMode.SuperHealth);
       var screen = new GameplayScreen(gd, ships, reticleTypes, allShipModels, thumbControls, triggerControls, invertYControls, coopScoring, null, gameMode, startLevel);
@@ -1149,9 +1149,9 @@ namespace AsteroidHunter {
       var text = new StringBuilder();
 
       if (IsCoop()) {
-        var fa = ((DrawableGameComponent)ScreenManager).GraphicsDevice.Viewport;
+        var screenViewport = ((DrawableGameComponent)ScreenManager).GraphicsDevice.Viewport;
 
-        var ta = fa.TitleSafeArea;
+        var safeArea = screenViewport.TitleSafeArea;
 
         text.Remove(0, text.Length);
 
@@ -1162,13 +1162,13 @@ namespace AsteroidHunter {
         if (NumActive == 1) {
           // The placement depends on the split. One player puts it at the top left, two players at
           // the top centre, and more players in the centre of the screen where the quadrants meet.
-          pos = new Vector2(ta.Left, ta.Top + 30);
+          pos = new Vector2(safeArea.Left, safeArea.Top + 30);
         } else if (NumActive == 2) {
           var text_size = ScreenManager.Font.MeasureString(text);
-          pos = new Vector2(ta.Left + 0.5f * (ta.Width - text_size.X), ta.Top);
+          pos = new Vector2(safeArea.Left + 0.5f * (safeArea.Width - text_size.X), safeArea.Top);
         } else {
           var text_size = ScreenManager.Font.MeasureString(text);
-          pos = new Vector2(ta.Left + 0.5f * (ta.Width - text_size.X), ta.Top + 0.5f * (ta.Height - text_size.Y));
+          pos = new Vector2(safeArea.Left + 0.5f * (safeArea.Width - text_size.X), safeArea.Top + 0.5f * (safeArea.Height - text_size.Y));
         }
 
         DrawString(ScreenManager.Font, text, pos, Color.Green, 1f);
@@ -1255,8 +1255,8 @@ namespace AsteroidHunter {
 
               api.RenderMissileHUD(idx, hudText, missileMarker);
               if (api.GetShipNumMissiles(idx) > 0) {
-                var tt = api.TryGetShipTarget(idx);
-                if (tt != null) {
+                var target = api.TryGetShipTarget(idx);
+                if (target != null) {
                   var acq = api.GetShipAcquisition(idx);
                   if (acq != null) {
                     var apos = acq.Value;
