@@ -260,7 +260,7 @@ namespace AsteroidHunter {
           processPad[i] = pad;
 
           if (ControllingPlayer != null) {
-            if ((int)i == (int)ControllingPlayer) {
+            if (i == (int)ControllingPlayer) {
               var valInvertY = invertY;
               var idx = (int)ControllingPlayer;
               processKeyboard = x => processKeyboard_Std(this.shipInput[idx], valInvertY, x);
@@ -1009,7 +1009,7 @@ namespace AsteroidHunter {
     }
 
     private void UpdateScoreTable() {
-      var scoreScreen = ((ScoreTableScreen)((GameStateManagementGame)ScreenManager.Game).Scores);
+      var scoreScreen = ((GameStateManagementGame)ScreenManager.Game).Scores;
       if (ControllingPlayer != null) {
         var player = Gamer.SignedInGamers[ControllingPlayer.Value];
         // Normal mode scores go to table 0 and other modes to table 1. Without a signed-in gamer,
@@ -1149,7 +1149,7 @@ namespace AsteroidHunter {
       var text = new StringBuilder();
 
       if (IsCoop()) {
-        var screenViewport = ((DrawableGameComponent)ScreenManager).GraphicsDevice.Viewport;
+        var screenViewport = ScreenManager.GraphicsDevice.Viewport;
 
         var safeArea = screenViewport.TitleSafeArea;
 
