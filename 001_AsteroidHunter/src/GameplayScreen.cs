@@ -181,9 +181,8 @@ namespace AsteroidHunter {
                                                     bool[] invertY) {
       var numSigned = ships.Where(ship => ship != null).Count();
       var coopScoring = new MultiplayerCoop(numSigned, false);
-      var screen = new GameplayScreen(gd, ships, reticleTypes, shipModels, thumbControls, triggerControls, invertY,
+      return new GameplayScreen(gd, ships, reticleTypes, shipModels, thumbControls, triggerControls, invertY,
                                       coopScoring, null, GameMode.Normal, 1);
-      return screen;
     }
 
     public static GameplayScreen NewMultiplayerDeathmatch(GraphicsDevice gd, ShipProperties[] ships, ReticleType[] reticleTypes,
@@ -192,9 +191,8 @@ namespace AsteroidHunter {
                                                           bool[] invertY) {
       int numSigned = ships.Where(ship => ship != null).Count();
       var scoring = new MultiplayerDeathMatch(numSigned, 10000, 5f * 60f);
-      var screen = new GameplayScreen(gd, ships, reticleTypes, shipModels, thumbControls, triggerControls, invertY,
+      return new GameplayScreen(gd, ships, reticleTypes, shipModels, thumbControls, triggerControls, invertY,
                                       null, scoring, GameMode.Normal, 1);
-      return screen;
     }
 
     public static GameplayScreen NewSinglePlayer(GraphicsDevice gd, PlayerIndex controllingPlayer,
@@ -220,8 +218,7 @@ namespace AsteroidHunter {
       invertYControls[playerSlot] = invertY;
 
       var coopScoring = new MultiplayerCoop(1, gameMode == GameMode.SuperHealth);
-      var screen = new GameplayScreen(gd, ships, reticleTypes, allShipModels, thumbControls, triggerControls, invertYControls, coopScoring, null, gameMode, startLevel);
-      return screen;
+      return new GameplayScreen(gd, ships, reticleTypes, allShipModels, thumbControls, triggerControls, invertYControls, coopScoring, null, gameMode, startLevel);
     }
 
     public override void OnScreenAdded() {
@@ -411,8 +408,6 @@ namespace AsteroidHunter {
         }
       }
 
-      var powerupSetupRookie = API.ae.PowerupSetupRookie;
-
       DifficultySetting setting;
       // Picks the starting difficulty from the mode and player count. The checks are ordered so
       // that single-player SuperHealth uses its own setting however many levels have been played.
@@ -435,7 +430,6 @@ namespace AsteroidHunter {
       }
 
       numAsteroidsGoal = setting.NumAsteroidsGoal;
-      var powerupSetup = setting.PowerupSetup;
 
       var powerupColors = new PowerupColors {
         FullShield = OptionsMenuScreen.Options.fullShieldColor,
@@ -488,7 +482,6 @@ namespace AsteroidHunter {
       var scoreReporter = coopScoring != null ? API.ScoreReporter.NewCoop(coopScoring) : API.ScoreReporter.NewDeathmatch(deathMatchScoring);
       this.api = new API.ae(new Logger(), graphicsDevice, api_player, scoreReporter, api_models, setProcAffinity, collisionWarningHandlers, missileWarningHandlers, PowerupPickupHandler);
 
-      var field = setting.Field;
       for (int i = 0; i < NumSlots; i++) {
         if (IsSlotActive(i)) {
           var idx = apiShips[i];
@@ -1093,7 +1086,6 @@ namespace AsteroidHunter {
       }
 
       frame_count++;
-      var ts = gameTime.ElapsedGameTime;
       fps_time += gameTime.ElapsedGameTime.TotalMilliseconds;
       // Averages are taken over windows of about 125 ms of real time. For example, 8 frames in 130
       // ms gives 1000*8/130 ≈ 61.5 fps.
