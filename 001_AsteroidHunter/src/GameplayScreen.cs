@@ -204,9 +204,9 @@ namespace AsteroidHunter {
                                                  GameMode gameMode, int startLevel) {
       var ships = new ShipProperties[] { null, null, null, null };
       var allShipModels = new Model[] { null, null, null, null };
-      var reticleTypes = new ReticleType[4];
-      var thumbControls = new ThumbControlSchemes[4];
-      var triggerControls = new TriggerControlSchemes[4];
+      var reticleTypes = new ReticleType[NumSlots];
+      var thumbControls = new ThumbControlSchemes[NumSlots];
+      var triggerControls = new TriggerControlSchemes[NumSlots];
       var invertYControls = new bool[] { false, false, false, false };
       var playerSlot = (int)controllingPlayer;
 
