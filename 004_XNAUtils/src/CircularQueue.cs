@@ -206,7 +206,7 @@ namespace XNAUtils
 				Queue<T> queue = (Queue<T>)obj;
 				if (this != null)
 				{
-					if ((Queue<T>)obj != null)
+					if (queue != null)
 					{
 						return CircularQueue.compareQueuesWith<T>(comp, this, queue, null);
 					}
@@ -214,7 +214,7 @@ namespace XNAUtils
 				}
 				else
 				{
-					if ((Queue<T>)obj != null)
+					if (queue != null)
 					{
 						return -1;
 					}
