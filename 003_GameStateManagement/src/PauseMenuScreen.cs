@@ -19,9 +19,9 @@ namespace GameStateManagement
 		/// <summary>
         /// Constructor.
         /// </summary>
-        public PauseMenuScreen(NewScreen ns) : base("Paused")
+        public PauseMenuScreen(NewScreen newMainMenuScreen) : base("Paused")
         {
-			NewMainMenuScreen = ns;
+			NewMainMenuScreen = newMainMenuScreen;
             // As a popup, screens beneath stay drawn and are darkened in Draw.
             IsPopup = true;
 
