@@ -208,7 +208,7 @@ namespace GameStateManagement
             // With a title-safe height of 648, the title is drawn at Y = -291.6.
             float positionY =
                 -0.9f * ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Height / 2f;
-            ScreenManager.DrawStringCentered(font, spriteBatch, menuTitle, (float)positionY, scale, color);
+            ScreenManager.DrawStringCentered(font, spriteBatch, menuTitle, positionY, scale, color);
             spriteBatch.End();
 
         }

@@ -65,7 +65,7 @@ namespace GameStateManagement
                 else
                 {
                     MediaPlayer.IsMuted = false;
-                    MediaPlayer.Volume = (float)(musicVolumeFactor * musicVolumeFade);
+                    MediaPlayer.Volume = musicVolumeFactor * musicVolumeFade;
                 }
             }
         }
@@ -326,7 +326,7 @@ namespace GameStateManagement
                     // 0.502, so the volume is about 0.25 with factor 0.5. Once the fade reaches 1,
                     // the volume is no longer touched.
                     musicVolumeFade = top.TransitionAlpha / 255f;
-                    MediaPlayer.Volume = (float)(musicVolumeFactor * musicVolumeFade);
+                    MediaPlayer.Volume = musicVolumeFactor * musicVolumeFade;
                 }
             }
             else
@@ -337,7 +337,7 @@ namespace GameStateManagement
                     // the fade falls from 1 to 0. On the frame after it reaches 0, playback
                     // pauses.
                     musicVolumeFade = 1f - (top.TransitionAlpha / 255f);
-                    MediaPlayer.Volume = (float)(musicVolumeFactor * musicVolumeFade);
+                    MediaPlayer.Volume = musicVolumeFactor * musicVolumeFade;
                 }
                 else
                 {
