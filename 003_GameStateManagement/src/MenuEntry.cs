@@ -137,7 +137,7 @@ namespace GameStateManagement
 					color = Color.Yellow;
 
 				// Pulse the colour of the selected menu entry.
-				float pulsate = (float)Math.Sin(selectionFade * 1.5707964f) + 1;
+				float pulsate = (float)Math.Sin(selectionFade * MathHelper.PiOver2) + 1;
 	
 				// Scale tints the colour rather than the text size. At fade 1, pulsate is 2 and
 				// scale is 2, so yellow (255, 255, 0) becomes (255, 127, 0). At fade 0, the colour
