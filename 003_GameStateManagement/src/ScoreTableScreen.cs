@@ -287,11 +287,10 @@ namespace GameStateManagement
 				{
 					// Write rank (the extra conditions are so that ranks taken earlier in the current game are drawn
 					// in yellow; activeRank stores 0-based ranks, and thus the "+ 1").
-					var highlightRankColor = activeRankCategory.HasValue && activeRankCategory == category &&
+					Color color = activeRankCategory.HasValue && activeRankCategory == category &&
 											activeRank.HasValue && activeRank.Value + 1 == rank
 											? Color.Yellow * (TransitionAlpha / 255f)
 											: Color.White * (TransitionAlpha / 255f);
-					Color color = highlightRankColor;
 					batch.DrawString(font, rank.ToString(), new Vector2(RankOffsetX, OffsetY), color);
 					// Write name
 					batch.DrawString(font, scoreData.PlayerName, new Vector2(PlayerOffsetX, OffsetY), color);
