@@ -138,7 +138,7 @@ namespace GameStateManagement
 				var scoreTable = (ScoreTable)serializer.Deserialize(stream);
 				// Files older than version 3 are rejected. Newer files are accepted here, but
 				// SaveScores will then refuse to overwrite them.
-				if (scoreTable.scoresVersion >= 3)
+				if (scoreTable.scoresVersion >= ScoreTable.version)
 				{
 					foreach (List<ScoreData> scores in scoreTable.scores)
 					{
