@@ -86,9 +86,9 @@ namespace GameStateManagement
 			ContentManager content = ScreenManager.Game.Content;
 			Texture2D leftIcon = content.Load<Texture2D>("xboxControllerLeftShoulder");
 			Texture2D rightIcon = content.Load<Texture2D>("xboxControllerRightShoulder");
-			var texts = new[] { leftIcon, rightIcon };
+			var icons = new[] { leftIcon, rightIcon };
 			var scales = new[] { 2f, 2f };
-			this.textRenderer = new Renderer(texts, scales, ScreenManager.Font, 15, -5);
+			this.textRenderer = new Renderer(icons, scales, ScreenManager.Font, 15, -5);
 		}
 
 		public int AddScore(int category, string playerName, int score)
