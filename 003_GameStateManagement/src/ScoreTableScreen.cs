@@ -316,14 +316,14 @@ namespace GameStateManagement
 
 			if (categories != null && categories.Length >= 1)
 			{
-				PlayerIndex pi;
-				if (input.IsNewButtonPress(Buttons.LeftShoulder, ControllingPlayer, out pi))
+				PlayerIndex playerIndex;
+				if (input.IsNewButtonPress(Buttons.LeftShoulder, ControllingPlayer, out playerIndex))
 				{
 					// Adding Length keeps the remainder non-negative. With 3 categories, moving
 					// left from 0 gives (0 + 3 - 1) % 3 = 2.
 					category = (category + categories.Length - 1) % categories.Length;
 				}
-				else if (input.IsNewButtonPress(Buttons.RightShoulder, ControllingPlayer, out pi))
+				else if (input.IsNewButtonPress(Buttons.RightShoulder, ControllingPlayer, out playerIndex))
 				{
 					category = (category + 1) % categories.Length;
 				}
