@@ -86,9 +86,9 @@ namespace GameStateManagement
 			ContentManager content = ScreenManager.Game.Content;
 			Texture2D leftIcon = content.Load<Texture2D>("xboxControllerLeftShoulder");
 			Texture2D rightIcon = content.Load<Texture2D>("xboxControllerRightShoulder");
-			var texts = new[] { leftIcon, rightIcon };
+			var icons = new[] { leftIcon, rightIcon };
 			var scales = new[] { 2f, 2f };
-			this.textRenderer = new Renderer(texts, scales, ScreenManager.Font, 15, -5);
+			this.textRenderer = new Renderer(icons, scales, ScreenManager.Font, 15, -5);
 		}
 
 		public int AddScore(int category, string playerName, int score)
@@ -138,7 +138,7 @@ namespace GameStateManagement
 				var scoreTable = (ScoreTable)serializer.Deserialize(stream);
 				// Files older than version 3 are rejected. Newer files are accepted here, but
 				// SaveScores will then refuse to overwrite them.
-				if (scoreTable.scoresVersion >= 3)
+				if (scoreTable.scoresVersion >= ScoreTable.version)
 				{
 					foreach (List<ScoreData> scores in scoreTable.scores)
 					{
@@ -287,11 +287,10 @@ namespace GameStateManagement
 				{
 					// Write rank (the extra conditions are so that ranks taken earlier in the current game are drawn
 					// in yellow; activeRank stores 0-based ranks, and thus the "+ 1").
-					var highlightRankColor = activeRankCategory.HasValue && activeRankCategory == category &&
+					Color color = activeRankCategory.HasValue && activeRankCategory == category &&
 											activeRank.HasValue && activeRank.Value + 1 == rank
 											? Color.Yellow * (TransitionAlpha / 255f)
 											: Color.White * (TransitionAlpha / 255f);
-					Color color = highlightRankColor;
 					batch.DrawString(font, rank.ToString(), new Vector2(RankOffsetX, OffsetY), color);
 					// Write name
 					batch.DrawString(font, scoreData.PlayerName, new Vector2(PlayerOffsetX, OffsetY), color);
@@ -317,14 +316,14 @@ namespace GameStateManagement
 
 			if (categories != null && categories.Length >= 1)
 			{
-				PlayerIndex pi;
-				if (input.IsNewButtonPress(Buttons.LeftShoulder, ControllingPlayer, out pi))
+				PlayerIndex playerIndex;
+				if (input.IsNewButtonPress(Buttons.LeftShoulder, ControllingPlayer, out playerIndex))
 				{
 					// Adding Length keeps the remainder non-negative. With 3 categories, moving
 					// left from 0 gives (0 + 3 - 1) % 3 = 2.
 					category = (category + categories.Length - 1) % categories.Length;
 				}
-				else if (input.IsNewButtonPress(Buttons.RightShoulder, ControllingPlayer, out pi))
+				else if (input.IsNewButtonPress(Buttons.RightShoulder, ControllingPlayer, out playerIndex))
 				{
 					category = (category + 1) % categories.Length;
 				}
