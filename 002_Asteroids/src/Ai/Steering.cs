@@ -153,7 +153,7 @@ namespace Asteroids.Ai
         /// Finds the nearest threat ahead within time_span of travel and steers and thrusts away
         /// from it, sideways to the path; no threat gives no command.
         /// </summary>
-        internal static FSharpList<Ship.Control> ut(AvoidanceParameters av_pars, Ship.State state, BoundingSphere[] danger_asts, float speed, FSharpOption<Tuple<BoundingSphere, float>> nearest)
+        internal static FSharpList<Ship.Control> avoidNearestThreat(AvoidanceParameters av_pars, Ship.State state, BoundingSphere[] danger_asts, float speed, FSharpOption<Tuple<BoundingSphere, float>> nearest)
         {
             Vector3 speed_dir = state.physx.speed / speed;
             foreach (BoundingSphere sph in danger_asts)
@@ -188,27 +188,27 @@ namespace Asteroids.Ai
             return new[] { p.timeSpan, p.minSpeed, p.safetyMargin };
         }
 
-        internal static int uk(GoalSteeringParameters x, GoalSteeringParameters y, int res, Unit unitVar)
+        internal static int compareGoalParamsRest(GoalSteeringParameters x, GoalSteeringParameters y, int res, Unit unitVar)
         {
-            return um(LanguagePrimitives.GenericComparer, x, y, res, unitVar);
+            return compareGoalParamsRestWith(LanguagePrimitives.GenericComparer, x, y, res, unitVar);
         }
 
-        internal static int um(IComparer comp, GoalSteeringParameters x, GoalSteeringParameters y, int res, Unit unitVar)
+        internal static int compareGoalParamsRestWith(IComparer comp, GoalSteeringParameters x, GoalSteeringParameters y, int res, Unit unitVar)
         {
             return res > 0 ? res : Util.compareFloats(comp, fieldsOf(x), fieldsOf(y));
         }
 
-        internal static bool un(GoalSteeringParameters x, GoalSteeringParameters y, Unit unitVar)
+        internal static bool equalsGoalParamsRest(GoalSteeringParameters x, GoalSteeringParameters y, Unit unitVar)
         {
             return Util.equalFloats(true, fieldsOf(x), fieldsOf(y));
         }
 
-        internal static int uq(AvoidanceParameters x, AvoidanceParameters y, Unit unitVar)
+        internal static int compareAvoidParams(AvoidanceParameters x, AvoidanceParameters y, Unit unitVar)
         {
-            return ur(LanguagePrimitives.GenericComparer, x, y, unitVar);
+            return compareAvoidParamsWith(LanguagePrimitives.GenericComparer, x, y, unitVar);
         }
 
-        internal static int ur(IComparer comp, AvoidanceParameters x, AvoidanceParameters y, Unit unitVar)
+        internal static int compareAvoidParamsWith(IComparer comp, AvoidanceParameters x, AvoidanceParameters y, Unit unitVar)
         {
             return Util.compareFloats(comp, fieldsOf(x), fieldsOf(y));
         }
@@ -251,7 +251,7 @@ namespace Asteroids.Ai
                 return FSharpList<Ship.Control>.Empty;
             }
             // The search starts with null, meaning no threat found yet.
-            return ut(av_pars, state, danger_asts, speed, null);
+            return avoidNearestThreat(av_pars, state, danger_asts, speed, null);
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace Asteroids.Ai
                         {
                             // thrust_cone alone does not settle the order when equal or greater,
                             // so the remaining fields are compared further.
-                            return Steering.uk(this, obj, res, null);
+                            return Steering.compareGoalParamsRest(this, obj, res, null);
                         }
                     }
                     else
@@ -459,7 +459,7 @@ namespace Asteroids.Ai
                         }
                         else
                         {
-                            return Steering.um(comp, this, objTyped, res, null);
+                            return Steering.compareGoalParamsRestWith(comp, this, objTyped, res, null);
                         }
                     }
                     else
@@ -599,7 +599,7 @@ namespace Asteroids.Ai
                             }
                             if (res2)
                             {
-                                return Steering.un(this, obj, null);
+                                return Steering.equalsGoalParamsRest(this, obj, null);
                             }
                             else
                             {
@@ -700,7 +700,7 @@ namespace Asteroids.Ai
                 {
                     if (obj != null)
                     {
-                        return Steering.uq(this, obj, null);
+                        return Steering.compareAvoidParams(this, obj, null);
                     }
                     else
                     {
@@ -732,7 +732,7 @@ namespace Asteroids.Ai
                 {
                     if ((AvoidanceParameters)obj != null)
                     {
-                        return Steering.ur(comp, this, objTyped, null);
+                        return Steering.compareAvoidParamsWith(comp, this, objTyped, null);
                     }
                     else
                     {
