@@ -37,7 +37,7 @@ namespace Asteroids
     /// <summary>
     /// True when the jet pushes further along an axis on which the speed is already at max_speed.
     /// </summary>
-    internal static bool is_equal(float jet, float speed, float max_speed)
+    internal static bool pushes_past_max_speed(float jet, float speed, float max_speed)
     {
       return (jet > 0f && speed >= max_speed) || (jet < 0f && speed <= -max_speed);
     }
@@ -45,7 +45,7 @@ namespace Asteroids
     /// <summary>
     /// The fire button without laser time: shooting follows the button and the beam is off.
     /// </summary>
-    internal static State shootLaserBeam(State state, bool shoot, Unit unitVar)
+    internal static State shootFireballs(State state, bool shoot, Unit unitVar)
     {
       return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, shoot, false, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
     }

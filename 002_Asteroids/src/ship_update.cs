@@ -12,22 +12,22 @@ namespace Asteroids
     /// <summary>
     /// Builds a per-axis limiter that is bound to the ship's velocity component along one axis.
     /// </summary>
-    internal static FSharpFunc<float, float> starting_fun(State state, float speed)
+    internal static FSharpFunc<float, float> jet_limiter(State state, float speed)
     {
       return new JetLimiter(state, speed);
     }
 
 
     /// <summary>
-    /// Zeroes a jet input when Ship.is_equal(jet, velocity along that axis, max_speed) holds;
+    /// Zeroes a jet input when Ship.pushes_past_max_speed(jet, velocity along that axis, max_speed) holds;
     /// otherwise the input passes through. The three axes are checked on their own, against
     /// direction, up and right.
     /// </summary>
     public static State limit_speed(State state)
     {
-      float jet_forward = starting_fun(state, Vector3.Dot(state.physx.speed, state.direction)).Invoke(state.jet_forward);
-      float jet_up = starting_fun(state, Vector3.Dot(state.physx.speed, state.up)).Invoke(state.jet_up);
-      float jet_right = starting_fun(state, Vector3.Dot(state.physx.speed, state.right)).Invoke(state.jet_right);
+      float jet_forward = jet_limiter(state, Vector3.Dot(state.physx.speed, state.direction)).Invoke(state.jet_forward);
+      float jet_up = jet_limiter(state, Vector3.Dot(state.physx.speed, state.up)).Invoke(state.jet_up);
+      float jet_right = jet_limiter(state, Vector3.Dot(state.physx.speed, state.right)).Invoke(state.jet_right);
 
       return new State(state.props, state.physx, jet_forward, jet_right, jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
     }
@@ -131,7 +131,7 @@ namespace Asteroids
 
       public override float Invoke(float jet)
       {
-        if (Ship.is_equal(jet, speed, state.props.max_speed))
+        if (Ship.pushes_past_max_speed(jet, speed, state.props.max_speed))
         {
           return 0f;
         }

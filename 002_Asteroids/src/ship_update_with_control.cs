@@ -14,7 +14,7 @@ namespace Asteroids
     /// -0.6, while (0.3, 0.4) with r = 0.5 gives pulling 0.1 and turning -0.075. Turning is
     /// sign-inverted.
     /// </summary>
-    internal static State starting_pull_turn(Control ctrl, State state, Unit unitVar)
+    internal static State applyPullTurn(Control ctrl, State state, Unit unitVar)
     {
       float pull_force;
       float turn_force;
@@ -105,7 +105,7 @@ namespace Asteroids
 
       if (_.IsPullTurn)
       {
-        return starting_pull_turn(ctrl, state, null);
+        return applyPullTurn(ctrl, state, null);
       }
       else if (_.IsRoll)
       {
@@ -156,7 +156,7 @@ namespace Asteroids
         }
         else
         {
-          return shootLaserBeam(state, shoot, null);
+          return shootFireballs(state, shoot, null);
         }
       }
       else
