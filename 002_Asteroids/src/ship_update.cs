@@ -62,59 +62,58 @@ namespace Asteroids
 
       // The orientation is updated before the forces are built, so thrust acts along the new
       // direction, up and right vectors.
-      State state2 = applyRotations(dt, limited, null);
-      Vector3 and_forces;
+      State rotated = applyRotations(dt, limited, null);
+      Vector3 force;
 
-      if (state2.health >= 0f)
+      if (rotated.health >= 0f)
       {
-        and_forces = state2.props.side_jet_force * (state2.jet_right * state2.right + state2.jet_up * state2.up);
+        force = rotated.props.side_jet_force * (rotated.jet_right * rotated.right + rotated.jet_up * rotated.up);
 
-        float temp1;
+        float thrust;
 
         // Forward input adds jet_force plus the afterburner. Reverse input uses brake_force, and
         // the negative jet_forward then points the force backwards.
-        if (state2.jet_forward >= 0f)
+        if (rotated.jet_forward >= 0f)
         {
-          temp1 = state2.props.jet_force + afterburner;
+          thrust = rotated.props.jet_force + afterburner;
         }
         else
         {
-          temp1 = state2.props.brake_force;
+          thrust = rotated.props.brake_force;
         }
 
-        and_forces = and_forces + temp1 * state2.jet_forward * state2.direction;
+        force = force + thrust * rotated.jet_forward * rotated.direction;
       }
       else
       {
-        and_forces = Vector3.Zero;
+        force = Vector3.Zero;
       }
 
-      Vector3 with_turn_pull = and_forces;
       // The force is applied before integrating, so it affects this same step.
-      HeavyObject.State state3 = state2.physx.ApplyCenterForce(with_turn_pull).Integrate(dt);
-      float laser_time_from_clock_to_clock;
-      float func1 = state2.shooting_cooldown;
+      HeavyObject.State physx = rotated.physx.ApplyCenterForce(force).Integrate(dt);
+      float cooldown_step;
+      float cooldown = rotated.shooting_cooldown;
 
       // With fast-cooldown ammo the cooldown drains 1.5 times faster. A ship that fires this step
       // (Field fires shooting ships whose cooldown has run out) starts a new cooldown and uses one
       // of each powerup's ammunition; otherwise the cooldown is not clamped and can go below zero.
-      if (state2.fast_cooldown_ammo > 0)
+      if (rotated.fast_cooldown_ammo > 0)
       {
-        laser_time_from_clock_to_clock = 1.5f * dt;
+        cooldown_step = 1.5f * dt;
       }
       else
       {
-        laser_time_from_clock_to_clock = dt;
+        cooldown_step = dt;
       }
 
-      bool fired = state2.shooting && func1 <= 0f;
-      float shooting_cooldown3 = fired ? state2.props.shooting_cooldown : func1 - laser_time_from_clock_to_clock;
+      bool fired = rotated.shooting && cooldown <= 0f;
+      float shooting_cooldown = fired ? rotated.props.shooting_cooldown : cooldown - cooldown_step;
       Func<int, int> used = ammo => fired && ammo > 0 ? ammo - 1 : ammo;
       // The afterburner flag is true only when a boost was actually applied this step.
-      bool afterburner2 = (afterburner > 0f);
+      bool afterburner_on = (afterburner > 0f);
 
       // laser_time counts down by dt only while the laser is on.
-      return new State(state2.props, state3, state2.jet_forward, state2.jet_right, state2.jet_up, state2.pulling, state2.rolling, state2.turning, state2.direction, state2.up, state2.right, state2.shooting, state2.laser_on, shooting_cooldown3, state2.health, used(state2.fast_fireballs_ammo), used(state2.fast_cooldown_ammo), used(state2.multiple_fire_ammo), used(state2.large_fire_ammo), state2.missile_ammo, state2.missile_trigger, state2.fire_depressed, state2.laser_on ? state2.laser_time - dt : state2.laser_time, afterburner2);
+      return new State(rotated.props, physx, rotated.jet_forward, rotated.jet_right, rotated.jet_up, rotated.pulling, rotated.rolling, rotated.turning, rotated.direction, rotated.up, rotated.right, rotated.shooting, rotated.laser_on, shooting_cooldown, rotated.health, used(rotated.fast_fireballs_ammo), used(rotated.fast_cooldown_ammo), used(rotated.multiple_fire_ammo), used(rotated.large_fire_ammo), rotated.missile_ammo, rotated.missile_trigger, rotated.fire_depressed, rotated.laser_on ? rotated.laser_time - dt : rotated.laser_time, afterburner_on);
     }
 
     [Serializable]

@@ -17,14 +17,13 @@ namespace Asteroids
     /// </summary>
     internal static float missile_angle(Vector3 V, State state, Vector3 target)
     {
-      Vector3 v = state.physx.pos;
-      Vector3 v2 = WarpCoord.warp(V, (target - v));
-      float cosine = Vector3.Dot(v2, state.direction);
-      Vector3 v3 = v2 - (cosine * state.direction);
+      Vector3 offset = WarpCoord.warp(V, (target - state.physx.pos));
+      float ahead = Vector3.Dot(offset, state.direction);
+      Vector3 side = offset - (ahead * state.direction);
 
-      if (cosine > 4f)
+      if (ahead > 4f)
       {
-        return (v3.Length() / cosine);
+        return (side.Length() / ahead);
       }
       else
       {
@@ -36,7 +35,7 @@ namespace Asteroids
     internal static State acquire_new_target(float dt, Vector3 V, Vector3[] targets, State state, MissileTriggerState trigger, Unit unitVar)
     {
       MissileTriggerState.Acquiring acquiring = (MissileTriggerState.Acquiring) trigger;
-      float stale = acquiring.item2;
+      float lock_timer = acquiring.item2;
       int current = acquiring.item1;
 
       FSharpFunc<Tuple<int, float, int>, FSharpFunc<float, Tuple<int, float, int>>> pick_best_angle = new BestAngleFolder();
@@ -58,17 +57,17 @@ namespace Asteroids
       }
 
       // The comparison in the fold is strict, so on a tie the earliest index wins.
-      int func = ArrayModule.Fold<float, Tuple<int, float, int>>(pick_best_angle, start, angles).Item1;
+      int best = ArrayModule.Fold<float, Tuple<int, float, int>>(pick_best_angle, start, angles).Item1;
 
       // A new target, or having no target, restarts the lock timer at 1.0. Keeping the same target
       // counts the timer down by dt.
-      if ((func != current) || (func == -1))
+      if ((best != current) || (best == -1))
       {
-        return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, MissileTriggerState.NewAcquiring(func, 1.0F), state.fire_depressed, state.laser_time, state.afterburner);
+        return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, MissileTriggerState.NewAcquiring(best, 1.0F), state.fire_depressed, state.laser_time, state.afterburner);
       }
       else
       {
-        return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, MissileTriggerState.NewAcquiring(func, stale - dt), state.fire_depressed, state.laser_time, state.afterburner);
+        return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, MissileTriggerState.NewAcquiring(best, lock_timer - dt), state.fire_depressed, state.laser_time, state.afterburner);
       }
     }
 
@@ -80,48 +79,48 @@ namespace Asteroids
     [CompilationArgumentCounts(new int[]{1, 1, 1, 1})]
     public static State updateMissileAquisition(float dt, Vector3 V, Vector3[] targets, State state)
     {
-      MissileTriggerState matchTarget = state.missile_trigger;
-      bool temp1 = false;
+      MissileTriggerState trigger = state.missile_trigger;
+      bool is_acquiring = false;
 
-      if (matchTarget.IsAcquiring)
+      if (trigger.IsAcquiring)
       {
-        temp1 = true;
+        is_acquiring = true;
 
-        MissileTriggerState.Acquiring acquiring = (MissileTriggerState.Acquiring) matchTarget;
-        float stale = acquiring.item2;
-        int ship = acquiring.item1;
+        MissileTriggerState.Acquiring acquiring = (MissileTriggerState.Acquiring) trigger;
+        float lock_timer = acquiring.item2;
+        int target = acquiring.item1;
 
-        bool temp2;
+        bool locked;
 
-        if (stale <= 0f)
+        if (lock_timer <= 0f)
         {
-          temp2 = !(ship == -1);
+          locked = !(target == -1);
         }
         else
         {
-          temp2 = false;
+          locked = false;
         }
 
-        bool temp3;
+        bool launch;
 
-        if (temp2)
+        if (locked)
         {
-          temp3 = state.missile_ammo > 0;
+          launch = state.missile_ammo > 0;
         }
         else
         {
-          temp3 = false;
+          launch = false;
         }
 
-        if (temp3)
+        if (launch)
         {
-          return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo - 1, MissileTriggerState.NewLaunching(ship), state.fire_depressed, state.laser_time, state.afterburner);
+          return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo - 1, MissileTriggerState.NewLaunching(target), state.fire_depressed, state.laser_time, state.afterburner);
         }
       }
 
-      if (temp1)
+      if (is_acquiring)
       {
-        return acquire_new_target(dt, V, targets, state, matchTarget, null);
+        return acquire_new_target(dt, V, targets, state, trigger, null);
       }
       else
       {

@@ -22,22 +22,22 @@ namespace Asteroids
       pull_force = (ctrl as Control.PullTurn).Item2;
       turn_force = (ctrl as Control.PullTurn).Item1;
 
-      float dist = pull_force * pull_force + turn_force * turn_force;
-      float distance_4_3;
+      float length_sq = pull_force * pull_force + turn_force * turn_force;
+      float length;
 
-      distance_4_3 = (float) Math.Sqrt(dist);
+      length = (float) Math.Sqrt(length_sq);
       // This dead zone zeroes pull and turn, and it also avoids dividing by a near-zero length.
-      if (distance_4_3 < 0.001f)
+      if (length < 0.001f)
       {
         return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, 0f, state.rolling, 0f, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
       }
       else
       {
-        float turn_unit = turn_force / distance_4_3;
-        float pull_unit = pull_force / distance_4_3;
-        float derivative_distance = distance_4_3 * distance_4_3 * distance_4_3;
+        float turn_unit = turn_force / length;
+        float pull_unit = pull_force / length;
+        float cubed_length = length * length * length;
 
-        return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, derivative_distance * pull_unit, state.rolling, -derivative_distance * turn_unit, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
+        return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, cubed_length * pull_unit, state.rolling, -cubed_length * turn_unit, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
       }
     }
 
@@ -48,16 +48,16 @@ namespace Asteroids
     internal static State shootMissile(Control ctrl, State state, Unit unitVar)
     {
       bool trigger = ((Control.ShootMissile) ctrl).Item;
-      MissileTriggerState matchTarget = state.missile_trigger;
+      MissileTriggerState trigger_state = state.missile_trigger;
 
       if (trigger && state.missile_ammo > 0)
       {
         // A press from Ready starts acquiring with no target and the lock timer at 1.0.
-        if (matchTarget.IsReady)
+        if (trigger_state.IsReady)
         {
           return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, MissileTriggerState.NewAcquiring(-1, 1.0F), state.fire_depressed, state.laser_time, state.afterburner);
         }
-        else if (matchTarget.IsFired)
+        else if (trigger_state.IsFired)
         {
           // fire_depressed is set on a release while Fired, so a press after that release
           // detonates. A press still held from the launch does nothing.
@@ -70,7 +70,7 @@ namespace Asteroids
             return state;
           }
         }
-        else if (matchTarget.IsDetonate)
+        else if (trigger_state.IsDetonate)
         {
           // A press while Detonate re-arms to Ready and clears the release flag.
           return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, MissileTriggerState.Ready, false, state.laser_time, state.afterburner);
@@ -84,7 +84,7 @@ namespace Asteroids
       {
         // On release (or with no ammo), Fired keeps its state and records the release. Any other
         // state, Acquiring included, drops back to Ready.
-        if (matchTarget.IsFired)
+        if (trigger_state.IsFired)
         {
           return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, true, state.laser_time, state.afterburner);
         }
@@ -101,52 +101,50 @@ namespace Asteroids
     [CompilationArgumentCounts(new int[]{1, 1})]
     public static State sendControl(Control ctrl, State state)
     {
-      Control _ = ctrl;
-
-      if (_.IsPullTurn)
+      if (ctrl.IsPullTurn)
       {
         return applyPullTurn(ctrl, state, null);
       }
-      else if (_.IsRoll)
+      else if (ctrl.IsRoll)
       {
         float roll;
 
-        roll = (_ as Control.Roll).Item;
+        roll = (ctrl as Control.Roll).Item;
 
         // Roll input is cubed for fine control near centre while keeping its sign. For example,
         // 0.5 gives 0.125 and -1 gives -1.
-        float derivative_roll = roll * roll * roll;
+        float cubed_roll = roll * roll * roll;
 
-        return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, derivative_roll, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
+        return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, cubed_roll, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
       }
-      else if (_.IsForward)
+      else if (ctrl.IsForward)
       {
         float forward;
 
-        forward = (_ as Control.Forward).Item;
+        forward = (ctrl as Control.Forward).Item;
 
         return new State(state.props, state.physx, forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
       }
-      else if (_.IsUp)
+      else if (ctrl.IsUp)
       {
         float up;
 
-        up = (_ as Control.Up).Item;
+        up = (ctrl as Control.Up).Item;
 
         return new State(state.props, state.physx, state.jet_forward, state.jet_right, up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
       }
-      else if (_.IsRight)
+      else if (ctrl.IsRight)
       {
         float right;
 
-        right = (_ as Control.Right).Item;
+        right = (ctrl as Control.Right).Item;
 
         return new State(state.props, state.physx, state.jet_forward, right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
       }
-      else if (_.IsShoot)
+      else if (ctrl.IsShoot)
       {
         bool shoot;
-        shoot = (_ as Control.Shoot).Item;
+        shoot = (ctrl as Control.Shoot).Item;
 
         // While laser time remains, a press turns the beam on instead of the normal shot, and
         // shooting is cleared.

@@ -15,25 +15,25 @@ namespace Asteroids
     /// </summary>
     internal static State applyRotations(float dt, State state, Unit unitVar)
     {
-      Vector3 vec2 = Vector3.Cross(state.direction, state.up);
-      Quaternion rot1 = Quaternion.CreateFromAxisAngle(vec2, state.pulling * state.props.pull_rate * dt);
-      Vector3 v_2 = Vector3.Transform(state.direction, rot1);
-      Vector3 z = Vector3.Transform(state.up, rot1);
-      Quaternion rot2 = Quaternion.CreateFromAxisAngle(v_2, state.rolling * state.props.roll_rate * dt);
-      Vector3 z2 = Vector3.Transform(z, rot2);
-      Quaternion rot3 = Quaternion.CreateFromAxisAngle(z2, state.turning * state.props.turn_rate * dt);
-      Vector3 v = Vector3.Transform(v_2, rot3);
+      Vector3 pitch_axis = Vector3.Cross(state.direction, state.up);
+      Quaternion rot1 = Quaternion.CreateFromAxisAngle(pitch_axis, state.pulling * state.props.pull_rate * dt);
+      Vector3 pitched_direction = Vector3.Transform(state.direction, rot1);
+      Vector3 pitched_up = Vector3.Transform(state.up, rot1);
+      Quaternion rot2 = Quaternion.CreateFromAxisAngle(pitched_direction, state.rolling * state.props.roll_rate * dt);
+      Vector3 rolled_up = Vector3.Transform(pitched_up, rot2);
+      Quaternion rot3 = Quaternion.CreateFromAxisAngle(rolled_up, state.turning * state.props.turn_rate * dt);
+      Vector3 direction = Vector3.Transform(pitched_direction, rot3);
 
-      v.Normalize();
+      direction.Normalize();
 
       // Rebuilds right and up from the new direction so the three axes stay orthogonal and unit
       // length, which stops drift building up over many frames.
-      Vector3 hopefully_unitized_right = Vector3.Cross(v, z2);
-      Vector3 vec = Vector3.Cross(hopefully_unitized_right, v);
+      Vector3 hopefully_unitized_right = Vector3.Cross(direction, rolled_up);
+      Vector3 up = Vector3.Cross(hopefully_unitized_right, direction);
 
-      vec.Normalize();
+      up.Normalize();
       hopefully_unitized_right.Normalize();
-      return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, v, vec, hopefully_unitized_right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
+      return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, direction, up, hopefully_unitized_right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
     }
   }
 
