@@ -305,10 +305,10 @@ namespace Asteroids {
           IntrinsicFunctions.TypeTestGeneric<State>(obj)))
           return false;
         var tobj = (State)obj;
-        return (physx.Equals((object)tobj._physx, comp)) &&
+        return (physx.Equals(tobj._physx, comp)) &&
           (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.
           GenericEqualityWithComparerIntrinsic<float>(comp, _age, tobj._age)) &&
-          (kind.Equals((object)tobj._kind, comp)) &&
+          (kind.Equals(tobj._kind, comp)) &&
           (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.
           GenericEqualityWithComparerIntrinsic<float>(comp, _radius, tobj._radius)) &&
           (_hidden == tobj._hidden);
@@ -357,40 +357,40 @@ namespace Asteroids {
     }
     [CompilationMapping(SourceConstructFlags.Value)]
     internal static FSharpOption<Vector3>
-      repeat_and_drag_stars_offset
+      offset_y
     {
       get
       {
         // Offsets of 10 units along y and x, wrapped as options so they can be passed straight to
         // optional F# parameters.
-        return new FSharpOption<Vector3>(new Vector3((float)0f, (float)10f, (float)0f));
+        return new FSharpOption<Vector3>(new Vector3(0f, 10f, 0f));
       }
     }
     [CompilationMapping(SourceConstructFlags.Value)]
     internal static FSharpOption<Vector3>
-      repeat_and_drag_stars_offset_neg
+      offset_y_neg
     {
       get
       {
-        return new FSharpOption<Vector3>(new Vector3((float)0f, (float)-10f, (float)0f));
+        return new FSharpOption<Vector3>(new Vector3(0f, -10f, 0f));
       }
     }
     [CompilationMapping(SourceConstructFlags.Value)]
     internal static FSharpOption<Vector3>
-      repeat_and_drag_stars_offset_x
+      offset_x
     {
       get
       {
-        return new FSharpOption<Vector3>(new Vector3((float)10f, (float)0f, (float)0f));
+        return new FSharpOption<Vector3>(new Vector3(10f, 0f, 0f));
       }
     }
     [CompilationMapping(SourceConstructFlags.Value)]
     internal static FSharpOption<Vector3>
-      repeat_and_drag_stars_offset_x_neg
+      offset_x_neg
     {
       get
       {
-        return new FSharpOption<Vector3>(new Vector3((float)-10f, (float)0f, (float)0f));
+        return new FSharpOption<Vector3>(new Vector3(-10f, 0f, 0f));
       }
     }
     public static Vector3
@@ -426,9 +426,8 @@ namespace Asteroids {
       // parameter name.
       if (xs == null)
         throw new ArgumentNullException("array");
-      var source = xs;
-      var array2 = new State[source.Length];
-      for (int i = 0, to_ = source.Length - 1; i <= to_; i++)
+      var array2 = new State[xs.Length];
+      for (int i = 0, to_ = xs.Length - 1; i <= to_; i++)
         array2[i] = mutate.Invoke(Powerup.updateState(dt, xs[i]));
       return array2;
     }
