@@ -1,14 +1,7 @@
 using System;
 using System.Collections;
-using M=Microsoft.FSharp.Core.ExtraTopLevelOperators;
-
 using M2=Microsoft.FSharp.Core.Operators;
-using _i=Microsoft.FSharp.Core.OptionModule;
-using FSIntOpt=Microsoft.FSharp.Core.FSharpOption<int>;
-using FSStringOpt = Microsoft.FSharp.Core.FSharpOption<string>;
-using FSBoolOpt = Microsoft.FSharp.Core.FSharpOption<bool>;
 using FSVec = Microsoft.FSharp.Core.FSharpOption<Microsoft.Xna.Framework.Vector3>;
-using FSFloatOpt= Microsoft.FSharp.Core.FSharpOption<float>;
 using System.Collections.Generic;
 
 using Microsoft.FSharp.Collections;
@@ -17,9 +10,6 @@ using Microsoft.FSharp.Control;
 
 using Microsoft.FSharp.Core;
 
-using Num=Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions;
-
-using Unchecked=Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicOperators;
 using HeavyObject=Asteroids.HeavyObject;
 using State= Asteroids.HeavyObject.State;
 using Properties= Asteroids.HeavyObject.Properties;

@@ -1,12 +1,5 @@
-using M = Microsoft.FSharp.Core.ExtraTopLevelOperators;
-
 using M2 = Microsoft.FSharp.Core.Operators;
-using FSIntOpt = Microsoft.FSharp.Core.FSharpOption<int>;
-using FSStringOpt = Microsoft.FSharp.Core.FSharpOption<string>;
-using FSBoolOpt = Microsoft.FSharp.Core.FSharpOption<bool>;
 using FSVec = Microsoft.FSharp.Core.FSharpOption<Microsoft.Xna.Framework.Vector3>;
-using FSFloatOpt = Microsoft.FSharp.Core.FSharpOption<float>;
-using Num = Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions;
 using HeavyObject = Asteroids.HeavyObject;
 
 namespace Asteroids.Startup
