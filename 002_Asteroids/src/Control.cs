@@ -347,11 +347,11 @@ namespace Asteroids
       /// </summary>
       public sealed override bool Equals(object obj)
       {
-        Control _ = obj as Control;
+        Control other = obj as Control;
 
-        if (_ != null)
+        if (other != null)
         {
-          return this.Equals(_);
+          return this.Equals(other);
         }
         else
         {
@@ -396,16 +396,16 @@ namespace Asteroids
       {
         if (this != null)
         {
-          Control _ = obj as Control;
+          Control other = obj as Control;
 
-          if (_ != null)
+          if (other != null)
           {
             int _tag1 = this._tag;
-            int _tag2 = _._tag;
+            int _tag2 = other._tag;
 
             if (_tag1 == _tag2)
             {
-              return Ship.equalsControlWith(this, _, null);
+              return Ship.equalsControlWith(this, other, null);
             }
             else
             {
@@ -486,18 +486,18 @@ namespace Asteroids
       /// </summary>
       public int CompareTo(object obj, IComparer comp)
       {
-        Control _ = (Control) obj;
+        Control other = (Control) obj;
 
         if (this != null)
         {
-          if (((Control) obj) != null)
+          if (other != null)
           {
             int _tag1 = this._tag;
-            int _tag2 = _._tag;
+            int _tag2 = other._tag;
 
             if (_tag1 == _tag2)
             {
-              return Ship.compareControlWith(comp, this, _, null);
+              return Ship.compareControlWith(comp, this, other, null);
             }
             else
             {
@@ -511,7 +511,7 @@ namespace Asteroids
         }
         else
         {
-          return ((Control) obj) != null ? -1 : 0;
+          return other != null ? -1 : 0;
         }
       }
       /// <summary>

@@ -23,8 +23,8 @@ namespace Asteroids
 		public sealed class Properties : IEquatable<Properties>, IStructuralEquatable, IComparable<Properties>, IComparable, IStructuralComparable
 		{
 			/// <summary>
-			/// Kept apart from massValue and never recomputed; nothing in the shown code checks
-			/// that the two stay reciprocal.
+			/// Kept apart from massValue and never recomputed; nothing checks that the two stay
+			/// reciprocal.
 			/// </summary>
 			internal float massValue;
 			internal float massInvValue;
@@ -140,8 +140,7 @@ namespace Asteroids
 
 			public int CompareTo(object obj)
 			{
-				var o_rhs= (Properties)obj;
-				return this.CompareTo(o_rhs);
+				return this.CompareTo((Properties)obj);
 			}
 
 			/// <summary>
@@ -153,7 +152,7 @@ namespace Asteroids
 				var s_rhs= (Properties)obj;
 				if (this != null)
 				{
-					if ((Properties)obj != null)
+					if (s_rhs != null)
 					{
 						int num;
 						float num2 = this.massValue;
@@ -215,7 +214,7 @@ namespace Asteroids
 				}
 				else
 				{
-					if ((Properties)obj != null)
+					if (s_rhs != null)
 					{
 						return -1;
 					}
@@ -521,9 +520,7 @@ namespace Asteroids
 			public  bool Equals(State obj)
 			{
 		
-				var st_rhs = obj.propsValue;
-				
-				if (this.propsValue.Equals(st_rhs))
+				if (this.propsValue.Equals(obj.propsValue))
 				{
 					
 					if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Vector3>(this.posValue, obj.posValue))

@@ -186,11 +186,11 @@ namespace Asteroids
 
       public sealed override bool Equals(object obj)
       {
-        Ship.MissileTriggerState _ = obj as Ship.MissileTriggerState;
+        Ship.MissileTriggerState other = obj as Ship.MissileTriggerState;
 
-        if (_ != null)
+        if (other != null)
         {
-          return this.Equals(_);
+          return this.Equals(other);
         }
         else
         {
@@ -264,12 +264,12 @@ namespace Asteroids
       {
         if (this != null)
         {
-          Ship.MissileTriggerState _ = obj as Ship.MissileTriggerState;
+          Ship.MissileTriggerState other = obj as Ship.MissileTriggerState;
 
-          if (_ != null)
+          if (other != null)
           {
             int _tag1 = this._tag;
-            int _tag2 = _._tag;
+            int _tag2 = other._tag;
 
             if (_tag1 == _tag2)
             {
@@ -278,14 +278,14 @@ namespace Asteroids
                 case 1:
                 {
                   Acquiring acquiring1 = (Acquiring) this;
-                  Acquiring acquiring2 = (Acquiring) _;
+                  Acquiring acquiring2 = (Acquiring) other;
 
                   return acquiring1.item1 == acquiring2.item1 && acquiring1.item2 == acquiring2.item2;
                 }
                 case 2:
-                  return ((Launching) this).item == ((Launching) _).item;
+                  return ((Launching) this).item == ((Launching) other).item;
                 case 3:
-                  return ((Fired) this).item == ((Fired) _).item;
+                  return ((Fired) this).item == ((Fired) other).item;
                 default:
                   return true;
               }
@@ -391,18 +391,18 @@ namespace Asteroids
 
       public int CompareTo(object obj, IComparer comp)
       {
-        Ship.MissileTriggerState _ = (Ship.MissileTriggerState) obj;
+        Ship.MissileTriggerState other = (Ship.MissileTriggerState) obj;
 
         if (this != null)
         {
-          if (((Ship.MissileTriggerState) obj) != null)
+          if (other != null)
           {
             int _tag1 = this._tag;
-            int _tag2 = _._tag;
+            int _tag2 = other._tag;
 
             if (_tag1 == _tag2)
             {
-              return Ship.compareMissileTriggerWith(comp, this, _, null);
+              return Ship.compareMissileTriggerWith(comp, this, other, null);
             }
             else
             {
@@ -416,7 +416,7 @@ namespace Asteroids
         }
         else
         {
-          return ((Ship.MissileTriggerState) obj) != null ? -1 : 0;
+          return other != null ? -1 : 0;
         }
       }
       [Serializable,DebuggerDisplay("{__DebugDisplay(),nq}")]

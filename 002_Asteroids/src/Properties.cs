@@ -254,13 +254,13 @@ namespace Asteroids
       /// </summary>
       public int CompareTo(object obj, IComparer comp)
       {
-        Properties _ = (Properties) obj;
+        Properties other = (Properties) obj;
 
         if (this != null)
         {
-          if (((Properties) obj) != null)
+          if (other != null)
           {
-            int num1 = this.item_physx.CompareTo(_.item_physx, comp);
+            int num1 = this.item_physx.CompareTo(other.item_physx, comp);
 
             if (num1 < 0)
             {
@@ -273,7 +273,7 @@ namespace Asteroids
             }
 
             float radius1 = this.item_radius;
-            float radius2 = _.item_radius;
+            float radius2 = other.item_radius;
             int num2;
 
             if (radius1 < radius2)
@@ -303,7 +303,7 @@ namespace Asteroids
               return num2;
             }
 
-            return Ship.comparePropertiesRestWith(comp, this, _, null);
+            return Ship.comparePropertiesRestWith(comp, this, other, null);
           }
           else
           {
@@ -312,17 +312,17 @@ namespace Asteroids
         }
         else
         {
-          return ((Properties) obj) != null ? -1 : 0;
+          return other != null ? -1 : 0;
         }
       }
 
       public sealed override bool Equals(object obj)
       {
-        Ship.Properties _ = obj as Ship.Properties;
+        Ship.Properties other = obj as Ship.Properties;
 
-        if (_ != null)
+        if (other != null)
         {
-          return this.Equals(_);
+          return this.Equals(other);
         }
         else
         {
@@ -383,30 +383,30 @@ namespace Asteroids
       }
 
       /// <summary>
-      /// Plain == for floats, so NaN never matches. Fields after after_burn are checked by
-      /// equalsPropertiesRest.
+      /// Plain == for floats, so NaN never matches. After after_burn, equalsPropertiesRest checks
+      /// the float fields from jet_force on.
       /// </summary>
       public bool Equals(object obj, IEqualityComparer comp)
       {
         if (this != null)
         {
-          Ship.Properties _ = obj as Ship.Properties;
+          Ship.Properties other = obj as Ship.Properties;
 
-          if (_ != null)
+          if (other != null)
           {
-            if (this.item_physx.Equals(_.item_physx, comp))
+            if (this.item_physx.Equals(other.item_physx, comp))
             {
-              if (this.item_radius == _.item_radius)
+              if (this.item_radius == other.item_radius)
               {
-                if (this.item_jet_force == _.item_jet_force)
+                if (this.item_jet_force == other.item_jet_force)
                 {
-                  if (this.item_brake_force == _.item_brake_force)
+                  if (this.item_brake_force == other.item_brake_force)
                   {
-                    if (this.item_side_jet_force == _.item_side_jet_force)
+                    if (this.item_side_jet_force == other.item_side_jet_force)
                     {
-                      if (this.item_after_burn == _.item_after_burn)
+                      if (this.item_after_burn == other.item_after_burn)
                       {
-                        return Ship.equalsPropertiesRest(this, _, null);
+                        return Ship.equalsPropertiesRest(this, other, null);
                       }
                       else
                       {

@@ -334,57 +334,57 @@ namespace Asteroids
       {
         if (this != null)
         {
-          Ship.State _ = obj as Ship.State;
+          Ship.State other = obj as Ship.State;
 
-          if (_ != null)
+          if (other != null)
           {
-            if (this.item_props.Equals(_.item_props, comp))
+            if (this.item_props.Equals(other.item_props, comp))
             {
-              if (this.item_physx.Equals(_.item_physx, comp))
+              if (this.item_physx.Equals(other.item_physx, comp))
               {
-                if (this.item_jet_forward == _.item_jet_forward)
+                if (this.item_jet_forward == other.item_jet_forward)
                 {
-                  if (this.item_jet_right == _.item_jet_right)
+                  if (this.item_jet_right == other.item_jet_right)
                   {
-                    if (this.item_jet_up == _.item_jet_up)
+                    if (this.item_jet_up == other.item_jet_up)
                     {
-                      if (this.item_pulling == _.item_pulling)
+                      if (this.item_pulling == other.item_pulling)
                       {
-                        if (this.item_rolling == _.item_rolling)
+                        if (this.item_rolling == other.item_rolling)
                         {
-                          if (this.item_turning == _.item_turning)
+                          if (this.item_turning == other.item_turning)
                           {
-                            if (comp.Equals(this.item_direction, _.item_direction))
+                            if (comp.Equals(this.item_direction, other.item_direction))
                             {
-                              if (comp.Equals(this.item_up, _.item_up))
+                              if (comp.Equals(this.item_up, other.item_up))
                               {
-                                if (comp.Equals(this.item_right, _.item_right))
+                                if (comp.Equals(this.item_right, other.item_right))
                                 {
-                                  if (this.item_shooting == _.item_shooting)
+                                  if (this.item_shooting == other.item_shooting)
                                   {
-                                    if (this.item_laser_on == _.item_laser_on)
+                                    if (this.item_laser_on == other.item_laser_on)
                                     {
-                                      if (this.item_shooting_cooldown == _.item_shooting_cooldown)
+                                      if (this.item_shooting_cooldown == other.item_shooting_cooldown)
                                       {
-                                        if (this.item_health == _.item_health)
+                                        if (this.item_health == other.item_health)
                                         {
-                                          if (this.item_fast_fireballs_ammo == _.item_fast_fireballs_ammo)
+                                          if (this.item_fast_fireballs_ammo == other.item_fast_fireballs_ammo)
                                           {
-                                            if (this.item_fast_cooldown_ammo == _.item_fast_cooldown_ammo)
+                                            if (this.item_fast_cooldown_ammo == other.item_fast_cooldown_ammo)
                                             {
-                                              if (this.item_multiple_fire_ammo == _.item_multiple_fire_ammo)
+                                              if (this.item_multiple_fire_ammo == other.item_multiple_fire_ammo)
                                               {
-                                                if (this.item_large_fire_ammo == _.item_large_fire_ammo)
+                                                if (this.item_large_fire_ammo == other.item_large_fire_ammo)
                                                 {
-                                                  if (this.item_missile_ammo == _.item_missile_ammo)
+                                                  if (this.item_missile_ammo == other.item_missile_ammo)
                                                   {
-                                                    if (this.item_missile_trigger.Equals(_.item_missile_trigger, comp))
+                                                    if (this.item_missile_trigger.Equals(other.item_missile_trigger, comp))
                                                     {
-                                                      if (this.item_fire_depressed == _.item_fire_depressed)
+                                                      if (this.item_fire_depressed == other.item_fire_depressed)
                                                       {
-                                                        if (this.item_laser_time == _.item_laser_time)
+                                                        if (this.item_laser_time == other.item_laser_time)
                                                         {
-                                                          return this.item_afterburner == _.item_afterburner;
+                                                          return this.item_afterburner == other.item_afterburner;
                                                         }
                                                         else
                                                         {
@@ -526,13 +526,13 @@ namespace Asteroids
             {
               if (this.item_physx.Equals(obj.item_physx))
               {
-                float _ = this.item_jet_forward;
-                float __ = obj.item_jet_forward;
+                float x = this.item_jet_forward;
+                float y = obj.item_jet_forward;
                 bool temp;
 
-                if (_ != _)
+                if (x != x)
                 {
-                  temp = !(__ == __);
+                  temp = !(y == y);
                 }
                 else
                 {
@@ -547,19 +547,19 @@ namespace Asteroids
                 }
                 else
                 {
-                  temp2 = _ == __;
+                  temp2 = x == y;
                 }
 
                 if (temp2)
                 {
-                  _ = this.item_jet_right;
-                  __ = obj.item_jet_right;
+                  x = this.item_jet_right;
+                  y = obj.item_jet_right;
 
                   bool temp3;
 
-                  if (_ != _)
+                  if (x != x)
                   {
-                    temp3 = !(__ == __);
+                    temp3 = !(y == y);
                   }
                   else
                   {
@@ -574,19 +574,19 @@ namespace Asteroids
                   }
                   else
                   {
-                    temp4 = _ == __;
+                    temp4 = x == y;
                   }
 
                   if (temp4)
                   {
-                    _ = this.item_jet_up;
-                    __ = obj.item_jet_up;
+                    x = this.item_jet_up;
+                    y = obj.item_jet_up;
 
                     bool temp5;
 
-                    if (_ != _)
+                    if (x != x)
                     {
-                      temp5 = !(__ == __);
+                      temp5 = !(y == y);
                     }
                     else
                     {
@@ -601,19 +601,19 @@ namespace Asteroids
                     }
                     else
                     {
-                      temp6 = _ == __;
+                      temp6 = x == y;
                     }
 
                     if (temp6)
                     {
-                      _ = this.item_pulling;
-                      __ = obj.item_pulling;
+                      x = this.item_pulling;
+                      y = obj.item_pulling;
 
                       bool temp7;
 
-                      if (_ != _)
+                      if (x != x)
                       {
-                        temp7 = !(__ == __);
+                        temp7 = !(y == y);
                       }
                       else
                       {
@@ -628,19 +628,19 @@ namespace Asteroids
                       }
                       else
                       {
-                        temp8 = _ == __;
+                        temp8 = x == y;
                       }
 
                       if (temp8)
                       {
-                        _ = this.item_rolling;
-                        __ = obj.item_rolling;
+                        x = this.item_rolling;
+                        y = obj.item_rolling;
 
                         bool temp9;
 
-                        if (_ != _)
+                        if (x != x)
                         {
-                          temp9 = !(__ == __);
+                          temp9 = !(y == y);
                         }
                         else
                         {
@@ -655,19 +655,19 @@ namespace Asteroids
                         }
                         else
                         {
-                          temp10 = _ == __;
+                          temp10 = x == y;
                         }
 
                         if (temp10)
                         {
-                          _ = this.item_turning;
-                          __ = obj.item_turning;
+                          x = this.item_turning;
+                          y = obj.item_turning;
 
                           bool temp11;
 
-                          if (_ != _)
+                          if (x != x)
                           {
-                            temp11 = !(__ == __);
+                            temp11 = !(y == y);
                           }
                           else
                           {
@@ -682,7 +682,7 @@ namespace Asteroids
                           }
                           else
                           {
-                            temp12 = _ == __;
+                            temp12 = x == y;
                           }
 
                           if (temp12)
@@ -699,14 +699,14 @@ namespace Asteroids
                                   {
                                     if (this.item_laser_on == obj.item_laser_on)
                                     {
-                                      _ = this.item_shooting_cooldown;
-                                      __ = obj.item_shooting_cooldown;
+                                      x = this.item_shooting_cooldown;
+                                      y = obj.item_shooting_cooldown;
 
                                       bool temp13;
 
-                                      if (_ != _)
+                                      if (x != x)
                                       {
-                                        temp13 = !(__ == __);
+                                        temp13 = !(y == y);
                                       }
                                       else
                                       {
@@ -721,19 +721,19 @@ namespace Asteroids
                                       }
                                       else
                                       {
-                                        temp14 = _ == __;
+                                        temp14 = x == y;
                                       }
 
                                       if (temp14)
                                       {
-                                        _ = this.item_health;
-                                        __ = obj.item_health;
+                                        x = this.item_health;
+                                        y = obj.item_health;
 
                                         bool temp15;
 
-                                        if (_ != _)
+                                        if (x != x)
                                         {
-                                          temp15 = !(__ == __);
+                                          temp15 = !(y == y);
                                         }
                                         else
                                         {
@@ -748,7 +748,7 @@ namespace Asteroids
                                         }
                                         else
                                         {
-                                          temp16 = _ == __;
+                                          temp16 = x == y;
                                         }
 
                                         if (temp16)
@@ -767,14 +767,14 @@ namespace Asteroids
                                                     {
                                                       if (this.item_fire_depressed == obj.item_fire_depressed)
                                                       {
-                                                        _ = this.item_laser_time;
-                                                        __ = obj.item_laser_time;
+                                                        x = this.item_laser_time;
+                                                        y = obj.item_laser_time;
 
                                                         bool temp17;
 
-                                                        if (_ != _)
+                                                        if (x != x)
                                                         {
-                                                          temp17 = !(__ == __);
+                                                          temp17 = !(y == y);
                                                         }
                                                         else
                                                         {
@@ -789,7 +789,7 @@ namespace Asteroids
                                                         }
                                                         else
                                                         {
-                                                          temp18 = _ == __;
+                                                          temp18 = x == y;
                                                         }
 
                                                         if (temp18)
@@ -924,11 +924,11 @@ namespace Asteroids
 
       public override bool Equals(object obj)
       {
-        Ship.State _ = obj as Ship.State;
+        Ship.State other = obj as Ship.State;
 
-        if (_ != null)
+        if (other != null)
         {
-          return this.Equals(_);
+          return this.Equals(other);
         }
         else
         {

@@ -424,7 +424,7 @@ namespace Asteroids.Ai
                 GoalSteeringParameters objTyped = (GoalSteeringParameters)obj;
                 if (this != null)
                 {
-                    if ((GoalSteeringParameters)obj != null)
+                    if (objTyped != null)
                     {
                         int res;
                         float x = this.thrustCone;
@@ -469,7 +469,7 @@ namespace Asteroids.Ai
                 }
                 else
                 {
-                    if ((GoalSteeringParameters)obj != null)
+                    if (objTyped != null)
                     {
                         return -1;
                     }
@@ -503,7 +503,7 @@ namespace Asteroids.Ai
 
             public override int GetHashCode()
             {
-                return ((IStructuralEquatable)this).GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+                return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
             }
 
             /// <summary>
@@ -730,7 +730,7 @@ namespace Asteroids.Ai
                 AvoidanceParameters objTyped = (AvoidanceParameters)obj;
                 if (this != null)
                 {
-                    if ((AvoidanceParameters)obj != null)
+                    if (objTyped != null)
                     {
                         return Steering.compareAvoidParamsWith(comp, this, objTyped, null);
                     }
@@ -741,7 +741,7 @@ namespace Asteroids.Ai
                 }
                 else
                 {
-                    if ((AvoidanceParameters)obj != null)
+                    if (objTyped != null)
                     {
                         return -1;
                     }
@@ -771,7 +771,7 @@ namespace Asteroids.Ai
 
             public override int GetHashCode()
             {
-                return ((IStructuralEquatable)this).GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+                return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
             }
 
             /// <summary>
