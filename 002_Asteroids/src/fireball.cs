@@ -36,21 +36,20 @@ namespace Asteroids
 
     /// <summary>
     /// Marks in is_candidate every asteroid index held by a leaf whose region may lie within radius
-    /// of pos. Internal nodes are descended iteratively; when both children need visiting, greater
-    /// is handled by recursion and less by the loop. Entries are only ever set to true, so an index
-    /// reached twice does no harm.
+    /// of pos. Internal nodes are descended iteratively; when both children need visiting, the lower
+    /// one is handled by recursion and the upper one by the loop. Entries are only ever set to true,
+    /// so an index reached twice does no harm.
     /// </summary>
     internal static void checkNode(SpacePartitioning.Root root, bool[] is_candidate, Vector3 pos, float radius, SpacePartitioning.Node node)
     {
       while (true)
       {
-        Vector3 pos_2 = pos;
         if (node is SpacePartitioning.Node.Leaf)
         {
-          SpacePartitioning.NodeData item5 = ((SpacePartitioning.Node.Leaf)node).item;
-          int start_2 = item5.first;
+          SpacePartitioning.NodeData data = ((SpacePartitioning.Node.Leaf)node).item;
+          int start_2 = data.first;
           // A leaf with length 0 gives end_2 < start_2, and the guard below then marks nothing.
-          int end_2 = item5.first + item5.count - 1;
+          int end_2 = data.first + data.count - 1;
           if (end_2 >= start_2)
           {
             int i = start_2;
@@ -64,59 +63,59 @@ namespace Asteroids
           }
           break;
         }
-        SpacePartitioning.Node.Internal internal3 = (SpacePartitioning.Node.Internal)node;
-        SpacePartitioning.Node less = internal3.item5;
-        SpacePartitioning.Plane item2 = internal3.item2;
-        SpacePartitioning.Node greater = internal3.item4;
-        float split = internal3.item3;
-        SpacePartitioning.NodeData item = internal3.item1;
+        SpacePartitioning.Node.Internal inner = (SpacePartitioning.Node.Internal)node;
+        SpacePartitioning.Node upper = inner.item5;
+        SpacePartitioning.Plane plane = inner.item2;
+        SpacePartitioning.Node lower = inner.item4;
+        float split = inner.item3;
+        SpacePartitioning.NodeData bounds = inner.item1;
         // The tag selects the axis compared against split. Any tag other than Y or Z is treated as
         // X.
-        switch (item2.Tag)
+        switch (plane.Tag)
         {
           case SpacePartitioning.Plane.Tags.PlaneX:
           default:
             // The query radius is widened by the node's own stored radius. Only one child is
             // followed when the widened sphere lies wholly on one side of split. A sphere touching
             // or crossing split descends into both children.
-            if (pos_2.X + radius + item.radius < split) {
-              node = greater;
+            if (pos.X + radius + bounds.radius < split) {
+              node = lower;
               continue;
             } else {
-              if (pos_2.X - radius - item.radius > split) {
-                node = less;
+              if (pos.X - radius - bounds.radius > split) {
+                node = upper;
                 continue;
               } else {
-                checkNode(root, is_candidate, pos, radius, greater);
-                node = less;
+                checkNode(root, is_candidate, pos, radius, lower);
+                node = upper;
                 continue;
               }
             }
           case SpacePartitioning.Plane.Tags.PlaneY:
-            if (pos_2.Y + radius + item.radius < split) {
-              node = greater;
+            if (pos.Y + radius + bounds.radius < split) {
+              node = lower;
               continue;
             } else {
-              if (pos_2.Y - radius - item.radius > split) {
-                node = less;
+              if (pos.Y - radius - bounds.radius > split) {
+                node = upper;
                 continue;
               } else {
-                checkNode(root, is_candidate, pos, radius, greater);
-                node = less;
+                checkNode(root, is_candidate, pos, radius, lower);
+                node = upper;
                 continue;
               }
             }
           case SpacePartitioning.Plane.Tags.PlaneZ:
-            if (pos_2.Z + radius + item.radius < split) {
-              node = greater;
+            if (pos.Z + radius + bounds.radius < split) {
+              node = lower;
               continue;
             } else {
-              if (pos_2.Z - radius - item.radius > split) {
-                node = less;
+              if (pos.Z - radius - bounds.radius > split) {
+                node = upper;
                 continue;
               } else {
-                checkNode(root, is_candidate, pos, radius, greater);
-                node = less;
+                checkNode(root, is_candidate, pos, radius, lower);
+                node = upper;
                 continue;
               }
             }
@@ -137,8 +136,8 @@ namespace Asteroids
       // The search radius covers the distance travelled this step plus the fireball's own size.
       // For example, speed (3,4,0) has length 5, so with dt 0.1 and radius 0.5 the search radius
       // is 0.5 + 0.5 = 1.0.
-      float knowledge_radius = (dt * fb.speed.Length()) + fb.radius;
-      Fireball.checkNode(root, is_candidate, fb.pos, knowledge_radius, root.node);
+      float search_radius = (dt * fb.speed.Length()) + fb.radius;
+      Fireball.checkNode(root, is_candidate, fb.pos, search_radius, root.node);
       FSharpOption<int> hit_id = null;
       int i = 0;
       while (i < is_candidate.Length)
