@@ -476,8 +476,8 @@ namespace Asteroids
           // all copies of the beam are parallel.
           Microsoft.Xna.Framework.Vector3[] vecs = WarpCoord.getAlternativePositions(V, pos, dir);
           for (int i = 0; i < vecs.Length; i++) {
-            Microsoft.Xna.Framework.Vector3 warp_dir = vecs[i];
-            Ray ray = new Ray(pos + warp_dir, dir);
+            Microsoft.Xna.Framework.Vector3 offset = vecs[i];
+            Ray ray = new Ray(pos + offset, dir);
             // minDists is the same array as dists, not a copy. Writes through it land in dists and
             // carry over to the next offset, so each entry ends up as the minimum over all
             // offsets.
@@ -494,12 +494,11 @@ namespace Asteroids
                 FSharpOption<float> m_1 = Util.toFSharpOption<float>(m);
                 if (m_1 != null) {
                   float d = m_1.Value;
-                  float newv = d;
                   float orig_v = minDists[i_1];
                   // Strict comparison: an equal distance from a later offset leaves the stored
                   // value as it is.
-                  if (newv < orig_v) {
-                    orig_v = newv;
+                  if (d < orig_v) {
+                    orig_v = d;
                     minDists[i_1] = orig_v;
                   }
                 }
@@ -563,11 +562,10 @@ namespace Asteroids
           int num = vecs.Length;
           // One ray per offset, all with the same direction. They are built once here and shared
           // by every missile test.
-          Ray[] array = new Ray[num];
+          Ray[] rays = new Ray[num];
           for (int i = 0; i <= num - 1; i++) {
-            array[i] = new Ray(pos + vecs[i], dir);
+            rays[i] = new Ray(pos + vecs[i], dir);
           }
-          Ray[] rays = array;
           FSharpFunc<int,FSharpFunc<Missile.State,Microsoft.FSharp.Core.Unit>> folder = new MissileHitFolder(res, rays);
           // An empty missiles array leaves res null.
           ArrayModule.IterateIndexed<Missile.State>(folder, missiles);
