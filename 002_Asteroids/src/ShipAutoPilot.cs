@@ -41,15 +41,15 @@ namespace Asteroids {
         public static FSharpOption<Powerup.State> selectClosestKind( Vector3 V, Powerup.Kind kind, Ship.State state, Powerup.State[] powerups ) {
             // Skips powerups whose hidden flag is set before picking the nearest of the requested
             // kind.
-            Powerup.State[] well = Array.FindAll( powerups, pwr =>
+            Powerup.State[] visible = Array.FindAll( powerups, pwr =>
                                         !pwr.hidden && pwr.kind.Equals( kind, LanguagePrimitives.GenericEqualityComparer ) );
-            return selectClosest( V, state, well );
+            return selectClosest( V, state, visible );
         }
 
         public static FSharpOption<Powerup.State> selectClosestBonus( Vector3 V, Ship.State state, Powerup.State[] powerups ) {
             // Every kind is a bonus; hidden entries are skipped.
-            Powerup.State[] well = Array.FindAll( powerups, pwr => !pwr.hidden );
-            return selectClosest( V, state, well );
+            Powerup.State[] visible = Array.FindAll( powerups, pwr => !pwr.hidden );
+            return selectClosest( V, state, visible );
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace Asteroids {
             bool[] mark_array = new bool[asts.pos.Length];
             var results = new FSharpRef<FSharpList<int>>( FSharpList<int>.Empty );
 
-            // Queries the tree from its root with the ship's position and its radius radius.
+            // Queries the tree from its root with the ship's position and its radius.
             getImpact( asts_part, mark_array, results, ship.physx.pos, ship.props.radius, asts_part.node );
 
             BoundingSphere[] bounds = results.contents.Select( idx => asts.bsph[idx] ).ToArray();
