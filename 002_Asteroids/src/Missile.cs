@@ -393,17 +393,17 @@ namespace Asteroids {
         private static readonly Properties pebbleClassValue = createPebbleClass();
 
         private static Properties createPebbleClass() {
-              Properties pebble = Defaults.Missile.missileA;
+              Properties defaults = Defaults.Missile.missileA;
               
               // The ship, damage and steering of the missileA defaults. Fuel is 5 seconds.
               return new Properties(
-                pebble.ship,//: Ship.properties
+                defaults.ship,//: Ship.properties
                 5f,//fuel: float
-                pebble.explosion_damage*1f,//explosion_damage: float
+                defaults.explosion_damage*1f,//explosion_damage: float
                 13f,//explosion_radius: float
-                pebble.goal_params,//goal_params: steering_functions.goal_steering_parameters <
+                defaults.goal_params,//goal_params: steering_functions.goal_steering_parameters <
                 1999f,//pre_aim_delay: float
-                pebble.avoid_params);//avoid_params: steering_functions.avoidance_parameters <
+                defaults.avoid_params);//avoid_params: steering_functions.avoidance_parameters <
         }
 
         public static Properties pebble_class {
@@ -412,18 +412,18 @@ namespace Asteroids {
 	private static readonly Properties toothlessClassValue = createToothlessClass();
 
 	private static Properties createToothlessClass() {
-            Properties pebble = Defaults.Missile.missileB;
+            Properties defaults = Defaults.Missile.missileB;
 
             // Same as the pebble preset but built on the weaker missileB defaults, with 7
             // seconds of fuel.
             return new Properties(
-              pebble.ship,//: Ship.properties
+              defaults.ship,//: Ship.properties
               7f,//fuel: float
-              pebble.explosion_damage*1f,//explosion_damage: float
+              defaults.explosion_damage*1f,//explosion_damage: float
               13f,//explosion_radius: float
-              pebble.goal_params,//goal_params: steering_functions.goal_steering_parameters <
+              defaults.goal_params,//goal_params: steering_functions.goal_steering_parameters <
               1999f,//pre_aim_delay: float
-              pebble.avoid_params);//avoid_params: steering_functions.avoidance_parameters <
+              defaults.avoid_params);//avoid_params: steering_functions.avoidance_parameters <
 	}
 
 	//When the gun is broken it is not as effective
