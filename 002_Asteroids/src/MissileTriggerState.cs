@@ -22,7 +22,7 @@ namespace Asteroids
     {
       switch (@this.Tag)
       {
-        case 1:
+        case MissileTriggerState.Tags.Acquiring:
         {
           MissileTriggerState.Acquiring acquiring1 = (MissileTriggerState.Acquiring) @this;
           MissileTriggerState.Acquiring acquiring2 = (MissileTriggerState.Acquiring) objCast;
@@ -54,9 +54,9 @@ namespace Asteroids
 
           return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, x, y);
         }
-        case 2:
+        case MissileTriggerState.Tags.Launching:
           return ((MissileTriggerState.Launching) @this).item.CompareTo(((MissileTriggerState.Launching) objCast).item);
-        case 3:
+        case MissileTriggerState.Tags.Fired:
           return ((MissileTriggerState.Fired) @this).item.CompareTo(((MissileTriggerState.Fired) objCast).item);
         default:
           return 0;
@@ -85,7 +85,7 @@ namespace Asteroids
       {
         [DebuggerHidden]get
         {
-          return this.Tag == 0;
+          return this.Tag == Tags.Ready;
         }
       }
 
@@ -101,7 +101,7 @@ namespace Asteroids
       {
         [DebuggerHidden]get
         {
-          return this.Tag == 1;
+          return this.Tag == Tags.Acquiring;
         }
       }
 
@@ -117,7 +117,7 @@ namespace Asteroids
       {
         [DebuggerHidden]get
         {
-          return this.Tag == 2;
+          return this.Tag == Tags.Launching;
         }
       }
 
@@ -130,7 +130,7 @@ namespace Asteroids
       {
         [DebuggerHidden]get
         {
-          return this.Tag == 3;
+          return this.Tag == Tags.Fired;
         }
       }
 
@@ -146,7 +146,7 @@ namespace Asteroids
       {
         [DebuggerHidden]get
         {
-          return this.Tag == 4;
+          return this.Tag == Tags.Detonate;
         }
       }
 
@@ -168,8 +168,8 @@ namespace Asteroids
       /// <summary>
       /// Shared payload-free cases, created once.
       /// </summary>
-      [DebuggerBrowsable(DebuggerBrowsableState.Never)]internal static readonly MissileTriggerState _unique_Ready = new Ship.MissileTriggerState(0);
-      [DebuggerBrowsable(DebuggerBrowsableState.Never)]internal static readonly MissileTriggerState _unique_Detonate = new Ship.MissileTriggerState(4);
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]internal static readonly MissileTriggerState _unique_Ready = new Ship.MissileTriggerState(Tags.Ready);
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]internal static readonly MissileTriggerState _unique_Detonate = new Ship.MissileTriggerState(Tags.Detonate);
 
       public int Tag
       {
@@ -216,7 +216,7 @@ namespace Asteroids
             {
               switch (this.Tag)
               {
-                case 1:
+                case Tags.Acquiring:
                 {
                   Acquiring acquiring1 = (Acquiring) this;
                   Acquiring acquiring2 = (Acquiring) obj;
@@ -233,9 +233,9 @@ namespace Asteroids
                     return false;
                   }
                 }
-                case 2:
+                case Tags.Launching:
                   return ((Launching) this).item == ((Launching) obj).item;
-                case 3:
+                case Tags.Fired:
                   return ((Fired) this).item == ((Fired) obj).item;
                 default:
                   return true;
@@ -275,16 +275,16 @@ namespace Asteroids
             {
               switch (this.Tag)
               {
-                case 1:
+                case Tags.Acquiring:
                 {
                   Acquiring acquiring1 = (Acquiring) this;
                   Acquiring acquiring2 = (Acquiring) other;
 
                   return acquiring1.item1 == acquiring2.item1 && acquiring1.item2 == acquiring2.item2;
                 }
-                case 2:
+                case Tags.Launching:
                   return ((Launching) this).item == ((Launching) other).item;
-                case 3:
+                case Tags.Fired:
                   return ((Fired) this).item == ((Fired) other).item;
                 default:
                   return true;
@@ -323,7 +323,7 @@ namespace Asteroids
 
           switch (this.Tag)
           {
-            case 1:
+            case Tags.Acquiring:
             {
               Acquiring acquiring = (Acquiring) this;
               num = 1;
@@ -331,15 +331,15 @@ namespace Asteroids
               num = -1640531527 + (acquiring.item1 + ((num << 6) + (num >> 2)));
               return num;
             }
-            case 2:
+            case Tags.Launching:
               num = 2;
               num = -1640531527 + (((Launching) this).item + ((num << 6) + (num >> 2)));
               return num;
-            case 3:
+            case Tags.Fired:
               num = 3;
               num = -1640531527 + (((Fired) this).item + ((num << 6) + (num >> 2)));
               return num;
-            case 4:
+            case Tags.Detonate:
               return 4;
             default:
               return 0;
@@ -422,7 +422,7 @@ namespace Asteroids
       [Serializable,DebuggerDisplay("{__DebugDisplay(),nq}")]
       public class Acquiring : MissileTriggerState
       {
-        [DebuggerHidden]internal Acquiring(int item1, float item2) : base(1)
+        [DebuggerHidden]internal Acquiring(int item1, float item2) : base(Tags.Acquiring)
         {
           this.item1 = item1;
           this.item2 = item2;
@@ -454,7 +454,7 @@ namespace Asteroids
       [Serializable,DebuggerDisplay("{__DebugDisplay(),nq}")]
       public class Launching : MissileTriggerState
       {
-        [DebuggerHidden]internal Launching(int item) : base(2)
+        [DebuggerHidden]internal Launching(int item) : base(Tags.Launching)
         {
           this.item = item;
         }
@@ -475,7 +475,7 @@ namespace Asteroids
       [Serializable,DebuggerDisplay("{__DebugDisplay(),nq}")]
       public class Fired : MissileTriggerState
       {
-        [DebuggerHidden]internal Fired(int item) : base(3)
+        [DebuggerHidden]internal Fired(int item) : base(Tags.Fired)
         {
           this.item = item;
         }
