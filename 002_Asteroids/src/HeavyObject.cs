@@ -1,14 +1,7 @@
 using System;
 using System.Collections;
-using M=Microsoft.FSharp.Core.ExtraTopLevelOperators;
-
 using M2=Microsoft.FSharp.Core.Operators;
-using _i=Microsoft.FSharp.Core.OptionModule;
-using FSIntOpt=Microsoft.FSharp.Core.FSharpOption<int>;
-using FSStringOpt = Microsoft.FSharp.Core.FSharpOption<string>;
-using FSBoolOpt = Microsoft.FSharp.Core.FSharpOption<bool>;
 using FSVec = Microsoft.FSharp.Core.FSharpOption<Microsoft.Xna.Framework.Vector3>;
-using FSFloatOpt= Microsoft.FSharp.Core.FSharpOption<float>;
 using System.Collections.Generic;
 
 using Microsoft.FSharp.Collections;
@@ -17,9 +10,6 @@ using Microsoft.FSharp.Control;
 
 using Microsoft.FSharp.Core;
 
-using Num=Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions;
-
-using Unchecked=Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicOperators;
 using HeavyObject=Asteroids.HeavyObject;
 using State= Asteroids.HeavyObject.State;
 using Properties= Asteroids.HeavyObject.Properties;
@@ -33,8 +23,8 @@ namespace Asteroids
 		public sealed class Properties : IEquatable<Properties>, IStructuralEquatable, IComparable<Properties>, IComparable, IStructuralComparable
 		{
 			/// <summary>
-			/// Kept apart from massValue and never recomputed; nothing in the shown code checks
-			/// that the two stay reciprocal.
+			/// Kept apart from massValue and never recomputed; nothing checks that the two stay
+			/// reciprocal.
 			/// </summary>
 			internal float massValue;
 			internal float massInvValue;
@@ -150,8 +140,7 @@ namespace Asteroids
 
 			public int CompareTo(object obj)
 			{
-				var o_rhs= (Properties)obj;
-				return this.CompareTo(o_rhs);
+				return this.CompareTo((Properties)obj);
 			}
 
 			/// <summary>
@@ -163,7 +152,7 @@ namespace Asteroids
 				var s_rhs= (Properties)obj;
 				if (this != null)
 				{
-					if ((Properties)obj != null)
+					if (s_rhs != null)
 					{
 						int num;
 						float num2 = this.massValue;
@@ -225,7 +214,7 @@ namespace Asteroids
 				}
 				else
 				{
-					if ((Properties)obj != null)
+					if (s_rhs != null)
 					{
 						return -1;
 					}
@@ -531,9 +520,7 @@ namespace Asteroids
 			public  bool Equals(State obj)
 			{
 		
-				var st_rhs = obj.propsValue;
-				
-				if (this.propsValue.Equals(st_rhs))
+				if (this.propsValue.Equals(obj.propsValue))
 				{
 					
 					if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Vector3>(this.posValue, obj.posValue))

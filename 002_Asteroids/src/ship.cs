@@ -37,7 +37,7 @@ namespace Asteroids
     /// <summary>
     /// True when the jet pushes further along an axis on which the speed is already at max_speed.
     /// </summary>
-    internal static bool is_equal(float jet, float speed, float max_speed)
+    internal static bool pushes_past_max_speed(float jet, float speed, float max_speed)
     {
       return (jet > 0f && speed >= max_speed) || (jet < 0f && speed <= -max_speed);
     }
@@ -45,7 +45,7 @@ namespace Asteroids
     /// <summary>
     /// The fire button without laser time: shooting follows the button and the beam is off.
     /// </summary>
-    internal static State shootLaserBeam(State state, bool shoot, Unit unitVar)
+    internal static State shootFireballs(State state, bool shoot, Unit unitVar)
     {
       return new State(state.props, state.physx, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, shoot, false, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
     }
@@ -84,13 +84,13 @@ namespace Asteroids
     }
 
     /// <summary>
-    /// Returns a new State in which only the physics position is replaced. Rotation, velocity,
-    /// angular velocity and force carry over, because each "null as Vector3? ?? x" always yields x.
+    /// Returns a new State in which only the physics position is replaced. props, speed, impulses
+    /// and force carry over.
     /// </summary>
     [CompilationArgumentCounts(new int[]{1, 1})]
     public static State setPos(Vector3 pos, State ship)
     {
-      return new State(ship.props, new HeavyObject.State(ship.physx.props, (pos as Vector3? ?? ship.physx.pos), (null as Vector3? ?? ship.physx.speed), (null as Vector3? ?? ship.physx.impulses), (null as Vector3? ?? ship.physx.force)), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+      return new State(ship.props, new HeavyObject.State(ship.physx.props, pos, ship.physx.speed, ship.physx.impulses, ship.physx.force), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
     }
   }
 
