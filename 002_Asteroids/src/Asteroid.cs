@@ -126,7 +126,7 @@ namespace Asteroids
                 {
                     return obj == null;
                 }
-                return Asteroid.vj(this, obj, null);
+                return Asteroid.equalProperties(this, obj, null);
             }
 
             public override bool Equals(object obj)
@@ -353,7 +353,7 @@ namespace Asteroids
                     {
                         // Compares field by field with the supplied comparer. Arrays are compared
                         // by their elements through that comparer, not by reference.
-                        return this._num_asteroid_models == other._num_asteroid_models && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Vector3[]>(comp, this._pos, other._pos) && (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Vector3[]>(comp, this._speed, other._speed) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Vector3[]>(comp, this._wspeed, other._wspeed)) && (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Quaternion[]>(comp, this._wpos, other._wpos) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<BoundingSphere[]>(comp, this._bsph, other._bsph) && Asteroid.vl(this, other, comp, null));
+                        return this._num_asteroid_models == other._num_asteroid_models && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Vector3[]>(comp, this._pos, other._pos) && (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Vector3[]>(comp, this._speed, other._speed) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Vector3[]>(comp, this._wspeed, other._wspeed)) && (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Quaternion[]>(comp, this._wpos, other._wpos) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<BoundingSphere[]>(comp, this._bsph, other._bsph) && Asteroid.equalArraysFromHeatLevel(this, other, comp, null));
                     }
                     return false;
                 }
@@ -368,7 +368,7 @@ namespace Asteroids
                 }
                 if (obj != null && (this._num_asteroid_models == obj._num_asteroid_models && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Vector3[]>(this._pos, obj._pos) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Vector3[]>(this._speed, obj._speed)))
                 {
-                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Vector3[]>(this._wspeed, obj._wspeed) && Asteroid.vm(this, obj, null);
+                    return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Vector3[]>(this._wspeed, obj._wspeed) && Asteroid.equalArraysFromWpos(this, obj, null);
                 }
                 return false;
             }
@@ -384,7 +384,7 @@ namespace Asteroids
             }
         }
 
-        internal static bool vj(Asteroid.Properties @this, Asteroid.Properties obj, Unit unitVar)
+        internal static bool equalProperties(Asteroid.Properties @this, Asteroid.Properties obj, Unit unitVar)
         {
             return obj != null && @this._radius == obj._radius && @this._mass == obj._mass && @this._heat_rate == obj._heat_rate
                 && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Color[]>(@this._colors, obj._colors);
@@ -393,7 +393,7 @@ namespace Asteroids
         /// <summary>
         /// The fields that AsteroidArrays.Equals(object, IEqualityComparer) leaves: heat_level on.
         /// </summary>
-        internal static bool vl(Asteroid.AsteroidArrays @this, Asteroid.AsteroidArrays other, IEqualityComparer comp, Unit unitVar)
+        internal static bool equalArraysFromHeatLevel(Asteroid.AsteroidArrays @this, Asteroid.AsteroidArrays other, IEqualityComparer comp, Unit unitVar)
         {
             return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float[]>(comp, @this._heat_level, other._heat_level)
                 && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<float[]>(comp, @this._mass, other._mass)
@@ -408,18 +408,18 @@ namespace Asteroids
         /// <summary>
         /// The fields that AsteroidArrays.Equals(AsteroidArrays) leaves: wpos on.
         /// </summary>
-        internal static bool vm(Asteroid.AsteroidArrays @this, Asteroid.AsteroidArrays obj, Unit unitVar)
+        internal static bool equalArraysFromWpos(Asteroid.AsteroidArrays @this, Asteroid.AsteroidArrays obj, Unit unitVar)
         {
             return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Quaternion[]>(@this._wpos, obj._wpos)
                 && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<BoundingSphere[]>(@this._bsph, obj._bsph)
-                && Asteroid.vl(@this, obj, LanguagePrimitives.GenericEqualityERComparer, null);
+                && Asteroid.equalArraysFromHeatLevel(@this, obj, LanguagePrimitives.GenericEqualityERComparer, null);
         }
 
         /// <summary>
         /// +1 when the bit of the child number is set, else -1: the eight children take the
         /// eight corners.
         /// </summary>
-        internal static float vq(int child, int bit)
+        internal static float cornerSign(int child, int bit)
         {
             return (child & bit) != 0 ? 1f : -1f;
         }
@@ -1350,14 +1350,14 @@ namespace Asteroids
                     color = arr.rank_color[rank - 1];
                 // Each child is offset by two parent radii from the parent's centre, so the
                 // half-radius children start apart from each other and from the parent's old
-                // volume. The direction comes from vq applied to the child number, one call per
+                // volume. The direction comes from cornerSign applied to the child number, one call per
                 // axis.
-                Vector3 vector2 = 2f * radius0 * new Vector3(Asteroid.vq(child, 1), Asteroid.vq(child, 2), Asteroid.vq(child, 4));
+                Vector3 vector2 = 2f * radius0 * new Vector3(Asteroid.cornerSign(child, 1), Asteroid.cornerSign(child, 2), Asteroid.cornerSign(child, 4));
                 // The ejection velocity is a scale in [5, 10) times a per-axis jitter in [0.6,
                 // 1.4). The jitter is r * 0.8 + 1 - 0.4 with r in [0, 1), applied to the same
-                // per-axis vq term as the offset. For example, r = 0.5 gives 1.0, so that axis
+                // per-axis cornerSign term as the offset. For example, r = 0.5 gives 1.0, so that axis
                 // keeps its full share.
-                Vector3 vector1 = 5f * (1f + (float)Util.rnd.NextDouble()) * new Vector3(((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.vq(child, 1), ((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.vq(child, 2), ((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.vq(child, 4));
+                Vector3 vector1 = 5f * (1f + (float)Util.rnd.NextDouble()) * new Vector3(((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 1), ((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 2), ((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 4));
                 Vector3 vector2_1 = pos0 + vector2;
                 float num2 = radius0 / 2f;
                 arr.pos[broken] = vector2_1;
