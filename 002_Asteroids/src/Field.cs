@@ -164,7 +164,7 @@ namespace Asteroids
         /// <summary>
         /// The sphere's extent along one axis lies within [-field_size, field_size].
         /// </summary>
-        internal static bool ra(float field_size, float radius, float coord)
+        internal static bool withinFieldOnAxis(float field_size, float radius, float coord)
         {
             return coord - radius >= -field_size && coord + radius <= field_size;
         }
@@ -186,15 +186,15 @@ namespace Asteroids
             }
             return impulse;
         }
-        internal static Fireball.State ru(Vector3 V, Fireball.State fb)
+        internal static Fireball.State warpFireball(Vector3 V, Fireball.State fb)
         {
             return new Fireball.State(fb.life_time_left, WarpCoord.warp(V, fb.pos), fb.speed, fb.radius, fb.owner);
         }
-        internal static FSharpOption<Missile.State> rw(Vector3 V, float dt, FSharpOption<Missile.State> m)
+        internal static FSharpOption<Missile.State> moveShipMissile(Vector3 V, float dt, FSharpOption<Missile.State> m)
         {
             return m == null ? null : FSharpOption<Missile.State>.Some(Field.moveMissile(V, dt, m.Value));
         }
-        internal static void sc(FSharpFunc<Missile.State, Unit> onMissileDetonation, Missile.State m)
+        internal static void reportIfDetonating(FSharpFunc<Missile.State, Unit> onMissileDetonation, Missile.State m)
         {
             if (m.is_detonating)
                 onMissileDetonation.Invoke(m);
@@ -207,8 +207,8 @@ namespace Asteroids
         {
             Vector3 center = bsph.Center;
             float radius = bsph.Radius;
-            if (Field.ra(field_size, radius, center.X) && Field.ra(field_size, radius, center.Y))
-                return Field.ra(field_size, radius, center.Z);
+            if (Field.withinFieldOnAxis(field_size, radius, center.X) && Field.withinFieldOnAxis(field_size, radius, center.Y))
+                return Field.withinFieldOnAxis(field_size, radius, center.Z);
             return false;
         }
         internal static FSharpFunc<BoundingSphere, bool> apartFrom(BoundingSphere ast1)
@@ -982,7 +982,7 @@ namespace Asteroids
             Fireball.State[] fireballStateArray1 = Fireball.updateMany(dt, fireballs);
             Fireball.State[] fireballStateArray2 = new Fireball.State[fireballStateArray1.Length];
             for (int index9 = 0; index9 < fireballStateArray1.Length; ++index9)
-                fireballStateArray2[index9] = Field.ru(V, fireballStateArray1[index9]);
+                fireballStateArray2[index9] = Field.warpFireball(V, fireballStateArray1[index9]);
 
             Missile.State[] missileStateArray1 = new Missile.State[missiles.Length];
             for (int index11 = 0; index11 < missiles.Length; ++index11)
@@ -990,7 +990,7 @@ namespace Asteroids
 
             FSharpOption<Missile.State>[] fsharpOptionArray1 = new FSharpOption<Missile.State>[ship_missiles.Length];
             for (int index13 = 0; index13 < ship_missiles.Length; ++index13)
-                fsharpOptionArray1[index13] = Field.rw(V, dt, ship_missiles[index13]);
+                fsharpOptionArray1[index13] = Field.moveShipMissile(V, dt, ship_missiles[index13]);
 
             return new Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]>(asteroids2, ships_upd, powerupStateArray2, fireballStateArray2, missileStateArray1, fsharpOptionArray1);
         }
@@ -1196,7 +1196,7 @@ namespace Asteroids
             Ship.State[] shipArray1 = ArrayModule.Map2<Ship.State, Ship.MissileTriggerState, Ship.State>(new Field.SetTrigger(), ships_targ, missileTriggerStateArray);
 
             for (int index5 = 0; index5 < steeredMissiles.Length; ++index5)
-                Field.sc(onMissileDetonation, steeredMissiles[index5]);
+                Field.reportIfDetonating(onMissileDetonation, steeredMissiles[index5]);
             for (int maxA = 0; maxA < missiles.Length; ++maxA)
                 Field.reportDetonation(onMissileDetonation, missiles[maxA]);
             timers[0].Stop();
