@@ -14,14 +14,14 @@ namespace Asteroids {
             return float.IsNaN(x);
         }
         [SpecialName]
-        public static FSharpOption<Unit> xa(float x) {
+        public static FSharpOption<Unit> matchNoIntersection(float x) {
             if (float.IsNaN(x)) {
                 return FSharpOption<Unit>.Some((Unit)null);
             }
             return null;
         }
         [SpecialName]
-        public static FSharpOption<float> xb(float x) {
+        public static FSharpOption<float> matchIntersection(float x) {
             if (float.IsNaN(x)) {
                 return null;
             }
