@@ -38,7 +38,7 @@ namespace Asteroids
         {
             get
             {
-                return global::StartupCode.Field.timerSource;
+                return global::StartupCode.Field.timerLabels;
             }
         }
         internal static int timerCount
@@ -52,18 +52,18 @@ namespace Asteroids
         {
             get
             {
-                return global::StartupCode.Field.timerArray;
+                return global::StartupCode.Field.timerWatches;
             }
         }
         public static double acc_time
         {
             get
             {
-                return global::StartupCode.Field.frames;
+                return global::StartupCode.Field.acc_time;
             }
             set
             {
-                global::StartupCode.Field.frames = value;
+                global::StartupCode.Field.acc_time = value;
             }
         }
         /// <summary>
@@ -524,7 +524,7 @@ namespace Asteroids
         {
             get
             {
-                return global::StartupCode.Field.render_points;
+                return global::StartupCode.Field.emptyPlink;
             }
         }
         internal static Vector3 shipAsteroidImpulse(float ast_response, float ship_response, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Ship.State ship)

@@ -18,47 +18,46 @@ namespace StartupCode
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         internal static readonly Stopwatch[] timers;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal static readonly string[] timerSource;
+        internal static readonly string[] timerLabels;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         internal static readonly int timerCount;
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal static readonly Stopwatch[] timerArray;
+        internal static readonly Stopwatch[] timerWatches;
         static Field()
         {
-            timerSource = Asteroids.Field.timer_names;
-            // A null timerSource stops type setup here, so no timer fields get assigned.
-            if (timerSource == null)
+            timerLabels = Asteroids.Field.timer_names;
+            // A null timerLabels stops type setup here, so no timer fields get assigned.
+            if (timerLabels == null)
             {
                 throw new System.ArgumentNullException("array");
             }
-            timerCount = timerSource.Length;
-            timerArray = new Stopwatch[timerCount];
+            timerCount = timerLabels.Length;
+            timerWatches = new Stopwatch[timerCount];
             {
                 int count = timerCount;
                 // Every slot below timerCount gets its own Stopwatch before timers is taken, so readers
                 // of timers never see a null entry within that range.
                 for (int index = 0; index < count; index++)
                 {
-                    Stopwatch[] result = timerArray;
-                    result[index] = new Stopwatch();
+                    timerWatches[index] = new Stopwatch();
                 }
             }
             // This stores the same array reference, so Stopwatches started through timers are the
             // ones filled above.
-            timers = timerArray;
-            // frames is a double, so it can count past int range without wrapping.
-            frames = 0.0;
+            timers = timerWatches;
+            // acc_time sums the frame times in seconds until checkPrintProf resets it.
+            acc_time = 0.0;
         }
         #endregion
 
-        #region Frames
+        #region Accumulated time
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal static double frames;
+        internal static double acc_time;
         #endregion
 
-        #region Renderpoints
+        #region Plink points
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal static readonly List<Vector3> render_points = new List<Vector3>();
+        internal static readonly List<Vector3> emptyPlink = new List<Vector3>();
         #endregion
 
         #region Missiles
