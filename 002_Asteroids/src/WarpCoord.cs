@@ -30,15 +30,13 @@ namespace Asteroids
         public static float distSq(Vector3 w, Vector3 x, Vector3 y)
         {
             Vector3 a = warp(w, x - y);
-            Vector3 b = a;
-            return b.LengthSquared();
+            return a.LengthSquared();
         }
 
         public static float dist(Vector3 w, Vector3 x, Vector3 y)
         {
             Vector3 a = warp(w, x - y);
-            Vector3 b = a;
-            return b.Length();
+            return a.Length();
         }
 
         /// <summary>
@@ -49,40 +47,36 @@ namespace Asteroids
         /// </summary>
         public static Vector3[] getAlternativePositions(Vector3 V, Vector3 pos, Vector3 dir)
         {
-            Vector3 f = V;
-            float g = 2f;
-            Vector3 h;
+            Vector3 edgeX;
             if (dir.X > 0f)
             {
-                h = -Vector3.UnitX * f.X;
+                edgeX = -Vector3.UnitX * V.X;
             }
             else
             {
-                h = Vector3.UnitX * f.X;
+                edgeX = Vector3.UnitX * V.X;
             }
-            Vector3 difX = g * h;
-            float j = 2f;
-            Vector3 k;
+            Vector3 difX = 2f * edgeX;
+            Vector3 edgeY;
             if (dir.Y > 0f)
             {
-                k = -Vector3.UnitY * f.Y;
+                edgeY = -Vector3.UnitY * V.Y;
             }
             else
             {
-                k = Vector3.UnitY * f.Y;
+                edgeY = Vector3.UnitY * V.Y;
             }
-            Vector3 difY = j * k;
-            float l = 2f;
-            Vector3 m;
+            Vector3 difY = 2f * edgeY;
+            Vector3 edgeZ;
             if (dir.Z > 0f)
             {
-                m = -Vector3.UnitZ * f.Z;
+                edgeZ = -Vector3.UnitZ * V.Z;
             }
             else
             {
-                m = Vector3.UnitZ * f.Z;
+                edgeZ = Vector3.UnitZ * V.Z;
             }
-            Vector3 difZ = l * m;
+            Vector3 difZ = 2f * edgeZ;
             return alternativeOffsets(difX, difY, difZ).ToArray();
         }
 
