@@ -53,11 +53,9 @@ namespace Asteroids {
         {
           if(obj is Timer)
           {
-            Timer x = this;
-            Timer y = obj;
             IComparer comp = LanguagePrimitives.GenericComparer;
-            float num = x.item;
-            float num2 = y.item;
+            float num = item;
+            float num2 = obj.item;
             {
               if (num < num2) {
                 return -1;
@@ -94,12 +92,10 @@ namespace Asteroids {
         Timer y = (Timer)obj;
         if(this is Timer)
         {
-          if((Timer)obj is Timer)
+          if(y is Timer)
           {
-            Timer x = this;
-            Timer y2 = y;
-            float num = x.item;
-            float num2 = y2.item;
+            float num = item;
+            float num2 = y.item;
             {
               if (num < num2) {
                 return -1;
@@ -115,7 +111,7 @@ namespace Asteroids {
           }
           return 1;
         }
-        else if((Timer)obj is Timer)
+        else if(y is Timer)
         {
           return -1;
         }
@@ -126,10 +122,9 @@ namespace Asteroids {
       {
         if(this is Timer)
         {
-          Timer self = this;
           {
             int result = 0;
-            result = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, self.item) + ((result << 6) + (result >> 2)));
+            result = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, item) + ((result << 6) + (result >> 2)));
             return result;
           }
         }
@@ -148,9 +143,7 @@ namespace Asteroids {
           Timer timer = obj as Timer ;
           if(timer != null)
           {
-            Timer y = this;
-            Timer y2 = timer;
-            return y.item == y2.item;
+            return item == timer.item;
           }
           return false;
         }
@@ -168,11 +161,9 @@ namespace Asteroids {
 
         else if(!(obj == null))
         {
-          Timer x = this;
-          Timer y = obj;
           {
-            float num = x.item;
-            float num2 = y.item;
+            float num = item;
+            float num2 = obj.item;
             // Two NaN items count as equal here, unlike the == check in Equals(object,
             // IEqualityComparer).
             if(num != num && !(num2 == num2))
