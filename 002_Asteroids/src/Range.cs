@@ -122,10 +122,10 @@ namespace Asteroids {
 
       public List<a> store { get { return _store; } }
 
-      public RangeAndStore ( Range c , List<a> b )
+      public RangeAndStore ( Range range , List<a> store )
       {
-        _range = c;
-        _store = b;
+        _range = range;
+        _store = store;
       }
 
       public a Item(int i)
@@ -151,7 +151,7 @@ namespace Asteroids {
           return false;
         var other = (RangeAndStore<a>)obj;
         // Ranges are compared first; the store is only checked when the ranges match.
-        if(_range.Equals((object)other._range, comp))
+        if(_range.Equals(other._range, comp))
           return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<List<a>>(comp, _store, other._store);
         return false;
       }
@@ -365,7 +365,7 @@ namespace Asteroids {
         // to distinct indices.
         return results;
       } finally {
-        ((IDisposable)notify).Dispose();
+        notify.Dispose();
       }
     }
 
@@ -393,7 +393,7 @@ namespace Asteroids {
           // being written.
           var datum = store[data.first + i];
           var idx = i;
-          System.Threading.ThreadPool.QueueUserWorkItem( _idunnolol =>
+          System.Threading.ThreadPool.QueueUserWorkItem( unused =>
           {
             
             var r = func.Invoke(datum);
@@ -411,7 +411,7 @@ namespace Asteroids {
         System.Threading.Thread.MemoryBarrier(); 
         return results;
       } finally {
-        ((IDisposable)notify).Dispose();
+        notify.Dispose();
       }
     }
 
@@ -438,10 +438,10 @@ namespace Asteroids {
         var range = ranges[i2];
         var stop = range.Item2;
         var start = range.Item1;
-        bool flag = System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new MapiParallelWork<T0,T1>(func, data, results, cntr, notify, stop, start).Invoke));
+        System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new MapiParallelWork<T0,T1>(func, data, results, cntr, notify, stop, start).Invoke));
       }
-      bool flag2 = notify.WaitOne();
-      ((IDisposable)notify).Dispose();
+      notify.WaitOne();
+      notify.Dispose();
       return results;
     }
 
@@ -461,13 +461,13 @@ namespace Asteroids {
           {
             // Each item is fetched on the calling thread, so getValue needs no thread safety.
             var item = FSharpFunc<c,int>.InvokeFast( getValue , items , i );
-            bool flag = System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new IteriGenericWork<a>(func, cntr, notify, i, item).Invoke));
+            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new IteriGenericWork<a>(func, cntr, notify, i, item).Invoke));
           }
-          bool flag2 = notify.WaitOne();
+          notify.WaitOne();
           /* Make sure memory changes done by other threads are visible on this thread. */
           System.Threading.Thread.MemoryBarrier(); 
         } finally {
-          ((IDisposable)notify).Dispose();
+          notify.Dispose();
         }
       }
     }
@@ -488,13 +488,13 @@ namespace Asteroids {
           for ( int i = 0; i <= count-1; ++i ){
 
             var item = data[i];
-            bool flag = System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new IteriParallelWork<a>(func, cntr, notify, i, item).Invoke));
+            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new IteriParallelWork<a>(func, cntr, notify, i, item).Invoke));
           }
-          bool flag2 = notify.WaitOne();
+          notify.WaitOne();
           /* Make sure memory changes done by other threads are visible on this thread. */
           System.Threading.Thread.MemoryBarrier(); 
         } finally {
-          ((IDisposable)notify).Dispose();
+          notify.Dispose();
         }
       } 
     }
@@ -515,13 +515,13 @@ namespace Asteroids {
           {
             // i passed to func is the index within the range, not the position in the store.
             var item = store[data.first + i];
-            bool flag = System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new IteriRangeWork<a>(func, cntr, notify, i, item).Invoke));
+            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(new IteriRangeWork<a>(func, cntr, notify, i, item).Invoke));
           }
-          bool flag2 = notify.WaitOne();
+          notify.WaitOne();
           /* Make sure memory changes done by other threads are visible on this thread. */
           System.Threading.Thread.MemoryBarrier(); 
         } finally {
-          ((IDisposable)notify).Dispose();
+          notify.Dispose();
         }
       } 
     }
