@@ -1524,64 +1524,51 @@ namespace Asteroids
     {
       while (true)
       {
-        Vector3 pos_2 = pos;
         if (!(node is Node.Internal))
         {
           break;
         }
-        Node.Internal metaData = (Node.Internal) node;
-        Node nx = metaData.item5;
-        Plane partition = metaData.item2;
-        Node nz = metaData.item4;
-        float k = metaData.item3;
-        switch (partition.Tag)
+        Node.Internal internalNode = (Node.Internal) node;
+        Node upper = internalNode.item5;
+        Plane plane = internalNode.item2;
+        Node lower = internalNode.item4;
+        float split = internalNode.item3;
+        switch (plane.Tag)
         {
           case 0:
           {
-            if (pos_2.X < k)
+            if (pos.X < split)
             {
-              Vector3 pos_3 = pos;
-              node = nz;
-              pos = pos_3;
+              node = lower;
             }
             else
             {
-              Vector3 pos_4 = pos;
-              node = nx;
-              pos = pos_4;
+              node = upper;
             }
             break;
           }
           case 1:
           {
-            if (pos_2.Y < k)
+            if (pos.Y < split)
             {
-              Vector3 pos_5 = pos;
-              node = nz;
-              pos = pos_5;
+              node = lower;
             }
             else
             {
-              Vector3 pos_6 = pos;
-              node = nx;
-              pos = pos_6;
+              node = upper;
             }
             break;
           }
           case 2:
             {
-              if (pos_2.Z < k)
+              if (pos.Z < split)
               {
-                Vector3 pos_7 = pos;
-                node = nz;
-                pos = pos_7;
+                node = lower;
                 // The Z case continues directly. The X and Y cases reach the same loop head by
                 // break, since the switch sits inside the while loop.
                 continue;
               }
-              Vector3 pos_8 = pos;
-              node = nx;
-              pos = pos_8;
+              node = upper;
               break;
             }
         }
@@ -1621,135 +1608,80 @@ namespace Asteroids
     {
       while (true)
       {
-        Vector3 pos_2 = pos;
         if (node is Node.Leaf)
         {
           Node.Leaf obj = (Node.Leaf) node;
           result.Add(obj.item);
           break;
         }
-        Node.Internal metaData = (Node.Internal) node;
-        Node nx = metaData.item5;
-        Plane partition = metaData.item2;
-        Node nz = metaData.item4;
-        float k = metaData.item3;
-        NodeData metaData_2 = metaData.item1;
-        switch (partition.Tag)
+        Node.Internal internalNode = (Node.Internal) node;
+        Node upper = internalNode.item5;
+        Plane plane = internalNode.item2;
+        Node lower = internalNode.item4;
+        float split = internalNode.item3;
+        NodeData splitData = internalNode.item1;
+        switch (plane.Tag)
         {
           case 0:
           {
             // Same rule as the item walk: padding by the node's largest radius keeps any item
             // whose sphere could reach the query sphere.
-            if (pos_2.X + radius + metaData_2.radius < k)
+            if (pos.X + radius + splitData.radius < split)
             {
-              Vector3 vector3_8 = pos;
-              float max_radius = radius;
-              List<NodeData> result_5 = result;
-              node = nz;
-              result = result_5;
-              radius = max_radius;
-              pos = vector3_8;
+              node = lower;
             }
             else
             {
-              if (pos_2.X - radius - metaData_2.radius > k)
+              if (pos.X - radius - splitData.radius > split)
               {
-                Vector3 vector3 = pos;
-                float max_radius_3 = radius;
-                List<NodeData> result_3 = result;
-                node = nx;
-                result = result_3;
-                radius = max_radius_3;
-                pos = vector3;
+                node = upper;
               }
               else
               {
                 // When the sphere straddles the split, the lower child is recursed and the upper
                 // child continues in the loop.
-                SpacePartitioning.loop(pos, radius, result, nz);
-                Vector3 vector3_7 = pos;
-                float max_radius_4 = radius;
-                List<NodeData> result_4 = result;
-                node = nx;
-                result = result_4;
-                radius = max_radius_4;
-                pos = vector3_7;
+                SpacePartitioning.loop(pos, radius, result, lower);
+                node = upper;
               }
             }
             break;
           }
           case 1:
           {
-            if (pos_2.Y + radius + metaData_2.radius < k)
+            if (pos.Y + radius + splitData.radius < split)
             {
-              Vector3 vector3_9 = pos;
-              float max_radius_5 = radius;
-              List<NodeData> result_6 = result;
-              node = nz;
-              result = result_6;
-              radius = max_radius_5;
-              pos = vector3_9;
+              node = lower;
             }
             else
             {
-              if (pos_2.Y - radius - metaData_2.radius > k)
+              if (pos.Y - radius - splitData.radius > split)
               {
-                Vector3 vector3_2 = pos;
-                float max_radius_6 = radius;
-                List<NodeData> result_7 = result;
-                node = nx;
-                result = result_7;
-                radius = max_radius_6;
-                pos = vector3_2;
+                node = upper;
               }
               else
               {
-                SpacePartitioning.loop(pos, radius, result, nz);
-                Vector3 vector3_5 = pos;
-                float max_radius_7 = radius;
-                List<NodeData> result_8 = result;
-                node = nx;
-                result = result_8;
-                radius = max_radius_7;
-                pos = vector3_5;
+                SpacePartitioning.loop(pos, radius, result, lower);
+                node = upper;
               }
             }
             break;
           }
           case 2:
             {
-              if (pos_2.Z + radius + metaData_2.radius < k)
+              if (pos.Z + radius + splitData.radius < split)
               {
-                Vector3 vector3_3 = pos;
-                float max_radius_9 = radius;
-                List<NodeData> result_10 = result;
-                node = nz;
-                result = result_10;
-                radius = max_radius_9;
-                pos = vector3_3;
+                node = lower;
               }
               else
               {
-                if (pos_2.Z - radius - metaData_2.radius > k)
+                if (pos.Z - radius - splitData.radius > split)
                 {
-                  Vector3 vector3_4 = pos;
-                  float max_radius_10 = radius;
-                  List<NodeData> result_11 = result;
-                  node = nx;
-                  result = result_11;
-                  radius = max_radius_10;
-                  pos = vector3_4;
+                  node = upper;
                 }
                 else
                 {
-                  SpacePartitioning.loop(pos, radius, result, nz);
-                  Vector3 vector3_6 = pos;
-                  float max_radius_11 = radius;
-                  List<NodeData> result_12 = result;
-                  node = nx;
-                  result = result_12;
-                  radius = max_radius_11;
-                  pos = vector3_6;
+                  SpacePartitioning.loop(pos, radius, result, lower);
+                  node = upper;
                 }
               }
               break;
@@ -1771,13 +1703,11 @@ namespace Asteroids
           result.Add(obj.item);
           break;
         }
-        Node.Internal metaData = (Node.Internal) node;
-        Node nx = metaData.item5;
-        Node nz = metaData.item4;
-        SpacePartitioning.loop_all(result, nz);
-        List<NodeData> result_2 = result;
-        node = nx;
-        result = result_2;
+        Node.Internal internalNode = (Node.Internal) node;
+        Node upper = internalNode.item5;
+        Node lower = internalNode.item4;
+        SpacePartitioning.loop_all(result, lower);
+        node = upper;
       }
     }
   }
