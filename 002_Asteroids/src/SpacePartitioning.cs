@@ -1520,7 +1520,7 @@ namespace Asteroids
     /// the coordinate is strictly below the split and to item5 otherwise, which matches how the
     /// build placed items.
     /// </summary>
-    internal static NodeData some_node(Vector3 pos, Node node)
+    internal static NodeData leafDataAt(Vector3 pos, Node node)
     {
       while (true)
       {
@@ -1589,14 +1589,14 @@ namespace Asteroids
     public static List<NodeData> intersectingBoxesOf(Vector3 pos, float radius, Root partition)
     {
       List<NodeData> result = new List<NodeData>();
-      SpacePartitioning.loop(pos, radius, result, partition.node);
+      SpacePartitioning.collectIntersectingBoxes(pos, radius, result, partition.node);
       return result;
     }
 
     public static List<NodeData> allBoxesOf(Root partition)
     {
       List<NodeData> result = new List<NodeData>();
-      SpacePartitioning.loop_all(result, partition.node);
+      SpacePartitioning.collectAllBoxes(result, partition.node);
       return result;
     }
 
@@ -1604,7 +1604,7 @@ namespace Asteroids
     /// Collects the NodeData of each leaf that may touch the sphere, using the same pruning as
     /// IntersectingItemsClosure. Results are appended to result, which is not cleared first.
     /// </summary>
-    internal static void loop(Vector3 pos, float radius, List<NodeData> result, Node node)
+    internal static void collectIntersectingBoxes(Vector3 pos, float radius, List<NodeData> result, Node node)
     {
       while (true)
       {
@@ -1640,7 +1640,7 @@ namespace Asteroids
               {
                 // When the sphere straddles the split, the lower child is recursed and the upper
                 // child continues in the loop.
-                SpacePartitioning.loop(pos, radius, result, lower);
+                SpacePartitioning.collectIntersectingBoxes(pos, radius, result, lower);
                 node = upper;
               }
             }
@@ -1660,7 +1660,7 @@ namespace Asteroids
               }
               else
               {
-                SpacePartitioning.loop(pos, radius, result, lower);
+                SpacePartitioning.collectIntersectingBoxes(pos, radius, result, lower);
                 node = upper;
               }
             }
@@ -1680,7 +1680,7 @@ namespace Asteroids
                 }
                 else
                 {
-                  SpacePartitioning.loop(pos, radius, result, lower);
+                  SpacePartitioning.collectIntersectingBoxes(pos, radius, result, lower);
                   node = upper;
                 }
               }
@@ -1693,7 +1693,7 @@ namespace Asteroids
     /// <summary>
     /// Appends every leaf's NodeData in order from item4 to item5, with no pruning.
     /// </summary>
-    internal static void loop_all(List<NodeData> result, Node node)
+    internal static void collectAllBoxes(List<NodeData> result, Node node)
     {
       while (true)
       {
@@ -1706,7 +1706,7 @@ namespace Asteroids
         Node.Internal internalNode = (Node.Internal) node;
         Node upper = internalNode.item5;
         Node lower = internalNode.item4;
-        SpacePartitioning.loop_all(result, lower);
+        SpacePartitioning.collectAllBoxes(result, lower);
         node = upper;
       }
     }
