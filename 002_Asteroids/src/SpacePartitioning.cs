@@ -1286,12 +1286,12 @@ namespace Asteroids
       {
         // The radius is taken before any sort, but sorting only reorders the same slice, so the
         // maximum is unchanged. This radius pads every query test against this node.
-        float num = FSharpFunc<int, int>.InvokeFast<float>(getMaxRadius, first_item, item_count);
+        float maxRadius = FSharpFunc<int, int>.InvokeFast<float>(getMaxRadius, first_item, item_count);
         // A leaf is made when the slice is small enough or the depth cap is hit. An empty slice
         // becomes a leaf whenever count_limit is zero or more.
         if (item_count <= count_limit || depth >= max_depth)
         {
-          return Node.NewLeaf(new NodeData(first_item, item_count, num));
+          return Node.NewLeaf(new NodeData(first_item, item_count, maxRadius));
         }
         switch (plane.Tag)
         {
@@ -1316,7 +1316,7 @@ namespace Asteroids
         // 10..12 go to item4 and items 13..16 go to item5, splitting at the position of items[13].
         int length = item_count / 2;
         int i = first_item + length;
-        float num_2;
+        float split;
         switch (plane.Tag)
         {
           case 0:
@@ -1326,19 +1326,19 @@ namespace Asteroids
             // in item4 has a coordinate no greater than it and every item in item5 has one no
             // smaller.
             Vector3 vector3 = getPos.Invoke(items[i]);
-            num_2 = vector3.X;
+            split = vector3.X;
             break;
           }
           case 1:
           {
             Vector3 vector3 = getPos.Invoke(items[i]);
-            num_2 = vector3.Y;
+            split = vector3.Y;
             break;
           }
           case 2:
             {
               Vector3 vector3 = getPos.Invoke(items[i]);
-              num_2 = vector3.Z;
+              split = vector3.Z;
               break;
             }
         }
@@ -1354,15 +1354,15 @@ namespace Asteroids
           case 0:
           default:
           {
-            return Node.NewInternal(new NodeData(first_item, item_count, num), plane, num_2, first, second);
+            return Node.NewInternal(new NodeData(first_item, item_count, maxRadius), plane, split, first, second);
           }
           case 1:
           {
-            return Node.NewInternal(new NodeData(first_item, item_count, num), plane, num_2, first, second);
+            return Node.NewInternal(new NodeData(first_item, item_count, maxRadius), plane, split, first, second);
           }
           case 2:
             {
-              return Node.NewInternal(new NodeData(first_item, item_count, num), plane, num_2, first, second);
+              return Node.NewInternal(new NodeData(first_item, item_count, maxRadius), plane, split, first, second);
             }
         }
       }
@@ -1413,14 +1413,14 @@ namespace Asteroids
             }
             return null;
           }
-          Node.Internal obj2 = (Node.Internal) node;
-          Node nx = obj2.item5;
+          Node.Internal internalNode = (Node.Internal) node;
+          Node upper = internalNode.item5;
           // In this walk item4 holds the lower half and item5 the upper half.
-          Plane partition = obj2.item2;
-          Node nz = obj2.item4;
-          float k = obj2.item3;
-          NodeData metaData = obj2.item1;
-          switch (partition.Tag)
+          Plane plane = internalNode.item2;
+          Node lower = internalNode.item4;
+          float split = internalNode.item3;
+          NodeData splitData = internalNode.item1;
+          switch (plane.Tag)
           {
             case 0:
             default:
@@ -1428,66 +1428,66 @@ namespace Asteroids
               // The query sphere's reach plus the largest item radius of this node is fully below
               // the split, so only item4 can hold a hit. item4 holds the lower half after sorting
               // on this axis.
-              if (pos.X + radius + metaData.radius < k)
+              if (pos.X + radius + splitData.radius < split)
               {
-                node = nz;
+                node = lower;
               }
               else
               {
                 // The query sphere minus the same padding lies fully above the split, so only
                 // item5 can hold a hit. Items exactly at the split sorted into item5 because the
                 // split value comes from its first item.
-                if (pos.X - radius - metaData.radius > k)
+                if (pos.X - radius - splitData.radius > split)
                 {
-                  node = nx;
+                  node = upper;
                 }
                 else
                 {
                   // The sphere straddles the split, so item4 is walked by recursion and item5 by
                   // the loop. Recursion depth is therefore bounded by tree depth, not by item
                   // count.
-                  this.Invoke(nz);
-                  node = nx;
+                  this.Invoke(lower);
+                  node = upper;
                 }
               }
               break;
             }
             case 1:
             {
-              if (pos.Y + radius + metaData.radius < k)
+              if (pos.Y + radius + splitData.radius < split)
               {
-                node = nz;
+                node = lower;
               }
               else
               {
-                if (pos.Y - radius - metaData.radius > k)
+                if (pos.Y - radius - splitData.radius > split)
                 {
-                  node = nx;
+                  node = upper;
                 }
                 else
                 {
-                  this.Invoke(nz);
-                  node = nx;
+                  this.Invoke(lower);
+                  node = upper;
                 }
               }
               break;
             }
             case 2:
               {
-                if (pos.Z + radius + metaData.radius < k)
+                if (pos.Z + radius + splitData.radius < split)
                 {
-                  node = nz;
+                  node = lower;
                 }
                 else
                 {
-                  if (pos.Z - radius - metaData.radius > k)
+                  if (pos.Z - radius - splitData.radius > split)
                   {
-                    node = nx;
+                    node = upper;
                   }
                   else
                   {
-                    this.Invoke(nz);
-                    node = nx;
+                    this.Invoke(lower);
+                    node = upper;
                   }
                 }
                 break;
