@@ -393,11 +393,9 @@ namespace Asteroids
             int[] array = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), (IEnumerable<NodeData>)boxes));
             return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, boundingSphere), Vector3.Zero, (IEnumerable<int>)array);
         }
-        internal static bool earlierMilestone(CollisionMilestone arg00, CollisionMilestone arg01)
+        internal static bool earlierMilestone(CollisionMilestone cm1, CollisionMilestone cm2)
         {
-            CollisionMilestone collisionMilestone1 = arg00;
-            CollisionMilestone collisionMilestone2 = arg01;
-            return collisionMilestone1.time < collisionMilestone2.time;
+            return cm1.time < cm2.time;
         }
         /// <summary>
         /// Restores min-heap order from idx down, with earlier time on top. last is the live element
@@ -709,32 +707,31 @@ namespace Asteroids
         /// to 0 at distance explosion_radius. With explosion_radius 10 and explosion_damage 8, a ship 5 away gets 4. The push goes into both
         /// the ship state and the returned impulse.
         /// </summary>
-        internal static Tuple<Ship.State, Vector3> applyBlast(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse, float matchValue, Unit unitVar)
+        internal static Tuple<Ship.State, Vector3> applyBlast(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse, float distance, Unit unitVar)
         {
-            Vector3 vector1 = WarpCoord.warp(V, ship.physx.pos - m.ship.physx.pos);
+            Vector3 offset = WarpCoord.warp(V, ship.physx.pos - m.ship.physx.pos);
 
-            Vector3 vector2;
+            Vector3 direction;
             // Below 0.001 the direction cannot be normalised safely, so it is pushed straight up.
-            if (matchValue > 0.001f)
-                vector2 = vector1 / matchValue;
+            if (distance > 0.001f)
+                direction = offset / distance;
             else
-                vector2 = Vector3.UnitY;
-            Vector3 input = vector2;
+                direction = Vector3.UnitY;
 
-            float num = MathHelper.Lerp(1f, 0f, matchValue / m.props.explosion_radius) * m.props.explosion_damage;
-            Vector3 vector3 = input * num;
-            Ship.State state2 = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(vector3), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
-            return new Tuple<Ship.State, Vector3>(state2, impulse + vector3);
+            float num = MathHelper.Lerp(1f, 0f, distance / m.props.explosion_radius) * m.props.explosion_damage;
+            Vector3 push = direction * num;
+            Ship.State state2 = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(push), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+            return new Tuple<Ship.State, Vector3>(state2, impulse + push);
         }
         /// <summary>
         /// Ships farther than the blast radius explosion_radius are returned unchanged.
         /// </summary>
         internal static Tuple<Ship.State, Vector3> blastShip(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse)
         {
-            float num1 = WarpCoord.dist(V, ship.physx.pos, m.ship.physx.pos);
+            float distance = WarpCoord.dist(V, ship.physx.pos, m.ship.physx.pos);
             float num2 = m.props.explosion_radius;
-            if (num1 <= num2)
-                return Field.applyBlast(V, m, ship, impulse, num1, (Unit)null);
+            if (distance <= num2)
+                return Field.applyBlast(V, m, ship, impulse, distance, (Unit)null);
             else
                 return new Tuple<Ship.State, Vector3>(ship, impulse);
         }
@@ -1135,11 +1132,11 @@ namespace Asteroids
             Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeAcc, state3.impulses), Operators.DefaultArg<Vector3>(maybeRot, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(state4));
         }
-        internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> _arg1)
+        internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> ship_missile)
         {
-            if (_arg1 != null && _arg1.Value.is_detonating)
+            if (ship_missile != null && ship_missile.Value.is_detonating)
             {
-                Missile.State state = _arg1.Value;
+                Missile.State state = ship_missile.Value;
                 onMissileDetonation.Invoke(state);
             }
         }

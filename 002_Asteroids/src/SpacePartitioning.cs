@@ -951,9 +951,9 @@ namespace Asteroids
     /// <summary>
     /// Cycles X to Y, Y to Z, and Z back to X. Any tag other than 0 or 1 also maps to X.
     /// </summary>
-    public static Plane nextPlane(Plane _arg1)
+    public static Plane nextPlane(Plane plane)
     {
-      switch (_arg1.Tag)
+      switch (plane.Tag)
       {
         case 0:
           return Plane.PlaneY;
