@@ -470,15 +470,15 @@ namespace Asteroids
 		[CompilationMapping(SourceConstructFlags.ObjectType)]
 		public interface CoopScoring
 		{
-			void Update(float p0);
+			void Update(float dt);
 
-			void RegisterAsteroid(float p0);
+			void RegisterAsteroid(float size);
 
-			void RegisterStartLevel(int p0, int p1);
+			void RegisterStartLevel(int level, int objective);
 
 			void RegisterMissile();
 
-			void RegisterKilled(int p0);
+			void RegisterKilled(int player);
 
 			int GetScore();
 
@@ -490,21 +490,21 @@ namespace Asteroids
 		[CompilationMapping(SourceConstructFlags.ObjectType)]
 		public interface DeathMatchScoring
 		{
-			void Update(float p0);
+			void Update(float dt);
 
-			void RegisterShot(int p0, int p1);
+			void RegisterShot(int shooter, int victim);
 
-			void RegisterKill(int p0);
+			void RegisterKill(int victim);
 
-			int GetScore(int p0);
+			int GetScore(int player);
 
 			bool IsTimeOver();
 
 			bool IsScoreLimitReached();
 
-			bool IsRespawning(int p0);
+			bool IsRespawning(int ship);
 
-			void RegisterHasRespawned(int p0);
+			void RegisterHasRespawned(int ship);
 		}
 	}
 }
