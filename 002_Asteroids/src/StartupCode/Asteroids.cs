@@ -73,7 +73,7 @@ namespace Asteroids
 			/// </summary>
 			public int LeftToShoot
 			{
-				get { return 2147483647; }
+				get { return int.MaxValue; }
 			}
 
 			public void RegisterStartLevel(int level, int objective)
@@ -140,7 +140,7 @@ namespace Asteroids
 				this.missile_bonus = 500;
 				this.first_level = true;
 				// Effectively unlimited until RegisterStartLevel sets a real objective.
-				this.left_to_shoot = 2147483647;
+				this.left_to_shoot = int.MaxValue;
 				this.cooldown = 3f;
 			}
 
@@ -203,10 +203,9 @@ namespace Asteroids
 						}
 					}
 				}
-				Tuple<int, int, int> tuple = bonuses;
-				int missileBonus = tuple.Item3;
-				int levelBonus = tuple.Item1;
-				int asteroidBonus = tuple.Item2;
+				int missileBonus = bonuses.Item3;
+				int levelBonus = bonuses.Item1;
+				int asteroidBonus = bonuses.Item2;
 				// The level bonus is paid for completing the previous level, so the very first
 				// start pays nothing; later starts add the bonus of the level being entered.
 				if (this.first_level)
@@ -770,7 +769,7 @@ namespace Talvafen
 				Heap.HeapData<T> rhs = (Heap.HeapData<T>)obj;
 				if (this != null)
 				{
-					if ((Heap.HeapData<T>)obj != null)
+					if (rhs != null)
 					{
 						int arrOrder = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<T[]>(comp, this.arrValue, rhs.arrValue);
 						if (arrOrder < 0)
@@ -800,7 +799,7 @@ namespace Talvafen
 				}
 				else
 				{
-					if ((Heap.HeapData<T>)obj != null)
+					if (rhs != null)
 					{
 						return -1;
 					}
@@ -942,13 +941,12 @@ namespace Talvafen
 							}
 						}
 					}
-					int target = best;
-					if (target == idx)
+					if (best == idx)
 					{
 						break;
 					}
-					Heap.swap<T>(this.heap, idx, target);
-					idx = target;
+					Heap.swap<T>(this.heap, idx, best);
+					idx = best;
 				}
 				return null;
 			}
