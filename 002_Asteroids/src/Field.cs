@@ -201,7 +201,7 @@ namespace Asteroids
         }
         internal static bool clearOfShips(BoundingSphere[] ships_sph, BoundingSphere ast_sph)
         {
-            return !SeqModule.Exists<BoundingSphere>(new Field.ShipTouches(ast_sph), (IEnumerable<BoundingSphere>)ships_sph);
+            return !SeqModule.Exists<BoundingSphere>(new Field.ShipTouches(ast_sph), ships_sph);
         }
         internal static bool insideField(float field_size, BoundingSphere bsph)
         {
@@ -275,7 +275,7 @@ namespace Asteroids
             AsteroidArrays static_asts = new AsteroidArrays(static_asteroids.num_asteroid_models, static_asteroids.pos, static_asteroids.speed, static_asteroids.wspeed, static_asteroids.wpos, static_asteroids.bsph, static_asteroids.heat_level, static_asteroids.mass, static_asteroids.radius, static_asteroids.rank, static_asteroids.model_type, static_asteroids.heat_rate, static_asteroids.color, static_colors);
             Root static_asts_part = partition_stat.Invoke(static_asteroids);
 
-            FSharpOption<Missile.State>[] ship_missiles = ArrayModule.Create<FSharpOption<Missile.State>>(ships.Length, (FSharpOption<Missile.State>)null);
+            FSharpOption<Missile.State>[] ship_missiles = ArrayModule.Create<FSharpOption<Missile.State>>(ships.Length, null);
             Fireball.State[] fireballs = new Fireball.State[0];
             Powerup.State[] powerupStateArray1 = powerups_setup.init_func.Invoke(field_size);
             // Full-shield powerups are removed when repair powerups are turned off.
@@ -390,8 +390,8 @@ namespace Asteroids
         {
             BoundingSphere boundingSphere = ob_sph;
             List<NodeData> boxes = SpacePartitioning.intersectingBoxesOf(boundingSphere.Center, boundingSphere.Radius, partition);
-            int[] array = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), (IEnumerable<NodeData>)boxes));
-            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, boundingSphere), Vector3.Zero, (IEnumerable<int>)array);
+            int[] array = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), boxes));
+            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, boundingSphere), Vector3.Zero, array);
         }
         internal static bool earlierMilestone(CollisionMilestone cm1, CollisionMilestone cm2)
         {
@@ -506,14 +506,14 @@ namespace Asteroids
         {
             FSList returned;
 
-            Monitor.Enter((object)heap);
+            Monitor.Enter(heap);
             try
             {
                 returned = Field.drainCollisionHeap(response, heap, t, asts1, asts2, impulses);
             }
             finally
             {
-                Monitor.Exit((object)heap);
+                Monitor.Exit(heap);
             }
             return returned;
         }
@@ -556,7 +556,7 @@ namespace Asteroids
                 if (ArrayModule.Exists<Fireball.State>(new Field.FireballHitsMissile(V, dt, m, boundingSphere1), fireballs))
                     return FSharpOption<int>.Some(i);
                 else
-                    return (FSharpOption<int>)null;
+                    return null;
             }
             return FSharpOption<int>.Some(i);
         }
@@ -621,7 +621,7 @@ namespace Asteroids
             // Hits on static asteroids come back as -index-1, so they can share one int array with
             // the dynamic indices, which are non-negative. Static 0 becomes -1, and static 4
             // becomes -5.
-            Tuple<int[], int[]> tuple = ArrayModule.Unzip<int, int>(ArrayModule.OfSeq<Tuple<int, int>>(SeqModule.Choose<Tuple<int, Fireball.State>, Tuple<int, int>>(new Field.FireballAsteroidHit(dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fsharpRef), SeqModule.MapIndexed<Fireball.State, Tuple<int, Fireball.State>>(new Field.IndexFireball(), (IEnumerable<Fireball.State>)fireballs))));
+            Tuple<int[], int[]> tuple = ArrayModule.Unzip<int, int>(ArrayModule.OfSeq<Tuple<int, int>>(SeqModule.Choose<Tuple<int, Fireball.State>, Tuple<int, int>>(new Field.FireballAsteroidHit(dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fsharpRef), SeqModule.MapIndexed<Fireball.State, Tuple<int, Fireball.State>>(new Field.IndexFireball(), fireballs))));
             int[] array1 = tuple.Item2;
             int[] array2 = tuple.Item1;
             List<Vector3> list1;
@@ -860,7 +860,7 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static Fireball.State[] createFireballs(Ship.State[] ships, Fireball.State[] fireballs)
         {
-            List<Fireball.State> fireballs_out = new List<Fireball.State>((IEnumerable<Fireball.State>)fireballs);
+            List<Fireball.State> fireballs_out = new List<Fireball.State>(fireballs);
             ArrayModule.IterateIndexed<Ship.State>(new Field.ShipFire(fireballs_out), ships);
             return fireballs_out.ToArray();
         }
@@ -925,9 +925,9 @@ namespace Asteroids
             FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
             FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
             maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state2_1.force)));
-            FSharpOption<float> maybeV = (FSharpOption<float>)null;
-            FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
-            FSharpOption<bool> maybeCaught = (FSharpOption<bool>)null;
+            FSharpOption<float> maybeV = null;
+            FSharpOption<float> maybeAngle = null;
+            FSharpOption<bool> maybeCaught = null;
             Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.physx), Operators.DefaultArg<float>(maybeV, state1.age), state1.kind, Operators.DefaultArg<float>(maybeAngle, state1.radius), Operators.DefaultArg<bool>(maybeCaught, state1.hidden));
             return state2;
         }
@@ -995,7 +995,7 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         public static Missile.State reactMissile(float dt, Missile.State missile, FSharpList<Missile.Control> cmds)
         {
-            return SeqModule.Fold<Missile.Control, Missile.State>(new Field.MissileCommand(dt), missile, (IEnumerable<Missile.Control>)cmds);
+            return SeqModule.Fold<Missile.Control, Missile.State>(new Field.MissileCommand(dt), missile, cmds);
         }
         internal static float missileDistSq(Vector3 V, Missile.State m, Ship.State ship)
         {
@@ -1213,7 +1213,7 @@ namespace Asteroids
                 onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(pair1.snd.fst, pair1.snd.snd));
             // Fireballs to remove are those that hit ships plus those that hit asteroids.
             // removeFrom later sorts these and skips repeats.
-            int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), (IEnumerable<Util.Pair<int, Util.Pair<Vector3, Vector3>>>)fbShipHits)), fireballsOnAsteroids);
+            int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), fbShipHits)), fireballsOnAsteroids);
 
             for (int minMiss = 0; minMiss < explo_missiles.Length; ++minMiss)
             {
@@ -1274,7 +1274,7 @@ namespace Asteroids
                 newAsteroids[index11] = array4[index11].fst;
             // Fireball hits and overheating are merged, sorted and made unique, so an asteroid hit
             // both ways breaks and scores once.
-            int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>((IEnumerable<int[]>)FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
+            int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>(FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
 
             for (int min4 = 0; min4 < i_asteroids.Length; ++min4)
             {
@@ -1301,23 +1301,23 @@ namespace Asteroids
             foreach (Vector3 fbPlink in fbPlinks)
                 onFireballPlink.Invoke(fbPlink);
 
-            Missile.State[] steeredMissiles2 = Field.retireMissiles(steeredMissiles, (IEnumerable<int>)explo_missiles);
-            Fireball.State[] remainingFireballs = Field.retireFireballs(field._fireballs, (IEnumerable<int>)fireballsToRetire);
+            Missile.State[] steeredMissiles2 = Field.retireMissiles(steeredMissiles, explo_missiles);
+            Fireball.State[] remainingFireballs = Field.retireFireballs(field._fireballs, fireballsToRetire);
 
             // Ship missiles that exploded are cleared after their destroyed events have been sent
             // above, since those events read them from this array.
             for (int index7 = 0; index7 < explo_ship_missiles.Length; ++index7)
-                missiles[explo_ship_missiles[index7]] = (FSharpOption<Missile.State>)null;
+                missiles[explo_ship_missiles[index7]] = null;
 
             Missile.State[] newMissiles;
             // New missiles are spawned only while at least one ship is alive.
-            if (SeqModule.Exists<Ship.State>(new Field.Alive(), (IEnumerable<Ship.State>)onTiredOrRespawned))
+            if (SeqModule.Exists<Ship.State>(new Field.Alive(), onTiredOrRespawned))
                 newMissiles = Field.createMissiles(field._field_size, steeredMissiles2, field._missile_countdown);
             else
                 newMissiles = steeredMissiles2;
 
             Fireball.State[] fb_states = Field.createFireballs(onTiredOrRespawned, remainingFireballs);
-            int[] flat_caught = ArrayModule.Concat<int>((IEnumerable<int[]>)powerups_caught_per_ship);
+            int[] flat_caught = ArrayModule.Concat<int>(powerups_caught_per_ship);
             for (int rmin = 0; rmin < flat_caught.Length; ++rmin)
             {
                 int num = flat_caught[rmin];
@@ -1965,7 +1965,7 @@ namespace Asteroids
                 if (Field.insideField(this.field_size, ast))
                 {
                     if (Field.clearOfShips(this.ships_sph, ast))
-                        return SeqModule.ForAll<BoundingSphere>(Field.apartFrom(ast), (IEnumerable<BoundingSphere>)this.static_asts.bsph);
+                        return SeqModule.ForAll<BoundingSphere>(Field.apartFrom(ast), this.static_asts.bsph);
                     else
                         return false;
                 }
@@ -2160,10 +2160,10 @@ namespace Asteroids
                     if (Util.checkCollision_Spheres(this.ship.physx.pos, this.ship.props.radius * 3f, this.ship.physx.speed, pwr.physx.pos, pwr.radius, pwr.physx.speed))
                         return FSharpOption<int>.Some(i);
                     else
-                        return (FSharpOption<int>)null;
+                        return null;
                 }
                 else
-                    return (FSharpOption<int>)null;
+                    return null;
             }
         }
         [Serializable]
@@ -2289,7 +2289,7 @@ namespace Asteroids
                 if (m != null)
                     return Field.missileHit(this.V, this.dt, this.static_asts_part, this.static_asts, this.dynamic_asts_part, this.dynamic_asts, this.fireballs, i, m.Value);
                 else
-                    return (FSharpOption<int>)null;
+                    return null;
             }
         }
         internal class LaserMissileHits : OptimizedClosures.FSharpFunc<int[], Ship.State, int[]>
@@ -2377,9 +2377,9 @@ namespace Asteroids
                 HeavyObject.State state1 = pwr.physx.ApplyCenterImpulse(vector3_1);
                 Powerup.State state2 = pwr;
                 FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(state1);
-                FSharpOption<float> maybeV = (FSharpOption<float>)null;
-                FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
-                FSharpOption<bool> maybeCaught = (FSharpOption<bool>)null;
+                FSharpOption<float> maybeV = null;
+                FSharpOption<float> maybeAngle = null;
+                FSharpOption<bool> maybeCaught = null;
                 return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.physx), Operators.DefaultArg<float>(maybeV, state2.age), state2.kind, Operators.DefaultArg<float>(maybeAngle, state2.radius), Operators.DefaultArg<bool>(maybeCaught, state2.hidden));
             }
         }
@@ -2576,7 +2576,7 @@ namespace Asteroids
                 switch (zStypeTrigger.Tag)
                 {
                     case Ship.MissileTriggerState.Tags.Ready:
-                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                     case Ship.MissileTriggerState.Tags.Launching:
                         int self = ((Ship.MissileTriggerState.Launching)zStypeTrigger).item;
                         return Field.launchMissile(this.ships, i, self, (Unit)null);
@@ -2584,21 +2584,21 @@ namespace Asteroids
                         // A Fired trigger without a missile means the missile was removed, so the
                         // trigger becomes ready again.
                         if (maybeMissile == null)
-                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                         int target = ((Ship.MissileTriggerState.Fired)zStypeTrigger).item;
                         Missile.State m = maybeMissile.Value;
                         if (!m.is_detonating)
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, FSharpOption<Missile.State>.Some(Field.reactMissile(this.dt, m, Missile.autoPilot(this.V, new BoundingSphere[0], this.ships[target], m))));
                         else
-                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                     case Ship.MissileTriggerState.Tags.Detonate:
                         if (maybeMissile == null)
-                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, (FSharpOption<Missile.State>)null);
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, null);
                         Missile.State detonated = maybeMissile.Value;
                         Missile.State state1 = new Missile.State(detonated.props, detonated.ship, detonated.fuel, true);
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(state1));
                     default:
-                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, (FSharpOption<Missile.State>)null);
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, null);
                 }
             }
         }
@@ -2782,7 +2782,7 @@ namespace Asteroids
             }
             public override Ship.State Invoke(int i, Ship.State ship)
             {
-                return Field.applyPowerups(this.field._powerups, (IEnumerable<int>)this.pwr_caught[i], ship);
+                return Field.applyPowerups(this.field._powerups, this.pwr_caught[i], ship);
             }
         }
         internal class SingleCaught : FSharpFunc<int, bool>
@@ -2835,9 +2835,9 @@ namespace Asteroids
                 if (this.pred_caught.Invoke(i))
                 {
                     Powerup.State state = pwr;
-                    FSharpOption<HeavyObject.State> maybeHO = (FSharpOption<HeavyObject.State>)null;
-                    FSharpOption<float> maybeV = (FSharpOption<float>)null;
-                    FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
+                    FSharpOption<HeavyObject.State> maybeHO = null;
+                    FSharpOption<float> maybeV = null;
+                    FSharpOption<float> maybeAngle = null;
                     FSharpOption<bool> maybeCaught = FSharpOption<bool>.Some(true);
                     return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.physx), Operators.DefaultArg<float>(maybeV, state.age), state.kind, Operators.DefaultArg<float>(maybeAngle, state.radius), Operators.DefaultArg<bool>(maybeCaught, state.hidden));
                 }
@@ -2936,7 +2936,7 @@ namespace Asteroids
                     if (fired.item == this.self)
                         return missile;
                 }
-                return (FSharpOption<Missile.State>)null;
+                return null;
             }
         }
     }
