@@ -597,10 +597,10 @@ namespace Asteroids
                     }
                 }
             }
-            for (int index5 = 0; index5 < ships.Length; ++index5)
+            for (int asteroidHit = 0; asteroidHit < ships.Length; ++asteroidHit)
             {
-                Ship.State ship1 = ships[index5];
-                for (int index4 = index5 + 1; index4 < ships.Length; ++index4)
+                Ship.State ship1 = ships[asteroidHit];
+                for (int index4 = asteroidHit + 1; index4 < ships.Length; ++index4)
                 {
                     Ship.State ship2 = ships[index4];
                     if (Util.checkFastCollision(dt, ship1.physx.pos, ship1.physx.speed, ship1.props.radius, ship2.physx.pos, ship2.physx.speed, ship2.props.radius) != null)
@@ -612,70 +612,69 @@ namespace Asteroids
                         // masses 2 and 4 and a first impulse of (1,0,0), the second gets
                         // (-0.5,0,0).
                         Vector3 vector3_2 = -vector3_1 * ship1.props.physx.mass / ship2.props.physx.mass;
-                        impulses[index5] = impulses[index5] + vector3_1;
+                        impulses[asteroidHit] = impulses[asteroidHit] + vector3_1;
                         impulses[index4] = impulses[index4] + vector3_2;
                     }
                 }
             }
-            FSharpRef<bool> fsharpRef = new FSharpRef<bool>(false);
+            FSharpRef<bool> hitStatic = new FSharpRef<bool>(false);
             // Hits on static asteroids come back as -index-1, so they can share one int array with
             // the dynamic indices, which are non-negative. Static 0 becomes -1, and static 4
             // becomes -5.
-            Tuple<int[], int[]> tuple = ArrayModule.Unzip<int, int>(ArrayModule.OfSeq<Tuple<int, int>>(SeqModule.Choose<Tuple<int, Fireball.State>, Tuple<int, int>>(new Field.FireballAsteroidHit(dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fsharpRef), SeqModule.MapIndexed<Fireball.State, Tuple<int, Fireball.State>>(new Field.IndexFireball(), fireballs))));
-            int[] array1 = tuple.Item2;
-            int[] array2 = tuple.Item1;
-            List<Vector3> list1;
+            Tuple<int[], int[]> hits = ArrayModule.Unzip<int, int>(ArrayModule.OfSeq<Tuple<int, int>>(SeqModule.Choose<Tuple<int, Fireball.State>, Tuple<int, int>>(new Field.FireballAsteroidHit(dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, hitStatic), SeqModule.MapIndexed<Fireball.State, Tuple<int, Fireball.State>>(new Field.IndexFireball(), fireballs))));
+            int[] fireballsOnAsteroids = hits.Item2;
+            int[] asteroidHits = hits.Item1;
+            List<Vector3> plinks;
             // Plink points are worked out only when some fireball struck a static asteroid.
             // Otherwise the shared empty list is returned and must not be added to.
-            if (fsharpRef.contents)
+            if (hitStatic.contents)
             {
-                list1 = new List<Vector3>();
-                for (int index4 = 0; index4 < array1.Length; ++index4)
+                plinks = new List<Vector3>();
+                for (int index4 = 0; index4 < fireballsOnAsteroids.Length; ++index4)
                 {
-                    int index5 = array2[index4];
-                    if (index5 < 0)
+                    int asteroidHit = asteroidHits[index4];
+                    if (asteroidHit < 0)
                     {
-                        int index6 = array1[index4];
+                        int fireballIdx = fireballsOnAsteroids[index4];
                         // Undoes the -index-1 encoding. -1 gives 0, and -5 gives 4.
-                        int index7 = -(index5 + 1);
-                        BoundingSphere boundingSphere = static_asts.bsph[index7];
-                        Vector3 direction = fireballs[index6].speed;
+                        int staticIdx = -(asteroidHit + 1);
+                        BoundingSphere boundingSphere = static_asts.bsph[staticIdx];
+                        Vector3 direction = fireballs[fireballIdx].speed;
                         direction.Normalize();
-                        Ray ray = new Ray(fireballs[index6].pos - Vector3.Multiply(direction, 100f), direction);
+                        Ray ray = new Ray(fireballs[fireballIdx].pos - Vector3.Multiply(direction, 100f), direction);
 
-                        float? nullable = ray.Intersects(boundingSphere);
+                        float? rayDistance = ray.Intersects(boundingSphere);
 
                         // When the ray misses the sphere, the point one radius back along the
                         // flight direction from the fireball is used instead.
-                        if (nullable.HasValue)
+                        if (rayDistance.HasValue)
                         {
-                            list1.Add(ray.Position + Vector3.Multiply(ray.Direction, nullable.Value));
+                            plinks.Add(ray.Position + Vector3.Multiply(ray.Direction, rayDistance.Value));
                         }
                         else
                         {
-                            list1.Add(fireballs[index6].pos - Vector3.Multiply(direction, boundingSphere.Radius));
+                            plinks.Add(fireballs[fireballIdx].pos - Vector3.Multiply(direction, boundingSphere.Radius));
                         }
                     }
                 }
             }
             else
-                list1 = Field.emptyPlink;
-            List<Vector3> list2 = list1;
+                plinks = Field.emptyPlink;
             // Only non-negative entries, the dynamic asteroids, go on to be broken.
-            int[] array3 = ArrayModule.Filter<int>(new Field.IsDynamicHit(), array2);
-            Vector3[] array4 = new Vector3[powerups.Length];
+            int[] toExplode = ArrayModule.Filter<int>(new Field.IsDynamicHit(), asteroidHits);
+            Vector3[] pwr_imps = new Vector3[powerups.Length];
             for (int index8 = 0; index8 < powerups.Length; ++index8)
-                array4[index8] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[index8]);
-            int[][] numArray = new int[ships.Length][];
+                pwr_imps[index8] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[index8]);
+            int[][] powerups_caught_per_ship = new int[ships.Length][];
             for (int index10 = 0; index10 < ships.Length; ++index10)
-                numArray[index10] = Field.caughtPowerups(powerups, ships[index10]);
-            FSharpFunc<int, FSharpFunc<Missile.State, FSharpOption<int>>> local1 = new Field.CheckMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs);
-            int[] array5 = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepHit(), ArrayModule.MapIndexed<Missile.State, FSharpOption<int>>(local1, missiles));
-            int[] array6 = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepShipMissileHit(), ArrayModule.MapIndexed<FSharpOption<Missile.State>, FSharpOption<int>>(new Field.CheckShipMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs), ship_missiles));
-            int[] array7 = Field.laserHitMissiles(V, static_asts, dynamic_asts, ships, missiles, array5);
-            Tuple<Vector3[], int[][]> tuple1 = new Tuple<Vector3[], int[][]>(array4, numArray);
-            Tuple<int[]> tuple2 = new Tuple<int[]>(array6);
-            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(array3, impulses, array1, list2, pairList, tuple1, array7, tuple2);
+                powerups_caught_per_ship[index10] = Field.caughtPowerups(powerups, ships[index10]);
+            FSharpFunc<int, FSharpFunc<Missile.State, FSharpOption<int>>> checkMissile = new Field.CheckMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs);
+            int[] missileHits = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepHit(), ArrayModule.MapIndexed<Missile.State, FSharpOption<int>>(checkMissile, missiles));
+            int[] explo_ship_missiles = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepShipMissileHit(), ArrayModule.MapIndexed<FSharpOption<Missile.State>, FSharpOption<int>>(new Field.CheckShipMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs), ship_missiles));
+            int[] explo_missiles = Field.laserHitMissiles(V, static_asts, dynamic_asts, ships, missiles, missileHits);
+            Tuple<Vector3[], int[][]> tuple1 = new Tuple<Vector3[], int[][]>(pwr_imps, powerups_caught_per_ship);
+            Tuple<int[]> tuple2 = new Tuple<int[]>(explo_ship_missiles);
+            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(toExplode, impulses, fireballsOnAsteroids, plinks, pairList, tuple1, explo_missiles, tuple2);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1 })]
         public static void applyHeat<a, b>(float dt, Vector3 V, Ship.State ship, a part, AsteroidArrays asts, b static_part, AsteroidArrays static_asts)
@@ -1173,10 +1172,10 @@ namespace Asteroids
             // The timers array is indexed 0 to 6 across this method and checkCollisions, so the
             // profiler needs at least seven stopwatches, with names paired in the same order.
             timers[0].Start();
-            Vector3 vector1 = new Vector3(field._field_size, field._field_size, field._field_size);
+            Vector3 V = new Vector3(field._field_size, field._field_size, field._field_size);
             coop_reporter.Update(dt);
             deathmatch_reporter.Update(dt);
-            Missile.State[] steeredMissiles = Field.steerMissiles(vector1, field._static_asts, field._static_asts_part, field._ships, dt, field._missiles);
+            Missile.State[] steeredMissiles = Field.steerMissiles(V, field._static_asts, field._static_asts_part, field._ships, dt, field._missiles);
 
             Ship.State[] oldShips = field._ships;
             Vector3[] targs = new Vector3[oldShips.Length];
@@ -1185,20 +1184,20 @@ namespace Asteroids
 
             Ship.State[] ships_targ = new Ship.State[oldShips.Length];
             for (int index3 = 0; index3 < oldShips.Length; ++index3)
-                ships_targ[index3] = Ship.updateMissileAquisition(dt, vector1, targs, oldShips[index3]);
+                ships_targ[index3] = Ship.updateMissileAquisition(dt, V, targs, oldShips[index3]);
 
-            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> tuple = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, vector1, ships_targ), field._ship_missiles));
+            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> tuple = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, V, ships_targ), field._ship_missiles));
             Ship.MissileTriggerState[] missileTriggerStateArray = tuple.Item1;
             FSharpOption<Missile.State>[] missiles = tuple.Item2;
             Ship.State[] shipArray1 = ArrayModule.Map2<Ship.State, Ship.MissileTriggerState, Ship.State>(new Field.SetTrigger(), ships_targ, missileTriggerStateArray);
 
             for (int index5 = 0; index5 < steeredMissiles.Length; ++index5)
                 Field.reportIfDetonating(onMissileDetonation, steeredMissiles[index5]);
-            for (int maxA = 0; maxA < missiles.Length; ++maxA)
-                Field.reportDetonation(onMissileDetonation, missiles[maxA]);
+            for (int idx = 0; idx < missiles.Length; ++idx)
+                Field.reportDetonation(onMissileDetonation, missiles[idx]);
             timers[0].Stop();
             timers[1].Start();
-            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> tuple1 = Field.checkCollisions(vector1, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, shipArray1, field._powerups);
+            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> tuple1 = Field.checkCollisions(V, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, shipArray1, field._powerups);
             Vector3[] ship_impulses = tuple1.Item2;
             Vector3[] pwr_imps = tuple1.Item6.Item1;
             int[][] powerups_caught_per_ship = tuple1.Item6.Item2;
@@ -1215,30 +1214,30 @@ namespace Asteroids
             // removeFrom later sorts these and skips repeats.
             int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), fbShipHits)), fireballsOnAsteroids);
 
-            for (int minMiss = 0; minMiss < explo_missiles.Length; ++minMiss)
+            for (int idx = 0; idx < explo_missiles.Length; ++idx)
             {
-                int explo_missile = explo_missiles[minMiss];
+                int explo_missile = explo_missiles[idx];
                 onMissileDestroyed.Invoke(field._missiles[explo_missile]);
                 coop_reporter.RegisterMissile();
             }
-            for (int min1 = 0; min1 < explo_ship_missiles.Length; ++min1)
+            for (int idx = 0; idx < explo_ship_missiles.Length; ++idx)
             {
-                int num1 = explo_ship_missiles[min1];
+                int num1 = explo_ship_missiles[idx];
                 onMissileDestroyed.Invoke(missiles[num1].Value);
             }
 
             Tuple<Ship.State[], Powerup.State[]> tuple2 = Field.applyImpulses(shipArray1, ship_impulses, field._powerups, pwr_imps);
             Ship.State[] array2_interm = tuple2.Item1;
             Powerup.State[] powerups = tuple2.Item2;
-            Tuple<Ship.State[], Vector3[]> tuple3 = Field.applyMissileDamage(vector1, array2_interm, ship_impulses, steeredMissiles);
+            Tuple<Ship.State[], Vector3[]> tuple3 = Field.applyMissileDamage(V, array2_interm, ship_impulses, steeredMissiles);
             Ship.State[] sships = tuple3.Item1;
             Vector3[] sresults = tuple3.Item2;
 
             FSharpOption<Missile.State>[] launched = ArrayModule.Filter<FSharpOption<Missile.State>>(new Field.IsSome(), missiles);
             Missile.State[] unMissiles = new Missile.State[launched.Length];
-            for (int min2 = 0; min2 < launched.Length; ++min2)
-                unMissiles[min2] = OptionModule.GetValue<Missile.State>(launched[min2]);
-            Tuple<Ship.State[], Vector3[]> sarray = Field.applyMissileDamage(vector1, sships, sresults, unMissiles);
+            for (int idx = 0; idx < launched.Length; ++idx)
+                unMissiles[idx] = OptionModule.GetValue<Missile.State>(launched[idx]);
+            Tuple<Ship.State[], Vector3[]> sarray = Field.applyMissileDamage(V, sships, sresults, unMissiles);
             Ship.State[] shipsNew = sarray.Item1;
             Vector3[] ship_impulses2 = sarray.Item2;
 
@@ -1258,7 +1257,7 @@ namespace Asteroids
                     deathmatch_reporter.RegisterKill(index8);
                 }
             }
-            Ship.State[] onTiredOrRespawned = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, vector1), ships1);
+            Ship.State[] onTiredOrRespawned = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, V), ships1);
             float[] onTiredHeats = Field.applyCooldown(dt, field._asteroids.heat_rate, field._asteroids.heat_level);
             AsteroidArrays asteroidArrays0 = field._asteroids;
             AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.num_asteroid_models, asteroidArrays0.pos, asteroidArrays0.speed, asteroidArrays0.wspeed, asteroidArrays0.wpos, asteroidArrays0.bsph, onTiredHeats, asteroidArrays0.mass, asteroidArrays0.radius, asteroidArrays0.rank, asteroidArrays0.model_type, asteroidArrays0.heat_rate, asteroidArrays0.color, asteroidArrays0.rank_color);
@@ -1266,7 +1265,7 @@ namespace Asteroids
             {
                 Ship.State ship = onTiredOrRespawned[index9];
                 if (ship.laser_on)
-                    Field.applyHeat<Root, Root>(dt, vector1, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
+                    Field.applyHeat<Root, Root>(dt, V, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
             }
             Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), onTiredHeats));
             int[] newAsteroids = new int[array4.Length];
@@ -1276,9 +1275,9 @@ namespace Asteroids
             // both ways breaks and scores once.
             int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>(FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
 
-            for (int min4 = 0; min4 < i_asteroids.Length; ++min4)
+            for (int idx = 0; idx < i_asteroids.Length; ++idx)
             {
-                int at = i_asteroids[min4];
+                int at = i_asteroids[idx];
                 Vector3 position = asteroidArrays1.pos[at];
                 Vector3 velocity = asteroidArrays1.speed[at];
                 onAsteroidBreak.Invoke(new Tuple<Vector3, Vector3>(position, velocity));
@@ -1318,29 +1317,29 @@ namespace Asteroids
 
             Fireball.State[] fb_states = Field.createFireballs(onTiredOrRespawned, remainingFireballs);
             int[] flat_caught = ArrayModule.Concat<int>(powerups_caught_per_ship);
-            for (int rmin = 0; rmin < flat_caught.Length; ++rmin)
+            for (int idx = 0; idx < flat_caught.Length; ++idx)
             {
-                int num = flat_caught[rmin];
+                int num = flat_caught[idx];
                 onPowerupCaught.Invoke(field._powerups[num].kind);
             }
             Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), onTiredOrRespawned);
-            FSharpFunc<int, bool> localP;
+            FSharpFunc<int, bool> isCaught;
             // A single catch uses a direct compare instead of scanning the array.
             if (flat_caught.Length == 1)
-                localP = new Field.SingleCaught(flat_caught);
+                isCaught = new Field.SingleCaught(flat_caught);
             else
-                localP = new Field.AnyCaught(flat_caught);
+                isCaught = new Field.AnyCaught(flat_caught);
             Powerup.State[] collided_states2;
             if (powerups_caught_per_ship.Length == 0)
                 collided_states2 = powerups;
             else
-                collided_states2 = ArrayModule.MapIndexed<Powerup.State, Powerup.State>(new Field.MarkCaught(localP), powerups);
+                collided_states2 = ArrayModule.MapIndexed<Powerup.State, Powerup.State>(new Field.MarkCaught(isCaught), powerups);
 
             timers[2].Stop();
             timers[3].Start();
             // Movement uses total_time plus dt as the time stamp for requeued collisions, which
             // matches the total_time stored in the returned state.
-            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> tuple4 = Field.moveObjects(vector1, powerup_mutate, dt, field._total_time + dt, asteroidArrays2, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
+            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> tuple4 = Field.moveObjects(V, powerup_mutate, dt, field._total_time + dt, asteroidArrays2, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
             Ship.State[] shipArray2 = tuple4.Item2;
             FSharpOption<Missile.State>[] missiles_next = tuple4.Item6;
             Powerup.State[] powerups_next = tuple4.Item3;
