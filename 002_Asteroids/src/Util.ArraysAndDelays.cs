@@ -142,12 +142,12 @@ namespace Asteroids {
         var direction = v / length;
         var ray = new Ray(pos2,direction);
         var tmp = ray.Intersects( sphere1);
-        var flg = Util.toFSharpOption(tmp);
+        var hit = Util.toFSharpOption(tmp);
         // The ray distance is compared with how far sphere 2 moves this step; at 10 units per
         // second and dt 0.1 only hits within 1 unit count.
-        if(flg != null && flg.Value < dt * length)
+        if(hit != null && hit.Value < dt * length)
         {
-          var t = flg.Value;
+          var t = hit.Value;
           // The ray meets the grown sphere on its surface, which is where the two first touch.
           return FSharpOption<Vector3>.Some( pos2 + t * direction );
         }
