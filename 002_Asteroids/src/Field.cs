@@ -788,9 +788,9 @@ namespace Asteroids
             HeavyObject.State state = state1.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(Util.rndVec() * field_size);
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.props, Operators.DefaultArg<Vector3>(maybePos, state.pos), Operators.DefaultArg<Vector3>(maybeVel, state.speed), Operators.DefaultArg<Vector3>(maybeAcc, state.impulses), Operators.DefaultArg<Vector3>(maybeRot, state.force)), state1.jet_forward, state1.jet_right, state1.jet_up, state1.pulling, state1.rolling, state1.turning, state1.direction, state1.up, state1.right, state1.shooting, state1.laser_on, state1.shooting_cooldown, state1.health, state1.fast_fireballs_ammo, state1.fast_cooldown_ammo, state1.multiple_fire_ammo, state1.large_fire_ammo, state1.missile_ammo, state1.missile_trigger, state1.fire_depressed, state1.laser_time, state1.afterburner), state_1.fuel, state_1.is_detonating);
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.props, Operators.DefaultArg<Vector3>(maybePos, state.pos), Operators.DefaultArg<Vector3>(maybeVel, state.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state.impulses), Operators.DefaultArg<Vector3>(maybeForce, state.force)), state1.jet_forward, state1.jet_right, state1.jet_up, state1.pulling, state1.rolling, state1.turning, state1.direction, state1.up, state1.right, state1.shooting, state1.laser_on, state1.shooting_cooldown, state1.health, state1.fast_fireballs_ammo, state1.fast_cooldown_ammo, state1.multiple_fire_ammo, state1.large_fire_ammo, state1.missile_ammo, state1.missile_trigger, state1.fire_depressed, state1.laser_time, state1.afterburner), state_1.fuel, state_1.is_detonating);
             return Field.appendTo<Missile.State>(state_2, missiles);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -908,9 +908,9 @@ namespace Asteroids
             HeavyObject.State state1 = updatedState.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, updatedState.physx.pos));
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state1.force));
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
             return new Ship.State(properties, state2, updatedState.jet_forward, updatedState.jet_right, updatedState.jet_up, updatedState.pulling, updatedState.rolling, updatedState.turning, updatedState.direction, updatedState.up, updatedState.right, updatedState.shooting, updatedState.laser_on, updatedState.shooting_cooldown, updatedState.health, updatedState.fast_fireballs_ammo, updatedState.fast_cooldown_ammo, updatedState.multiple_fire_ammo, updatedState.large_fire_ammo, updatedState.missile_ammo, updatedState.missile_trigger, updatedState.fire_depressed, updatedState.laser_time, updatedState.afterburner);
         }
         internal static Powerup.State movePowerup(Vector3 V, Powerup.State s)
@@ -921,13 +921,13 @@ namespace Asteroids
             HeavyObject.State state2_1 = s.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector);
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state2_1.force)));
-            FSharpOption<float> maybeV = null;
-            FSharpOption<float> maybeAngle = null;
-            FSharpOption<bool> maybeCaught = null;
-            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.physx), Operators.DefaultArg<float>(maybeV, state1.age), state1.kind, Operators.DefaultArg<float>(maybeAngle, state1.radius), Operators.DefaultArg<bool>(maybeCaught, state1.hidden));
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2_1.force)));
+            FSharpOption<float> maybeAge = null;
+            FSharpOption<float> maybeRadius = null;
+            FSharpOption<bool> maybeHidden = null;
+            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.physx), Operators.DefaultArg<float>(maybeAge, state1.age), state1.kind, Operators.DefaultArg<float>(maybeRadius, state1.radius), Operators.DefaultArg<bool>(maybeHidden, state1.hidden));
             return state2;
         }
         internal static Missile.State moveMissile(Vector3 V, float dt, Missile.State m)
@@ -939,9 +939,9 @@ namespace Asteroids
             HeavyObject.State state2 = state.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, state.physx.pos));
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            HeavyObject.State state3 = new HeavyObject.State(state2.props, Operators.DefaultArg<Vector3>(maybePos, state2.pos), Operators.DefaultArg<Vector3>(maybeVel, state2.speed), Operators.DefaultArg<Vector3>(maybeAcc, state2.impulses), Operators.DefaultArg<Vector3>(maybeRot, state2.force));
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            HeavyObject.State state3 = new HeavyObject.State(state2.props, Operators.DefaultArg<Vector3>(maybePos, state2.pos), Operators.DefaultArg<Vector3>(maybeVel, state2.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2.force));
             Ship.State state4 = new Ship.State(properties, state3, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
             Missile.State state5 = new Missile.State(properies1, state4, state1.fuel, state1.is_detonating);
             return state5;
@@ -1126,9 +1126,9 @@ namespace Asteroids
             HeavyObject.State state3 = state.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(state2.physx.pos + 2f * state2.direction);
             FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(state2.physx.speed + 20f * state2.direction);
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeAcc, state3.impulses), Operators.DefaultArg<Vector3>(maybeRot, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state3.impulses), Operators.DefaultArg<Vector3>(maybeForce, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(state4));
         }
         internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> ship_missile)
@@ -1157,9 +1157,9 @@ namespace Asteroids
                 HeavyObject.State state1 = ship.physx;
                 FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector1);
                 FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(Vector3.Zero);
-                FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-                FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-                HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state1.force));
+                FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+                FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+                HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
                 return new Ship.State(properties, state2, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, 1f, 0, 0, 0, 0, 0, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             }
             else
@@ -1257,17 +1257,17 @@ namespace Asteroids
                     deathmatch_reporter.RegisterKill(index8);
                 }
             }
-            Ship.State[] onTiredOrRespawned = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, V), ships1);
-            float[] onTiredHeats = Field.applyCooldown(dt, field._asteroids.heat_rate, field._asteroids.heat_level);
+            Ship.State[] respawnedShips = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, V), ships1);
+            float[] cooledHeats = Field.applyCooldown(dt, field._asteroids.heat_rate, field._asteroids.heat_level);
             AsteroidArrays asteroidArrays0 = field._asteroids;
-            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.num_asteroid_models, asteroidArrays0.pos, asteroidArrays0.speed, asteroidArrays0.wspeed, asteroidArrays0.wpos, asteroidArrays0.bsph, onTiredHeats, asteroidArrays0.mass, asteroidArrays0.radius, asteroidArrays0.rank, asteroidArrays0.model_type, asteroidArrays0.heat_rate, asteroidArrays0.color, asteroidArrays0.rank_color);
-            for (int index9 = 0; index9 < onTiredOrRespawned.Length; ++index9)
+            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.num_asteroid_models, asteroidArrays0.pos, asteroidArrays0.speed, asteroidArrays0.wspeed, asteroidArrays0.wpos, asteroidArrays0.bsph, cooledHeats, asteroidArrays0.mass, asteroidArrays0.radius, asteroidArrays0.rank, asteroidArrays0.model_type, asteroidArrays0.heat_rate, asteroidArrays0.color, asteroidArrays0.rank_color);
+            for (int index9 = 0; index9 < respawnedShips.Length; ++index9)
             {
-                Ship.State ship = onTiredOrRespawned[index9];
+                Ship.State ship = respawnedShips[index9];
                 if (ship.laser_on)
                     Field.applyHeat<Root, Root>(dt, V, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
             }
-            Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), onTiredHeats));
+            Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), cooledHeats));
             int[] newAsteroids = new int[array4.Length];
             for (int index11 = 0; index11 < array4.Length; ++index11)
                 newAsteroids[index11] = array4[index11].fst;
@@ -1310,19 +1310,19 @@ namespace Asteroids
 
             Missile.State[] newMissiles;
             // New missiles are spawned only while at least one ship is alive.
-            if (SeqModule.Exists<Ship.State>(new Field.Alive(), onTiredOrRespawned))
+            if (SeqModule.Exists<Ship.State>(new Field.Alive(), respawnedShips))
                 newMissiles = Field.createMissiles(field._field_size, steeredMissiles2, field._missile_countdown);
             else
                 newMissiles = steeredMissiles2;
 
-            Fireball.State[] fb_states = Field.createFireballs(onTiredOrRespawned, remainingFireballs);
+            Fireball.State[] fb_states = Field.createFireballs(respawnedShips, remainingFireballs);
             int[] flat_caught = ArrayModule.Concat<int>(powerups_caught_per_ship);
             for (int idx = 0; idx < flat_caught.Length; ++idx)
             {
                 int num = flat_caught[idx];
                 onPowerupCaught.Invoke(field._powerups[num].kind);
             }
-            Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), onTiredOrRespawned);
+            Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), respawnedShips);
             FSharpFunc<int, bool> isCaught;
             // A single catch uses a direct compare instead of scanning the array.
             if (flat_caught.Length == 1)
@@ -2376,10 +2376,10 @@ namespace Asteroids
                 HeavyObject.State state1 = pwr.physx.ApplyCenterImpulse(vector3_1);
                 Powerup.State state2 = pwr;
                 FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(state1);
-                FSharpOption<float> maybeV = null;
-                FSharpOption<float> maybeAngle = null;
-                FSharpOption<bool> maybeCaught = null;
-                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.physx), Operators.DefaultArg<float>(maybeV, state2.age), state2.kind, Operators.DefaultArg<float>(maybeAngle, state2.radius), Operators.DefaultArg<bool>(maybeCaught, state2.hidden));
+                FSharpOption<float> maybeAge = null;
+                FSharpOption<float> maybeRadius = null;
+                FSharpOption<bool> maybeHidden = null;
+                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.physx), Operators.DefaultArg<float>(maybeAge, state2.age), state2.kind, Operators.DefaultArg<float>(maybeRadius, state2.radius), Operators.DefaultArg<bool>(maybeHidden, state2.hidden));
             }
         }
         [Serializable]
@@ -2571,23 +2571,23 @@ namespace Asteroids
             /// </summary>
             public override Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>> Invoke(int i, FSharpOption<Missile.State> maybeMissile)
             {
-                Ship.MissileTriggerState zStypeTrigger = this.ships[i].missile_trigger;
-                switch (zStypeTrigger.Tag)
+                Ship.MissileTriggerState trigger = this.ships[i].missile_trigger;
+                switch (trigger.Tag)
                 {
                     case Ship.MissileTriggerState.Tags.Ready:
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                     case Ship.MissileTriggerState.Tags.Launching:
-                        int self = ((Ship.MissileTriggerState.Launching)zStypeTrigger).item;
+                        int self = ((Ship.MissileTriggerState.Launching)trigger).item;
                         return Field.launchMissile(this.ships, i, self, (Unit)null);
                     case Ship.MissileTriggerState.Tags.Fired:
                         // A Fired trigger without a missile means the missile was removed, so the
                         // trigger becomes ready again.
                         if (maybeMissile == null)
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
-                        int target = ((Ship.MissileTriggerState.Fired)zStypeTrigger).item;
+                        int target = ((Ship.MissileTriggerState.Fired)trigger).item;
                         Missile.State m = maybeMissile.Value;
                         if (!m.is_detonating)
-                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, FSharpOption<Missile.State>.Some(Field.reactMissile(this.dt, m, Missile.autoPilot(this.V, new BoundingSphere[0], this.ships[target], m))));
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(trigger, FSharpOption<Missile.State>.Some(Field.reactMissile(this.dt, m, Missile.autoPilot(this.V, new BoundingSphere[0], this.ships[target], m))));
                         else
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                     case Ship.MissileTriggerState.Tags.Detonate:
@@ -2597,7 +2597,7 @@ namespace Asteroids
                         Missile.State state1 = new Missile.State(detonated.props, detonated.ship, detonated.fuel, true);
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(state1));
                     default:
-                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, null);
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(trigger, null);
                 }
             }
         }
@@ -2835,10 +2835,10 @@ namespace Asteroids
                 {
                     Powerup.State state = pwr;
                     FSharpOption<HeavyObject.State> maybeHO = null;
-                    FSharpOption<float> maybeV = null;
-                    FSharpOption<float> maybeAngle = null;
-                    FSharpOption<bool> maybeCaught = FSharpOption<bool>.Some(true);
-                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.physx), Operators.DefaultArg<float>(maybeV, state.age), state.kind, Operators.DefaultArg<float>(maybeAngle, state.radius), Operators.DefaultArg<bool>(maybeCaught, state.hidden));
+                    FSharpOption<float> maybeAge = null;
+                    FSharpOption<float> maybeRadius = null;
+                    FSharpOption<bool> maybeHidden = FSharpOption<bool>.Some(true);
+                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.physx), Operators.DefaultArg<float>(maybeAge, state.age), state.kind, Operators.DefaultArg<float>(maybeRadius, state.radius), Operators.DefaultArg<bool>(maybeHidden, state.hidden));
                 }
                 else
                     return pwr;
