@@ -1332,14 +1332,14 @@ namespace Asteroids
             {
                 // The search restarts just past the previous child's slot. Children therefore land
                 // in increasing slot order, and no slot is searched twice within one break.
-                int broken = Asteroid.findFreeSlot(arr, idx1);
+                int childSlot = Asteroid.findFreeSlot(arr, idx1);
                 // If no free slot is left, the children placed so far are returned and the rest
                 // are not created. A break can yield anywhere from 0 to 8 children.
-                if (broken < 0)
+                if (childSlot < 0)
                     return children;
                 // Writing the rank first marks the slot as taken, so the next findFreeSlot call
                 // cannot return it again.
-                arr.rank[broken] = rank - 1;
+                arr.rank[childSlot] = rank - 1;
                 Vector3 color;
                 // A rank colour is used only when rank_color has an entry for the child's rank.
                 // Arrays from newDefaultArrays have an empty rank_color, so children always keep
@@ -1352,37 +1352,37 @@ namespace Asteroids
                 // half-radius children start apart from each other and from the parent's old
                 // volume. The direction comes from cornerSign applied to the child number, one call per
                 // axis.
-                Vector3 vector2 = 2f * radius0 * new Vector3(Asteroid.cornerSign(child, 1), Asteroid.cornerSign(child, 2), Asteroid.cornerSign(child, 4));
+                Vector3 childOffset = 2f * radius0 * new Vector3(Asteroid.cornerSign(child, 1), Asteroid.cornerSign(child, 2), Asteroid.cornerSign(child, 4));
                 // The ejection velocity is a scale in [5, 10) times a per-axis jitter in [0.6,
                 // 1.4). The jitter is r * 0.8 + 1 - 0.4 with r in [0, 1), applied to the same
                 // per-axis cornerSign term as the offset. For example, r = 0.5 gives 1.0, so that axis
                 // keeps its full share.
-                Vector3 vector1 = 5f * (1f + (float)Util.rnd.NextDouble()) * new Vector3(((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 1), ((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 2), ((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 4));
-                Vector3 vector2_1 = pos0 + vector2;
-                float num2 = radius0 / 2f;
-                arr.pos[broken] = vector2_1;
-                arr.speed[broken] = speed0 + vector1;
-                arr.radius[broken] = num2;
-                arr.bsph[broken] = new BoundingSphere(vector2_1, num2);
+                Vector3 ejectSpeed = 5f * (1f + (float)Util.rnd.NextDouble()) * new Vector3(((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 1), ((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 2), ((float)Util.rnd.NextDouble() * 0.8f + 1f - 0.8f / 2f) * Asteroid.cornerSign(child, 4));
+                Vector3 childPos = pos0 + childOffset;
+                float childRadius = radius0 / 2f;
+                arr.pos[childSlot] = childPos;
+                arr.speed[childSlot] = speed0 + ejectSpeed;
+                arr.radius[childSlot] = childRadius;
+                arr.bsph[childSlot] = new BoundingSphere(childPos, childRadius);
                 // Halving the radius of a uniform-density sphere divides its volume, and so its
                 // mass, by 8. The eight children therefore add back up to the parent's mass.
-                arr.mass[broken] = mass0 / 8f;
+                arr.mass[childSlot] = mass0 / 8f;
                 // The spin is randomised, but its magnitude is 8 times the parent's spin rate, so
                 // smaller pieces tumble faster.
-                arr.wspeed[broken] = Util.rndRotSpeed(8f * wspeed0.Length());
-                arr.wpos[broken] = wpos0;
-                arr.color[broken] = color;
-                arr.heat_level[broken] = 0.0f;
+                arr.wspeed[childSlot] = Util.rndRotSpeed(8f * wspeed0.Length());
+                arr.wpos[childSlot] = wpos0;
+                arr.color[childSlot] = color;
+                arr.heat_level[childSlot] = 0.0f;
                 // The heat rate is multiplied by 8, the reverse of the mass division. A child with
                 // 1/8 the mass heats 8 times faster, so its rate per unit of mass stays the same.
-                arr.heat_rate[broken] = heat_rate0 * 8f;
-                arr.model_type[broken] = Util.rnd.Next(arr.num_asteroid_models);
+                arr.heat_rate[childSlot] = heat_rate0 * 8f;
+                arr.model_type[childSlot] = Util.rnd.Next(arr.num_asteroid_models);
                 // child runs from 0 to 7, so one break spawns at most 8 children. The last child
                 // is consed and returned directly instead of looping again.
                 if (child >= 7)
-                    return FSharpList<int>.Cons(broken, children);
-                children = FSharpList<int>.Cons(broken, children);
-                idx1 = broken + 1;
+                    return FSharpList<int>.Cons(childSlot, children);
+                children = FSharpList<int>.Cons(childSlot, children);
+                idx1 = childSlot + 1;
                 child = child + 1;
             }
         }
