@@ -38,7 +38,7 @@ namespace Asteroids
         {
             get
             {
-                return global::StartupCode.Field.timerSource;
+                return global::StartupCode.Field.timerLabels;
             }
         }
         internal static int timerCount
@@ -52,18 +52,18 @@ namespace Asteroids
         {
             get
             {
-                return global::StartupCode.Field.timerArray;
+                return global::StartupCode.Field.timerWatches;
             }
         }
         public static double acc_time
         {
             get
             {
-                return global::StartupCode.Field.frames;
+                return global::StartupCode.Field.acc_time;
             }
             set
             {
-                global::StartupCode.Field.frames = value;
+                global::StartupCode.Field.acc_time = value;
             }
         }
         /// <summary>
@@ -164,7 +164,7 @@ namespace Asteroids
         /// <summary>
         /// The sphere's extent along one axis lies within [-field_size, field_size].
         /// </summary>
-        internal static bool ra(float field_size, float radius, float coord)
+        internal static bool withinFieldOnAxis(float field_size, float radius, float coord)
         {
             return coord - radius >= -field_size && coord + radius <= field_size;
         }
@@ -186,29 +186,29 @@ namespace Asteroids
             }
             return impulse;
         }
-        internal static Fireball.State ru(Vector3 V, Fireball.State fb)
+        internal static Fireball.State warpFireball(Vector3 V, Fireball.State fb)
         {
             return new Fireball.State(fb.life_time_left, WarpCoord.warp(V, fb.pos), fb.speed, fb.radius, fb.owner);
         }
-        internal static FSharpOption<Missile.State> rw(Vector3 V, float dt, FSharpOption<Missile.State> m)
+        internal static FSharpOption<Missile.State> moveShipMissile(Vector3 V, float dt, FSharpOption<Missile.State> m)
         {
             return m == null ? null : FSharpOption<Missile.State>.Some(Field.moveMissile(V, dt, m.Value));
         }
-        internal static void sc(FSharpFunc<Missile.State, Unit> onMissileDetonation, Missile.State m)
+        internal static void reportIfDetonating(FSharpFunc<Missile.State, Unit> onMissileDetonation, Missile.State m)
         {
             if (m.is_detonating)
                 onMissileDetonation.Invoke(m);
         }
         internal static bool clearOfShips(BoundingSphere[] ships_sph, BoundingSphere ast_sph)
         {
-            return !SeqModule.Exists<BoundingSphere>(new Field.ShipTouches(ast_sph), (IEnumerable<BoundingSphere>)ships_sph);
+            return !SeqModule.Exists<BoundingSphere>(new Field.ShipTouches(ast_sph), ships_sph);
         }
         internal static bool insideField(float field_size, BoundingSphere bsph)
         {
             Vector3 center = bsph.Center;
             float radius = bsph.Radius;
-            if (Field.ra(field_size, radius, center.X) && Field.ra(field_size, radius, center.Y))
-                return Field.ra(field_size, radius, center.Z);
+            if (Field.withinFieldOnAxis(field_size, radius, center.X) && Field.withinFieldOnAxis(field_size, radius, center.Y))
+                return Field.withinFieldOnAxis(field_size, radius, center.Z);
             return false;
         }
         internal static FSharpFunc<BoundingSphere, bool> apartFrom(BoundingSphere ast1)
@@ -275,7 +275,7 @@ namespace Asteroids
             AsteroidArrays static_asts = new AsteroidArrays(static_asteroids.num_asteroid_models, static_asteroids.pos, static_asteroids.speed, static_asteroids.wspeed, static_asteroids.wpos, static_asteroids.bsph, static_asteroids.heat_level, static_asteroids.mass, static_asteroids.radius, static_asteroids.rank, static_asteroids.model_type, static_asteroids.heat_rate, static_asteroids.color, static_colors);
             Root static_asts_part = partition_stat.Invoke(static_asteroids);
 
-            FSharpOption<Missile.State>[] ship_missiles = ArrayModule.Create<FSharpOption<Missile.State>>(ships.Length, (FSharpOption<Missile.State>)null);
+            FSharpOption<Missile.State>[] ship_missiles = ArrayModule.Create<FSharpOption<Missile.State>>(ships.Length, null);
             Fireball.State[] fireballs = new Fireball.State[0];
             Powerup.State[] powerupStateArray1 = powerups_setup.init_func.Invoke(field_size);
             // Full-shield powerups are removed when repair powerups are turned off.
@@ -390,14 +390,12 @@ namespace Asteroids
         {
             BoundingSphere boundingSphere = ob_sph;
             List<NodeData> boxes = SpacePartitioning.intersectingBoxesOf(boundingSphere.Center, boundingSphere.Radius, partition);
-            int[] array = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), (IEnumerable<NodeData>)boxes));
-            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, boundingSphere), Vector3.Zero, (IEnumerable<int>)array);
+            int[] array = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), boxes));
+            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, boundingSphere), Vector3.Zero, array);
         }
-        internal static bool earlierMilestone(CollisionMilestone arg00, CollisionMilestone arg01)
+        internal static bool earlierMilestone(CollisionMilestone cm1, CollisionMilestone cm2)
         {
-            CollisionMilestone collisionMilestone1 = arg00;
-            CollisionMilestone collisionMilestone2 = arg01;
-            return collisionMilestone1.time < collisionMilestone2.time;
+            return cm1.time < cm2.time;
         }
         /// <summary>
         /// Restores min-heap order from idx down, with earlier time on top. last is the live element
@@ -508,14 +506,14 @@ namespace Asteroids
         {
             FSList returned;
 
-            Monitor.Enter((object)heap);
+            Monitor.Enter(heap);
             try
             {
                 returned = Field.drainCollisionHeap(response, heap, t, asts1, asts2, impulses);
             }
             finally
             {
-                Monitor.Exit((object)heap);
+                Monitor.Exit(heap);
             }
             return returned;
         }
@@ -524,7 +522,7 @@ namespace Asteroids
         {
             get
             {
-                return global::StartupCode.Field.render_points;
+                return global::StartupCode.Field.emptyPlink;
             }
         }
         internal static Vector3 shipAsteroidImpulse(float ast_response, float ship_response, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Ship.State ship)
@@ -558,7 +556,7 @@ namespace Asteroids
                 if (ArrayModule.Exists<Fireball.State>(new Field.FireballHitsMissile(V, dt, m, boundingSphere1), fireballs))
                     return FSharpOption<int>.Some(i);
                 else
-                    return (FSharpOption<int>)null;
+                    return null;
             }
             return FSharpOption<int>.Some(i);
         }
@@ -599,10 +597,10 @@ namespace Asteroids
                     }
                 }
             }
-            for (int index5 = 0; index5 < ships.Length; ++index5)
+            for (int asteroidHit = 0; asteroidHit < ships.Length; ++asteroidHit)
             {
-                Ship.State ship1 = ships[index5];
-                for (int index4 = index5 + 1; index4 < ships.Length; ++index4)
+                Ship.State ship1 = ships[asteroidHit];
+                for (int index4 = asteroidHit + 1; index4 < ships.Length; ++index4)
                 {
                     Ship.State ship2 = ships[index4];
                     if (Util.checkFastCollision(dt, ship1.physx.pos, ship1.physx.speed, ship1.props.radius, ship2.physx.pos, ship2.physx.speed, ship2.props.radius) != null)
@@ -614,70 +612,69 @@ namespace Asteroids
                         // masses 2 and 4 and a first impulse of (1,0,0), the second gets
                         // (-0.5,0,0).
                         Vector3 vector3_2 = -vector3_1 * ship1.props.physx.mass / ship2.props.physx.mass;
-                        impulses[index5] = impulses[index5] + vector3_1;
+                        impulses[asteroidHit] = impulses[asteroidHit] + vector3_1;
                         impulses[index4] = impulses[index4] + vector3_2;
                     }
                 }
             }
-            FSharpRef<bool> fsharpRef = new FSharpRef<bool>(false);
+            FSharpRef<bool> hitStatic = new FSharpRef<bool>(false);
             // Hits on static asteroids come back as -index-1, so they can share one int array with
             // the dynamic indices, which are non-negative. Static 0 becomes -1, and static 4
             // becomes -5.
-            Tuple<int[], int[]> tuple = ArrayModule.Unzip<int, int>(ArrayModule.OfSeq<Tuple<int, int>>(SeqModule.Choose<Tuple<int, Fireball.State>, Tuple<int, int>>(new Field.FireballAsteroidHit(dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fsharpRef), SeqModule.MapIndexed<Fireball.State, Tuple<int, Fireball.State>>(new Field.IndexFireball(), (IEnumerable<Fireball.State>)fireballs))));
-            int[] array1 = tuple.Item2;
-            int[] array2 = tuple.Item1;
-            List<Vector3> list1;
+            Tuple<int[], int[]> hits = ArrayModule.Unzip<int, int>(ArrayModule.OfSeq<Tuple<int, int>>(SeqModule.Choose<Tuple<int, Fireball.State>, Tuple<int, int>>(new Field.FireballAsteroidHit(dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, hitStatic), SeqModule.MapIndexed<Fireball.State, Tuple<int, Fireball.State>>(new Field.IndexFireball(), fireballs))));
+            int[] fireballsOnAsteroids = hits.Item2;
+            int[] asteroidHits = hits.Item1;
+            List<Vector3> plinks;
             // Plink points are worked out only when some fireball struck a static asteroid.
             // Otherwise the shared empty list is returned and must not be added to.
-            if (fsharpRef.contents)
+            if (hitStatic.contents)
             {
-                list1 = new List<Vector3>();
-                for (int index4 = 0; index4 < array1.Length; ++index4)
+                plinks = new List<Vector3>();
+                for (int index4 = 0; index4 < fireballsOnAsteroids.Length; ++index4)
                 {
-                    int index5 = array2[index4];
-                    if (index5 < 0)
+                    int asteroidHit = asteroidHits[index4];
+                    if (asteroidHit < 0)
                     {
-                        int index6 = array1[index4];
+                        int fireballIdx = fireballsOnAsteroids[index4];
                         // Undoes the -index-1 encoding. -1 gives 0, and -5 gives 4.
-                        int index7 = -(index5 + 1);
-                        BoundingSphere boundingSphere = static_asts.bsph[index7];
-                        Vector3 direction = fireballs[index6].speed;
+                        int staticIdx = -(asteroidHit + 1);
+                        BoundingSphere boundingSphere = static_asts.bsph[staticIdx];
+                        Vector3 direction = fireballs[fireballIdx].speed;
                         direction.Normalize();
-                        Ray ray = new Ray(fireballs[index6].pos - Vector3.Multiply(direction, 100f), direction);
+                        Ray ray = new Ray(fireballs[fireballIdx].pos - Vector3.Multiply(direction, 100f), direction);
 
-                        float? nullable = ray.Intersects(boundingSphere);
+                        float? rayDistance = ray.Intersects(boundingSphere);
 
                         // When the ray misses the sphere, the point one radius back along the
                         // flight direction from the fireball is used instead.
-                        if (nullable.HasValue)
+                        if (rayDistance.HasValue)
                         {
-                            list1.Add(ray.Position + Vector3.Multiply(ray.Direction, nullable.Value));
+                            plinks.Add(ray.Position + Vector3.Multiply(ray.Direction, rayDistance.Value));
                         }
                         else
                         {
-                            list1.Add(fireballs[index6].pos - Vector3.Multiply(direction, boundingSphere.Radius));
+                            plinks.Add(fireballs[fireballIdx].pos - Vector3.Multiply(direction, boundingSphere.Radius));
                         }
                     }
                 }
             }
             else
-                list1 = Field.emptyPlink;
-            List<Vector3> list2 = list1;
+                plinks = Field.emptyPlink;
             // Only non-negative entries, the dynamic asteroids, go on to be broken.
-            int[] array3 = ArrayModule.Filter<int>(new Field.IsDynamicHit(), array2);
-            Vector3[] array4 = new Vector3[powerups.Length];
+            int[] toExplode = ArrayModule.Filter<int>(new Field.IsDynamicHit(), asteroidHits);
+            Vector3[] pwr_imps = new Vector3[powerups.Length];
             for (int index8 = 0; index8 < powerups.Length; ++index8)
-                array4[index8] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[index8]);
-            int[][] numArray = new int[ships.Length][];
+                pwr_imps[index8] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[index8]);
+            int[][] powerups_caught_per_ship = new int[ships.Length][];
             for (int index10 = 0; index10 < ships.Length; ++index10)
-                numArray[index10] = Field.caughtPowerups(powerups, ships[index10]);
-            FSharpFunc<int, FSharpFunc<Missile.State, FSharpOption<int>>> local1 = new Field.CheckMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs);
-            int[] array5 = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepHit(), ArrayModule.MapIndexed<Missile.State, FSharpOption<int>>(local1, missiles));
-            int[] array6 = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepShipMissileHit(), ArrayModule.MapIndexed<FSharpOption<Missile.State>, FSharpOption<int>>(new Field.CheckShipMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs), ship_missiles));
-            int[] array7 = Field.laserHitMissiles(V, static_asts, dynamic_asts, ships, missiles, array5);
-            Tuple<Vector3[], int[][]> tuple1 = new Tuple<Vector3[], int[][]>(array4, numArray);
-            Tuple<int[]> tuple2 = new Tuple<int[]>(array6);
-            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(array3, impulses, array1, list2, pairList, tuple1, array7, tuple2);
+                powerups_caught_per_ship[index10] = Field.caughtPowerups(powerups, ships[index10]);
+            FSharpFunc<int, FSharpFunc<Missile.State, FSharpOption<int>>> checkMissile = new Field.CheckMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs);
+            int[] missileHits = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepHit(), ArrayModule.MapIndexed<Missile.State, FSharpOption<int>>(checkMissile, missiles));
+            int[] explo_ship_missiles = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepShipMissileHit(), ArrayModule.MapIndexed<FSharpOption<Missile.State>, FSharpOption<int>>(new Field.CheckShipMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs), ship_missiles));
+            int[] explo_missiles = Field.laserHitMissiles(V, static_asts, dynamic_asts, ships, missiles, missileHits);
+            Tuple<Vector3[], int[][]> tuple1 = new Tuple<Vector3[], int[][]>(pwr_imps, powerups_caught_per_ship);
+            Tuple<int[]> tuple2 = new Tuple<int[]>(explo_ship_missiles);
+            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(toExplode, impulses, fireballsOnAsteroids, plinks, pairList, tuple1, explo_missiles, tuple2);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1 })]
         public static void applyHeat<a, b>(float dt, Vector3 V, Ship.State ship, a part, AsteroidArrays asts, b static_part, AsteroidArrays static_asts)
@@ -709,32 +706,31 @@ namespace Asteroids
         /// to 0 at distance explosion_radius. With explosion_radius 10 and explosion_damage 8, a ship 5 away gets 4. The push goes into both
         /// the ship state and the returned impulse.
         /// </summary>
-        internal static Tuple<Ship.State, Vector3> applyBlast(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse, float matchValue, Unit unitVar)
+        internal static Tuple<Ship.State, Vector3> applyBlast(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse, float distance, Unit unitVar)
         {
-            Vector3 vector1 = WarpCoord.warp(V, ship.physx.pos - m.ship.physx.pos);
+            Vector3 offset = WarpCoord.warp(V, ship.physx.pos - m.ship.physx.pos);
 
-            Vector3 vector2;
+            Vector3 direction;
             // Below 0.001 the direction cannot be normalised safely, so it is pushed straight up.
-            if (matchValue > 0.001f)
-                vector2 = vector1 / matchValue;
+            if (distance > 0.001f)
+                direction = offset / distance;
             else
-                vector2 = Vector3.UnitY;
-            Vector3 input = vector2;
+                direction = Vector3.UnitY;
 
-            float num = MathHelper.Lerp(1f, 0f, matchValue / m.props.explosion_radius) * m.props.explosion_damage;
-            Vector3 vector3 = input * num;
-            Ship.State state2 = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(vector3), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
-            return new Tuple<Ship.State, Vector3>(state2, impulse + vector3);
+            float num = MathHelper.Lerp(1f, 0f, distance / m.props.explosion_radius) * m.props.explosion_damage;
+            Vector3 push = direction * num;
+            Ship.State state2 = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(push), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+            return new Tuple<Ship.State, Vector3>(state2, impulse + push);
         }
         /// <summary>
         /// Ships farther than the blast radius explosion_radius are returned unchanged.
         /// </summary>
         internal static Tuple<Ship.State, Vector3> blastShip(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse)
         {
-            float num1 = WarpCoord.dist(V, ship.physx.pos, m.ship.physx.pos);
+            float distance = WarpCoord.dist(V, ship.physx.pos, m.ship.physx.pos);
             float num2 = m.props.explosion_radius;
-            if (num1 <= num2)
-                return Field.applyBlast(V, m, ship, impulse, num1, (Unit)null);
+            if (distance <= num2)
+                return Field.applyBlast(V, m, ship, impulse, distance, (Unit)null);
             else
                 return new Tuple<Ship.State, Vector3>(ship, impulse);
         }
@@ -792,9 +788,9 @@ namespace Asteroids
             HeavyObject.State state = state1.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(Util.rndVec() * field_size);
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.props, Operators.DefaultArg<Vector3>(maybePos, state.pos), Operators.DefaultArg<Vector3>(maybeVel, state.speed), Operators.DefaultArg<Vector3>(maybeAcc, state.impulses), Operators.DefaultArg<Vector3>(maybeRot, state.force)), state1.jet_forward, state1.jet_right, state1.jet_up, state1.pulling, state1.rolling, state1.turning, state1.direction, state1.up, state1.right, state1.shooting, state1.laser_on, state1.shooting_cooldown, state1.health, state1.fast_fireballs_ammo, state1.fast_cooldown_ammo, state1.multiple_fire_ammo, state1.large_fire_ammo, state1.missile_ammo, state1.missile_trigger, state1.fire_depressed, state1.laser_time, state1.afterburner), state_1.fuel, state_1.is_detonating);
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.props, Operators.DefaultArg<Vector3>(maybePos, state.pos), Operators.DefaultArg<Vector3>(maybeVel, state.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state.impulses), Operators.DefaultArg<Vector3>(maybeForce, state.force)), state1.jet_forward, state1.jet_right, state1.jet_up, state1.pulling, state1.rolling, state1.turning, state1.direction, state1.up, state1.right, state1.shooting, state1.laser_on, state1.shooting_cooldown, state1.health, state1.fast_fireballs_ammo, state1.fast_cooldown_ammo, state1.multiple_fire_ammo, state1.large_fire_ammo, state1.missile_ammo, state1.missile_trigger, state1.fire_depressed, state1.laser_time, state1.afterburner), state_1.fuel, state_1.is_detonating);
             return Field.appendTo<Missile.State>(state_2, missiles);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -863,7 +859,7 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static Fireball.State[] createFireballs(Ship.State[] ships, Fireball.State[] fireballs)
         {
-            List<Fireball.State> fireballs_out = new List<Fireball.State>((IEnumerable<Fireball.State>)fireballs);
+            List<Fireball.State> fireballs_out = new List<Fireball.State>(fireballs);
             ArrayModule.IterateIndexed<Ship.State>(new Field.ShipFire(fireballs_out), ships);
             return fireballs_out.ToArray();
         }
@@ -912,9 +908,9 @@ namespace Asteroids
             HeavyObject.State state1 = updatedState.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, updatedState.physx.pos));
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state1.force));
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
             return new Ship.State(properties, state2, updatedState.jet_forward, updatedState.jet_right, updatedState.jet_up, updatedState.pulling, updatedState.rolling, updatedState.turning, updatedState.direction, updatedState.up, updatedState.right, updatedState.shooting, updatedState.laser_on, updatedState.shooting_cooldown, updatedState.health, updatedState.fast_fireballs_ammo, updatedState.fast_cooldown_ammo, updatedState.multiple_fire_ammo, updatedState.large_fire_ammo, updatedState.missile_ammo, updatedState.missile_trigger, updatedState.fire_depressed, updatedState.laser_time, updatedState.afterburner);
         }
         internal static Powerup.State movePowerup(Vector3 V, Powerup.State s)
@@ -925,13 +921,13 @@ namespace Asteroids
             HeavyObject.State state2_1 = s.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector);
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state2_1.force)));
-            FSharpOption<float> maybeV = (FSharpOption<float>)null;
-            FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
-            FSharpOption<bool> maybeCaught = (FSharpOption<bool>)null;
-            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.physx), Operators.DefaultArg<float>(maybeV, state1.age), state1.kind, Operators.DefaultArg<float>(maybeAngle, state1.radius), Operators.DefaultArg<bool>(maybeCaught, state1.hidden));
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2_1.force)));
+            FSharpOption<float> maybeAge = null;
+            FSharpOption<float> maybeRadius = null;
+            FSharpOption<bool> maybeHidden = null;
+            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.physx), Operators.DefaultArg<float>(maybeAge, state1.age), state1.kind, Operators.DefaultArg<float>(maybeRadius, state1.radius), Operators.DefaultArg<bool>(maybeHidden, state1.hidden));
             return state2;
         }
         internal static Missile.State moveMissile(Vector3 V, float dt, Missile.State m)
@@ -943,9 +939,9 @@ namespace Asteroids
             HeavyObject.State state2 = state.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, state.physx.pos));
             FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            HeavyObject.State state3 = new HeavyObject.State(state2.props, Operators.DefaultArg<Vector3>(maybePos, state2.pos), Operators.DefaultArg<Vector3>(maybeVel, state2.speed), Operators.DefaultArg<Vector3>(maybeAcc, state2.impulses), Operators.DefaultArg<Vector3>(maybeRot, state2.force));
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            HeavyObject.State state3 = new HeavyObject.State(state2.props, Operators.DefaultArg<Vector3>(maybePos, state2.pos), Operators.DefaultArg<Vector3>(maybeVel, state2.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2.force));
             Ship.State state4 = new Ship.State(properties, state3, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
             Missile.State state5 = new Missile.State(properies1, state4, state1.fuel, state1.is_detonating);
             return state5;
@@ -982,7 +978,7 @@ namespace Asteroids
             Fireball.State[] fireballStateArray1 = Fireball.updateMany(dt, fireballs);
             Fireball.State[] fireballStateArray2 = new Fireball.State[fireballStateArray1.Length];
             for (int index9 = 0; index9 < fireballStateArray1.Length; ++index9)
-                fireballStateArray2[index9] = Field.ru(V, fireballStateArray1[index9]);
+                fireballStateArray2[index9] = Field.warpFireball(V, fireballStateArray1[index9]);
 
             Missile.State[] missileStateArray1 = new Missile.State[missiles.Length];
             for (int index11 = 0; index11 < missiles.Length; ++index11)
@@ -990,7 +986,7 @@ namespace Asteroids
 
             FSharpOption<Missile.State>[] fsharpOptionArray1 = new FSharpOption<Missile.State>[ship_missiles.Length];
             for (int index13 = 0; index13 < ship_missiles.Length; ++index13)
-                fsharpOptionArray1[index13] = Field.rw(V, dt, ship_missiles[index13]);
+                fsharpOptionArray1[index13] = Field.moveShipMissile(V, dt, ship_missiles[index13]);
 
             return new Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]>(asteroids2, ships_upd, powerupStateArray2, fireballStateArray2, missileStateArray1, fsharpOptionArray1);
         }
@@ -998,7 +994,7 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         public static Missile.State reactMissile(float dt, Missile.State missile, FSharpList<Missile.Control> cmds)
         {
-            return SeqModule.Fold<Missile.Control, Missile.State>(new Field.MissileCommand(dt), missile, (IEnumerable<Missile.Control>)cmds);
+            return SeqModule.Fold<Missile.Control, Missile.State>(new Field.MissileCommand(dt), missile, cmds);
         }
         internal static float missileDistSq(Vector3 V, Missile.State m, Ship.State ship)
         {
@@ -1130,16 +1126,16 @@ namespace Asteroids
             HeavyObject.State state3 = state.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(state2.physx.pos + 2f * state2.direction);
             FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(state2.physx.speed + 20f * state2.direction);
-            FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeAcc, state3.impulses), Operators.DefaultArg<Vector3>(maybeRot, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
+            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state3.impulses), Operators.DefaultArg<Vector3>(maybeForce, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(state4));
         }
-        internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> _arg1)
+        internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> ship_missile)
         {
-            if (_arg1 != null && _arg1.Value.is_detonating)
+            if (ship_missile != null && ship_missile.Value.is_detonating)
             {
-                Missile.State state = _arg1.Value;
+                Missile.State state = ship_missile.Value;
                 onMissileDetonation.Invoke(state);
             }
         }
@@ -1161,9 +1157,9 @@ namespace Asteroids
                 HeavyObject.State state1 = ship.physx;
                 FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector1);
                 FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(Vector3.Zero);
-                FSharpOption<Vector3> maybeAcc = (FSharpOption<Vector3>)null;
-                FSharpOption<Vector3> maybeRot = (FSharpOption<Vector3>)null;
-                HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeAcc, state1.impulses), Operators.DefaultArg<Vector3>(maybeRot, state1.force));
+                FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
+                FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+                HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
                 return new Ship.State(properties, state2, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, 1f, 0, 0, 0, 0, 0, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             }
             else
@@ -1176,10 +1172,10 @@ namespace Asteroids
             // The timers array is indexed 0 to 6 across this method and checkCollisions, so the
             // profiler needs at least seven stopwatches, with names paired in the same order.
             timers[0].Start();
-            Vector3 vector1 = new Vector3(field._field_size, field._field_size, field._field_size);
+            Vector3 V = new Vector3(field._field_size, field._field_size, field._field_size);
             coop_reporter.Update(dt);
             deathmatch_reporter.Update(dt);
-            Missile.State[] steeredMissiles = Field.steerMissiles(vector1, field._static_asts, field._static_asts_part, field._ships, dt, field._missiles);
+            Missile.State[] steeredMissiles = Field.steerMissiles(V, field._static_asts, field._static_asts_part, field._ships, dt, field._missiles);
 
             Ship.State[] oldShips = field._ships;
             Vector3[] targs = new Vector3[oldShips.Length];
@@ -1188,20 +1184,20 @@ namespace Asteroids
 
             Ship.State[] ships_targ = new Ship.State[oldShips.Length];
             for (int index3 = 0; index3 < oldShips.Length; ++index3)
-                ships_targ[index3] = Ship.updateMissileAquisition(dt, vector1, targs, oldShips[index3]);
+                ships_targ[index3] = Ship.updateMissileAquisition(dt, V, targs, oldShips[index3]);
 
-            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> tuple = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, vector1, ships_targ), field._ship_missiles));
+            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> tuple = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, V, ships_targ), field._ship_missiles));
             Ship.MissileTriggerState[] missileTriggerStateArray = tuple.Item1;
             FSharpOption<Missile.State>[] missiles = tuple.Item2;
             Ship.State[] shipArray1 = ArrayModule.Map2<Ship.State, Ship.MissileTriggerState, Ship.State>(new Field.SetTrigger(), ships_targ, missileTriggerStateArray);
 
             for (int index5 = 0; index5 < steeredMissiles.Length; ++index5)
-                Field.sc(onMissileDetonation, steeredMissiles[index5]);
-            for (int maxA = 0; maxA < missiles.Length; ++maxA)
-                Field.reportDetonation(onMissileDetonation, missiles[maxA]);
+                Field.reportIfDetonating(onMissileDetonation, steeredMissiles[index5]);
+            for (int idx = 0; idx < missiles.Length; ++idx)
+                Field.reportDetonation(onMissileDetonation, missiles[idx]);
             timers[0].Stop();
             timers[1].Start();
-            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> tuple1 = Field.checkCollisions(vector1, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, shipArray1, field._powerups);
+            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> tuple1 = Field.checkCollisions(V, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, shipArray1, field._powerups);
             Vector3[] ship_impulses = tuple1.Item2;
             Vector3[] pwr_imps = tuple1.Item6.Item1;
             int[][] powerups_caught_per_ship = tuple1.Item6.Item2;
@@ -1216,32 +1212,32 @@ namespace Asteroids
                 onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(pair1.snd.fst, pair1.snd.snd));
             // Fireballs to remove are those that hit ships plus those that hit asteroids.
             // removeFrom later sorts these and skips repeats.
-            int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), (IEnumerable<Util.Pair<int, Util.Pair<Vector3, Vector3>>>)fbShipHits)), fireballsOnAsteroids);
+            int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), fbShipHits)), fireballsOnAsteroids);
 
-            for (int minMiss = 0; minMiss < explo_missiles.Length; ++minMiss)
+            for (int idx = 0; idx < explo_missiles.Length; ++idx)
             {
-                int explo_missile = explo_missiles[minMiss];
+                int explo_missile = explo_missiles[idx];
                 onMissileDestroyed.Invoke(field._missiles[explo_missile]);
                 coop_reporter.RegisterMissile();
             }
-            for (int min1 = 0; min1 < explo_ship_missiles.Length; ++min1)
+            for (int idx = 0; idx < explo_ship_missiles.Length; ++idx)
             {
-                int num1 = explo_ship_missiles[min1];
+                int num1 = explo_ship_missiles[idx];
                 onMissileDestroyed.Invoke(missiles[num1].Value);
             }
 
             Tuple<Ship.State[], Powerup.State[]> tuple2 = Field.applyImpulses(shipArray1, ship_impulses, field._powerups, pwr_imps);
             Ship.State[] array2_interm = tuple2.Item1;
             Powerup.State[] powerups = tuple2.Item2;
-            Tuple<Ship.State[], Vector3[]> tuple3 = Field.applyMissileDamage(vector1, array2_interm, ship_impulses, steeredMissiles);
+            Tuple<Ship.State[], Vector3[]> tuple3 = Field.applyMissileDamage(V, array2_interm, ship_impulses, steeredMissiles);
             Ship.State[] sships = tuple3.Item1;
             Vector3[] sresults = tuple3.Item2;
 
             FSharpOption<Missile.State>[] launched = ArrayModule.Filter<FSharpOption<Missile.State>>(new Field.IsSome(), missiles);
             Missile.State[] unMissiles = new Missile.State[launched.Length];
-            for (int min2 = 0; min2 < launched.Length; ++min2)
-                unMissiles[min2] = OptionModule.GetValue<Missile.State>(launched[min2]);
-            Tuple<Ship.State[], Vector3[]> sarray = Field.applyMissileDamage(vector1, sships, sresults, unMissiles);
+            for (int idx = 0; idx < launched.Length; ++idx)
+                unMissiles[idx] = OptionModule.GetValue<Missile.State>(launched[idx]);
+            Tuple<Ship.State[], Vector3[]> sarray = Field.applyMissileDamage(V, sships, sresults, unMissiles);
             Ship.State[] shipsNew = sarray.Item1;
             Vector3[] ship_impulses2 = sarray.Item2;
 
@@ -1261,27 +1257,27 @@ namespace Asteroids
                     deathmatch_reporter.RegisterKill(index8);
                 }
             }
-            Ship.State[] onTiredOrRespawned = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, vector1), ships1);
-            float[] onTiredHeats = Field.applyCooldown(dt, field._asteroids.heat_rate, field._asteroids.heat_level);
+            Ship.State[] respawnedShips = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, V), ships1);
+            float[] cooledHeats = Field.applyCooldown(dt, field._asteroids.heat_rate, field._asteroids.heat_level);
             AsteroidArrays asteroidArrays0 = field._asteroids;
-            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.num_asteroid_models, asteroidArrays0.pos, asteroidArrays0.speed, asteroidArrays0.wspeed, asteroidArrays0.wpos, asteroidArrays0.bsph, onTiredHeats, asteroidArrays0.mass, asteroidArrays0.radius, asteroidArrays0.rank, asteroidArrays0.model_type, asteroidArrays0.heat_rate, asteroidArrays0.color, asteroidArrays0.rank_color);
-            for (int index9 = 0; index9 < onTiredOrRespawned.Length; ++index9)
+            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.num_asteroid_models, asteroidArrays0.pos, asteroidArrays0.speed, asteroidArrays0.wspeed, asteroidArrays0.wpos, asteroidArrays0.bsph, cooledHeats, asteroidArrays0.mass, asteroidArrays0.radius, asteroidArrays0.rank, asteroidArrays0.model_type, asteroidArrays0.heat_rate, asteroidArrays0.color, asteroidArrays0.rank_color);
+            for (int index9 = 0; index9 < respawnedShips.Length; ++index9)
             {
-                Ship.State ship = onTiredOrRespawned[index9];
+                Ship.State ship = respawnedShips[index9];
                 if (ship.laser_on)
-                    Field.applyHeat<Root, Root>(dt, vector1, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
+                    Field.applyHeat<Root, Root>(dt, V, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
             }
-            Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), onTiredHeats));
+            Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), cooledHeats));
             int[] newAsteroids = new int[array4.Length];
             for (int index11 = 0; index11 < array4.Length; ++index11)
                 newAsteroids[index11] = array4[index11].fst;
             // Fireball hits and overheating are merged, sorted and made unique, so an asteroid hit
             // both ways breaks and scores once.
-            int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>((IEnumerable<int[]>)FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
+            int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>(FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
 
-            for (int min4 = 0; min4 < i_asteroids.Length; ++min4)
+            for (int idx = 0; idx < i_asteroids.Length; ++idx)
             {
-                int at = i_asteroids[min4];
+                int at = i_asteroids[idx];
                 Vector3 position = asteroidArrays1.pos[at];
                 Vector3 velocity = asteroidArrays1.speed[at];
                 onAsteroidBreak.Invoke(new Tuple<Vector3, Vector3>(position, velocity));
@@ -1304,46 +1300,46 @@ namespace Asteroids
             foreach (Vector3 fbPlink in fbPlinks)
                 onFireballPlink.Invoke(fbPlink);
 
-            Missile.State[] steeredMissiles2 = Field.retireMissiles(steeredMissiles, (IEnumerable<int>)explo_missiles);
-            Fireball.State[] remainingFireballs = Field.retireFireballs(field._fireballs, (IEnumerable<int>)fireballsToRetire);
+            Missile.State[] steeredMissiles2 = Field.retireMissiles(steeredMissiles, explo_missiles);
+            Fireball.State[] remainingFireballs = Field.retireFireballs(field._fireballs, fireballsToRetire);
 
             // Ship missiles that exploded are cleared after their destroyed events have been sent
             // above, since those events read them from this array.
             for (int index7 = 0; index7 < explo_ship_missiles.Length; ++index7)
-                missiles[explo_ship_missiles[index7]] = (FSharpOption<Missile.State>)null;
+                missiles[explo_ship_missiles[index7]] = null;
 
             Missile.State[] newMissiles;
             // New missiles are spawned only while at least one ship is alive.
-            if (SeqModule.Exists<Ship.State>(new Field.Alive(), (IEnumerable<Ship.State>)onTiredOrRespawned))
+            if (SeqModule.Exists<Ship.State>(new Field.Alive(), respawnedShips))
                 newMissiles = Field.createMissiles(field._field_size, steeredMissiles2, field._missile_countdown);
             else
                 newMissiles = steeredMissiles2;
 
-            Fireball.State[] fb_states = Field.createFireballs(onTiredOrRespawned, remainingFireballs);
-            int[] flat_caught = ArrayModule.Concat<int>((IEnumerable<int[]>)powerups_caught_per_ship);
-            for (int rmin = 0; rmin < flat_caught.Length; ++rmin)
+            Fireball.State[] fb_states = Field.createFireballs(respawnedShips, remainingFireballs);
+            int[] flat_caught = ArrayModule.Concat<int>(powerups_caught_per_ship);
+            for (int idx = 0; idx < flat_caught.Length; ++idx)
             {
-                int num = flat_caught[rmin];
+                int num = flat_caught[idx];
                 onPowerupCaught.Invoke(field._powerups[num].kind);
             }
-            Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), onTiredOrRespawned);
-            FSharpFunc<int, bool> localP;
+            Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), respawnedShips);
+            FSharpFunc<int, bool> isCaught;
             // A single catch uses a direct compare instead of scanning the array.
             if (flat_caught.Length == 1)
-                localP = new Field.SingleCaught(flat_caught);
+                isCaught = new Field.SingleCaught(flat_caught);
             else
-                localP = new Field.AnyCaught(flat_caught);
+                isCaught = new Field.AnyCaught(flat_caught);
             Powerup.State[] collided_states2;
             if (powerups_caught_per_ship.Length == 0)
                 collided_states2 = powerups;
             else
-                collided_states2 = ArrayModule.MapIndexed<Powerup.State, Powerup.State>(new Field.MarkCaught(localP), powerups);
+                collided_states2 = ArrayModule.MapIndexed<Powerup.State, Powerup.State>(new Field.MarkCaught(isCaught), powerups);
 
             timers[2].Stop();
             timers[3].Start();
             // Movement uses total_time plus dt as the time stamp for requeued collisions, which
             // matches the total_time stored in the returned state.
-            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> tuple4 = Field.moveObjects(vector1, powerup_mutate, dt, field._total_time + dt, asteroidArrays2, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
+            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> tuple4 = Field.moveObjects(V, powerup_mutate, dt, field._total_time + dt, asteroidArrays2, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
             Ship.State[] shipArray2 = tuple4.Item2;
             FSharpOption<Missile.State>[] missiles_next = tuple4.Item6;
             Powerup.State[] powerups_next = tuple4.Item3;
@@ -1968,7 +1964,7 @@ namespace Asteroids
                 if (Field.insideField(this.field_size, ast))
                 {
                     if (Field.clearOfShips(this.ships_sph, ast))
-                        return SeqModule.ForAll<BoundingSphere>(Field.apartFrom(ast), (IEnumerable<BoundingSphere>)this.static_asts.bsph);
+                        return SeqModule.ForAll<BoundingSphere>(Field.apartFrom(ast), this.static_asts.bsph);
                     else
                         return false;
                 }
@@ -2163,10 +2159,10 @@ namespace Asteroids
                     if (Util.checkCollision_Spheres(this.ship.physx.pos, this.ship.props.radius * 3f, this.ship.physx.speed, pwr.physx.pos, pwr.radius, pwr.physx.speed))
                         return FSharpOption<int>.Some(i);
                     else
-                        return (FSharpOption<int>)null;
+                        return null;
                 }
                 else
-                    return (FSharpOption<int>)null;
+                    return null;
             }
         }
         [Serializable]
@@ -2292,7 +2288,7 @@ namespace Asteroids
                 if (m != null)
                     return Field.missileHit(this.V, this.dt, this.static_asts_part, this.static_asts, this.dynamic_asts_part, this.dynamic_asts, this.fireballs, i, m.Value);
                 else
-                    return (FSharpOption<int>)null;
+                    return null;
             }
         }
         internal class LaserMissileHits : OptimizedClosures.FSharpFunc<int[], Ship.State, int[]>
@@ -2380,10 +2376,10 @@ namespace Asteroids
                 HeavyObject.State state1 = pwr.physx.ApplyCenterImpulse(vector3_1);
                 Powerup.State state2 = pwr;
                 FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(state1);
-                FSharpOption<float> maybeV = (FSharpOption<float>)null;
-                FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
-                FSharpOption<bool> maybeCaught = (FSharpOption<bool>)null;
-                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.physx), Operators.DefaultArg<float>(maybeV, state2.age), state2.kind, Operators.DefaultArg<float>(maybeAngle, state2.radius), Operators.DefaultArg<bool>(maybeCaught, state2.hidden));
+                FSharpOption<float> maybeAge = null;
+                FSharpOption<float> maybeRadius = null;
+                FSharpOption<bool> maybeHidden = null;
+                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.physx), Operators.DefaultArg<float>(maybeAge, state2.age), state2.kind, Operators.DefaultArg<float>(maybeRadius, state2.radius), Operators.DefaultArg<bool>(maybeHidden, state2.hidden));
             }
         }
         [Serializable]
@@ -2575,33 +2571,33 @@ namespace Asteroids
             /// </summary>
             public override Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>> Invoke(int i, FSharpOption<Missile.State> maybeMissile)
             {
-                Ship.MissileTriggerState zStypeTrigger = this.ships[i].missile_trigger;
-                switch (zStypeTrigger.Tag)
+                Ship.MissileTriggerState trigger = this.ships[i].missile_trigger;
+                switch (trigger.Tag)
                 {
                     case Ship.MissileTriggerState.Tags.Ready:
-                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                     case Ship.MissileTriggerState.Tags.Launching:
-                        int self = ((Ship.MissileTriggerState.Launching)zStypeTrigger).item;
+                        int self = ((Ship.MissileTriggerState.Launching)trigger).item;
                         return Field.launchMissile(this.ships, i, self, (Unit)null);
                     case Ship.MissileTriggerState.Tags.Fired:
                         // A Fired trigger without a missile means the missile was removed, so the
                         // trigger becomes ready again.
                         if (maybeMissile == null)
-                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
-                        int target = ((Ship.MissileTriggerState.Fired)zStypeTrigger).item;
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
+                        int target = ((Ship.MissileTriggerState.Fired)trigger).item;
                         Missile.State m = maybeMissile.Value;
                         if (!m.is_detonating)
-                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, FSharpOption<Missile.State>.Some(Field.reactMissile(this.dt, m, Missile.autoPilot(this.V, new BoundingSphere[0], this.ships[target], m))));
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(trigger, FSharpOption<Missile.State>.Some(Field.reactMissile(this.dt, m, Missile.autoPilot(this.V, new BoundingSphere[0], this.ships[target], m))));
                         else
-                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, (FSharpOption<Missile.State>)null);
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                     case Ship.MissileTriggerState.Tags.Detonate:
                         if (maybeMissile == null)
-                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, (FSharpOption<Missile.State>)null);
+                            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, null);
                         Missile.State detonated = maybeMissile.Value;
                         Missile.State state1 = new Missile.State(detonated.props, detonated.ship, detonated.fuel, true);
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(state1));
                     default:
-                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(zStypeTrigger, (FSharpOption<Missile.State>)null);
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(trigger, null);
                 }
             }
         }
@@ -2785,7 +2781,7 @@ namespace Asteroids
             }
             public override Ship.State Invoke(int i, Ship.State ship)
             {
-                return Field.applyPowerups(this.field._powerups, (IEnumerable<int>)this.pwr_caught[i], ship);
+                return Field.applyPowerups(this.field._powerups, this.pwr_caught[i], ship);
             }
         }
         internal class SingleCaught : FSharpFunc<int, bool>
@@ -2838,11 +2834,11 @@ namespace Asteroids
                 if (this.pred_caught.Invoke(i))
                 {
                     Powerup.State state = pwr;
-                    FSharpOption<HeavyObject.State> maybeHO = (FSharpOption<HeavyObject.State>)null;
-                    FSharpOption<float> maybeV = (FSharpOption<float>)null;
-                    FSharpOption<float> maybeAngle = (FSharpOption<float>)null;
-                    FSharpOption<bool> maybeCaught = FSharpOption<bool>.Some(true);
-                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.physx), Operators.DefaultArg<float>(maybeV, state.age), state.kind, Operators.DefaultArg<float>(maybeAngle, state.radius), Operators.DefaultArg<bool>(maybeCaught, state.hidden));
+                    FSharpOption<HeavyObject.State> maybeHO = null;
+                    FSharpOption<float> maybeAge = null;
+                    FSharpOption<float> maybeRadius = null;
+                    FSharpOption<bool> maybeHidden = FSharpOption<bool>.Some(true);
+                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.physx), Operators.DefaultArg<float>(maybeAge, state.age), state.kind, Operators.DefaultArg<float>(maybeRadius, state.radius), Operators.DefaultArg<bool>(maybeHidden, state.hidden));
                 }
                 else
                     return pwr;
@@ -2939,7 +2935,7 @@ namespace Asteroids
                     if (fired.item == this.self)
                         return missile;
                 }
-                return (FSharpOption<Missile.State>)null;
+                return null;
             }
         }
     }

@@ -951,9 +951,9 @@ namespace Asteroids
     /// <summary>
     /// Cycles X to Y, Y to Z, and Z back to X. Any tag other than 0 or 1 also maps to X.
     /// </summary>
-    public static Plane nextPlane(Plane _arg1)
+    public static Plane nextPlane(Plane plane)
     {
-      switch (_arg1.Tag)
+      switch (plane.Tag)
       {
         case 0:
           return Plane.PlaneY;
@@ -1286,12 +1286,12 @@ namespace Asteroids
       {
         // The radius is taken before any sort, but sorting only reorders the same slice, so the
         // maximum is unchanged. This radius pads every query test against this node.
-        float num = FSharpFunc<int, int>.InvokeFast<float>(getMaxRadius, first_item, item_count);
+        float maxRadius = FSharpFunc<int, int>.InvokeFast<float>(getMaxRadius, first_item, item_count);
         // A leaf is made when the slice is small enough or the depth cap is hit. An empty slice
         // becomes a leaf whenever count_limit is zero or more.
         if (item_count <= count_limit || depth >= max_depth)
         {
-          return Node.NewLeaf(new NodeData(first_item, item_count, num));
+          return Node.NewLeaf(new NodeData(first_item, item_count, maxRadius));
         }
         switch (plane.Tag)
         {
@@ -1316,7 +1316,7 @@ namespace Asteroids
         // 10..12 go to item4 and items 13..16 go to item5, splitting at the position of items[13].
         int length = item_count / 2;
         int i = first_item + length;
-        float num_2;
+        float split;
         switch (plane.Tag)
         {
           case 0:
@@ -1326,19 +1326,19 @@ namespace Asteroids
             // in item4 has a coordinate no greater than it and every item in item5 has one no
             // smaller.
             Vector3 vector3 = getPos.Invoke(items[i]);
-            num_2 = vector3.X;
+            split = vector3.X;
             break;
           }
           case 1:
           {
             Vector3 vector3 = getPos.Invoke(items[i]);
-            num_2 = vector3.Y;
+            split = vector3.Y;
             break;
           }
           case 2:
             {
               Vector3 vector3 = getPos.Invoke(items[i]);
-              num_2 = vector3.Z;
+              split = vector3.Z;
               break;
             }
         }
@@ -1354,15 +1354,15 @@ namespace Asteroids
           case 0:
           default:
           {
-            return Node.NewInternal(new NodeData(first_item, item_count, num), plane, num_2, first, second);
+            return Node.NewInternal(new NodeData(first_item, item_count, maxRadius), plane, split, first, second);
           }
           case 1:
           {
-            return Node.NewInternal(new NodeData(first_item, item_count, num), plane, num_2, first, second);
+            return Node.NewInternal(new NodeData(first_item, item_count, maxRadius), plane, split, first, second);
           }
           case 2:
             {
-              return Node.NewInternal(new NodeData(first_item, item_count, num), plane, num_2, first, second);
+              return Node.NewInternal(new NodeData(first_item, item_count, maxRadius), plane, split, first, second);
             }
         }
       }
@@ -1413,14 +1413,14 @@ namespace Asteroids
             }
             return null;
           }
-          Node.Internal obj2 = (Node.Internal) node;
-          Node nx = obj2.item5;
+          Node.Internal internalNode = (Node.Internal) node;
+          Node upper = internalNode.item5;
           // In this walk item4 holds the lower half and item5 the upper half.
-          Plane partition = obj2.item2;
-          Node nz = obj2.item4;
-          float k = obj2.item3;
-          NodeData metaData = obj2.item1;
-          switch (partition.Tag)
+          Plane plane = internalNode.item2;
+          Node lower = internalNode.item4;
+          float split = internalNode.item3;
+          NodeData splitData = internalNode.item1;
+          switch (plane.Tag)
           {
             case 0:
             default:
@@ -1428,66 +1428,66 @@ namespace Asteroids
               // The query sphere's reach plus the largest item radius of this node is fully below
               // the split, so only item4 can hold a hit. item4 holds the lower half after sorting
               // on this axis.
-              if (pos.X + radius + metaData.radius < k)
+              if (pos.X + radius + splitData.radius < split)
               {
-                node = nz;
+                node = lower;
               }
               else
               {
                 // The query sphere minus the same padding lies fully above the split, so only
                 // item5 can hold a hit. Items exactly at the split sorted into item5 because the
                 // split value comes from its first item.
-                if (pos.X - radius - metaData.radius > k)
+                if (pos.X - radius - splitData.radius > split)
                 {
-                  node = nx;
+                  node = upper;
                 }
                 else
                 {
                   // The sphere straddles the split, so item4 is walked by recursion and item5 by
                   // the loop. Recursion depth is therefore bounded by tree depth, not by item
                   // count.
-                  this.Invoke(nz);
-                  node = nx;
+                  this.Invoke(lower);
+                  node = upper;
                 }
               }
               break;
             }
             case 1:
             {
-              if (pos.Y + radius + metaData.radius < k)
+              if (pos.Y + radius + splitData.radius < split)
               {
-                node = nz;
+                node = lower;
               }
               else
               {
-                if (pos.Y - radius - metaData.radius > k)
+                if (pos.Y - radius - splitData.radius > split)
                 {
-                  node = nx;
+                  node = upper;
                 }
                 else
                 {
-                  this.Invoke(nz);
-                  node = nx;
+                  this.Invoke(lower);
+                  node = upper;
                 }
               }
               break;
             }
             case 2:
               {
-                if (pos.Z + radius + metaData.radius < k)
+                if (pos.Z + radius + splitData.radius < split)
                 {
-                  node = nz;
+                  node = lower;
                 }
                 else
                 {
-                  if (pos.Z - radius - metaData.radius > k)
+                  if (pos.Z - radius - splitData.radius > split)
                   {
-                    node = nx;
+                    node = upper;
                   }
                   else
                   {
-                    this.Invoke(nz);
-                    node = nx;
+                    this.Invoke(lower);
+                    node = upper;
                   }
                 }
                 break;
@@ -1520,68 +1520,55 @@ namespace Asteroids
     /// the coordinate is strictly below the split and to item5 otherwise, which matches how the
     /// build placed items.
     /// </summary>
-    internal static NodeData some_node(Vector3 pos, Node node)
+    internal static NodeData leafDataAt(Vector3 pos, Node node)
     {
       while (true)
       {
-        Vector3 pos_2 = pos;
         if (!(node is Node.Internal))
         {
           break;
         }
-        Node.Internal metaData = (Node.Internal) node;
-        Node nx = metaData.item5;
-        Plane partition = metaData.item2;
-        Node nz = metaData.item4;
-        float k = metaData.item3;
-        switch (partition.Tag)
+        Node.Internal internalNode = (Node.Internal) node;
+        Node upper = internalNode.item5;
+        Plane plane = internalNode.item2;
+        Node lower = internalNode.item4;
+        float split = internalNode.item3;
+        switch (plane.Tag)
         {
           case 0:
           {
-            if (pos_2.X < k)
+            if (pos.X < split)
             {
-              Vector3 pos_3 = pos;
-              node = nz;
-              pos = pos_3;
+              node = lower;
             }
             else
             {
-              Vector3 pos_4 = pos;
-              node = nx;
-              pos = pos_4;
+              node = upper;
             }
             break;
           }
           case 1:
           {
-            if (pos_2.Y < k)
+            if (pos.Y < split)
             {
-              Vector3 pos_5 = pos;
-              node = nz;
-              pos = pos_5;
+              node = lower;
             }
             else
             {
-              Vector3 pos_6 = pos;
-              node = nx;
-              pos = pos_6;
+              node = upper;
             }
             break;
           }
           case 2:
             {
-              if (pos_2.Z < k)
+              if (pos.Z < split)
               {
-                Vector3 pos_7 = pos;
-                node = nz;
-                pos = pos_7;
+                node = lower;
                 // The Z case continues directly. The X and Y cases reach the same loop head by
                 // break, since the switch sits inside the while loop.
                 continue;
               }
-              Vector3 pos_8 = pos;
-              node = nx;
-              pos = pos_8;
+              node = upper;
               break;
             }
         }
@@ -1602,14 +1589,14 @@ namespace Asteroids
     public static List<NodeData> intersectingBoxesOf(Vector3 pos, float radius, Root partition)
     {
       List<NodeData> result = new List<NodeData>();
-      SpacePartitioning.loop(pos, radius, result, partition.node);
+      SpacePartitioning.collectIntersectingBoxes(pos, radius, result, partition.node);
       return result;
     }
 
     public static List<NodeData> allBoxesOf(Root partition)
     {
       List<NodeData> result = new List<NodeData>();
-      SpacePartitioning.loop_all(result, partition.node);
+      SpacePartitioning.collectAllBoxes(result, partition.node);
       return result;
     }
 
@@ -1617,139 +1604,84 @@ namespace Asteroids
     /// Collects the NodeData of each leaf that may touch the sphere, using the same pruning as
     /// IntersectingItemsClosure. Results are appended to result, which is not cleared first.
     /// </summary>
-    internal static void loop(Vector3 pos, float radius, List<NodeData> result, Node node)
+    internal static void collectIntersectingBoxes(Vector3 pos, float radius, List<NodeData> result, Node node)
     {
       while (true)
       {
-        Vector3 pos_2 = pos;
         if (node is Node.Leaf)
         {
           Node.Leaf obj = (Node.Leaf) node;
           result.Add(obj.item);
           break;
         }
-        Node.Internal metaData = (Node.Internal) node;
-        Node nx = metaData.item5;
-        Plane partition = metaData.item2;
-        Node nz = metaData.item4;
-        float k = metaData.item3;
-        NodeData metaData_2 = metaData.item1;
-        switch (partition.Tag)
+        Node.Internal internalNode = (Node.Internal) node;
+        Node upper = internalNode.item5;
+        Plane plane = internalNode.item2;
+        Node lower = internalNode.item4;
+        float split = internalNode.item3;
+        NodeData splitData = internalNode.item1;
+        switch (plane.Tag)
         {
           case 0:
           {
             // Same rule as the item walk: padding by the node's largest radius keeps any item
             // whose sphere could reach the query sphere.
-            if (pos_2.X + radius + metaData_2.radius < k)
+            if (pos.X + radius + splitData.radius < split)
             {
-              Vector3 vector3_8 = pos;
-              float max_radius = radius;
-              List<NodeData> result_5 = result;
-              node = nz;
-              result = result_5;
-              radius = max_radius;
-              pos = vector3_8;
+              node = lower;
             }
             else
             {
-              if (pos_2.X - radius - metaData_2.radius > k)
+              if (pos.X - radius - splitData.radius > split)
               {
-                Vector3 vector3 = pos;
-                float max_radius_3 = radius;
-                List<NodeData> result_3 = result;
-                node = nx;
-                result = result_3;
-                radius = max_radius_3;
-                pos = vector3;
+                node = upper;
               }
               else
               {
                 // When the sphere straddles the split, the lower child is recursed and the upper
                 // child continues in the loop.
-                SpacePartitioning.loop(pos, radius, result, nz);
-                Vector3 vector3_7 = pos;
-                float max_radius_4 = radius;
-                List<NodeData> result_4 = result;
-                node = nx;
-                result = result_4;
-                radius = max_radius_4;
-                pos = vector3_7;
+                SpacePartitioning.collectIntersectingBoxes(pos, radius, result, lower);
+                node = upper;
               }
             }
             break;
           }
           case 1:
           {
-            if (pos_2.Y + radius + metaData_2.radius < k)
+            if (pos.Y + radius + splitData.radius < split)
             {
-              Vector3 vector3_9 = pos;
-              float max_radius_5 = radius;
-              List<NodeData> result_6 = result;
-              node = nz;
-              result = result_6;
-              radius = max_radius_5;
-              pos = vector3_9;
+              node = lower;
             }
             else
             {
-              if (pos_2.Y - radius - metaData_2.radius > k)
+              if (pos.Y - radius - splitData.radius > split)
               {
-                Vector3 vector3_2 = pos;
-                float max_radius_6 = radius;
-                List<NodeData> result_7 = result;
-                node = nx;
-                result = result_7;
-                radius = max_radius_6;
-                pos = vector3_2;
+                node = upper;
               }
               else
               {
-                SpacePartitioning.loop(pos, radius, result, nz);
-                Vector3 vector3_5 = pos;
-                float max_radius_7 = radius;
-                List<NodeData> result_8 = result;
-                node = nx;
-                result = result_8;
-                radius = max_radius_7;
-                pos = vector3_5;
+                SpacePartitioning.collectIntersectingBoxes(pos, radius, result, lower);
+                node = upper;
               }
             }
             break;
           }
           case 2:
             {
-              if (pos_2.Z + radius + metaData_2.radius < k)
+              if (pos.Z + radius + splitData.radius < split)
               {
-                Vector3 vector3_3 = pos;
-                float max_radius_9 = radius;
-                List<NodeData> result_10 = result;
-                node = nz;
-                result = result_10;
-                radius = max_radius_9;
-                pos = vector3_3;
+                node = lower;
               }
               else
               {
-                if (pos_2.Z - radius - metaData_2.radius > k)
+                if (pos.Z - radius - splitData.radius > split)
                 {
-                  Vector3 vector3_4 = pos;
-                  float max_radius_10 = radius;
-                  List<NodeData> result_11 = result;
-                  node = nx;
-                  result = result_11;
-                  radius = max_radius_10;
-                  pos = vector3_4;
+                  node = upper;
                 }
                 else
                 {
-                  SpacePartitioning.loop(pos, radius, result, nz);
-                  Vector3 vector3_6 = pos;
-                  float max_radius_11 = radius;
-                  List<NodeData> result_12 = result;
-                  node = nx;
-                  result = result_12;
-                  radius = max_radius_11;
-                  pos = vector3_6;
+                  SpacePartitioning.collectIntersectingBoxes(pos, radius, result, lower);
+                  node = upper;
                 }
               }
               break;
@@ -1761,7 +1693,7 @@ namespace Asteroids
     /// <summary>
     /// Appends every leaf's NodeData in order from item4 to item5, with no pruning.
     /// </summary>
-    internal static void loop_all(List<NodeData> result, Node node)
+    internal static void collectAllBoxes(List<NodeData> result, Node node)
     {
       while (true)
       {
@@ -1771,13 +1703,11 @@ namespace Asteroids
           result.Add(obj.item);
           break;
         }
-        Node.Internal metaData = (Node.Internal) node;
-        Node nx = metaData.item5;
-        Node nz = metaData.item4;
-        SpacePartitioning.loop_all(result, nz);
-        List<NodeData> result_2 = result;
-        node = nx;
-        result = result_2;
+        Node.Internal internalNode = (Node.Internal) node;
+        Node upper = internalNode.item5;
+        Node lower = internalNode.item4;
+        SpacePartitioning.collectAllBoxes(result, lower);
+        node = upper;
       }
     }
   }
