@@ -33,7 +33,7 @@ namespace Asteroids
 
         internal static object[] fieldsOf(API.Models m)
         {
-          return new object[] { m.oq, m.os, m.ot, m.ou, m.ov, m.ow, m.ox, m.oy, m.oz, m.pa, m.pb, m.pd, m.pe, m.pf, m.pg, m.ph };
+          return new object[] { m._ship_models, m._cockpit_model, m._asteroid_model_lods, m._asteroid_textures, m._fireball_texture, m._marker_texture, m._scan_texture, m._missile_model, m._powerup_model, m._powerup_colors, m._radar_texture, m._spot_texture, m._radar_font, m._explosion, m._sound_bank, m._wave_bank };
         }
 
         internal static bool ns(API.Models x, API.Models y, IEqualityComparer comp, Unit unitVar)
@@ -213,86 +213,86 @@ namespace Asteroids
         [CompilationMapping(SourceConstructFlags.RecordType)]
         public sealed class Models : IEquatable<Models>, IStructuralEquatable {
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Model[] oq;
+          internal readonly Model[] _ship_models;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Model os;
+          internal readonly Model _cockpit_model;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly ApiTypes.ModelLod[][] ot;
+          internal readonly ApiTypes.ModelLod[][] _asteroid_model_lods;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Texture2D[] ou;
+          internal readonly Texture2D[] _asteroid_textures;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Texture2D ov;
+          internal readonly Texture2D _fireball_texture;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Texture2D ow;
+          internal readonly Texture2D _marker_texture;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Texture2D ox;
+          internal readonly Texture2D _scan_texture;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Model oy;
+          internal readonly Model _missile_model;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Model oz;
+          internal readonly Model _powerup_model;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly ApiTypes.PowerupColors pa;
+          internal readonly ApiTypes.PowerupColors _powerup_colors;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Texture2D pb;
+          internal readonly Texture2D _radar_texture;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Texture2D pd;
+          internal readonly Texture2D _spot_texture;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly SpriteFont pe;
+          internal readonly SpriteFont _radar_font;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Texture2D pf;
+          internal readonly Texture2D _explosion;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly SoundBank pg;
+          internal readonly SoundBank _sound_bank;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly WaveBank ph;
+          internal readonly WaveBank _wave_bank;
           [CompilationMapping(SourceConstructFlags.Field, 0)]
-          public Model[] ship_models { get { return oq; } }
+          public Model[] ship_models { get { return _ship_models; } }
           [CompilationMapping(SourceConstructFlags.Field, 1)]
-          public Model cockpit_model { get { return os; } }
+          public Model cockpit_model { get { return _cockpit_model; } }
           [CompilationMapping(SourceConstructFlags.Field, 2)]
-          public ApiTypes.ModelLod[][] asteroid_model_lods { get { return ot; } }
+          public ApiTypes.ModelLod[][] asteroid_model_lods { get { return _asteroid_model_lods; } }
           [CompilationMapping(SourceConstructFlags.Field, 3)]
-          public Texture2D[] asteroid_textures { get { return ou; } }
+          public Texture2D[] asteroid_textures { get { return _asteroid_textures; } }
           [CompilationMapping(SourceConstructFlags.Field, 4)]
-          public Texture2D fireball_texture { get { return ov; } }
+          public Texture2D fireball_texture { get { return _fireball_texture; } }
           [CompilationMapping(SourceConstructFlags.Field, 5)]
-          public Texture2D marker_texture { get { return ow; } }
+          public Texture2D marker_texture { get { return _marker_texture; } }
           [CompilationMapping(SourceConstructFlags.Field, 6)]
-          public Texture2D scan_texture { get { return ox; } }
+          public Texture2D scan_texture { get { return _scan_texture; } }
           [CompilationMapping(SourceConstructFlags.Field, 7)]
-          public Model missile_model { get { return oy; } }
+          public Model missile_model { get { return _missile_model; } }
           [CompilationMapping(SourceConstructFlags.Field, 8)]
-          public Model powerup_model { get { return oz; } }
+          public Model powerup_model { get { return _powerup_model; } }
           [CompilationMapping(SourceConstructFlags.Field, 9)]
-          public ApiTypes.PowerupColors powerup_colors { get { return pa; } }
+          public ApiTypes.PowerupColors powerup_colors { get { return _powerup_colors; } }
           [CompilationMapping(SourceConstructFlags.Field, 10)]
-          public Texture2D radar_texture { get { return pb; } }
+          public Texture2D radar_texture { get { return _radar_texture; } }
           [CompilationMapping(SourceConstructFlags.Field, 11)]
-          public Texture2D spot_texture { get { return pd; } }
+          public Texture2D spot_texture { get { return _spot_texture; } }
           [CompilationMapping(SourceConstructFlags.Field, 12)]
-          public SpriteFont radar_font { get { return pe; } }
+          public SpriteFont radar_font { get { return _radar_font; } }
           [CompilationMapping(SourceConstructFlags.Field, 13)]
-          public Texture2D explosion { get { return pf; } }
+          public Texture2D explosion { get { return _explosion; } }
           [CompilationMapping(SourceConstructFlags.Field, 14)]
-          public SoundBank sound_bank { get { return pg; } }
+          public SoundBank sound_bank { get { return _sound_bank; } }
           [CompilationMapping(SourceConstructFlags.Field, 15)]
-          public WaveBank wave_bank { get { return ph; } }
+          public WaveBank wave_bank { get { return _wave_bank; } }
           public Models(Model[] ship_models, Model cockpit_model, ApiTypes.ModelLod[][] asteroid_model_lods, Texture2D[] asteroid_textures, Texture2D fireball_texture, Texture2D marker_texture, Texture2D scan_texture, Model missile_model, Model powerup_model, ApiTypes.PowerupColors powerup_colors, Texture2D radar_texture, Texture2D spot_texture, SpriteFont radar_font, Texture2D explosion, SoundBank sound_bank, WaveBank wave_bank)  {
-            this.oq = ship_models;
-            this.os = cockpit_model;
-            this.ot = asteroid_model_lods;
-            this.ou = asteroid_textures;
-            this.ov = fireball_texture;
-            this.ow = marker_texture;
-            this.ox = scan_texture;
-            this.oy = missile_model;
-            this.oz = powerup_model;
-            this.pa = powerup_colors;
-            this.pb = radar_texture;
-            this.pd = spot_texture;
-            this.pe = radar_font;
-            this.pf = explosion;
-            this.pg = sound_bank;
-            this.ph = wave_bank;
+            this._ship_models = ship_models;
+            this._cockpit_model = cockpit_model;
+            this._asteroid_model_lods = asteroid_model_lods;
+            this._asteroid_textures = asteroid_textures;
+            this._fireball_texture = fireball_texture;
+            this._marker_texture = marker_texture;
+            this._scan_texture = scan_texture;
+            this._missile_model = missile_model;
+            this._powerup_model = powerup_model;
+            this._powerup_colors = powerup_colors;
+            this._radar_texture = radar_texture;
+            this._spot_texture = spot_texture;
+            this._radar_font = radar_font;
+            this._explosion = explosion;
+            this._sound_bank = sound_bank;
+            this._wave_bank = wave_bank;
           }
           public int GetHashCode(IEqualityComparer comp) {
             // Combines every field's hash; the comparer decides how each field is hashed.
@@ -313,12 +313,12 @@ namespace Asteroids
           public bool Equals(API.Models obj) {
             if (this != null) {
               if (obj != null) {
-                if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Model[]>(this.oq, obj.oq)) {
-                  if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(this.os, obj.os)) {
-                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiTypes.ModelLod[][]>(this.ot, obj.ot)) {
-                      if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D[]>(this.ou, obj.ou)) {
-                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(this.ov, obj.ov)) {
-                          if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(this.ow, obj.ow)) {
+                if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Model[]>(this._ship_models, obj._ship_models)) {
+                  if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(this._cockpit_model, obj._cockpit_model)) {
+                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiTypes.ModelLod[][]>(this._asteroid_model_lods, obj._asteroid_model_lods)) {
+                      if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D[]>(this._asteroid_textures, obj._asteroid_textures)) {
+                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(this._fireball_texture, obj._fireball_texture)) {
+                          if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(this._marker_texture, obj._marker_texture)) {
                             // The first six fields are compared here; nt compares the rest.
                             return nt(this, obj, null);
                           }
@@ -365,43 +365,43 @@ namespace Asteroids
           var tmp = 0;
           // Each step mixes in one field with the golden-ratio constant and shifted accumulator,
           // last field first, so field order affects the result.
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Audio.WaveBank>(comp, @this.ph) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Audio.SoundBank>(comp, @this.pg) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.pf) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.SpriteFont>(comp, @this.pe) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.pd) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.pb) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.PowerupColors>(comp, @this.pa) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this.oz) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this.oy) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.ox) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.ow) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this.ov) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D[]>(comp, @this.ou) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.ModelLod[][]>(comp, @this.ot) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this.os) + ((tmp << 6) + (tmp >> 2)));
-          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model[]>(comp, @this.oq) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Audio.WaveBank>(comp, @this._wave_bank) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Audio.SoundBank>(comp, @this._sound_bank) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this._explosion) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.SpriteFont>(comp, @this._radar_font) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this._spot_texture) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this._radar_texture) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.PowerupColors>(comp, @this._powerup_colors) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this._powerup_model) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this._missile_model) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this._scan_texture) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this._marker_texture) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(comp, @this._fireball_texture) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D[]>(comp, @this._asteroid_textures) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.ModelLod[][]>(comp, @this._asteroid_model_lods) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model>(comp, @this._cockpit_model) + ((tmp << 6) + (tmp >> 2)));
+          tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Model[]>(comp, @this._ship_models) + ((tmp << 6) + (tmp >> 2)));
           return tmp;
         }
 
         internal static AsteroidSound.IExplosionRenderer newAsteroidExplosionRenderer(API.ae @this, Viewport viewport) {
           // Arguments are: max parts, random position, speed factor, random speed factor, min
           // size, random size.
-          return newExplosionParticleRenderer(10, 5f, 1f, 0.3f, 15f, 30f, @this.dev, @this.models.pf, viewport);
+          return newExplosionParticleRenderer(10, 5f, 1f, 0.3f, 15f, 30f, @this.dev, @this.models.explosion, viewport);
         }
 
         internal static AsteroidSound.IExplosionRenderer newMissileFailedRenderer(API.ae @this, Viewport viewport) {
-          return newExplosionParticleRenderer(5, 1f, 1f, 0.8f, 5f, 15f, @this.dev, @this.models.pf, viewport);
+          return newExplosionParticleRenderer(5, 1f, 1f, 0.8f, 5f, 15f, @this.dev, @this.models.explosion, viewport);
         }
 
         internal static AsteroidSound.IExplosionRenderer newMissileHitRenderer(API.ae @this, Viewport viewport) {
-          return newExplosionParticleRenderer(10, 1f, 1f, 0.8f, 7.5f, 25f, @this.dev, @this.models.pf, viewport);
+          return newExplosionParticleRenderer(10, 1f, 1f, 0.8f, 7.5f, 25f, @this.dev, @this.models.explosion, viewport);
         }
 
         internal static AsteroidSound.IExplosionRenderer newShipHitRenderer(API.ae @this, Viewport viewport) {
           // All speed and position factors are zero: a ship hit draws one static particle at the
           // hit point.
-          return newExplosionParticleRenderer(1, 0f, 0f, 0f, 2f, 4f, @this.dev, @this.models.pf, viewport);
+          return newExplosionParticleRenderer(1, 0f, 0f, 0f, 2f, 4f, @this.dev, @this.models.explosion, viewport);
         }
 
         internal static Ship.Properties toShipProperties(ApiTypes.ShipProperties ship) {
@@ -661,41 +661,41 @@ namespace Asteroids
         [CompilationMapping(SourceConstructFlags.RecordType)]
         public sealed class Players : IEquatable<Players>, IStructuralEquatable {
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly int ok;
+          internal readonly int _num_players;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Viewport ol;
+          internal readonly Viewport _full_viewport;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly Viewport[] om;
+          internal readonly Viewport[] _viewports;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly PlayerIndex[] oo;
+          internal readonly PlayerIndex[] _player_indexes;
           [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-          internal readonly ApiTypes.ShipProperties[] op;
+          internal readonly ApiTypes.ShipProperties[] _ship_props;
           [CompilationMapping(SourceConstructFlags.Field, 0)]
-          public int num_players { get { return ok; } }
+          public int num_players { get { return _num_players; } }
           [CompilationMapping(SourceConstructFlags.Field, 1)]
-          public Viewport full_viewport { get { return ol; } }
+          public Viewport full_viewport { get { return _full_viewport; } }
           [CompilationMapping(SourceConstructFlags.Field, 2)]
-          public Viewport[] viewports { get { return om; } }
+          public Viewport[] viewports { get { return _viewports; } }
           [CompilationMapping(SourceConstructFlags.Field, 3)]
-          public PlayerIndex[] player_indexes { get { return oo; } }
+          public PlayerIndex[] player_indexes { get { return _player_indexes; } }
           [CompilationMapping(SourceConstructFlags.Field, 4)]
-          public ApiTypes.ShipProperties[] ship_props { get { return op; } }
+          public ApiTypes.ShipProperties[] ship_props { get { return _ship_props; } }
           public Players(int num_players, Viewport full_viewport, Viewport[] viewports, PlayerIndex[] player_indexes, ApiTypes.ShipProperties[] ship_props)  {
-            this.ok = num_players;
-            this.ol = full_viewport;
-            this.om = viewports;
-            this.oo = player_indexes;
-            this.op = ship_props;
+            this._num_players = num_players;
+            this._full_viewport = full_viewport;
+            this._viewports = viewports;
+            this._player_indexes = player_indexes;
+            this._ship_props = ship_props;
           }
           public int GetHashCode(IEqualityComparer comp) {
             if (this != null) {
               var hashcode = 0;
-              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.ShipProperties[]>(comp, this.op) + ((hashcode << 6) + (hashcode >> 2)));
-              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(comp, this.oo) + ((hashcode << 6) + (hashcode >> 2)));
-              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(comp, this.om) + ((hashcode << 6) + (hashcode >> 2)));
-              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(comp, this.ol) + ((hashcode << 6) + (hashcode >> 2)));
+              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiTypes.ShipProperties[]>(comp, this._ship_props) + ((hashcode << 6) + (hashcode >> 2)));
+              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(comp, this._player_indexes) + ((hashcode << 6) + (hashcode >> 2)));
+              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(comp, this._viewports) + ((hashcode << 6) + (hashcode >> 2)));
+              hashcode = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(comp, this._full_viewport) + ((hashcode << 6) + (hashcode >> 2)));
               // Player count is mixed in last, after the arrays and full viewport.
-              hashcode = -1640531527 + (this.ok + ((hashcode << 6) + (hashcode >> 2)));
+              hashcode = -1640531527 + (this._num_players + ((hashcode << 6) + (hashcode >> 2)));
               return hashcode;
             }
             else {
@@ -709,11 +709,11 @@ namespace Asteroids
             var that = obj as Players;
             if (this != null) {
               if (that != null) {
-                if (this.ok == that.ok) {
-                  if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(comp, this.ol, that.ol)) {
-                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(comp, this.om, that.om)) {
-                      if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(comp, this.oo, that.oo)) {
-                        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ApiTypes.ShipProperties[]>(comp, this.op, that.op);
+                if (this._num_players == that._num_players) {
+                  if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(comp, this._full_viewport, that._full_viewport)) {
+                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(comp, this._viewports, that._viewports)) {
+                      if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(comp, this._player_indexes, that._player_indexes)) {
+                        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ApiTypes.ShipProperties[]>(comp, this._ship_props, that._ship_props);
                       }
                       else {
                         return false;
@@ -742,11 +742,11 @@ namespace Asteroids
           public bool Equals(API.Players obj) {
             if (this != null) {
               if (obj != null) {
-                if (this.ok == obj.ok) {
-                  if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(this.ol, obj.ol)) {
-                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(this.om, obj.om)) {
-                      if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(this.oo, obj.oo)) {
-                        return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiTypes.ShipProperties[]>(this.op, obj.op);
+                if (this._num_players == obj._num_players) {
+                  if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport>(this._full_viewport, obj._full_viewport)) {
+                    if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Viewport[]>(this._viewports, obj._viewports)) {
+                      if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.PlayerIndex[]>(this._player_indexes, obj._player_indexes)) {
+                        return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiTypes.ShipProperties[]>(this._ship_props, obj._ship_props);
                       }
                       else {
                         return false;
@@ -1039,7 +1039,7 @@ namespace Asteroids
             this.warningHandlers = warningHandlers;
             this.missileHandlers = missileHandlers;
             this.powerupHandler = powerupHandler;
-            var player_indexes = this.players.oo;
+            var player_indexes = this.players.player_indexes;
             if (player_indexes == null) {
                 // Null player, viewport or ship property arrays throw before any per-player state
                 // is built.
@@ -1052,7 +1052,7 @@ namespace Asteroids
             // Aspect ratio of the viewport current at construction. For two players it is halved
             // with a narrower 40° field of view; any other player count than 1 to 4 throws.
             float aspectRatio = this.dev.Viewport.AspectRatio;
-            switch (this.players.ok) {
+            switch (this.players.num_players) {
               case 1:
                 this.projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(50f), aspectRatio, 0.1f, 10000f);
                 break;
@@ -1066,10 +1066,10 @@ namespace Asteroids
               default:
                 throw new Exception("Supposedly unreachable code");
             }
-            this.powerup_colors = new Render.PowerupColors(this.models.pa.FullShield, this.models.pa.FastCoolDown, this.models.pa.FastFireball, this.models.pa.MultipleFire, this.models.pa.LargeFireball, this.models.pa.Laser, this.models.pa.Missiles);
-            this.ship_event_gen = ArrayModule.ZeroCreate<ApiTypes.IShipEventGenerator>(this.players.ok);
-            this.asteroid_sounds = ArrayModule.ZeroCreate<AsteroidSound.SoundPlayer>(this.players.ok);
-            var viewports = this.players.om;
+            this.powerup_colors = new Render.PowerupColors(this.models.powerup_colors.FullShield, this.models.powerup_colors.FastCoolDown, this.models.powerup_colors.FastFireball, this.models.powerup_colors.MultipleFire, this.models.powerup_colors.LargeFireball, this.models.powerup_colors.Laser, this.models.powerup_colors.Missiles);
+            this.ship_event_gen = ArrayModule.ZeroCreate<ApiTypes.IShipEventGenerator>(this.players.num_players);
+            this.asteroid_sounds = ArrayModule.ZeroCreate<AsteroidSound.SoundPlayer>(this.players.num_players);
+            var viewports = this.players.viewports;
             if (viewports == null) {
                 throw new ArgumentNullException("array");
             }
@@ -1093,8 +1093,8 @@ namespace Asteroids
             this.quad = Quad.newQuad(this.dev);
             // No skybox is drawn until SetSkybox replaces this no-op.
             this.renderSkyBox = FSharpFunc<System.Tuple<Matrix, Matrix>, Microsoft.FSharp.Core.Unit>.FromConverter(views => null);
-            this.view_types = ArrayModule.Create<ApiTypes.ViewType>(this.players.ok, ApiTypes.ViewType.Hood);
-            this.scan_modes = ArrayModule.Create<ApiTypes.ScanMode>(this.players.ok, ApiTypes.ScanMode.Normal);
+            this.view_types = ArrayModule.Create<ApiTypes.ViewType>(this.players.num_players, ApiTypes.ViewType.Hood);
+            this.scan_modes = ArrayModule.Create<ApiTypes.ScanMode>(this.players.num_players, ApiTypes.ScanMode.Normal);
             this.partition_stat = Asteroid.mk_partition(1, 24);
             this.partition_dyn = Asteroid.mk_partition(13, 24);
             this.queued_handlers = new FSharpRef<FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>>(FSharpList<FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>.Empty);
@@ -1121,7 +1121,7 @@ namespace Asteroids
             this.field_update_fun = null;
             this.field = null;
             this.fieldSizeV = new FSharpRef<Microsoft.Xna.Framework.Vector3>(Microsoft.Xna.Framework.Vector3.One);
-            var player_ship_props = this.players.op;
+            var player_ship_props = this.players.ship_props;
             if (player_ship_props == null) {
                 throw new ArgumentNullException("array");
             }
@@ -1156,7 +1156,7 @@ namespace Asteroids
           /// arrays, so a frame updates and draws one player's effects together.
           /// </summary>
           IEnumerable<AsteroidSound.IExplosionRenderer[]> rendererSets() {
-            for (int i = 0; i <= this.players.ok - 1; i++) {
+            for (int i = 0; i <= this.players.num_players - 1; i++) {
               yield return new AsteroidSound.IExplosionRenderer[] { this.asteroid_explosion_renderers[i], this.missile_failed_expl_renderers[i], this.missile_hit_renderers[i], this.ship_hits_renderers[i] };
             }
           }
@@ -1185,7 +1185,7 @@ namespace Asteroids
             return shake * (Microsoft.Xna.Framework.Matrix.CreateLookAt(Microsoft.Xna.Framework.Vector3.Zero, f.ships[idx].direction, f.ships[idx].up));
           }
           public Microsoft.Xna.Framework.Graphics.Viewport GetViewport(int idx) {
-            return this.players.om[idx];
+            return this.players.viewports[idx];
           }
           public Microsoft.Xna.Framework.Vector3 FieldSizeVector {
             get {
@@ -1199,7 +1199,7 @@ namespace Asteroids
             }
             var f = current.Value;
             var view = GetView(ship);
-            var viewport = this.players.om[ship];
+            var viewport = this.players.viewports[ship];
             Render.renderMissileHUD(batch, sprite, f.field_size * Microsoft.Xna.Framework.Vector3.One, viewport, view, this.projection, f.missiles, f.ships[ship].physx.pos);
             Missile.State[] missiles = ArrayModule.Choose<FSharpOption<Missile.State>, Missile.State>(
               FSharpFunc<FSharpOption<Missile.State>, FSharpOption<Missile.State>>.FromConverter(x => x),
@@ -1272,11 +1272,11 @@ namespace Asteroids
                     shake = Microsoft.Xna.Framework.Matrix.Identity;
                   }
                   Microsoft.Xna.Framework.Matrix view = shake * (Microsoft.Xna.Framework.Matrix.CreateLookAt(Microsoft.Xna.Framework.Vector3.Zero, new_field.ships[i].direction, new_field.ships[i].up));
-                  dev.Viewport = this.players.om[i];
+                  dev.Viewport = this.players.viewports[i];
                   renderSkyBox.Invoke(new System.Tuple<Microsoft.Xna.Framework.Matrix, Microsoft.Xna.Framework.Matrix>(view, this.projection));
                   var q = this.quad;
-                  Render.renderField(dev, q.Item1, q.Item2, q.Item3, q.Item4, this.models.ov, this.models.ow, this.models.ot, this.models.ou, this.models.oy, this.models.oz, this.models.oq, this.powerup_colors, this.projection, new_field, i, this.scan_modes[i]);
-                  Render.renderScanGradient(dev.Viewport, batch, this.models.ox, this.scan_modes[i]);
+                  Render.renderField(dev, q.Item1, q.Item2, q.Item3, q.Item4, this.models.fireball_texture, this.models.marker_texture, this.models.asteroid_model_lods, this.models.asteroid_textures, this.models.missile_model, this.models.powerup_model, this.models.ship_models, this.powerup_colors, this.projection, new_field, i, this.scan_modes[i]);
+                  Render.renderScanGradient(dev.Viewport, batch, this.models.scan_texture, this.scan_modes[i]);
                   var renderers = this.all_renderers[i];
                   for (int index = 0; index < renderers.Length; index++) {
                     renderers[index].Draw(this.projection, Microsoft.Xna.Framework.Vector3.One * new_field.field_size);
@@ -1288,20 +1288,20 @@ namespace Asteroids
                     API.MinimapType type = this.minimap_types[i];
                     switch (type.Tag) {
                       case 2:
-                        RadarRenderer.renderTactical(batch, dev.Viewport, this.models.pb, this.models.pd, this.models.pe, radarSize2, new_field, i);
+                        RadarRenderer.renderTactical(batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize2, new_field, i);
                         break;
                       case 0:
-                        RadarRenderer.renderAsteroids(batch, dev.Viewport, this.models.pb, this.models.pd, this.models.pe, radarSize2, new_field, i);
+                        RadarRenderer.renderAsteroids(batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize2, new_field, i);
                         break;
                       default:
-                        RadarRenderer.renderPowerups(this.powerup_colors, batch, dev.Viewport, this.models.pb, this.models.pd, this.models.pe, radarSize2, new_field, i);
+                        RadarRenderer.renderPowerups(this.powerup_colors, batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize2, new_field, i);
                         break;
                     }
                   }
                   else {
                     dev.BlendState = BlendState.Opaque;
                     dev.DepthStencilState = DepthStencilState.Default;
-                    Render.renderCockpit(view, this.projection, shake, this.models.os);
+                    Render.renderCockpit(view, this.projection, shake, this.models.cockpit_model);
                   }
                   // Render state is reset after each viewport so the next viewport starts from
                   // opaque drawing with depth writes enabled.
@@ -1489,7 +1489,7 @@ namespace Asteroids
                 progress = 0f;
               }
               if (progress > 0f) {
-                Viewport viewport = this.players.om[idx];
+                Viewport viewport = this.players.viewports[idx];
                 Matrix view = GetView(idx);
                 Vector3 fieldSize = f.field_size * Vector3.One;
                 // Direction to the target is wrapped through the field bounds so the marker points
@@ -1632,7 +1632,7 @@ namespace Asteroids
             bool reset_health = preserve_health == false;
             // reset_health is the inverse of preserve_health; the explicit health map below then
             // overrides the health of every ship in the new field.
-            var f = Field.newField(this.partition_stat, this.partition_dyn, field_props.Size, field_props.MaxAsteroidSpeed, field_props.CollisionResponse, prop1, Math.Min(field_props.NumAsteroids, num_slots), num_slots, rank, this.models.ot.Length, prop2, field_props.NumStaticAsteroids, this.models.ot.Length, this.ship_props, powerup_setup, reset_health, field_props.MissilePeriod);
+            var f = Field.newField(this.partition_stat, this.partition_dyn, field_props.Size, field_props.MaxAsteroidSpeed, field_props.CollisionResponse, prop1, Math.Min(field_props.NumAsteroids, num_slots), num_slots, rank, this.models.asteroid_model_lods.Length, prop2, field_props.NumStaticAsteroids, this.models.asteroid_model_lods.Length, this.ship_props, powerup_setup, reset_health, field_props.MissilePeriod);
             var with_health = FSharpFunc<float, FSharpFunc<Ship.State, Ship.State>>.FromConverter(h =>
               FSharpFunc<Ship.State, Ship.State>.FromConverter(s =>
                 new Ship.State(s.props, s.physx, s.jet_forward, s.jet_right, s.jet_up, s.pulling, s.rolling, s.turning, s.direction, s.up, s.right, s.shooting, s.laser_on, s.shooting_cooldown, h, s.fast_fireballs_ammo, s.fast_cooldown_ammo, s.multiple_fire_ammo, s.large_fire_ammo, s.missile_ammo, s.missile_trigger, s.fire_depressed, s.laser_time, s.afterburner)));
@@ -1654,8 +1654,8 @@ namespace Asteroids
             // field is published below.
             Util.run_parallel(heap_updates);
             this.fieldSizeV.contents = field_props.Size * Microsoft.Xna.Framework.Vector3.One;
-            for (int index = 0; index <= this.players.ok - 1; index++) {
-              this.asteroid_sounds[index] = new AsteroidSound.SoundPlayer(this.models.pg, this.models.ph, field_props.Size);
+            for (int index = 0; index <= this.players.num_players - 1; index++) {
+              this.asteroid_sounds[index] = new AsteroidSound.SoundPlayer(this.models.sound_bank, this.models.wave_bank, field_props.Size);
             }
             foreach (var rumbler in this.rumblers) {
               rumbler.Reset();
@@ -1970,7 +1970,7 @@ namespace Asteroids
             this.field = FSharpOption<Field.State>.Some(new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
           internal void backupRender() {
-            this.dev.Viewport = this.players.ol;
+            this.dev.Viewport = this.players.full_viewport;
             var pixels = new Microsoft.Xna.Framework.Color[this.render_backup.Width * this.render_backup.Height];
             this.dev.GetBackBufferData(pixels);
             this.render_backup.SetData(pixels);
@@ -1979,7 +1979,7 @@ namespace Asteroids
             this.batch.End();
           }
           internal void restorePreviousBuffer() {
-            this.dev.Viewport = this.players.ol;
+            this.dev.Viewport = this.players.full_viewport;
             this.batch.Begin();
             this.batch.Draw(this.render_backup, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Color.White);
             this.batch.End();
