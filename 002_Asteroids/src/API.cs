@@ -26,7 +26,7 @@ namespace Asteroids
         /// <summary>
         /// A plink is a still explosion particle at the hit point.
         /// </summary>
-        internal static ParticleSet.Particle np(float min_size, float k_rnd_size, Vector3 pos, int index)
+        internal static ParticleSet.Particle newPlinkParticle(float min_size, float k_rnd_size, Vector3 pos, int index)
         {
           return newExplosionParticle(min_size, 0f, 0f, k_rnd_size, 0f, Vector3.Zero, pos, index);
         }
@@ -36,12 +36,12 @@ namespace Asteroids
           return new object[] { m._ship_models, m._cockpit_model, m._asteroid_model_lods, m._asteroid_textures, m._fireball_texture, m._marker_texture, m._scan_texture, m._missile_model, m._powerup_model, m._powerup_colors, m._radar_texture, m._spot_texture, m._radar_font, m._explosion, m._sound_bank, m._wave_bank };
         }
 
-        internal static bool ns(API.Models x, API.Models y, IEqualityComparer comp, Unit unitVar)
+        internal static bool equalModelsWithComparer(API.Models x, API.Models y, IEqualityComparer comp, Unit unitVar)
         {
           return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<object[]>(comp, fieldsOf(x), fieldsOf(y));
         }
 
-        internal static bool nt(API.Models x, API.Models y, Unit unitVar)
+        internal static bool equalModels(API.Models x, API.Models y, Unit unitVar)
         {
           return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<object[]>(fieldsOf(x), fieldsOf(y));
         }
@@ -49,7 +49,7 @@ namespace Asteroids
         /// <summary>
         /// Splits a jet command into its positive and its negative part, both 0 for a dead ship.
         /// </summary>
-        internal static a nz<a>(Ship.State ship, float jet, FSharpFunc<float, FSharpFunc<float, a>> set)
+        internal static a splitJet<a>(Ship.State ship, float jet, FSharpFunc<float, FSharpFunc<float, a>> set)
         {
           bool alive = ship.health >= 0f;
           return FSharpFunc<float, float>.InvokeFast(set, alive ? Math.Max(jet, 0f) : 0f, alive ? Math.Max(-jet, 0f) : 0f);
@@ -58,7 +58,7 @@ namespace Asteroids
         /// <summary>
         /// The ship with the health of the "only one ship" mode.
         /// </summary>
-        internal static Ship.State oe(Ship.State s)
+        internal static Ship.State withSuperHealth(Ship.State s)
         {
           return new Ship.State(s.props, s.physx, s.jet_forward, s.jet_right, s.jet_up, s.pulling, s.rolling, s.turning, s.direction, s.up, s.right, s.shooting, s.laser_on, s.shooting_cooldown, 3f, s.fast_fireballs_ammo, s.fast_cooldown_ammo, s.multiple_fire_ammo, s.large_fire_ammo, s.missile_ammo, s.missile_trigger, s.fire_depressed, s.laser_time, s.afterburner);
         }
@@ -187,7 +187,7 @@ namespace Asteroids
           public void NewPlink(Vector3 position) {
             ParticleSet.Particle[] particles = new ParticleSet.Particle[2];
             for (int index = 0; index < 2; index++) {
-              particles[index] = API.np(min_size, k_rnd_size, position, index);
+              particles[index] = API.newPlinkParticle(min_size, k_rnd_size, position, index);
             }
             particleSets.contents = FSharpList<ParticleSet.T>.Cons(ParticleSet.T.NewParticleSet(particles), particleSets.contents);
           }
@@ -305,7 +305,7 @@ namespace Asteroids
           public bool Equals(object obj, IEqualityComparer comp) {
             var that = obj as Models;
             if (this != null) {
-              if (that != null) return ns(this, that, comp, null);
+              if (that != null) return equalModelsWithComparer(this, that, comp, null);
               return false;
             }
             return !(this != null || !(obj == null));
@@ -319,8 +319,8 @@ namespace Asteroids
                       if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D[]>(this._asteroid_textures, obj._asteroid_textures)) {
                         if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(this._fireball_texture, obj._fireball_texture)) {
                           if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.Xna.Framework.Graphics.Texture2D>(this._marker_texture, obj._marker_texture)) {
-                            // The first six fields are compared here; nt compares the rest.
-                            return nt(this, obj, null);
+                            // The first six fields are compared here; equalModels compares the rest.
+                            return equalModels(this, obj, null);
                           }
                           else {
                             return false;
@@ -415,17 +415,17 @@ namespace Asteroids
             Ship.State ship = current.ships[i];
             // A ship with negative health reports no afterburner, shooting or laser.
             gen.AfterBurner = ship.afterburner && ship.health >= 0f;
-            nz<Unit>(ship, ship.jet_up, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+            splitJet<Unit>(ship, ship.jet_up, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
               gen.UpJet = x;
               gen.DownJet = y;
               return null;
             })));
-            nz<Unit>(ship, ship.jet_right, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+            splitJet<Unit>(ship, ship.jet_right, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
               gen.RightJet = x;
               gen.LeftJet = y;
               return null;
             })));
-            nz<Unit>(ship, ship.jet_forward, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
+            splitJet<Unit>(ship, ship.jet_forward, FSharpFunc<float, FSharpFunc<float, Unit>>.FromConverter(x => FSharpFunc<float, Unit>.FromConverter(y => {
               gen.ForwardJet = x;
               gen.RearJet = y;
               return null;
@@ -1714,7 +1714,7 @@ namespace Asteroids
             }
             Ship.State[] new_ships = new Ship.State[ships.Length];
             for (int index = 0; index < ships.Length; index++) {
-                new_ships[index] = API.oe(ships[index]);
+                new_ships[index] = API.withSuperHealth(ships[index]);
             }
             this.field = FSharpOption<Field.State>.Some(new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, new_ships, f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time));
           }
