@@ -69,10 +69,10 @@ namespace Asteroids
         /// field it was sent and signals that updated_field is ready, until Kill stops it. It runs
         /// in the background, so a game that exits without Kill still ends.
         /// </summary>
-        internal sealed class ai {
+        internal sealed class PhysicsThread {
           readonly API.ae api;
           readonly ApiTypes.SetProcAffinity setProcAffinity;
-          internal ai(API.ae api, ApiTypes.SetProcAffinity setProcAffinity) {
+          internal PhysicsThread(API.ae api, ApiTypes.SetProcAffinity setProcAffinity) {
             this.api = api;
             this.setProcAffinity = setProcAffinity;
           }
@@ -1148,7 +1148,7 @@ namespace Asteroids
             this.batch = new SpriteBatch(this.dev);
             // The physics thread is started last, after every field it reads is set; starting it
             // earlier could let it see unset heaps, handlers or update function.
-            this.thread = new Thread(new ThreadStart(new API.ai(this, setProcAffinity).Invoke));
+            this.thread = new Thread(new ThreadStart(new API.PhysicsThread(this, setProcAffinity).Invoke));
             this.thread.Start();
           }
           /// <summary>
