@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The library's jobs through API.ae, built from the game's placeholder content as GameplayScreen builds it.
+    /// The library's jobs through API.Api, built from the game's placeholder content as GameplayScreen builds it.
     /// </summary>
     public class ApiTests : IDisposable
     {
@@ -35,7 +35,7 @@ namespace Tests
         readonly List<Powerup.Kind> caught = new List<Powerup.Kind>();
         Score.CoopScoring coop;
         SpriteBatch batch;
-        API.ae api;
+        API.Api api;
 
         public void Dispose()
         {
@@ -69,7 +69,7 @@ namespace Tests
             coop = new Score.MultiplayerCoop(1, false);
             coop.RegisterStartLevel(1, setting.NumAsteroidsGoal);
             var score = ships == 1 ? API.ScoreReporter.NewCoop(coop) : API.ScoreReporter.NewDeathmatch(new Score.MultiplayerDeathMatch(ships, 10000, 300f));
-            api = new API.ae(new Logger(), device, players, score, models, i => { },
+            api = new API.Api(new Logger(), device, players, score, models, i => { },
                 Enumerable.Repeat<ApiTypes.CollisionWarningHandler>(on => { }, ships).ToArray(),
                 Enumerable.Repeat<ApiTypes.MissileWarningHandler>((dt, distance) => { }, ships).ToArray(), caught.Add);
             for (int i = 0; i < ships; i++)

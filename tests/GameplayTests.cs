@@ -56,9 +56,9 @@ namespace Tests
             return (GameplayScreen)Top(game);
         }
 
-        static API.ae Api(GameplayScreen screen)
+        static API.Api Api(GameplayScreen screen)
         {
-            return (API.ae)typeof(GameplayScreen).GetField("api", Private).GetValue(screen);
+            return (API.Api)typeof(GameplayScreen).GetField("api", Private).GetValue(screen);
         }
 
         static void Hold(GameStateManagementGame game, Func<bool> until, params Keys[] keys)
@@ -93,7 +93,7 @@ namespace Tests
         /// An asteroid put against the ship at rest, taken into the field's partition by a frame,
         /// then sent at the ship at the speed given.
         /// </summary>
-        static void Throw(GameStateManagementGame game, API.ae api, float speed)
+        static void Throw(GameStateManagementGame game, API.Api api, float speed)
         {
             var field = api.field.Value;
             var ship = field.ships[0];
@@ -116,7 +116,7 @@ namespace Tests
             return read;
         }
 
-        static float Speed(API.ae api)
+        static float Speed(API.Api api)
         {
             return api.field.Value.ships[0].physx.speed.Length();
         }
@@ -371,7 +371,7 @@ namespace Tests
         [Fact]
         public void ClosingTheWindowDuringALevelLeavesNoThreadThatKeepsTheProcessAlive()
         {
-            API.ae api;
+            API.Api api;
             using (var game = AtMainMenu(NewGame()))
             {
                 api = Api(Play(game, false));

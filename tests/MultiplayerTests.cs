@@ -160,7 +160,7 @@ namespace Tests
                 {
                     var screen = StartMatch(game, 2, 2);
                     Assert.True(screen.IsDeathMatch());
-                    var api = Private<API.ae>(screen, "api");
+                    var api = Private<API.Api>(screen, "api");
                     var match = Private<Score.MultiplayerDeathMatch>(screen, "deathMatchScoring");
                     Score.DeathMatchScoring scoring = match;
                     Assert.Equal(new Rectangle(640, 0, 640, 720), api.GetViewport(1).Bounds);
@@ -200,7 +200,7 @@ namespace Tests
             using (var game = AtMainMenu(NewGame()))
             {
                 var screen = StartMatch(game, 1, 4);
-                var api = Private<API.ae>(screen, "api");
+                var api = Private<API.Api>(screen, "api");
                 var coop = Private<Score.CoopScoring>(screen, "coopScoring");
                 Assert.Equal(new[] { new Rectangle(0, 0, 640, 360), new Rectangle(640, 0, 640, 360), new Rectangle(0, 360, 640, 360), new Rectangle(640, 360, 640, 360) },
                     Enumerable.Range(0, 4).Select(i => api.GetViewport(i).Bounds));
@@ -245,7 +245,7 @@ namespace Tests
             using (var game = AtMainMenu(NewGame()))
             {
                 var screen = StartMatch(game, 1, 2);
-                var api = Private<API.ae>(screen, "api");
+                var api = Private<API.Api>(screen, "api");
                 var unplugged = new InputState();
                 unplugged.GamePadWasConnected[1] = true;
                 screen.HandleInput(unplugged);

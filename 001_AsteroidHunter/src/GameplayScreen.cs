@@ -82,7 +82,7 @@ namespace AsteroidHunter {
     private int numAsteroidsGoal;
     private int completionBonus;
     private GameplayStatus gameplayStatus;
-    private API.ae api;
+    private API.Api api;
 
     private int frame_count = 0;
     private double fps = 0.0;
@@ -411,7 +411,7 @@ namespace AsteroidHunter {
         }
       }
 
-      var powerupSetupRookie = API.ae.PowerupSetupRookie;
+      var powerupSetupRookie = API.Api.PowerupSetupRookie;
 
       DifficultySetting setting;
       // Picks the starting difficulty from the mode and player count. The checks are ordered so
@@ -486,7 +486,7 @@ namespace AsteroidHunter {
       // Exactly one of coopScoring and deathMatchScoring is non-null, and the factory methods
       // guarantee this. That choice fixes the mode everywhere else.
       var scoreReporter = coopScoring != null ? API.ScoreReporter.NewCoop(coopScoring) : API.ScoreReporter.NewDeathmatch(deathMatchScoring);
-      this.api = new API.ae(new Logger(), graphicsDevice, api_player, scoreReporter, api_models, setProcAffinity, collisionWarningHandlers, missileWarningHandlers, PowerupPickupHandler);
+      this.api = new API.Api(new Logger(), graphicsDevice, api_player, scoreReporter, api_models, setProcAffinity, collisionWarningHandlers, missileWarningHandlers, PowerupPickupHandler);
 
       var field = setting.Field;
       for (int i = 0; i < NumSlots; i++) {

@@ -70,9 +70,9 @@ namespace Asteroids
         /// in the background, so a game that exits without Kill still ends.
         /// </summary>
         internal sealed class PhysicsThread {
-          readonly API.ae api;
+          readonly API.Api api;
           readonly ApiTypes.SetProcAffinity setProcAffinity;
-          internal PhysicsThread(API.ae api, ApiTypes.SetProcAffinity setProcAffinity) {
+          internal PhysicsThread(API.Api api, ApiTypes.SetProcAffinity setProcAffinity) {
             this.api = api;
             this.setProcAffinity = setProcAffinity;
           }
@@ -384,21 +384,21 @@ namespace Asteroids
           return tmp;
         }
 
-        internal static AsteroidSound.IExplosionRenderer newAsteroidExplosionRenderer(API.ae @this, Viewport viewport) {
+        internal static AsteroidSound.IExplosionRenderer newAsteroidExplosionRenderer(API.Api @this, Viewport viewport) {
           // Arguments are: max parts, random position, speed factor, random speed factor, min
           // size, random size.
           return newExplosionParticleRenderer(10, 5f, 1f, 0.3f, 15f, 30f, @this.dev, @this.models.explosion, viewport);
         }
 
-        internal static AsteroidSound.IExplosionRenderer newMissileFailedRenderer(API.ae @this, Viewport viewport) {
+        internal static AsteroidSound.IExplosionRenderer newMissileFailedRenderer(API.Api @this, Viewport viewport) {
           return newExplosionParticleRenderer(5, 1f, 1f, 0.8f, 5f, 15f, @this.dev, @this.models.explosion, viewport);
         }
 
-        internal static AsteroidSound.IExplosionRenderer newMissileHitRenderer(API.ae @this, Viewport viewport) {
+        internal static AsteroidSound.IExplosionRenderer newMissileHitRenderer(API.Api @this, Viewport viewport) {
           return newExplosionParticleRenderer(10, 1f, 1f, 0.8f, 7.5f, 25f, @this.dev, @this.models.explosion, viewport);
         }
 
-        internal static AsteroidSound.IExplosionRenderer newShipHitRenderer(API.ae @this, Viewport viewport) {
+        internal static AsteroidSound.IExplosionRenderer newShipHitRenderer(API.Api @this, Viewport viewport) {
           // All speed and position factors are zero: a ship hit draws one static particle at the
           // hit point.
           return newExplosionParticleRenderer(1, 0f, 0f, 0f, 2f, 4f, @this.dev, @this.models.explosion, viewport);
@@ -475,35 +475,35 @@ namespace Asteroids
             }
         }
 
-        internal static void queueSoundExplosion(API.ae @this, Vector3 speed, Vector3 pos, AsteroidSound.SoundPlayer sound) {
+        internal static void queueSoundExplosion(API.Api @this, Vector3 speed, Vector3 pos, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewExplosion(pos, speed);
             return null;
           }));
         }
 
-        internal static void queueSoundPlink(API.ae @this, Vector3 hit_pos, AsteroidSound.SoundPlayer sound) {
+        internal static void queueSoundPlink(API.Api @this, Vector3 hit_pos, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewPlink(hit_pos);
             return null;
           }));
         }
 
-        internal static void queueSoundCollision(API.ae @this, Vector3 impulse, float damage, AsteroidSound.SoundPlayer sound) {
+        internal static void queueSoundCollision(API.Api @this, Vector3 impulse, float damage, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewCollision(impulse, damage);
             return null;
           }));
         }
 
-        internal static void queueSoundMissileHit(API.ae @this, Missile.State m, AsteroidSound.SoundPlayer sound) {
+        internal static void queueSoundMissileHit(API.Api @this, Missile.State m, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewExplosion(m.ship.physx.pos, m.ship.physx.speed);
             return null;
           }));
         }
 
-        internal static void queueSoundMissileFailed(API.ae @this, Missile.State m, AsteroidSound.SoundPlayer sound) {
+        internal static void queueSoundMissileFailed(API.Api @this, Missile.State m, AsteroidSound.SoundPlayer sound) {
           @this.queueHandler(FSharpFunc<Unit, Unit>.FromConverter(unitVar => {
             sound.NewExplosion(m.ship.physx.pos, m.ship.physx.speed);
             return null;
@@ -981,7 +981,7 @@ namespace Asteroids
 
         [Serializable]	
         [CompilationMapping(SourceConstructFlags.ObjectType)]
-        public class ae {
+        public class Api {
             internal ApiTypes.CollisionWarningHandler[] warningHandlers;
             internal PowerupCaughtHandler powerupHandler;
             internal Players players;
@@ -1032,7 +1032,7 @@ namespace Asteroids
             internal bool render_flip;
             internal Texture2D render_backup;
             internal SpriteBatch batch;        
-          public ae(ApiTypes.IReporter reporter, GraphicsDevice dev, Players players, ScoreReporter score_reporter, Models models, ApiTypes.SetProcAffinity setProcAffinity, ApiTypes.CollisionWarningHandler[] warningHandlers, ApiTypes.MissileWarningHandler[] missileHandlers, PowerupCaughtHandler powerupHandler)  {
+          public Api(ApiTypes.IReporter reporter, GraphicsDevice dev, Players players, ScoreReporter score_reporter, Models models, ApiTypes.SetProcAffinity setProcAffinity, ApiTypes.CollisionWarningHandler[] warningHandlers, ApiTypes.MissileWarningHandler[] missileHandlers, PowerupCaughtHandler powerupHandler)  {
             this.dev = dev;
             this.players = players;
             this.models = models;
