@@ -16,11 +16,10 @@ namespace Asteroids
     {
         internal static ParticleSet.Particle newExplosionParticle(float min_size, float k_speed, float k_rnd_speed, float k_rnd_size, float k_rnd_pos, Vector3 speed, Vector3 pos, int index)
         {
-          Vector3 speed2 = speed;
           // Particle starts within k_rnd_pos of pos. Its velocity is k_speed × the source velocity
           // plus a random vector scaled by k_rnd_speed × that speed's magnitude. Its size runs
           // from min_size up to min_size + k_rnd_size.
-          return new ParticleSet.Particle((k_rnd_pos * Util.rndVec()) + pos, (k_speed * speed) + ((k_rnd_speed * (speed2.Length())) * Util.rndVec()), min_size + (k_rnd_size * (float)Util.rnd.NextDouble()), Color.White, 0.1f, 0.5f);
+          return new ParticleSet.Particle((k_rnd_pos * Util.rndVec()) + pos, (k_speed * speed) + ((k_rnd_speed * (speed.Length())) * Util.rndVec()), min_size + (k_rnd_size * (float)Util.rnd.NextDouble()), Color.White, 0.1f, 0.5f);
         }
 
         /// <summary>
@@ -808,9 +807,8 @@ namespace Asteroids
           public int Tag {
             [DebuggerNonUserCode]
             get {
-              var _option1 = this;
               // Any case that is not Deathmatch reports tag 0 (Coop).
-              if (_option1 is ScoreReporter.Deathmatch) return 1;
+              if (this is ScoreReporter.Deathmatch) return 1;
               return 0;
             }
           }
@@ -1607,15 +1605,15 @@ namespace Asteroids
             Asteroid.Properties prop1 = this.mkAsteroidProps(ast_props);
             Asteroid.Properties prop2 = this.mkAsteroidProps(static_props);
             var current = this.field;
-            float[] healths_1;
+            float[] healths;
             if (preserve_health && current != null) {
               var ships = current.Value.ships;
               if (ships == null) {
                 throw new ArgumentNullException("array");
               }
-              healths_1 = new float[ships.Length];
+              healths = new float[ships.Length];
               for (int index = 0; index < ships.Length; index++) {
-                healths_1[index] = ships[index].health;
+                healths[index] = ships[index].health;
               }
             }
             else {
@@ -1623,9 +1621,9 @@ namespace Asteroids
               if (props == null) {
                 throw new ArgumentNullException("array");
               }
-              healths_1 = new float[props.Length];
+              healths = new float[props.Length];
               for (int index = 0; index < props.Length; index++) {
-                healths_1[index] = initial_health;
+                healths[index] = initial_health;
               }
             }
             this.field_update_fun = FSharpOption<FSharpFunc<float, FSharpFunc<FSharpList<Util.Pair<int, Vector3>>, FSharpFunc<Field.State, Field.State>>>>.Some(this.mkUpdateFun(field_props, powerup_setup));
@@ -1636,18 +1634,18 @@ namespace Asteroids
             var with_health = FSharpFunc<float, FSharpFunc<Ship.State, Ship.State>>.FromConverter(h =>
               FSharpFunc<Ship.State, Ship.State>.FromConverter(s =>
                 new Ship.State(s.props, s.physx, s.jet_forward, s.jet_right, s.jet_up, s.pulling, s.rolling, s.turning, s.direction, s.up, s.right, s.shooting, s.laser_on, s.shooting_cooldown, h, s.fast_fireballs_ammo, s.fast_cooldown_ammo, s.multiple_fire_ammo, s.large_fire_ammo, s.missile_ammo, s.missile_trigger, s.fire_depressed, s.laser_time, s.afterburner)));
-            Field.State f_2 = new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, ArrayModule.Map2<float, Ship.State, Ship.State>(with_health, healths_1, f.ships), f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time);
+            Field.State new_field = new Field.State(f.asteroids, f.asts_part, f.static_asts, f.static_asts_part, ArrayModule.Map2<float, Ship.State, Ship.State>(with_health, healths, f.ships), f.ship_missiles, f.fireballs, f.powerups, f.missiles, f.missile_countdown, f.missile_period, f.collision_response, f.field_size, f.cameras, f.shock_levels, f.total_time);
             // Both collision heaps are emptied before refilling them for the new field, so
             // milestones from the old field cannot carry over.
             this.heap_dyn.count = 0;
             this.heap_sta.count = 0;
             FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>[] heap_updates = new FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>[2];
             heap_updates[0] = FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
-              Asteroid.updateSelfCollisionHeap(this.heap_dyn, f_2.asteroids, 0f);
+              Asteroid.updateSelfCollisionHeap(this.heap_dyn, new_field.asteroids, 0f);
               return null;
             });
             heap_updates[1] = FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>.FromConverter(unitVar => {
-              Asteroid.updateCrossCollisionHeap(this.heap_sta, f_2.asteroids, f_2.static_asts, 0f);
+              Asteroid.updateCrossCollisionHeap(this.heap_sta, new_field.asteroids, new_field.static_asts, 0f);
               return null;
             });
             // The two heaps are independent, so they are built in parallel; both finish before the
@@ -1662,7 +1660,7 @@ namespace Asteroids
             }
             // The field is published last, after the update function, heaps, sounds and rumble are
             // ready for it.
-            this.field = FSharpOption<Field.State>.Some(f_2);
+            this.field = FSharpOption<Field.State>.Some(new_field);
           }
           /// <summary>
           /// Runs ResetField on a thread pool thread and calls doneCallback when it returns. The
@@ -1945,9 +1943,7 @@ namespace Asteroids
                   Field.update(breakInBackground, powerup_mutate, missile_period_k, coop, deathmatch, partition, onAsteroidBreak, onFireballPlink, onCollision, onMissileDetonation, onMissileDestroyed, onPowerupCaught, onFireballShipHit, dyn_heap, sta_heap, dt, dynamic_impulses, old_field))));
           }
           internal Asteroid.Properties mkAsteroidProps(ApiTypes.AsteroidProperties ast_props) {
-            float mass = ast_props.mass;
-            Microsoft.Xna.Framework.Color[] colors = ast_props.Colors;
-            return new Asteroid.Properties(ast_props.radius, mass, ast_props.HeatRate, colors);
+            return new Asteroid.Properties(ast_props.radius, ast_props.mass, ast_props.HeatRate, ast_props.Colors);
           }
           /// <summary>
           /// Publishes the physics thread's result; only called after thread_done is signalled.
