@@ -260,10 +260,10 @@ namespace Asteroids
     }
 
     [Serializable()]
-    public delegate void MissileWarningHandler(float coolDown, float cooledAt);
+    public delegate void MissileWarningHandler(float dt, float distance);
 
     [Serializable()]
-    public delegate void CollisionWarningHandler(Boolean p);
+    public delegate void CollisionWarningHandler(Boolean active);
 
     [Serializable()]
     public delegate void SetProcAffinity(int procId);
@@ -324,7 +324,7 @@ namespace Asteroids
 
     public interface IDrawable
     {
-      void Draw(Matrix view, Vector3 cameraPosition);
+      void Draw(Matrix projection, Vector3 fieldSize);
     }
 
     public interface IShipEventGenerator
