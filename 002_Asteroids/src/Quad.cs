@@ -20,23 +20,23 @@ namespace Asteroids {
                                  System.Collections.Generic.IEnumerable<FSharpFunc<BasicEffect, a>> effectSetters) {
       // Runs the draw closure once per effect setter, in the order the sequence yields them; an
       // empty sequence draws nothing.
-      SeqModule.Iterate<FSharpFunc<BasicEffect, a>>(new ly<a>(dev, quad_0, quad_1, quad_3), effectSetters);
+      SeqModule.Iterate<FSharpFunc<BasicEffect, a>>(new QuadDrawer<a>(dev, quad_0, quad_1, quad_3), effectSetters);
     }
 
     /// <summary>
     /// Draws the quad once, with the effect as the setter leaves it.
     /// </summary>
     public static void drawQuad<a>(GraphicsDevice dev, FSharpFunc<BasicEffect, a> effectSetter, VertexPositionNormalTexture[] quad_0, int[] quad_1, VertexDeclaration quad_2, BasicEffect quad_3) {
-      new ly<a>(dev, quad_0, quad_1, quad_3).Invoke(effectSetter);
+      new QuadDrawer<a>(dev, quad_0, quad_1, quad_3).Invoke(effectSetter);
     }
 
-    internal partial class ly<a> : FSharpFunc<FSharpFunc<BasicEffect, a>, Unit> {
+    internal partial class QuadDrawer<a> : FSharpFunc<FSharpFunc<BasicEffect, a>, Unit> {
       public GraphicsDevice dev;
       public VertexPositionNormalTexture[] quad_0;
       public int[] quad_1;
       public BasicEffect quad_3;
 
-      internal ly(GraphicsDevice dev, VertexPositionNormalTexture[] quad_0, int[] quad_1, BasicEffect quad_3) {
+      internal QuadDrawer(GraphicsDevice dev, VertexPositionNormalTexture[] quad_0, int[] quad_1, BasicEffect quad_3) {
         this.dev = dev;
         this.quad_0 = quad_0;
         this.quad_1 = quad_1;
@@ -63,8 +63,8 @@ namespace Asteroids {
                                new Tuple<int,int>(1, -1), 
                                new Tuple<int,int>(1, 1), 
                                new Tuple<int,int>(-1, 1) },
-        xy_1 => 0.5f*new Vector3((float) xy_1.Item1, 
-                                 (float) xy_1.Item2, 0f));
+        xy => 0.5f*new Vector3((float) xy.Item1, 
+                               (float) xy.Item2, 0f));
       // V runs opposite to Y, so the corner at y = -0.5 gets v = 1 and the texture is not drawn
       // upside down.
       var texs = Array.ConvertAll(
@@ -72,7 +72,7 @@ namespace Asteroids {
                                new Tuple<int,int>(1, 1), 
                                new Tuple<int,int>(1, 0), 
                                new Tuple<int,int>(0, 0) },
-        xy_2 => new Vector2((float) xy_2.Item1, (float) xy_2.Item2));
+        xy => new Vector2((float) xy.Item1, (float) xy.Item2));
       // Zip pairs positions and texture coordinates by index, so both arrays must keep the same
       // corner order.
       var verts = Array.ConvertAll(ArrayModule.Zip(vects, texs), xyz => new VertexPositionNormalTexture (xyz.Item1, Vector3.UnitZ, xyz.Item2));
