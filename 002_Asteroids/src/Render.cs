@@ -59,14 +59,11 @@ namespace Asteroids
             }
         }
 
-        internal static void addVisible(Quaternion[] wpos, int[] model_idxs, Vector3[] colors, BoundingSphere[] bsph, List<Util.Pair<BoundingSphere, Quaternion>> sph_wpos, List<Vector3> a, List<int> b, int i)
+        internal static void addVisible(Quaternion[] wpos, int[] model_idxs, Vector3[] colors, BoundingSphere[] bsph, List<Util.Pair<BoundingSphere, Quaternion>> sph_wpos, List<Vector3> colors_list, List<int> model_idxs_list, int i)
         {
-            List<Util.Pair<BoundingSphere, Quaternion>> index = sph_wpos;
-            BoundingSphere boundingSphere = bsph[i];
-            Quaternion quaternion = wpos[i];
-            index.Add(new Util.Pair<BoundingSphere, Quaternion>(boundingSphere, quaternion));
-            a.Add(colors[i]);
-            b.Add(model_idxs[i]);
+            sph_wpos.Add(new Util.Pair<BoundingSphere, Quaternion>(bsph[i], wpos[i]));
+            colors_list.Add(colors[i]);
+            model_idxs_list.Add(model_idxs[i]);
         }
 
         /// <summary>
@@ -77,12 +74,10 @@ namespace Asteroids
         {
             BoundingSphere sph = sph_quat.fst;
             Quaternion quat = sph_quat.snd;
-            Vector3 posVec;
-            Vector3 spherePosVec = sph.Center;
             // The offset is taken from the camera centre and wrapped into the field, so the
             // instance is placed on the copy of the asteroid nearest the player. It is not placed
             // at its raw world position.
-            posVec = WarpCoord.warp(field_vec, spherePosVec - center_pos);
+            Vector3 posVec = WarpCoord.warp(field_vec, sph.Center - center_pos);
             Matrix qmat = Matrix.CreateFromQuaternion(quat);
             // Asteroid meshes are scaled so that a bounding radius of 200 maps to scale 1. For
             // example, a sphere of radius 50 gives scale 0.25.
@@ -90,9 +85,7 @@ namespace Asteroids
             Matrix tmat = Matrix.CreateTranslation(posVec);
             // XNA uses row vectors, so this product rotates first, then scales, then translates.
             // Reordering it would move the asteroid along a rotated or scaled offset.
-            Matrix local3 = qmat * smat;
-            Matrix local4 = local3 * tmat;
-            return local4;
+            return qmat * smat * tmat;
         }
 
         /// <summary>
@@ -254,8 +247,8 @@ namespace Asteroids
             float missileScale = m.ship.props.radius / 4f;
             Matrix smat = Matrix.CreateScale(missileScale);
             Vector3 forward = m.ship.direction;
-            Vector3 down = m.ship.up;
-            Matrix maty = Matrix.CreateWorld(posVec, forward, down);
+            Vector3 up = m.ship.up;
+            Matrix maty = Matrix.CreateWorld(posVec, forward, up);
             Graphics.setModelEffect<BasicEffect>(Graphics.setMatrices(view, smat * maty), model);
             Graphics.drawModel(model);
         }
@@ -342,8 +335,8 @@ namespace Asteroids
                 // As with fireballs, the quad faces the camera at the origin. The forward vector
                 // divides by the distance.
                 Vector3 forward = world_pos / -world_pos.Length();
-                Vector3 down = Vector3.UnitY;
-                Matrix maty = Matrix.CreateWorld(world_pos, forward, down);
+                Vector3 up = Vector3.UnitY;
+                Matrix maty = Matrix.CreateWorld(world_pos, forward, up);
                 Matrix world = smat * maty;
                 FSharpFunc<BasicEffect, BasicEffect> setDiffColor = new Render.MarkerDiffuseSetter(Vector3.One);
                 FSharpFunc<BasicEffect, BasicEffect> setSpriteTexture = new Render.MarkerTextureSetter(texture);
@@ -380,8 +373,7 @@ namespace Asteroids
         /// </summary>
         internal static Vector3 projectToViewport(Viewport viewport, Matrix view, Matrix projection, Vector3 x)
         {
-            Viewport viewInner = viewport;
-            return viewInner.Project(x, projection, view, Matrix.Identity) - new Vector3((float)viewInner.X, (float)viewInner.Y, 0f);
+            return viewport.Project(x, projection, view, Matrix.Identity) - new Vector3((float)viewport.X, (float)viewport.Y, 0f);
         }
 
         /// <summary>
@@ -399,7 +391,7 @@ namespace Asteroids
             // The marker is a 64×64 square centred on the projected point. For example, a point at
             // (400, 300) draws from (368, 268).
             float rectbound = 64f;
-            batch.Draw(hud_texture, new Rectangle((int)(pos.X - 64f / 2f), (int)(pos.Y - 64f / 2f), (int)rectbound, (int)rectbound), Microsoft.Xna.Framework.Color.White);
+            batch.Draw(hud_texture, new Rectangle((int)(pos.X - rectbound / 2f), (int)(pos.Y - rectbound / 2f), (int)rectbound, (int)rectbound), Microsoft.Xna.Framework.Color.White);
         }
 
         /// <summary>
@@ -470,8 +462,8 @@ namespace Asteroids
                 float s = check / 4f;
                 Matrix smat = Matrix.CreateScale(s);
                 Vector3 forward = Vector3.UnitX;
-                Vector3 down = Vector3.UnitY;
-                Matrix maty = Matrix.CreateWorld(posVec, forward, down);
+                Vector3 up = Vector3.UnitY;
+                Matrix maty = Matrix.CreateWorld(posVec, forward, up);
                 FSharpFunc<BasicEffect, BasicEffect> setColor;
                 // The tag selects the colour: 1 fast cooldown, 2 fast fireball, 3 multiple fire, 4
                 // large fireball, 5 laser, 6 missiles. Any other tag, including 0, uses the full
@@ -501,11 +493,10 @@ namespace Asteroids
                         setColor = setColorFullShield;
                         break;
                 }
-                FSharpFunc<BasicEffect, BasicEffect> f = setColor;
                 FSharpFunc<BasicEffect, BasicEffect> setMatrices = Graphics.setMatrices(view, smat * maty);
                 // The matrices are applied first and the colour second, because
                 // PowerupEffectComposer runs `f0` before `f`.
-                Graphics.setModelEffect<BasicEffect>(new Render.PowerupEffectComposer(f, setMatrices), model);
+                Graphics.setModelEffect<BasicEffect>(new Render.PowerupEffectComposer(setColor, setMatrices), model);
                 Graphics.drawModel(model);
             }
         }
@@ -528,8 +519,8 @@ namespace Asteroids
             FSharpFunc<BasicEffect, BasicEffect> setColor;
             FSharpFunc<BasicEffect, BasicEffect> setProj;
             Vector3 colorFPP = Vector3.One;
-            FSharpFunc<BasicEffect, BasicEffect> local3 = new Render.PowerupLightSetter(colorFPP);
-            setProj = new Render.PowerupProjectionSetter(projection, local3);
+            FSharpFunc<BasicEffect, BasicEffect> setLight = new Render.PowerupLightSetter(colorFPP);
+            setProj = new Render.PowerupProjectionSetter(projection, setLight);
             setColor = new Render.PowerupAmbientSetter(setProj);
             // Shared chain, applied once: light 0 white along light_dir, then projection, then
             // ambient_light, then lighting enabled.
@@ -851,9 +842,9 @@ namespace Asteroids
 
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.AmbientLightColor = Render.ambient_light;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.AmbientLightColor = Render.ambient_light;
+                return effect;
             }
         }
 
@@ -870,9 +861,9 @@ namespace Asteroids
 
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.LightingEnabled = true;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.LightingEnabled = true;
+                return effect;
             }
         }
 
@@ -927,9 +918,9 @@ namespace Asteroids
 
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.AmbientLightColor = Render.ambient_light;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.AmbientLightColor = Render.ambient_light;
+                return effect;
             }
         }
 
@@ -946,9 +937,9 @@ namespace Asteroids
 
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.LightingEnabled = true;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.LightingEnabled = true;
+                return effect;
             }
         }
 
@@ -977,24 +968,24 @@ namespace Asteroids
             /// </summary>
             public override Unit Invoke(int i, Tuple<Model, Ship.State> tupledArg)
             {
-                Model _model = tupledArg.Item1;
+                Model model = tupledArg.Item1;
                 Ship.State ship = tupledArg.Item2;
                 if (i != this.skip)
                 {
                     FSharpFunc<BasicEffect, BasicEffect> setColor;
                     FSharpFunc<BasicEffect, BasicEffect> setProj;
                     Vector3 colorFPP = Vector3.One;
-                    FSharpFunc<BasicEffect, BasicEffect> local3 = new Render.ShipLightSetter(colorFPP);
-                    setProj = new Render.ShipProjectionSetter(this.projection, local3);
+                    FSharpFunc<BasicEffect, BasicEffect> setLight = new Render.ShipLightSetter(colorFPP);
+                    setProj = new Render.ShipProjectionSetter(this.projection, setLight);
                     setColor = new Render.ShipAmbientSetter(setProj);
-                    Graphics.setModelEffect<BasicEffect>(new Render.ShipLightingEnabler(setColor), _model);
+                    Graphics.setModelEffect<BasicEffect>(new Render.ShipLightingEnabler(setColor), model);
                     Vector3 world_pos = WarpCoord.warp(this.field_vec, ship.physx.pos - this.center_pos);
                     // Unlike missiles, ships are drawn at the full value in `radius`, without dividing
                     // by 4.
                     Matrix smat = Matrix.CreateScale(ship.props.radius);
                     Matrix maty = Matrix.CreateWorld(world_pos, ship.direction, ship.up);
-                    Graphics.setModelEffect<BasicEffect>(Graphics.setMatrices(this.view, smat * maty), _model);
-                    Graphics.drawModel(_model);
+                    Graphics.setModelEffect<BasicEffect>(Graphics.setMatrices(this.view, smat * maty), model);
+                    Graphics.drawModel(model);
                     return null;
                 }
                 else
@@ -1096,9 +1087,9 @@ namespace Asteroids
 
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.Projection = this.projection;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.Projection = this.projection;
+                return effect;
             }
         }
 
@@ -1213,7 +1204,7 @@ namespace Asteroids
             }
 
             /// <summary>
-            /// The `this != null` test always passes in C#. The check is kept as written.
+            /// The `this != null` test always passes in C#.
             /// </summary>
             public int GetHashCode(IEqualityComparer comp)
             {
@@ -1239,34 +1230,34 @@ namespace Asteroids
                 {
                     return obj == null;
                 }
-                PowerupColors index = obj as PowerupColors;
-                if (index != null)
+                PowerupColors other = obj as PowerupColors;
+                if (other != null)
                 {
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fullShieldColor, index.fullShieldColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fullShieldColor, other.fullShieldColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fastCoolDownColor, index.fastCoolDownColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fastCoolDownColor, other.fastCoolDownColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fastFireballColor, index.fastFireballColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.fastFireballColor, other.fastFireballColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.multipleFireColor, index.multipleFireColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.multipleFireColor, other.multipleFireColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.largeFireballColor, index.largeFireballColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.largeFireballColor, other.largeFireballColor))
                     {
                         return false;
                     }
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.laserColor, index.laserColor))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.laserColor, other.laserColor))
                     {
                         return false;
                     }
-                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.missilesColor, index.missilesColor);
+                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.Xna.Framework.Color>(comp, this.missilesColor, other.missilesColor);
                 }
                 return false;
             }
@@ -1314,10 +1305,10 @@ namespace Asteroids
             /// </summary>
             public override sealed bool Equals(object obj)
             {
-                PowerupColors index = obj as PowerupColors;
-                if (index != null)
+                PowerupColors other = obj as PowerupColors;
+                if (other != null)
                 {
-                    return this.Equals(index);
+                    return this.Equals(other);
                 }
                 return false;
             }
@@ -1374,9 +1365,9 @@ namespace Asteroids
 
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.AmbientLightColor = Render.ambient_light;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.AmbientLightColor = Render.ambient_light;
+                return effect;
             }
         }
 
@@ -1393,9 +1384,9 @@ namespace Asteroids
 
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.LightingEnabled = true;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.LightingEnabled = true;
+                return effect;
             }
         }
 
@@ -1452,9 +1443,8 @@ namespace Asteroids
             public override BasicEffect Invoke(BasicEffect x)
             {
                 x.Projection = this.projection;
-                BasicEffect index = x;
-                index.View = this.shaking;
-                return index;
+                x.View = this.shaking;
+                return x;
             }
         }
 
@@ -1549,9 +1539,9 @@ namespace Asteroids
 
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.LightingEnabled = true;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.LightingEnabled = true;
+                return effect;
             }
         }
 
@@ -1572,9 +1562,9 @@ namespace Asteroids
             /// </summary>
             public override BasicEffect Invoke(BasicEffect x)
             {
-                BasicEffect index = this.f.Invoke(x);
-                index.PreferPerPixelLighting = true;
-                return index;
+                BasicEffect effect = this.f.Invoke(x);
+                effect.PreferPerPixelLighting = true;
+                return effect;
             }
         }
     }
