@@ -23,9 +23,6 @@ namespace Asteroids
             Graphics.setModelEffect<BasicEffect>(new ProjectionSetter(p), x);
         }
 
-        /// <summary>
-        /// The method name is spelled as it stands; renaming it breaks callers.
-        /// </summary>
         public static void EnableDefaultLigthing(this Model x) {
             Graphics.setModelEffect<BasicEffect>(new DefaultLightingEnabler(), x);
         }

@@ -150,9 +150,8 @@ namespace Asteroids
             public override BasicEffect Invoke(BasicEffect x)
             {
                 x.View = view;
-                BasicEffect a = x;
-                a.World = world;
-                return a;
+                x.World = world;
+                return x;
             }
         }
     }
