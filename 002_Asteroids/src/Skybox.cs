@@ -79,18 +79,18 @@ namespace Asteroids
                 var r90 = R90 * view;
                 var r180 = R90 * r90;
                 var r270 = R90 * r180;
-                var pp_ = pp * view;
+                var top = pp * view;
                 // Three 90° X turns make 270°, or -90°, about X. This points the face opposite the
                 // top one, so it becomes the bottom.
-                var n_ = pp * pp * pp_;
+                var bottom = pp * pp * top;
                 var drawList = ListModule.OfArray(new FSharpFunc<BasicEffect, BasicEffect>[]
                 {
                     mkTextureEffect(C * view, projection, textures.front),
                     mkTextureEffect(C * r90, projection, textures.left),
                     mkTextureEffect(C * r180, projection, textures.back),
                     mkTextureEffect(C * r270, projection, textures.right),
-                    mkTextureEffect(C * pp_, projection, textures.top),
-                    mkTextureEffect(C * n_, projection, textures.bottom),
+                    mkTextureEffect(C * top, projection, textures.top),
+                    mkTextureEffect(C * bottom, projection, textures.bottom),
                 });
                 Quad.drawQuads(dev, quad.Item1, quad.Item2, quad.Item3, quad.Item4, drawList);
                 // This restores depth testing and counter-clockwise culling. Only these two states
