@@ -6,15 +6,15 @@ namespace Asteroids
   public static class ParticleSet
     {
   [CompilationArgumentCounts(new int[] { 1, 1 })]
-  public static ParticleSet.T update(float dt, ParticleSet.T _arg1)
+  public static ParticleSet.T update(float dt, ParticleSet.T particleSet)
   {
-    Particle[] x = _arg1.item;
-    for (int i = 0; i < x.Length; i++)
+    Particle[] particles = particleSet.item;
+    for (int i = 0; i < particles.Length; i++)
     {
     // Runs the per-particle update with the same dt for each element, in array order.
-    x[i].update(dt);
+    particles[i].update(dt);
     }
-    return _arg1;
+    return particleSet;
   }
   /// <summary>
   /// Returns true as soon as any particle from index i onward has a scale above zero. An empty
@@ -34,9 +34,9 @@ namespace Asteroids
   /// A set counts as alive while at least one particle still has a positive scale, so scale
   /// dropping to zero or below is what marks a particle finished.
   /// </summary>
-  public static Boolean isAlive(ParticleSet.T _arg38)
+  public static Boolean isAlive(ParticleSet.T particleSet)
   {
-    Particle[] particles = _arg38.item;
+    Particle[] particles = particleSet.item;
     return isAliveFrom(particles, 0);
   }
   internal static void draw(Microsoft.Xna.Framework.Graphics.GraphicsDevice dev, Tuple<Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture[], int[], Microsoft.Xna.Framework.Graphics.VertexDeclaration, Microsoft.Xna.Framework.Graphics.BasicEffect> quad, Microsoft.Xna.Framework.Vector3 V, Microsoft.Xna.Framework.Graphics.Texture2D texture, Microsoft.Xna.Framework.Matrix view, Microsoft.Xna.Framework.Matrix projection, Microsoft.Xna.Framework.Vector3 pos, Microsoft.Xna.Framework.BoundingFrustum frustum, Particle particle)
@@ -56,20 +56,18 @@ namespace Asteroids
       // the viewer, which keeps it facing the camera. A particle exactly at the viewer (vp of
       // length zero) gives a division by zero here.
       Microsoft.Xna.Framework.Matrix M = Microsoft.Xna.Framework.Matrix.CreateWorld(vp, vp / -vp.Length(), Microsoft.Xna.Framework.Vector3.UnitY);
-      Microsoft.Xna.Framework.Graphics.GraphicsDevice p = dev;
-      Microsoft.Xna.Framework.Color x = particle.color;
-      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f4 = new SetDiffuseColor(x.ToVector3());
-      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f5 = new SetTexture(texture);
-      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f6 = new ComposeEffect(f4, f5);
+      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> setColor = new SetDiffuseColor(particle.color.ToVector3());
+      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> setTexture = new SetTexture(texture);
+      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> setColorTexture = new ComposeEffect(setColor, setTexture);
       // World matrix is S * M, so the scale is applied before the rotation and translation.
-      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f7 = Graphics.setMatrices(view, S * M);
-      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f8 = new ComposeEffect(f6, f7);
-      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f9 = new SetProjection(projection, f8);
-      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> f10 = new SetAlpha(particle.alpha);
+      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> setMatrices = Graphics.setMatrices(view, S * M);
+      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> setColorTextureMatrices = new ComposeEffect(setColorTexture, setMatrices);
+      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> setProj = new SetProjection(projection, setColorTextureMatrices);
+      FSharpFunc<Microsoft.Xna.Framework.Graphics.BasicEffect, Microsoft.Xna.Framework.Graphics.BasicEffect> setAlpha = new SetAlpha(particle.alpha);
       // Effect setters run in this order: diffuse colour, texture, view and world matrices,
       // projection, then alpha. Each one mutates and returns the same BasicEffect that drawQuad
       // passes in.
-      Quad.drawQuad<Microsoft.Xna.Framework.Graphics.BasicEffect>(p, new ComposeEffect(f9, f10), quad.Item1, quad.Item2, quad.Item3, quad.Item4);
+      Quad.drawQuad<Microsoft.Xna.Framework.Graphics.BasicEffect>(dev, new ComposeEffect(setProj, setAlpha), quad.Item1, quad.Item2, quad.Item3, quad.Item4);
     }
   }
   /// <summary>
@@ -176,12 +174,11 @@ namespace Asteroids
       if (this != null)
       {
         int num = 0;
-        ParticleSet.T x = this;
         {
           int num2 = 0;
           // Hash mixes the array's structural hash with the golden-ratio constant used by F#
           // unions; with num2 at 0, the shift terms add nothing.
-          num = num + (-1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ParticleSet.Particle[]>(comp, x.item) + ((num2 << 6) + (num2 >> 2))));
+          num = num + (-1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ParticleSet.Particle[]>(comp, this.item) + ((num2 << 6) + (num2 >> 2))));
         }
         return num;
       }
@@ -203,9 +200,7 @@ namespace Asteroids
         ParticleSet.T y = obj as ParticleSet.T;
         if (y != null)
         {
-          ParticleSet.T x = this;
-          ParticleSet.T y_1 = y;
-          return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ParticleSet.Particle[]>(comp, x.item, y_1.item);
+          return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ParticleSet.Particle[]>(comp, this.item, y.item);
         }
         else
         {
@@ -214,8 +209,8 @@ namespace Asteroids
       }
       else
       {
-        // Only reached when this is null, which a C# instance call cannot produce; kept so the
-        // same rule holds as in F#: null equals only null.
+        // Only reached when this is null, which a C# instance call cannot produce: null equals
+        // only null.
         return obj == null;
       }
     }
@@ -226,9 +221,7 @@ namespace Asteroids
       {
         if (obj != null)
         {
-          ParticleSet.T x = this;
-          ParticleSet.T obj_1 = obj;
-          return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ParticleSet.Particle[]>(x.item, obj_1.item);
+          return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ParticleSet.Particle[]>(this.item, obj.item);
         }
         else
         {
