@@ -253,10 +253,7 @@ namespace Asteroids
                         while (enum0.MoveNext())
                         {
                             var x = enum0.Current;
-                            bool a = x.cue.IsPlaying;
-                            bool b = a ? true : x.cue.IsPaused;
-                            bool c = b ? true : x.cue.IsPrepared;
-                            if (c)
+                            if (x.cue.IsPlaying || x.cue.IsPaused || x.cue.IsPrepared)
                             {
                                 tmp.Add(x);
                                 float dist = WarpCoord.dist(V, x.pos, pos);
@@ -267,8 +264,7 @@ namespace Asteroids
                                 x.cue.Apply3D(listener, x.emitter);
                                 // A prepared cue that has not been paused starts here, after
                                 // Apply3D has given it a position.
-                                bool d = x.cue.IsPrepared && !x.cue.IsPaused;
-                                if (d)
+                                if (x.cue.IsPrepared && !x.cue.IsPaused)
                                 {
                                     x.cue.Play();
                                 }
@@ -294,10 +290,10 @@ namespace Asteroids
 
         public interface IExplosionRenderer : ApiTypes.IDrawable, ApiTypes.IUpdatable
         {
-            void NewExplosion(Vector3 p0, Vector3 p1);
-            void NewPlink(Vector3 p0);
-            void NewCollision(Vector3 p0, float p1);
-            void SetShip(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3);
+            void NewExplosion(Vector3 position, Vector3 speed);
+            void NewPlink(Vector3 position);
+            void NewCollision(Vector3 impulse, float damage);
+            void SetShip(Vector3 position, Vector3 direction, Vector3 upVector, Vector3 speed);
         }
     }
 }
