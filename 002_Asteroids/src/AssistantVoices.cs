@@ -354,17 +354,15 @@ namespace Asteroids
                         {
                             EnduringCue cue_x = cue_mission_complete;
                             cue_x.revive();
-                            FSharpRef<Cue> status = cue_x.cue;
                             // has_played is set before Play is called, so it stays true even if
                             // Play throws.
-                            cue_x.has_played = true; status.contents.Play();
+                            cue_x.has_played = true; cue_x.cue.contents.Play();
                         }
                         else if (cur_vals.contents.mission_failure)
                         {
                             EnduringCue cue_x = cue_mission_failed;
                             cue_x.revive();
-                            FSharpRef<Cue> status = cue_x.cue;
-                            cue_x.has_played = true; status.contents.Play();
+                            cue_x.has_played = true; cue_x.cue.contents.Play();
                         }
 
                         // Zeroing drops the timer below its timeout, so the branch does not fire
@@ -379,29 +377,25 @@ namespace Asteroids
                         {
                             EnduringCue cue_x = cue_field_critical;
                             cue_x.revive();
-                            FSharpRef<Cue> status = cue_x.cue;
-                            cue_x.has_played = true; status.contents.Play();
+                            cue_x.has_played = true; cue_x.cue.contents.Play();
                         }
                         else if (is_low(cur_vals.contents.health_level))
                         {
                             EnduringCue cue_x = cue_field_low;
                             cue_x.revive();
-                            FSharpRef<Cue> status = cue_x.cue;
-                            cue_x.has_played = true; status.contents.Play();
+                            cue_x.has_played = true; cue_x.cue.contents.Play();
                         }
                         else if (is_med(cur_vals.contents.health_level))
                         {
                             EnduringCue cue_x = cue_field_medium;
                             cue_x.revive();
-                            FSharpRef<Cue> status = cue_x.cue;
-                            cue_x.has_played = true; status.contents.Play();
+                            cue_x.has_played = true; cue_x.cue.contents.Play();
                         }
                         else if (is_full(cur_vals.contents.health_level))
                         {
                             EnduringCue cue_x = cue_field_full;
                             cue_x.revive();
-                            FSharpRef<Cue> status = cue_x.cue;
-                            cue_x.has_played = true; status.contents.Play();
+                            cue_x.has_played = true; cue_x.cue.contents.Play();
                         }
                         field_timer = 0.0f;
                     }
@@ -411,8 +405,7 @@ namespace Asteroids
                         {
                             EnduringCue cue_x = cue_warning;
                             cue_x.revive();
-                            FSharpRef<Cue> status = cue_x.cue;
-                            cue_x.has_played = true; status.contents.Play();
+                            cue_x.has_played = true; cue_x.cue.contents.Play();
                         }
                         warning_timer = 0.0f;
                     }
