@@ -230,7 +230,7 @@ namespace Asteroids
       // Only positions whose matching rank is zero or more are kept as live rocks.
       Vector3[] rocks = Util.arrayFilterP<Int32, Microsoft.Xna.Framework.Vector3>(new IsValidRank(), field.asteroids.rank, field.asteroids.pos);
       // Every axis of the world period is set to the same value, so the world wraps as a cube.
-      renderSpots<Vector3>(batch, viewport, spot, field.field_size * Vector3.One, range, identity<Vector3>(), rdr, Color.YellowGreen, ((Single)(field.total_time)), rocks);
+      renderSpots<Vector3>(batch, viewport, spot, field.field_size * Vector3.One, range, identity<Vector3>(), rdr, Color.YellowGreen, field.total_time, rocks);
     }
     public static
     void
@@ -253,7 +253,7 @@ namespace Asteroids
       
        return false;
       }),field.powerups);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fullShield, ((Single)(field.total_time)), all);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fullShield, field.total_time, all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
        if(p.kind.Equals(Asteroids.Powerup.Kind.FastCoolDown, LanguagePrimitives.GenericEqualityComparer))
@@ -261,7 +261,7 @@ namespace Asteroids
       
        return false;
       }),field.powerups);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fastCoolDown, ((Single)(field.total_time)), all);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fastCoolDown, field.total_time, all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
        if(p.kind.Equals(Asteroids.Powerup.Kind.FastFireball, LanguagePrimitives.GenericEqualityComparer))
@@ -269,7 +269,7 @@ namespace Asteroids
       
        return false;
       }),field.powerups);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fastFireball, ((Single)(field.total_time)), all);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.fastFireball, field.total_time, all);
       
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
@@ -278,7 +278,7 @@ namespace Asteroids
       
        return false;
       }),field.powerups);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.multipleFire, ((Single)(field.total_time)), all);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.multipleFire, field.total_time, all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
        if(p.kind.Equals(Asteroids.Powerup.Kind.LargeFire, LanguagePrimitives.GenericEqualityComparer))
@@ -286,7 +286,7 @@ namespace Asteroids
       
        return false;
       }),field.powerups);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.largeFireball, ((Single)(field.total_time)), all);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.largeFireball, field.total_time, all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
        if(p.kind.Equals(Asteroids.Powerup.Kind.Laser, LanguagePrimitives.GenericEqualityComparer))
@@ -294,7 +294,7 @@ namespace Asteroids
       
        return false;
       }),field.powerups);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.laser, ((Single)(field.total_time)), all);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.laser, field.total_time, all);
       ////
       all = Microsoft.FSharp.Collections.ArrayModule.Filter<Asteroids.Powerup.State>(FSharpFunc<Powerup.State,bool>.FromConverter(p=>{
        if(p.kind.Equals(Asteroids.Powerup.Kind.Missiles, LanguagePrimitives.GenericEqualityComparer))
@@ -302,7 +302,7 @@ namespace Asteroids
       
        return false;
       }),field.powerups);
-      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.missiles, ((Single)(field.total_time)), all);
+      renderSpots<Asteroids.Powerup.State>(batch, viewport, spot, which_radius*Vector3.One, range, getPos, rdr, colors.missiles, field.total_time, all);
     }
     public static
     void
@@ -319,11 +319,11 @@ namespace Asteroids
       Single which_radius = field.field_size;
       var ships = field.ships;
       // The ship list includes the player's own ship, which lands at the disc center.
-      renderSpots<Asteroids.Ship.State>(batch, viewport, spot, which_radius*Vector3.One, range, getShipPos, rdr, Color.Yellow, ((Single)(field.total_time)), ships);
+      renderSpots<Asteroids.Ship.State>(batch, viewport, spot, which_radius*Vector3.One, range, getShipPos, rdr, Color.Yellow, field.total_time, ships);
       ////
       var getMissilePos = (FSharpFunc<Missile.State, Microsoft.Xna.Framework.Vector3>)(new MissilePosition());
       var missiles = field.missiles;
-      renderSpots<Asteroids.Missile.State>(batch, viewport, spot, which_radius*Vector3.One, range, getMissilePos, rdr, Color.Red, ((Single)(field.total_time)), missiles);
+      renderSpots<Asteroids.Missile.State>(batch, viewport, spot, which_radius*Vector3.One, range, getMissilePos, rdr, Color.Red, field.total_time, missiles);
     }
 
     [Serializable]
