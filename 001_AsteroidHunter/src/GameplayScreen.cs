@@ -82,7 +82,7 @@ namespace AsteroidHunter {
     private int numAsteroidsGoal;
     private int completionBonus;
     private GameplayStatus gameplayStatus;
-    private API.ae api;
+    private API.Api api;
 
     private int frame_count = 0;
     private double fps = 0.0;
@@ -480,7 +480,7 @@ namespace AsteroidHunter {
       // Exactly one of coopScoring and deathMatchScoring is non-null, and the factory methods
       // guarantee this. That choice fixes the mode everywhere else.
       var scoreReporter = coopScoring != null ? API.ScoreReporter.NewCoop(coopScoring) : API.ScoreReporter.NewDeathmatch(deathMatchScoring);
-      this.api = new API.ae(new Logger(), graphicsDevice, api_player, scoreReporter, api_models, setProcAffinity, collisionWarningHandlers, missileWarningHandlers, PowerupPickupHandler);
+      this.api = new API.Api(new Logger(), graphicsDevice, api_player, scoreReporter, api_models, setProcAffinity, collisionWarningHandlers, missileWarningHandlers, PowerupPickupHandler);
 
       for (int i = 0; i < NumSlots; i++) {
         if (IsSlotActive(i)) {
