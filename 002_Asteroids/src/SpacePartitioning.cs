@@ -88,29 +88,26 @@ namespace Asteroids
         {
           if (obj != null)
           {
-            int num;
+            int tag;
             if (this is Leaf)
             {
-              num = 1;
+              tag = 1;
             }
             else
             {
-              num = 0;
+              tag = 0;
             }
-            int tag = num;
-            Node other = obj;
-            int num2;
-            if (other is Leaf)
+            int otherTag;
+            if (obj is Leaf)
             {
-              num2 = 1;
+              otherTag = 1;
             }
             else
             {
-              num2 = 0;
+              otherTag = 0;
             }
-            int num3 = num2;
 
-            if (tag == num3)
+            if (tag == otherTag)
             {
               if (this is Internal)
               {
@@ -119,69 +116,68 @@ namespace Asteroids
                 IComparer comparer = LanguagePrimitives.GenericComparer;
                 NodeData item1 = thisNode.item1;
                 NodeData otherItem1 = thatNode.item1;
-                int num4 = item1.CompareTo(otherItem1, comparer);
-                if (num4 < 0)
+                int dataResult = item1.CompareTo(otherItem1, comparer);
+                if (dataResult < 0)
                 {
-                  return num4;
+                  return dataResult;
                 }
-                if (num4 > 0)
+                if (dataResult > 0)
                 {
-                  return num4;
+                  return dataResult;
                 }
                 comparer = LanguagePrimitives.GenericComparer;
                 Plane item2 = thisNode.item2;
                 Plane otherItem2 = thatNode.item2;
-                int num5 = item2.CompareTo(otherItem2, comparer);
-                if (num5 < 0)
+                int planeResult = item2.CompareTo(otherItem2, comparer);
+                if (planeResult < 0)
                 {
-                  return num5;
+                  return planeResult;
                 }
-                if (num5 > 0)
+                if (planeResult > 0)
                 {
-                  return num5;
+                  return planeResult;
                 }
                 comparer = LanguagePrimitives.GenericComparer;
                 float item3 = thisNode.item3;
                 float otherItem3 = thatNode.item3;
-                int num6;
+                int splitResult;
                 if (item3 < otherItem3)
                 {
-                  num6 = -1;
+                  splitResult = -1;
                 }
                 else if (item3 > otherItem3)
                 {
-                  num6 = 1;
+                  splitResult = 1;
                 }
                 else if (item3 == otherItem3)
                 {
-                  num6 = 0;
+                  splitResult = 0;
                 }
                 else
                 {
                   // This is reached only when a NaN is involved, since the three comparisons above
                   // all fail for NaN.
-                  num6 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comparer, item3, otherItem3);
+                  splitResult = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comparer, item3, otherItem3);
                 }
-                int num7 = num6;
-                if (num7 < 0)
+                if (splitResult < 0)
                 {
-                  return num7;
+                  return splitResult;
                 }
-                if (num7 > 0)
+                if (splitResult > 0)
                 {
-                  return num7;
+                  return splitResult;
                 }
                 comparer = LanguagePrimitives.GenericComparer;
                 Node item4 = thisNode.item4;
                 Node otherItem4 = thatNode.item4;
-                int num8 = item4.CompareTo(otherItem4, comparer);
-                if (num8 < 0)
+                int lowerResult = item4.CompareTo(otherItem4, comparer);
+                if (lowerResult < 0)
                 {
-                  return num8;
+                  return lowerResult;
                 }
-                if (num8 > 0)
+                if (lowerResult > 0)
                 {
-                  return num8;
+                  return lowerResult;
                 }
                 comparer = LanguagePrimitives.GenericComparer;
                 item4 = thisNode.item5;
@@ -195,7 +191,7 @@ namespace Asteroids
               NodeData otherItem = thatLeaf.item;
               return item.CompareTo(otherItem, leafComparer);
             }
-            return tag - num3;
+            return tag - otherTag;
           }
           return 1;
         }
@@ -754,7 +750,6 @@ namespace Asteroids
       public int CompareTo(NodeData obj)
       {
         ref NodeData other = ref obj;
-        int num;
         IComparer comparer = LanguagePrimitives.GenericComparer;
         int first = this.first;
         int otherFirst = other.first;
@@ -767,35 +762,33 @@ namespace Asteroids
         {
           firstResult = (first > otherFirst) ? 1 : 0;
         }
-        num = firstResult;
-        if (num < 0)
+        if (firstResult < 0)
         {
-          return num;
+          return firstResult;
         }
-        if (num > 0)
+        if (firstResult > 0)
         {
-          return num;
+          return firstResult;
         }
         comparer = LanguagePrimitives.GenericComparer;
-        otherFirst = this.count;
-        int num2 = other.count;
+        int count = this.count;
+        int otherCount = other.count;
         int countResult;
-        if (otherFirst < num2)
+        if (count < otherCount)
         {
           countResult = -1;
         }
         else
         {
-          countResult = (otherFirst > num2) ? 1 : 0;
+          countResult = (count > otherCount) ? 1 : 0;
         }
-        first = countResult;
-        if (first < 0)
+        if (countResult < 0)
         {
-          return first;
+          return countResult;
         }
-        if (first > 0)
+        if (countResult > 0)
         {
-          return first;
+          return countResult;
         }
         comparer = LanguagePrimitives.GenericComparer;
         float radius = this.radius;
@@ -822,7 +815,6 @@ namespace Asteroids
       {
         NodeData other_this = (NodeData) obj;
         ref NodeData other = ref other_this;
-        int num;
         int first = this.first;
         int otherFirst = other.first;
         int firstResult;
@@ -834,34 +826,32 @@ namespace Asteroids
         {
           firstResult = (first > otherFirst) ? 1 : 0;
         }
-        num = firstResult;
-        if (num < 0)
+        if (firstResult < 0)
         {
-          return num;
+          return firstResult;
         }
-        if (num > 0)
+        if (firstResult > 0)
         {
-          return num;
+          return firstResult;
         }
-        otherFirst = this.count;
-        int num2 = other.count;
+        int count = this.count;
+        int otherCount = other.count;
         int countResult;
-        if (otherFirst < num2)
+        if (count < otherCount)
         {
           countResult = -1;
         }
         else
         {
-          countResult = (otherFirst > num2) ? 1 : 0;
+          countResult = (count > otherCount) ? 1 : 0;
         }
-        first = countResult;
-        if (first < 0)
+        if (countResult < 0)
         {
-          return first;
+          return countResult;
         }
-        if (first > 0)
+        if (countResult > 0)
         {
-          return first;
+          return countResult;
         }
         float radius = this.radius;
         float otherRadius = other.radius;
@@ -898,12 +888,11 @@ namespace Asteroids
           return false;
         }
         NodeData other = (NodeData) obj;
-        ref NodeData obj2 = ref other;
-        if (this.first == obj2.first)
+        if (this.first == other.first)
         {
-          if (this.count == obj2.count)
+          if (this.count == other.count)
           {
-            return this.radius == obj2.radius;
+            return this.radius == other.radius;
           }
           return false;
         }
@@ -1001,18 +990,17 @@ namespace Asteroids
         {
           if (obj != null)
           {
-            int num;
             IComparer comparer = LanguagePrimitives.GenericComparer;
             Node node = this.node;
             Node otherNode = obj.node;
-            num = node.CompareTo(otherNode, comparer);
-            if (num < 0)
+            int nodeResult = node.CompareTo(otherNode, comparer);
+            if (nodeResult < 0)
             {
-              return num;
+              return nodeResult;
             }
-            if (num > 0)
+            if (nodeResult > 0)
             {
-              return num;
+              return nodeResult;
             }
             return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(LanguagePrimitives.GenericComparer, this.items, obj.items);
           }
@@ -1035,17 +1023,16 @@ namespace Asteroids
         {
           if ((Root) obj != null)
           {
-            int num;
             Node node = this.node;
             Node otherNode = other_node.node;
-            num = node.CompareTo(otherNode, comp);
-            if (num < 0)
+            int nodeResult = node.CompareTo(otherNode, comp);
+            if (nodeResult < 0)
             {
-              return num;
+              return nodeResult;
             }
-            if (num > 0)
+            if (nodeResult > 0)
             {
-              return num;
+              return nodeResult;
             }
             return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, this.items, other_node.items);
           }
@@ -1140,16 +1127,13 @@ namespace Asteroids
       /// </summary>
       public int Compare(int x, int y)
       {
-        float num;
-        Vector3 vector3 = this.getPos.Invoke(x);
-        num = vector3.X;
-        vector3 = this.getPos.Invoke(y);
-        float num_2 = vector3.X;
-        if (num < num_2)
+        float left = this.getPos.Invoke(x).X;
+        float right = this.getPos.Invoke(y).X;
+        if (left < right)
         {
           return -1;
         }
-        if (num > num_2)
+        if (left > right)
         {
           return 1;
         }
@@ -1170,16 +1154,13 @@ namespace Asteroids
 
       public int Compare(int x, int y)
       {
-        float num;
-        Vector3 vector3 = this.getPos.Invoke(x);
-        num = vector3.Y;
-        vector3 = this.getPos.Invoke(y);
-        float num_2 = vector3.Y;
-        if (num < num_2)
+        float left = this.getPos.Invoke(x).Y;
+        float right = this.getPos.Invoke(y).Y;
+        if (left < right)
         {
           return -1;
         }
-        if (num > num_2)
+        if (left > right)
         {
           return 1;
         }
@@ -1201,16 +1182,13 @@ namespace Asteroids
 
       public int Compare(int x, int y)
       {
-        float num;
-        Vector3 vector3 = this.getPos.Invoke(x);
-        num = vector3.Z;
-        vector3 = this.getPos.Invoke(y);
-        float num_2 = vector3.Z;
-        if (num < num_2)
+        float left = this.getPos.Invoke(x).Z;
+        float right = this.getPos.Invoke(y).Z;
+        if (left < right)
         {
           return -1;
         }
-        if (num > num_2)
+        if (left > right)
         {
           return 1;
         }
@@ -1234,23 +1212,22 @@ namespace Asteroids
       public override float Invoke(int first, int count)
       {
         float result = 0f;
-        int num;
-        int num_2 = first;
+        int i = first;
         // The end index is inclusive. When count is 0 it falls below first and the loop is
         // skipped.
-        num = first + count - 1;
-        if (num >= num_2)
+        int last = first + count - 1;
+        if (last >= i)
         {
           do
           {
-            float num_4 = this.getRadius.Invoke(this.items[num_2]);
-            if (num_4 > result)
+            float itemRadius = this.getRadius.Invoke(this.items[i]);
+            if (itemRadius > result)
             {
-              result = num_4;
+              result = itemRadius;
             }
-            num_2 = num_2 + 1;
+            i = i + 1;
           }
-          while (num_2 != num + 1);
+          while (i != last + 1);
         }
         return result;
       }
@@ -1325,20 +1302,17 @@ namespace Asteroids
             // The split value is the coordinate of the first item of the upper half, so every item
             // in item4 has a coordinate no greater than it and every item in item5 has one no
             // smaller.
-            Vector3 vector3 = getPos.Invoke(items[i]);
-            split = vector3.X;
+            split = getPos.Invoke(items[i]).X;
             break;
           }
           case 1:
           {
-            Vector3 vector3 = getPos.Invoke(items[i]);
-            split = vector3.Y;
+            split = getPos.Invoke(items[i]).Y;
             break;
           }
           case 2:
             {
-              Vector3 vector3 = getPos.Invoke(items[i]);
-              split = vector3.Z;
+              split = getPos.Invoke(items[i]).Z;
               break;
             }
         }
@@ -1392,24 +1366,22 @@ namespace Asteroids
       {
         while (true)
         {
-          Node.Leaf obj;
+          Node.Leaf leaf;
           if (node is Node.Leaf)
           {
-            obj = (Node.Leaf) node;
-            NodeData data = obj.item;
-            int num2;
-            int num = num2 = data.first;
+            leaf = (Node.Leaf) node;
+            NodeData data = leaf.item;
+            int i = data.first;
             // The end index is inclusive, so an empty leaf calls nothing.
-            num2 = data.first + data.count - 1;
-            if (num2 >= num)
+            int last = data.first + data.count - 1;
+            if (last >= i)
             {
               do
               {
-                int res_i = this.partition.items[num];
-                this.callback.Invoke(res_i);
-                num = num + 1;
+                this.callback.Invoke(this.partition.items[i]);
+                i = i + 1;
               }
-              while (num != num2 + 1);
+              while (i != last + 1);
             }
             return null;
           }
@@ -1610,8 +1582,8 @@ namespace Asteroids
       {
         if (node is Node.Leaf)
         {
-          Node.Leaf obj = (Node.Leaf) node;
-          result.Add(obj.item);
+          Node.Leaf leaf = (Node.Leaf) node;
+          result.Add(leaf.item);
           break;
         }
         Node.Internal internalNode = (Node.Internal) node;
@@ -1699,8 +1671,8 @@ namespace Asteroids
       {
         if (node is Node.Leaf)
         {
-          Node.Leaf obj = (Node.Leaf) node;
-          result.Add(obj.item);
+          Node.Leaf leaf = (Node.Leaf) node;
+          result.Add(leaf.item);
           break;
         }
         Node.Internal internalNode = (Node.Internal) node;
