@@ -66,60 +66,59 @@ namespace Asteroids
 				{
 					if (obj != null)
 					{
-						int num;
+						int massResult;
 						IComparer genericComparer = LanguagePrimitives.GenericComparer;
-						float num2 = this.massValue;
-						float num3 = obj.massValue;
+						float value = this.massValue;
+						float otherValue = obj.massValue;
 						// The <, > and == tests cover all ordinary floats; only a NaN on either
 						// side falls through to the generic comparer.
-						if (num2 < num3)
+						if (value < otherValue)
 						{
-							num = -1;
+							massResult = -1;
 						}
-						else if (num2 > num3)
+						else if (value > otherValue)
 						{
-							num = 1;
+							massResult = 1;
 						}
-						else if (num2 == num3)
+						else if (value == otherValue)
 						{
-							num = 0;
+							massResult = 0;
 						}
 						else
 						{
-							num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, num2, num3);
+							massResult = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, value, otherValue);
 						}
-						int num4 = num;
 						int result;
-						if (num4 < 0)
+						if (massResult < 0)
 						{
-							result = num4;
+							result = massResult;
 						}
 						else
 						{
-							if (num4 > 0)
+							if (massResult > 0)
 							{
-								result = num4;
+								result = massResult;
 							}
 							else
 							{
 								genericComparer = LanguagePrimitives.GenericComparer;
-								num2 = this.massInvValue;
-								num3 = obj.massInvValue;
-								if (num2 < num3)
+								value = this.massInvValue;
+								otherValue = obj.massInvValue;
+								if (value < otherValue)
 								{
 									result = -1;
 								}
-								else if (num2 > num3)
+								else if (value > otherValue)
 								{
 									result = 1;
 								}
-								else if (num2 == num3)
+								else if (value == otherValue)
 								{
 									result = 0;
 								}
 								else
 								{
-									result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, num2, num3);
+									result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, value, otherValue);
 								}
 							}
 						}
@@ -154,57 +153,56 @@ namespace Asteroids
 				{
 					if (s_rhs != null)
 					{
-						int num;
-						float num2 = this.massValue;
-						float num3 = s_rhs.massValue;
-						if (num2 < num3)
+						int massResult;
+						float value = this.massValue;
+						float otherValue = s_rhs.massValue;
+						if (value < otherValue)
 						{
-							num = -1;
+							massResult = -1;
 						}
-						else if (num2 > num3)
+						else if (value > otherValue)
 						{
-							num = 1;
+							massResult = 1;
 						}
-						else if (num2 == num3)
+						else if (value == otherValue)
 						{
-							num = 0;
+							massResult = 0;
 						}
 						else
 						{
-							num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, num2, num3);
+							massResult = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, value, otherValue);
 						}
-						int num4 = num;
 						int result;
-						if (num4 < 0)
+						if (massResult < 0)
 						{
-							result = num4;
+							result = massResult;
 						}
 						else
 						{
-							if (num4 > 0)
+							if (massResult > 0)
 							{
-								result = num4;
+								result = massResult;
 							}
 							else
 							{
 							
-								num2 = this.massInvValue;
-								num3 = s_rhs.massInvValue;
-								if (num2 < num3)
+								value = this.massInvValue;
+								otherValue = s_rhs.massInvValue;
+								if (value < otherValue)
 								{
 									result = -1;
 								}
-								else if (num2 > num3)
+								else if (value > otherValue)
 								{
 									result = 1;
 								}
-								else if (num2 == num3)
+								else if (value == otherValue)
 								{
 									result = 0;
 								}
 								else
 								{
-									result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, num2, num3);
+									result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, value, otherValue);
 								}
 							}
 						}
@@ -270,46 +268,46 @@ namespace Asteroids
 				{
 					if (obj != null)
 					{
-						float num = this.massValue;
-						float num2 = obj.massValue;
-						bool flag;
-						// num != num is true only for NaN. Two NaN masses count as equal, which
+						float value = this.massValue;
+						float otherValue = obj.massValue;
+						bool massBothNaN;
+						// value != value is true only for NaN. Two NaN masses count as equal, which
 						// keeps Equals reflexive for NaN-bearing values.
-						if (num != num)
+						if (value != value)
 						{
-							flag = (num2 != num2);
+							massBothNaN = (otherValue != otherValue);
 						}
 						else
 						{
-							flag = false;
+							massBothNaN = false;
 						}
-						bool flag2;
-						if (flag)
+						bool massEqual;
+						if (massBothNaN)
 						{
-							flag2 = true;
+							massEqual = true;
 						}
 						else
 						{
-							flag2 = (num == num2);
+							massEqual = (value == otherValue);
 						}
-						if (flag2)
+						if (massEqual)
 						{
-							num = this.massInvValue;
-							num2 = obj.massInvValue;
-							bool flag3;
-							if (num != num)
+							value = this.massInvValue;
+							otherValue = obj.massInvValue;
+							bool massInvBothNaN;
+							if (value != value)
 							{
-								flag3 = (num2 != num2);
+								massInvBothNaN = (otherValue != otherValue);
 							}
 							else
 							{
-								flag3 = false;
+								massInvBothNaN = false;
 							}
-							if (flag3)
+							if (massInvBothNaN)
 							{
 								return true;
 							}
-							return num == num2;
+							return value == otherValue;
 						}
 						return false;
 					}
