@@ -207,28 +207,28 @@ namespace Asteroids
           if (obj != null)
           {
             // The nested physics properties are ordered with the generic F# comparer.
-            int num1 = LanguagePrimitives.GenericComparer.Compare(this.item_physx, obj.item_physx);
+            int physxResult = LanguagePrimitives.GenericComparer.Compare(this.item_physx, obj.item_physx);
 
-            if (num1 < 0)
+            if (physxResult < 0)
             {
-              return num1;
+              return physxResult;
             }
 
-            if (num1 > 0)
+            if (physxResult > 0)
             {
-              return num1;
+              return physxResult;
             }
 
-            int num2 = LanguagePrimitives.GenericComparer.Compare(this.item_radius, obj.item_radius);
+            int radiusResult = LanguagePrimitives.GenericComparer.Compare(this.item_radius, obj.item_radius);
 
-            if (num2 < 0)
+            if (radiusResult < 0)
             {
-              return num2;
+              return radiusResult;
             }
 
-            if (num2 > 0)
+            if (radiusResult > 0)
             {
-              return num2;
+              return radiusResult;
             }
 
             return Ship.comparePropertiesRest(this, obj, null);
@@ -260,47 +260,47 @@ namespace Asteroids
         {
           if (other != null)
           {
-            int num1 = this.item_physx.CompareTo(other.item_physx, comp);
+            int physxResult = this.item_physx.CompareTo(other.item_physx, comp);
 
-            if (num1 < 0)
+            if (physxResult < 0)
             {
-              return num1;
+              return physxResult;
             }
 
-            if (num1 > 0)
+            if (physxResult > 0)
             {
-              return num1;
+              return physxResult;
             }
 
-            float radius1 = this.item_radius;
-            float radius2 = other.item_radius;
-            int num2;
+            float radius = this.item_radius;
+            float otherRadius = other.item_radius;
+            int radiusResult;
 
-            if (radius1 < radius2)
+            if (radius < otherRadius)
             {
-              num2 = -1;
+              radiusResult = -1;
             }
-            else if (radius1 > radius2)
+            else if (radius > otherRadius)
             {
-              num2 = 1;
+              radiusResult = 1;
             }
-            else if (radius1 == radius2)
+            else if (radius == otherRadius)
             {
-              num2 = 0;
+              radiusResult = 0;
             }
             else
             {
-              num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, radius1, radius2);
+              radiusResult = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, radius, otherRadius);
             }
 
-            if (num2 < 0)
+            if (radiusResult < 0)
             {
-              return num2;
+              return radiusResult;
             }
 
-            if (num2 > 0)
+            if (radiusResult > 0)
             {
-              return num2;
+              return radiusResult;
             }
 
             return Ship.comparePropertiesRestWith(comp, this, other, null);
@@ -342,17 +342,17 @@ namespace Asteroids
           {
             if (this.item_physx.Equals(obj.item_physx))
             {
-              float value1 = this.item_radius;
-              float value2 = obj.item_radius;
+              float value = this.item_radius;
+              float otherValue = obj.item_radius;
 
               // x != x holds only for NaN, so this pair test accepts two NaNs or two equal
               // numbers.
-              if ((value1 != value1 && value2 != value2) || value1 == value2)
+              if ((value != value && otherValue != otherValue) || value == otherValue)
               {
-                value1 = this.item_jet_force;
-                value2 = obj.item_jet_force;
+                value = this.item_jet_force;
+                otherValue = obj.item_jet_force;
 
-                if ((value1 != value1 && value2 != value2) || value1 == value2)
+                if ((value != value && otherValue != otherValue) || value == otherValue)
                 {
                   return Ship.equalsPropertiesRestER(this, obj, null);
                 }
