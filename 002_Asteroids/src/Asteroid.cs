@@ -1068,8 +1068,7 @@ namespace Asteroids
                 {
                     if (i != idx)
                     {
-                        int num = asteroidArrays.rank[i];
-                        if (num >= 0)
+                        if (asteroidArrays.rank[i] >= 0)
                         {
                             Vector3 pos1 = asteroidArrays.pos[i];
                             Vector3 speed = asteroidArrays.speed[i];
@@ -1153,8 +1152,7 @@ namespace Asteroids
                 // with idx first.
                 for (int i = 0; i < asteroidArrays.pos.Length; ++i)
                 {
-                    int num = asteroidArrays.rank[i];
-                    if (num >= 0)
+                    if (asteroidArrays.rank[i] >= 0)
                     {
                         Vector3 pos1 = asteroidArrays.pos[i];
                         Vector3 speed = asteroidArrays.speed[i];
@@ -1258,8 +1256,8 @@ namespace Asteroids
             }
             // The split is at the median. The left child gets floor(n / 2) items and the right
             // gets the rest, so 5 items split 2 and 3.
-            int num = item_count / 2;
-            int index = first_item + num;
+            int half = item_count / 2;
+            int index = first_item + half;
             float pos;
             switch (plane.Tag)
             {
@@ -1278,22 +1276,22 @@ namespace Asteroids
             }
             // Each level cycles to the next plane, so successive levels split along different
             // axes.
-            SpacePartitioning.Plane plane1 = SpacePartitioning.nextPlane(plane);
-            SpacePartitioning.Node node1 = Asteroid.buildNode(count_limit, max_depth, getPos, getRadius, items, sorterX, sorterY, sorterZ, first_item, num, plane1, depth + 1);
-            SpacePartitioning.Node node2 = Asteroid.buildNode(count_limit, max_depth, getPos, getRadius, items, sorterX, sorterY, sorterZ, index, item_count - num, plane1, depth + 1);
-            return SpacePartitioning.Node.NewInternal(new SpacePartitioning.NodeData(first_item, item_count, maxRadius), plane, pos, node1, node2);
+            SpacePartitioning.Plane childPlane = SpacePartitioning.nextPlane(plane);
+            SpacePartitioning.Node lower = Asteroid.buildNode(count_limit, max_depth, getPos, getRadius, items, sorterX, sorterY, sorterZ, first_item, half, childPlane, depth + 1);
+            SpacePartitioning.Node upper = Asteroid.buildNode(count_limit, max_depth, getPos, getRadius, items, sorterX, sorterY, sorterZ, index, item_count - half, childPlane, depth + 1);
+            return SpacePartitioning.Node.NewInternal(new SpacePartitioning.NodeData(first_item, item_count, maxRadius), plane, pos, lower, upper);
         }
 
         internal static SpacePartitioning.Root buildPartition(int count_limit, int max_depth, FSharpFunc<int, Vector3> getPos, FSharpFunc<int, float> getRadius, int[] items)
         {
             // The index array is copied so the caller's array is not reordered. The Root keeps the
             // copy, because leaf ranges index into it.
-            int[] numArray = ArrayModule.Copy<int>(items);
-            IComparer<int> comparer1 = new Asteroid.CompareByX(getPos);
-            IComparer<int> comparer2 = new Asteroid.CompareByY(getPos);
-            IComparer<int> comparer3 = new Asteroid.CompareByZ(getPos);
+            int[] itemsCopy = ArrayModule.Copy<int>(items);
+            IComparer<int> sorterX = new Asteroid.CompareByX(getPos);
+            IComparer<int> sorterY = new Asteroid.CompareByY(getPos);
+            IComparer<int> sorterZ = new Asteroid.CompareByZ(getPos);
             // The whole copied array is partitioned, starting at depth 0 with the X plane.
-            return new SpacePartitioning.Root(Asteroid.buildNode(count_limit, max_depth, getPos, getRadius, numArray, comparer1, comparer2, comparer3, 0, numArray.Length, SpacePartitioning.Plane.PlaneX, 0), numArray);
+            return new SpacePartitioning.Root(Asteroid.buildNode(count_limit, max_depth, getPos, getRadius, itemsCopy, sorterX, sorterY, sorterZ, 0, itemsCopy.Length, SpacePartitioning.Plane.PlaneX, 0), itemsCopy);
         }
 
         /// <summary>
@@ -1396,8 +1394,8 @@ namespace Asteroids
         {
             // A negative rank marks a dead or free slot, so breaking one is treated as an error
             // instead of silently doing nothing.
-            int num = arr.rank[broken];
-            if (num < 0)
+            int rank = arr.rank[broken];
+            if (rank < 0)
                 throw new Exception("Attempt to break a dead asteroid");
             // The slot is freed before the children are placed. Because the search starts at index
             // 0, the first child may reuse the broken asteroid's own slot.
@@ -1406,7 +1404,7 @@ namespace Asteroids
             // Only an asteroid of rank 1 or more splits. The parent's state is read from the
             // arrays here, before spawnChildren can overwrite the slot, because the first child
             // may land in that same slot.
-            return num >= 1 ? Asteroid.spawnChildren(arr, num, arr.pos[broken], arr.speed[broken], arr.radius[broken], arr.mass[broken], arr.wspeed[broken], arr.wpos[broken], arr.color[broken], arr.heat_rate[broken], 0, 0, children) : children;
+            return rank >= 1 ? Asteroid.spawnChildren(arr, rank, arr.pos[broken], arr.speed[broken], arr.radius[broken], arr.mass[broken], arr.wspeed[broken], arr.wpos[broken], arr.color[broken], arr.heat_rate[broken], 0, 0, children) : children;
         }
 
         [CompilationArgumentCounts(new int[] {1, 1})]
@@ -1533,8 +1531,7 @@ namespace Asteroids
                 // when pos and vel describe a member of arr.
                 if (!exclude || index != idx)
                 {
-                    int num = arr.rank[index];
-                    if (num >= 0)
+                    if (arr.rank[index] >= 0)
                     {
                         Vector3 pos1 = arr.pos[index];
                         Vector3 speed = arr.speed[index];
@@ -1542,10 +1539,10 @@ namespace Asteroids
                         float intersectionTime = TrajectoryCollision.getIntersectionTime(pos, vel, radius, pos1, speed, radius1);
                         if (!TrajectoryCollision.isNoIntersection(intersectionTime))
                         {
-                            FSharpFunc<Unit, Unit> fsharpFunc = new Asteroid.InsertOneCollision(mirrored, heap, idx, t0, index, intersectionTime);
+                            FSharpFunc<Unit, Unit> insert = new Asteroid.InsertOneCollision(mirrored, heap, idx, t0, index, intersectionTime);
                             lock (heap)
                             {
-                                fsharpFunc.Invoke(null);
+                                insert.Invoke(null);
                             }
                         }
                     }
@@ -1609,8 +1606,7 @@ namespace Asteroids
             // then queues both orders.
             for (int index1 = 0; index1 < arr.pos.Length; ++index1)
             {
-                int num = arr.rank[index1];
-                if (num >= 0)
+                if (arr.rank[index1] >= 0)
                 {
                     for (int index2 = index1 + 1; index2 < arr.pos.Length; ++index2)
                     {
@@ -1649,8 +1645,7 @@ namespace Asteroids
         {
             for (int index1 = 0; index1 < arr1.pos.Length; ++index1)
             {
-                int num = arr1.rank[index1];
-                if (num >= 0)
+                if (arr1.rank[index1] >= 0)
                 {
                     for (int index2 = 0; index2 < arr2.pos.Length; ++index2)
                     {
