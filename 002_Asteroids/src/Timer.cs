@@ -54,21 +54,21 @@ namespace Asteroids {
           if(obj is Timer)
           {
             IComparer comp = LanguagePrimitives.GenericComparer;
-            float num = item;
-            float num2 = obj.item;
+            float remaining = item;
+            float otherRemaining = obj.item;
             {
-              if (num < num2) {
+              if (remaining < otherRemaining) {
                 return -1;
               }
-              if (num > num2) {
+              if (remaining > otherRemaining) {
                 return 1;
               }
-              if (num == num2) {
+              if (remaining == otherRemaining) {
                 return 0;
               }
               // Reached only when neither less, greater nor equal holds, which happens for NaN;
               // the generic comparer then decides the order.
-              return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, num, num2);
+              return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, remaining, otherRemaining);
             }
           }
           // A non-null this against a null other sorts the null first.
@@ -89,29 +89,29 @@ namespace Asteroids {
       public int CompareTo(object obj , IComparer comp)
       {
         // The cast throws when obj is not a Timer.
-        Timer y = (Timer)obj;
+        Timer other = (Timer)obj;
         if(this is Timer)
         {
-          if(y is Timer)
+          if(other is Timer)
           {
-            float num = item;
-            float num2 = y.item;
+            float remaining = item;
+            float otherRemaining = other.item;
             {
-              if (num < num2) {
+              if (remaining < otherRemaining) {
                 return -1;
               }
-              if (num > num2) {
+              if (remaining > otherRemaining) {
                 return 1;
               }
-              if (num == num2) {
+              if (remaining == otherRemaining) {
                 return 0;
               }
-              return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, num, num2);
+              return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, remaining, otherRemaining);
             }
           }
           return 1;
         }
-        else if(y is Timer)
+        else if(other is Timer)
         {
           return -1;
         }
@@ -162,13 +162,13 @@ namespace Asteroids {
         else if(!(obj == null))
         {
           {
-            float num = item;
-            float num2 = obj.item;
+            float remaining = item;
+            float otherRemaining = obj.item;
             // Two NaN items count as equal here, unlike the == check in Equals(object,
             // IEqualityComparer).
-            if(num != num && !(num2 == num2))
+            if(remaining != remaining && !(otherRemaining == otherRemaining))
               return true;
-            return num == num2;
+            return remaining == otherRemaining;
           }
         }
         return false;
