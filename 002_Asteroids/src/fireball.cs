@@ -47,19 +47,19 @@ namespace Asteroids
         if (node is SpacePartitioning.Node.Leaf)
         {
           SpacePartitioning.NodeData data = ((SpacePartitioning.Node.Leaf)node).item;
-          int start_2 = data.first;
-          // A leaf with length 0 gives end_2 < start_2, and the guard below then marks nothing.
-          int end_2 = data.first + data.count - 1;
-          if (end_2 >= start_2)
+          int start = data.first;
+          // A leaf with length 0 gives end < start, and the guard below then marks nothing.
+          int end = data.first + data.count - 1;
+          if (end >= start)
           {
-            int i = start_2;
+            int i = start;
             do
             {
               // root.items maps a leaf slot to an asteroid index, so leaf ranges are positions
               // in root.items, not asteroid ids.
               is_candidate[root.items[i]] = true;
               i = i + 1;
-            } while (i != end_2 + 1);
+            } while (i != end + 1);
           }
           break;
         }
@@ -305,33 +305,33 @@ namespace Asteroids
         {
           if (obj != null)
           {
-            float num = this.life_time_left;
-            float other = obj.life_time_left;
+            float value = this.life_time_left;
+            float otherValue = obj.life_time_left;
             // In this typed overload, two NaN values count as equal, so a state containing NaN
             // still equals itself. This differs from Equals(object, comp).
-            bool flag = (num != num ? !(other == other) : false);
-            bool flag2;
-            if (flag) {
-              flag2 = true;
+            bool lifeBothNaN = (value != value ? !(otherValue == otherValue) : false);
+            bool lifeEqual;
+            if (lifeBothNaN) {
+              lifeEqual = true;
             } else {
-              flag2 = (num == other);
+              lifeEqual = (value == otherValue);
             }
-            if (flag2)
+            if (lifeEqual)
             {
               if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Vector3>(this.pos, obj.pos))
               {
                 if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Vector3>(this.speed, obj.speed))
                 {
-                  num = this.radius;
-                  other = obj.radius;
-                  bool flag3 = (num != num ? !(other == other) : false);
-                  bool flag4;
-                  if (flag3) {
-                    flag4 = true;
+                  value = this.radius;
+                  otherValue = obj.radius;
+                  bool radiusBothNaN = (value != value ? !(otherValue == otherValue) : false);
+                  bool radiusEqual;
+                  if (radiusBothNaN) {
+                    radiusEqual = true;
                   } else {
-                    flag4 = (num == other);
+                    radiusEqual = (value == otherValue);
                   }
-                  if (flag4)
+                  if (radiusEqual)
                   {
                     return this.owner == obj.owner;
                   }
