@@ -299,8 +299,8 @@ namespace Asteroids
             /// </summary>
             public bool Equals(object obj, System.Collections.IEqualityComparer comp) {
                 if ((object) this != null) {
-                  LaserHit obj2 = obj as LaserHit;
-                  return ((object) obj2 != null) && (this._tag == obj2._tag) ? this.Equals(obj2) : false;
+                  LaserHit other = obj as LaserHit;
+                  return ((object) other != null) && (this._tag == other._tag) ? this.Equals(other) : false;
                 }
                 else {
                   return obj == null;
@@ -482,24 +482,23 @@ namespace Asteroids
             // carry over to the next offset, so each entry ends up as the minimum over all
             // offsets.
             minDists = dists;
-            for (int i_1 = 0; i_1 < asts.pos.Length; i_1++) {
-              int mi = asts.rank[i_1];
+            for (int j = 0; j < asts.pos.Length; j++) {
               // Only entries whose asts.rank value is zero or more are tested. The others keep
               // PositiveInfinity and can never be returned.
-              if (mi >= 0) {
-                BoundingSphere bs = asts.bsph[i_1];
+              if (asts.rank[j] >= 0) {
+                BoundingSphere bs = asts.bsph[j];
                 Nullable<float> m = ray.Intersects(bs);
                 // Turns the nullable result of Ray.Intersects into an option, so a miss shows up
                 // as null here.
-                FSharpOption<float> m_1 = Util.toFSharpOption<float>(m);
-                if (m_1 != null) {
-                  float d = m_1.Value;
-                  float orig_v = minDists[i_1];
+                FSharpOption<float> hit = Util.toFSharpOption<float>(m);
+                if (hit != null) {
+                  float d = hit.Value;
+                  float orig_v = minDists[j];
                   // Strict comparison: an equal distance from a later offset leaves the stored
                   // value as it is.
                   if (d < orig_v) {
                     orig_v = d;
-                    minDists[i_1] = orig_v;
+                    minDists[j] = orig_v;
                   }
                 }
               }
@@ -533,10 +532,9 @@ namespace Asteroids
               }
               else {
                 if (resval != null) {
-                  FSharpOption<Tuple<int,float>> r = resval;
                   // Example: with (2, 5.0) stored, entry (4, 3.5) replaces it, while a later (6,
                   // 3.5) does not.
-                  if (d < r.Value.Item2) {
+                  if (d < resval.Value.Item2) {
                     newRes = new FSharpOption<Tuple<int,float>>(new Tuple<int,float>(i, d));
                   }
                   else newRes = resval;
@@ -559,11 +557,11 @@ namespace Asteroids
           if (vecs == null) {
             throw new ArgumentNullException("array");
           }
-          int num = vecs.Length;
+          int count = vecs.Length;
           // One ray per offset, all with the same direction. They are built once here and shared
           // by every missile test.
-          Ray[] rays = new Ray[num];
-          for (int i = 0; i <= num - 1; i++) {
+          Ray[] rays = new Ray[count];
+          for (int i = 0; i <= count - 1; i++) {
             rays[i] = new Ray(pos + vecs[i], dir);
           }
           FSharpFunc<int,FSharpFunc<Missile.State,Microsoft.FSharp.Core.Unit>> folder = new MissileHitFolder(res, rays);
@@ -587,24 +585,23 @@ namespace Asteroids
               // The sphere is rebuilt from the missile state on every call. Its centre comes from
               // m.ship.physx.pos and its radius from m.ship.props.radius.
               BoundingSphere bsm = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
-              for (int i_1 = 0; i_1 < rays.Length; i_1++) {
-                Ray r = rays[i_1];
-                Nullable<float> m_1 = r.Intersects(bsm);
-                if (m_1.HasValue) {
+              for (int j = 0; j < rays.Length; j++) {
+                Ray r = rays[j];
+                Nullable<float> hit = r.Intersects(bsm);
+                if (hit.HasValue) {
                   FSharpRef<FSharpOption<Tuple<int,float>>> resRef = res;
                   FSharpOption<Tuple<int,float>> resv = res.contents;
                   FSharpOption<Tuple<int,float>> newRes;
                   // Only a strictly smaller distance replaces the stored hit. On ties, the earlier
                   // missile, or the earlier ray for the same missile, wins.
                   if (resv != null) {
-                    FSharpOption<Tuple<int,float>> r_1 = resv;
-                    float old_d = r_1.Value.Item2;
-                    if (m_1.Value < old_d) {
-                      newRes = new FSharpOption<Tuple<int,float>>(new Tuple<int,float>(i, m_1.Value));
+                    float old_d = resv.Value.Item2;
+                    if (hit.Value < old_d) {
+                      newRes = new FSharpOption<Tuple<int,float>>(new Tuple<int,float>(i, hit.Value));
                     }
                     else newRes = resv;
                   }
-                  else newRes = new FSharpOption<Tuple<int,float>>(new Tuple<int,float>(i, m_1.Value));
+                  else newRes = new FSharpOption<Tuple<int,float>>(new Tuple<int,float>(i, hit.Value));
                   resRef.contents = newRes;
                 }
               }
