@@ -426,10 +426,10 @@ namespace Asteroids {
       // parameter name.
       if (xs == null)
         throw new ArgumentNullException("array");
-      var array2 = new State[xs.Length];
+      var result = new State[xs.Length];
       for (int i = 0, to_ = xs.Length - 1; i <= to_; i++)
-        array2[i] = mutate.Invoke(Powerup.updateState(dt, xs[i]));
-      return array2;
+        result[i] = mutate.Invoke(Powerup.updateState(dt, xs[i]));
+      return result;
     }
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     public static State
@@ -505,10 +505,10 @@ ArrayModule.Create<State>(n_fast_cooldown, State.Default(powerup_default_state, 
 ArrayModule.Create<State>(n_multiple_fire, State.Default(powerup_default_state, null, new FSharpOption<Kind>(Kind.MultipleFire), null, null)),
 ArrayModule.Create<State>(n_large_fire, State.Default(powerup_default_state, null, new FSharpOption<Kind>(Kind.LargeFire), null, null)),
 ArrayModule.Create<State>(n_missiles, State.Default(powerup_default_state, null, new FSharpOption<Kind>(Kind.Missiles), null, null)) });
-      var array2 = new State[all.Length];
+      var result = new State[all.Length];
       for (int i = 0, to_ = all.Length - 1; i <= to_; i++)
-        array2[i] = Powerup.randomizeInitial(max_speed, field_size, initial_max_age, all[i]);
-      return array2;
+        result[i] = Powerup.randomizeInitial(max_speed, field_size, initial_max_age, all[i]);
+      return result;
     }
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
