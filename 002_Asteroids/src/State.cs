@@ -528,164 +528,164 @@ namespace Asteroids
               {
                 float x = this.item_jet_forward;
                 float y = obj.item_jet_forward;
-                bool temp;
+                bool jetForwardBothNaN;
 
                 if (x != x)
                 {
-                  temp = !(y == y);
+                  jetForwardBothNaN = !(y == y);
                 }
                 else
                 {
-                  temp = false;
+                  jetForwardBothNaN = false;
                 }
 
-                bool temp2;
+                bool jetForwardEqual;
 
-                if (temp)
+                if (jetForwardBothNaN)
                 {
-                  temp2 = true;
+                  jetForwardEqual = true;
                 }
                 else
                 {
-                  temp2 = x == y;
+                  jetForwardEqual = x == y;
                 }
 
-                if (temp2)
+                if (jetForwardEqual)
                 {
                   x = this.item_jet_right;
                   y = obj.item_jet_right;
 
-                  bool temp3;
+                  bool jetRightBothNaN;
 
                   if (x != x)
                   {
-                    temp3 = !(y == y);
+                    jetRightBothNaN = !(y == y);
                   }
                   else
                   {
-                    temp3 = false;
+                    jetRightBothNaN = false;
                   }
 
-                  bool temp4;
+                  bool jetRightEqual;
 
-                  if (temp3)
+                  if (jetRightBothNaN)
                   {
-                    temp4 = true;
+                    jetRightEqual = true;
                   }
                   else
                   {
-                    temp4 = x == y;
+                    jetRightEqual = x == y;
                   }
 
-                  if (temp4)
+                  if (jetRightEqual)
                   {
                     x = this.item_jet_up;
                     y = obj.item_jet_up;
 
-                    bool temp5;
+                    bool jetUpBothNaN;
 
                     if (x != x)
                     {
-                      temp5 = !(y == y);
+                      jetUpBothNaN = !(y == y);
                     }
                     else
                     {
-                      temp5 = false;
+                      jetUpBothNaN = false;
                     }
 
-                    bool temp6;
+                    bool jetUpEqual;
 
-                    if (temp5)
+                    if (jetUpBothNaN)
                     {
-                      temp6 = true;
+                      jetUpEqual = true;
                     }
                     else
                     {
-                      temp6 = x == y;
+                      jetUpEqual = x == y;
                     }
 
-                    if (temp6)
+                    if (jetUpEqual)
                     {
                       x = this.item_pulling;
                       y = obj.item_pulling;
 
-                      bool temp7;
+                      bool pullingBothNaN;
 
                       if (x != x)
                       {
-                        temp7 = !(y == y);
+                        pullingBothNaN = !(y == y);
                       }
                       else
                       {
-                        temp7 = false;
+                        pullingBothNaN = false;
                       }
 
-                      bool temp8;
+                      bool pullingEqual;
 
-                      if (temp7)
+                      if (pullingBothNaN)
                       {
-                        temp8 = true;
+                        pullingEqual = true;
                       }
                       else
                       {
-                        temp8 = x == y;
+                        pullingEqual = x == y;
                       }
 
-                      if (temp8)
+                      if (pullingEqual)
                       {
                         x = this.item_rolling;
                         y = obj.item_rolling;
 
-                        bool temp9;
+                        bool rollingBothNaN;
 
                         if (x != x)
                         {
-                          temp9 = !(y == y);
+                          rollingBothNaN = !(y == y);
                         }
                         else
                         {
-                          temp9 = false;
+                          rollingBothNaN = false;
                         }
 
-                        bool temp10;
+                        bool rollingEqual;
 
-                        if (temp9)
+                        if (rollingBothNaN)
                         {
-                          temp10 = true;
+                          rollingEqual = true;
                         }
                         else
                         {
-                          temp10 = x == y;
+                          rollingEqual = x == y;
                         }
 
-                        if (temp10)
+                        if (rollingEqual)
                         {
                           x = this.item_turning;
                           y = obj.item_turning;
 
-                          bool temp11;
+                          bool turningBothNaN;
 
                           if (x != x)
                           {
-                            temp11 = !(y == y);
+                            turningBothNaN = !(y == y);
                           }
                           else
                           {
-                            temp11 = false;
+                            turningBothNaN = false;
                           }
 
-                          bool temp12;
+                          bool turningEqual;
 
-                          if (temp11)
+                          if (turningBothNaN)
                           {
-                            temp12 = true;
+                            turningEqual = true;
                           }
                           else
                           {
-                            temp12 = x == y;
+                            turningEqual = x == y;
                           }
 
-                          if (temp12)
+                          if (turningEqual)
                           {
                             // Vectors use F# equivalence-relation equality, which stays consistent
                             // with this NaN handling.
@@ -702,56 +702,56 @@ namespace Asteroids
                                       x = this.item_shooting_cooldown;
                                       y = obj.item_shooting_cooldown;
 
-                                      bool temp13;
+                                      bool shootingCooldownBothNaN;
 
                                       if (x != x)
                                       {
-                                        temp13 = !(y == y);
+                                        shootingCooldownBothNaN = !(y == y);
                                       }
                                       else
                                       {
-                                        temp13 = false;
+                                        shootingCooldownBothNaN = false;
                                       }
 
-                                      bool temp14;
+                                      bool shootingCooldownEqual;
 
-                                      if (temp13)
+                                      if (shootingCooldownBothNaN)
                                       {
-                                        temp14 = true;
+                                        shootingCooldownEqual = true;
                                       }
                                       else
                                       {
-                                        temp14 = x == y;
+                                        shootingCooldownEqual = x == y;
                                       }
 
-                                      if (temp14)
+                                      if (shootingCooldownEqual)
                                       {
                                         x = this.item_health;
                                         y = obj.item_health;
 
-                                        bool temp15;
+                                        bool healthBothNaN;
 
                                         if (x != x)
                                         {
-                                          temp15 = !(y == y);
+                                          healthBothNaN = !(y == y);
                                         }
                                         else
                                         {
-                                          temp15 = false;
+                                          healthBothNaN = false;
                                         }
 
-                                        bool temp16;
+                                        bool healthEqual;
 
-                                        if (temp15)
+                                        if (healthBothNaN)
                                         {
-                                          temp16 = true;
+                                          healthEqual = true;
                                         }
                                         else
                                         {
-                                          temp16 = x == y;
+                                          healthEqual = x == y;
                                         }
 
-                                        if (temp16)
+                                        if (healthEqual)
                                         {
                                           if (this.item_fast_fireballs_ammo == obj.item_fast_fireballs_ammo)
                                           {
@@ -770,29 +770,29 @@ namespace Asteroids
                                                         x = this.item_laser_time;
                                                         y = obj.item_laser_time;
 
-                                                        bool temp17;
+                                                        bool laserTimeBothNaN;
 
                                                         if (x != x)
                                                         {
-                                                          temp17 = !(y == y);
+                                                          laserTimeBothNaN = !(y == y);
                                                         }
                                                         else
                                                         {
-                                                          temp17 = false;
+                                                          laserTimeBothNaN = false;
                                                         }
 
-                                                        bool temp18;
+                                                        bool laserTimeEqual;
 
-                                                        if (temp17)
+                                                        if (laserTimeBothNaN)
                                                         {
-                                                          temp18 = true;
+                                                          laserTimeEqual = true;
                                                         }
                                                         else
                                                         {
-                                                          temp18 = x == y;
+                                                          laserTimeEqual = x == y;
                                                         }
 
-                                                        if (temp18)
+                                                        if (laserTimeEqual)
                                                         {
                                                           return this.item_afterburner == obj.item_afterburner;
                                                         }
