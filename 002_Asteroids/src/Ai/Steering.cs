@@ -354,37 +354,35 @@ namespace Asteroids.Ai
                 {
                     if (obj != null)
                     {
-                        int res;
                         IComparer comp = LanguagePrimitives.GenericComparer;
                         float x = this.thrustCone;
                         float y = obj.thrustCone;
-                        int f;
+                        int res;
                         if ((x < y))
                         {
-                            f = -1;
+                            res = -1;
                         }
                         else
                         {
                             if ((x > y))
                             {
-                                f = 1;
+                                res = 1;
                             }
                             else
                             {
                                 if ((x == y))
                                 {
-                                    f = 0;
+                                    res = 0;
                                 }
                                 else
                                 {
                                     // Reached only when neither < nor > nor == holds, which
                                     // happens when a value is NaN; the generic comparer then
                                     // decides the order.
-                                    f = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, x, y);
+                                    res = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, x, y);
                                 }
                             }
                         }
-                        res = f;
                         if ((res < 0))
                         {
                             return res;
@@ -426,33 +424,31 @@ namespace Asteroids.Ai
                 {
                     if (objTyped != null)
                     {
-                        int res;
                         float x = this.thrustCone;
                         float y = objTyped.thrustCone;
-                        int f;
+                        int res;
                         if ((x < y))
                         {
-                            f = -1;
+                            res = -1;
                         }
                         else
                         {
                             if ((x > y))
                             {
-                                f = 1;
+                                res = 1;
                             }
                             else
                             {
                                 if ((x == y))
                                 {
-                                    f = 0;
+                                    res = 0;
                                 }
                                 else
                                 {
-                                    f = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, x, y);
+                                    res = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, x, y);
                                 }
                             }
                         }
-                        res = f;
                         if ((res < 0))
                         {
                             return res;
@@ -573,31 +569,31 @@ namespace Asteroids.Ai
                     {
                         float x = this.thrustCone;
                         float y = obj.thrustCone;
-                        bool res;
+                        bool thrustConeEqual;
                         // x != x is true only for NaN; two NaN values are treated as equal so a
                         // record stays equal to itself.
                         if ((x != x ? y != y : false))
                         {
-                            res = true;
+                            thrustConeEqual = true;
                         }
                         else
                         {
-                            res = (x == y);
+                            thrustConeEqual = (x == y);
                         }
-                        if (res)
+                        if (thrustConeEqual)
                         {
                             x = this.goalRadius;
                             y = obj.goalRadius;
-                            bool res2;
+                            bool goalRadiusEqual;
                             if ((x != x ? y != y : false))
                             {
-                                res2 = true;
+                                goalRadiusEqual = true;
                             }
                             else
                             {
-                                res2 = (x == y);
+                                goalRadiusEqual = (x == y);
                             }
-                            if (res2)
+                            if (goalRadiusEqual)
                             {
                                 return Steering.equalsGoalParamsRest(this, obj, null);
                             }
@@ -820,44 +816,44 @@ namespace Asteroids.Ai
                     {
                         float x = this.timeSpan;
                         float y = obj.timeSpan;
-                        bool res;
+                        bool timeSpanEqual;
                         // A NaN field matches only another NaN, keeping equality reflexive for
                         // records holding NaN.
                         if ((x != x ? y != y : false))
                         {
-                            res = true;
+                            timeSpanEqual = true;
                         }
                         else
                         {
-                            res = (x == y);
+                            timeSpanEqual = (x == y);
                         }
-                        if (res)
+                        if (timeSpanEqual)
                         {
                             x = this.minSpeed;
                             y = obj.minSpeed;
-                            bool res2;
+                            bool minSpeedEqual;
                             if ((x != x ? y != y : false))
                             {
-                                res2 = true;
+                                minSpeedEqual = true;
                             }
                             else
                             {
-                                res2 = (x == y);
+                                minSpeedEqual = (x == y);
                             }
-                            if (res2)
+                            if (minSpeedEqual)
                             {
                                 x = this.safetyMargin;
                                 y = obj.safetyMargin;
-                                bool res3;
+                                bool safetyMarginEqual;
                                 if ((x != x ? y != y : false))
                                 {
-                                    res3 = true;
+                                    safetyMarginEqual = true;
                                 }
                                 else
                                 {
-                                    res3 = (x == y);
+                                    safetyMarginEqual = (x == y);
                                 }
-                                return res3;
+                                return safetyMarginEqual;
                             }
                             else
                             {
