@@ -222,11 +222,11 @@ namespace Asteroids
             // Drops fireballs whose wrapped squared distance to the camera is 50 or less, which is
             // about 7.07 units. This keeps the facing vector in fireballWorldSetter away from zero
             // length.
-            Fireball.State[] fbs2 = ArrayModule.Filter<Fireball.State>(new Render.FireballDistanceFilter(center_pos, field_vec), fbs);
-            effects = new FSharpFunc<BasicEffect, BasicEffect>[fbs2.Length];
-            for (int n = 0; n < fbs2.Length; n++)
+            Fireball.State[] far_fbs = ArrayModule.Filter<Fireball.State>(new Render.FireballDistanceFilter(center_pos, field_vec), fbs);
+            effects = new FSharpFunc<BasicEffect, BasicEffect>[far_fbs.Length];
+            for (int n = 0; n < far_fbs.Length; n++)
             {
-                effects[n] = Render.fireballWorldSetter(center_pos, field_vec, fbs2[n]);
+                effects[n] = Render.fireballWorldSetter(center_pos, field_vec, far_fbs[n]);
             }
             Quad.drawQuads<BasicEffect>(dev, quad_0, quad_1, quad_2, quad_3, effects);
             // Restores depth writes and disables blending so that later passes draw opaque.
@@ -309,8 +309,8 @@ namespace Asteroids
                     batch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
                     // The slice's left edge moves from 256 toward 0 as the scan value rises. A
                     // value of 0 starts at 256, 0.5 at 128, and 1 at 0.
-                    Rectangle rect2 = new Rectangle((int)(-scanning_value * 256f) + 256, 0, 128, 16);
-                    batch.Draw(texture, new Rectangle(0, 0, rect.Width, rect.Height), new Rectangle?(rect2), Microsoft.Xna.Framework.Color.White);
+                    Rectangle slice = new Rectangle((int)(-scanning_value * 256f) + 256, 0, 128, 16);
+                    batch.Draw(texture, new Rectangle(0, 0, rect.Width, rect.Height), new Rectangle?(slice), Microsoft.Xna.Framework.Color.White);
                 }
                 finally
                 {
