@@ -1282,17 +1282,17 @@ namespace Asteroids
                   // Tag 0 (Hood) draws the radar; any other view type draws the cockpit model
                   // instead.
                   if (view_types[i].Tag == 0) {
-                    float radarSize2 = 250f * minimap_zooms[i];
+                    float radarSize = 250f * minimap_zooms[i];
                     API.MinimapType type = this.minimap_types[i];
                     switch (type.Tag) {
                       case 2:
-                        RadarRenderer.renderTactical(batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize2, new_field, i);
+                        RadarRenderer.renderTactical(batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize, new_field, i);
                         break;
                       case 0:
-                        RadarRenderer.renderAsteroids(batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize2, new_field, i);
+                        RadarRenderer.renderAsteroids(batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize, new_field, i);
                         break;
                       default:
-                        RadarRenderer.renderPowerups(this.powerup_colors, batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize2, new_field, i);
+                        RadarRenderer.renderPowerups(this.powerup_colors, batch, dev.Viewport, this.models.radar_texture, this.models.spot_texture, this.models.radar_font, radarSize, new_field, i);
                         break;
                     }
                   }
@@ -1356,9 +1356,8 @@ namespace Asteroids
                 for (int index = 0; index < renderers.Length; index++) {
                   renderers[index].SetShip(ship.physx.pos, ship.direction, ship.up, ship.physx.speed);
                 }
-                var renderers_1 = this.all_renderers[i];
-                for (int index = 0; index < renderers_1.Length; index++) {
-                  ((ApiTypes.IUpdatable)renderers_1[index]).Update(dt);
+                for (int index = 0; index < renderers.Length; index++) {
+                  ((ApiTypes.IUpdatable)renderers[index]).Update(dt);
                 }
                 this.asteroid_sounds[i].SetShip(ship.physx.pos, ship.direction, ship.up, ship.physx.speed);
                 // Advances this ship's scan, wrapping to 0 once past 1, so every scan advances by dt
@@ -1602,8 +1601,8 @@ namespace Asteroids
           /// health; otherwise all ships start at initial_health.
           /// </summary>
           public void ResetField(ApiTypes.FieldProperties field_props, int rank, Powerup.Setup powerup_setup, ApiTypes.AsteroidProperties ast_props, ApiTypes.AsteroidProperties static_props, int num_slots, bool preserve_health, float initial_health) {
-            Asteroid.Properties prop1 = this.mkAsteroidProps(ast_props);
-            Asteroid.Properties prop2 = this.mkAsteroidProps(static_props);
+            Asteroid.Properties asteroid_props = this.mkAsteroidProps(ast_props);
+            Asteroid.Properties static_ast_props = this.mkAsteroidProps(static_props);
             var current = this.field;
             float[] healths;
             if (preserve_health && current != null) {
@@ -1630,7 +1629,7 @@ namespace Asteroids
             bool reset_health = preserve_health == false;
             // reset_health is the inverse of preserve_health; the explicit health map below then
             // overrides the health of every ship in the new field.
-            var f = Field.newField(this.partition_stat, this.partition_dyn, field_props.Size, field_props.MaxAsteroidSpeed, field_props.CollisionResponse, prop1, Math.Min(field_props.NumAsteroids, num_slots), num_slots, rank, this.models.asteroid_model_lods.Length, prop2, field_props.NumStaticAsteroids, this.models.asteroid_model_lods.Length, this.ship_props, powerup_setup, reset_health, field_props.MissilePeriod);
+            var f = Field.newField(this.partition_stat, this.partition_dyn, field_props.Size, field_props.MaxAsteroidSpeed, field_props.CollisionResponse, asteroid_props, Math.Min(field_props.NumAsteroids, num_slots), num_slots, rank, this.models.asteroid_model_lods.Length, static_ast_props, field_props.NumStaticAsteroids, this.models.asteroid_model_lods.Length, this.ship_props, powerup_setup, reset_health, field_props.MissilePeriod);
             var with_health = FSharpFunc<float, FSharpFunc<Ship.State, Ship.State>>.FromConverter(h =>
               FSharpFunc<Ship.State, Ship.State>.FromConverter(s =>
                 new Ship.State(s.props, s.physx, s.jet_forward, s.jet_right, s.jet_up, s.pulling, s.rolling, s.turning, s.direction, s.up, s.right, s.shooting, s.laser_on, s.shooting_cooldown, h, s.fast_fireballs_ammo, s.fast_cooldown_ammo, s.multiple_fire_ammo, s.large_fire_ammo, s.missile_ammo, s.missile_trigger, s.fire_depressed, s.laser_time, s.afterburner)));
