@@ -91,10 +91,10 @@ namespace Asteroids
             /// as is, so only its sign carries meaning.
             /// </summary>
             public int CompareTo(LaserHit obj) {
-              if ((object) this == null) {
-                return ((object) obj == null) ? 0 : (-1);
+              if (this == null) {
+                return (obj == null) ? 0 : (-1);
               }
-              else if ((object) obj == null) {
+              else if (obj == null) {
                 return 1;
               }
               else {
@@ -143,10 +143,10 @@ namespace Asteroids
             /// InvalidCastException instead of returning an ordering.
             /// </summary>
             public int CompareTo(object obj) {
-                if ((object) this == null) {
-                  return ((object) ((LaserHit) obj) == null) ? 0 : (-1);
+                if (this == null) {
+                  return (((LaserHit) obj) == null) ? 0 : (-1);
                 }
-                else if ((object) ((LaserHit) obj) == null) {
+                else if (((LaserHit) obj) == null) {
                   return 1;
                 }
                 else {
@@ -193,10 +193,10 @@ namespace Asteroids
             /// comp is not consulted. Items are compared with int.CompareTo.
             /// </summary>
             public int CompareTo(object obj, System.Collections.IComparer comp) {
-                if ((object) this == null) {
-                  return ((object) ((LaserHit) obj) == null) ? 0 : (-1);
+                if (this == null) {
+                  return (((LaserHit) obj) == null) ? 0 : (-1);
                 }
-                else if ((object) ((LaserHit) obj) == null) {
+                else if (((LaserHit) obj) == null) {
                   return 1;
                 }
                 else {
@@ -246,7 +246,7 @@ namespace Asteroids
             /// NoHit is always 3.
             /// </summary>
             public  int GetHashCode(System.Collections.IEqualityComparer comp) {
-              if ((object) this != null) {
+              if (this != null) {
                 int hashValue = 0;
                 switch (this.Tag) {
                   case 0:
@@ -298,9 +298,9 @@ namespace Asteroids
             /// Equals(LaserHit).
             /// </summary>
             public bool Equals(object obj, System.Collections.IEqualityComparer comp) {
-                if ((object) this != null) {
+                if (this != null) {
                   LaserHit other = obj as LaserHit;
-                  return ((object) other != null) && (this._tag == other._tag) ? this.Equals(other) : false;
+                  return (other != null) && (this._tag == other._tag) ? this.Equals(other) : false;
                 }
                 else {
                   return obj == null;
@@ -312,8 +312,8 @@ namespace Asteroids
             /// items match. Two NoHit values are always equal.
             /// </summary>
             public bool Equals(LaserHit obj) {
-              if ((object) this != null) {
-                if ((object) obj == null || this._tag != obj._tag) {
+              if (this != null) {
+                if (obj == null || this._tag != obj._tag) {
                   return false;
                 }
                 switch (this.Tag) {
@@ -328,7 +328,7 @@ namespace Asteroids
                 }
               }
               else {
-                return (object) obj == null;
+                return obj == null;
               }
             }
             

@@ -154,7 +154,7 @@ namespace Asteroids {
         return _tag - objTemp._tag;
       }
       public int GetHashCode(System.Collections.IEqualityComparer comp) {
-        if (null == (object)this)
+        if (null == this)
           return 0;
         // The hash equals the tag, so equal kinds always hash the same; any tag above 5 falls to
         // the default branch.
