@@ -60,9 +60,8 @@ namespace Asteroids
         [DebuggerNonUserCode]
         get
         {
-          Node obj = this;
           int result;
-          if (obj is Leaf)
+          if (this is Leaf)
           {
             result = 1;
           }
@@ -210,20 +209,20 @@ namespace Asteroids
         if (this != null)
         {
           int gh = 0;
-          Internal obj;
+          Internal internalNode;
           NodeData data;
           if (this is Internal)
           {
-            obj = (Internal) this;
+            internalNode = (Internal) this;
             gh = 0;
             // Fields are hashed from last to first, each folded into the running value with shifts
             // and the constant. The order must stay fixed for hashes to remain stable.
-            gh = -1640531527 + (obj.item5.GetHashCode(comp) + ((gh << 6) + (gh >> 2)));
-            gh = -1640531527 + (obj.item4.GetHashCode(comp) + ((gh << 6) + (gh >> 2)));
-            gh = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, obj.item3) + ((gh << 6) + (gh >> 2)));
-            gh = -1640531527 + (obj.item2.GetHashCode(comp) + ((gh << 6) + (gh >> 2)));
+            gh = -1640531527 + (internalNode.item5.GetHashCode(comp) + ((gh << 6) + (gh >> 2)));
+            gh = -1640531527 + (internalNode.item4.GetHashCode(comp) + ((gh << 6) + (gh >> 2)));
+            gh = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, internalNode.item3) + ((gh << 6) + (gh >> 2)));
+            gh = -1640531527 + (internalNode.item2.GetHashCode(comp) + ((gh << 6) + (gh >> 2)));
             int seed = -1640531527;
-            data = obj.item1;
+            data = internalNode.item1;
             gh = seed + (data.GetHashCode(comp) + ((gh << 6) + (gh >> 2)));
           }
           else
