@@ -222,7 +222,7 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
         public static Field.State newField(FSharpFunc<AsteroidArrays, Root> partition_stat, FSharpFunc<AsteroidArrays, Root> partition_dyn, float field_size, float max_speed, float collision_response, Asteroid.Properties asteroid_props, int num_asteroids, int num_max, int rank, int num_asts_models, Asteroid.Properties static_ast_props, int num_static_asts, int num_static_asts_models, Ship.Properties[] ship_props, Powerup.Setup powerups_setup, bool has_repair_powerups, float missile_countdown)
         {
-            Vector3 vector = new Vector3(field_size, field_size, field_size);
+            Vector3 field_vec = new Vector3(field_size, field_size, field_size);
             FSharpFunc<Unit, Vector3> no_speed = new Field.ZeroSpeed();
             FSharpFunc<Unit, Vector3> no_rot_speed = new Field.ZeroRotSpeed();
             FSharpFunc<int, Vector3> ship_position;
@@ -234,7 +234,7 @@ namespace Asteroids
                     ship_position = new Field.OriginPosition();
                     break;
                 case 1:
-                    ship_position = new Field.TwoShipPositions(vector);
+                    ship_position = new Field.TwoShipPositions(field_vec);
                     break;
                 case 2:
                 case 3:
@@ -252,9 +252,9 @@ namespace Asteroids
             Vector3 static_color = static_ast_props.colors[static_ast_props.colors.Length - 1].ToVector3();
             // Static asteroids are placed first with rank 0, because the moving ones are then
             // checked against their spheres.
-            AsteroidArrays static_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, vector, 0, num_static_asts_models, num_static_asts, num_static_asts, new Field.StaticMass(static_ast_props), new Field.StaticRadius(static_ast_props), new Field.StaticColor(static_color), no_speed, no_rot_speed, new Field.StaticPlacementCheck(field_size, ships_bspheres), check);
+            AsteroidArrays static_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, field_vec, 0, num_static_asts_models, num_static_asts, num_static_asts, new Field.StaticMass(static_ast_props), new Field.StaticRadius(static_ast_props), new Field.StaticColor(static_color), no_speed, no_rot_speed, new Field.StaticPlacementCheck(field_size, ships_bspheres), check);
             Vector3 dynamic_color = asteroid_props.colors[asteroid_props.colors.Length - 1].ToVector3();
-            AsteroidArrays dynamic_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, vector, rank, num_asts_models, num_asteroids, num_max, new Field.DynamicMass(asteroid_props), new Field.DynamicRadius(asteroid_props), new Field.DynamicColor(dynamic_color), new Field.RandomSpeed(max_speed), new Field.RandomRotSpeed(), new Field.DynamicPlacementCheck(field_size, ships_bspheres, static_asteroids), check);
+            AsteroidArrays dynamic_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, field_vec, rank, num_asts_models, num_asteroids, num_max, new Field.DynamicMass(asteroid_props), new Field.DynamicRadius(asteroid_props), new Field.DynamicColor(dynamic_color), new Field.RandomSpeed(max_speed), new Field.RandomRotSpeed(), new Field.DynamicPlacementCheck(field_size, ships_bspheres, static_asteroids), check);
 
             // Forces a full collection after the large set-up allocations, before play starts.
             GC.Collect();
@@ -277,9 +277,9 @@ namespace Asteroids
 
             FSharpOption<Missile.State>[] ship_missiles = ArrayModule.Create<FSharpOption<Missile.State>>(ships.Length, null);
             Fireball.State[] fireballs = new Fireball.State[0];
-            Powerup.State[] powerupStateArray1 = powerups_setup.init_func.Invoke(field_size);
+            Powerup.State[] initial_powerups = powerups_setup.init_func.Invoke(field_size);
             // Full-shield powerups are removed when repair powerups are turned off.
-            Powerup.State[] powerups = !has_repair_powerups ? ArrayModule.Filter<Powerup.State>(new Field.NotFullShield(), powerupStateArray1) : powerupStateArray1;
+            Powerup.State[] powerups = !has_repair_powerups ? ArrayModule.Filter<Powerup.State>(new Field.NotFullShield(), initial_powerups) : initial_powerups;
             Missile.State[] missiles = new Missile.State[0];
             Util.Timer countdown = Util.Timer.NewTimer(missile_countdown);
             Camera.CameraState[] cameras = new Camera.CameraState[ships.Length];
@@ -301,15 +301,15 @@ namespace Asteroids
             {
                 if (i_items >= len)
                     return shift;
-                bool flag;
+                bool keep_item;
                 if (!(i_idxs < ordered.Length))
-                    flag = true;
+                    keep_item = true;
                 else
-                    flag = i_items < ordered[i_idxs];
+                    keep_item = i_items < ordered[i_idxs];
 
                 // The next item is kept when all listed indices are used up or the next listed
                 // index lies ahead of it.
-                if (flag)
+                if (keep_item)
                 {
                     result[i_items - shift] = items[i_items];
                     i_items = i_items + 1;
@@ -339,48 +339,47 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static a[] removeFrom<a>(IEnumerable<int> idxs, a[] items)
         {
-            int[] array1 = ArrayModule.OfSeq<int>(idxs);
-            ArrayModule.SortInPlaceWith<int>(new Field.IntCompare(), array1);
+            int[] sorted_idxs = ArrayModule.OfSeq<int>(idxs);
+            ArrayModule.SortInPlaceWith<int>(new Field.IntCompare(), sorted_idxs);
             int length = items.GetLength(0);
-            a[] array2 = ArrayModule.ZeroCreate<a>(length);
-            int num1 = Field.copyExcluding<a>(items, array1, length, array2, 0, 0, 0);
+            a[] kept = ArrayModule.ZeroCreate<a>(length);
+            int removed = Field.copyExcluding<a>(items, sorted_idxs, length, kept, 0, 0, 0);
             // Kept length minus one. With 5 items and 2 removed this is 2, so the copy below moves
             // elements 0..2.
-            FSharpOption<int> some = FSharpOption<int>.Some(length - num1 - 1);
-            int num2 = some.Value;
-            a[] array3 = ArrayModule.ZeroCreate<a>(num2 - 0 + 1);
-            int index1 = num2 - 0;
-            // When every item was removed, index1 is -1 and the empty array above is returned as
+            int last = length - removed - 1;
+            a[] result = ArrayModule.ZeroCreate<a>(last + 1);
+            int i = last;
+            // When every item was removed, i is -1 and the empty array above is returned as
             // is.
-            if (index1 >= 0)
+            if (i >= 0)
             {
                 do
                 {
-                    array3[index1] = array2[0 + index1];
-                    --index1;
+                    result[i] = kept[i];
+                    --i;
                 }
-                while (index1 >= 0);
+                while (i >= 0);
             }
-            return array3;
+            return result;
         }
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static a[] appendTo<a>(a item, a[] items)
         {
             int length = items.GetLength(0);
-            a[] array1 = ArrayModule.ZeroCreate<a>(length + 1);
-            int index1 = 0;
-            int index2 = length - 1;
-            if (index2 >= index1)
+            a[] result = ArrayModule.ZeroCreate<a>(length + 1);
+            int i = 0;
+            int last = length - 1;
+            if (last >= i)
             {
                 do
                 {
-                    array1[index1] = items[index1];
-                    ++index1;
+                    result[i] = items[i];
+                    ++i;
                 }
-                while (index1 != index2 + 1);
+                while (i != last + 1);
             }
-            array1[length] = item;
-            return array1;
+            result[length] = item;
+            return result;
         }
         /// <summary>
         /// Sums collision impulses against all asteroids in partition boxes touched by the sphere.
@@ -388,10 +387,9 @@ namespace Asteroids
         /// </summary>
         internal static Vector3 impulseFromPartition<a>(FSharpFunc<a, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, Vector3>>>> collision_fun, a ob, BoundingSphere ob_sph, AsteroidArrays asts, Root partition)
         {
-            BoundingSphere boundingSphere = ob_sph;
-            List<NodeData> boxes = SpacePartitioning.intersectingBoxesOf(boundingSphere.Center, boundingSphere.Radius, partition);
-            int[] array = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), boxes));
-            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, boundingSphere), Vector3.Zero, array);
+            List<NodeData> boxes = SpacePartitioning.intersectingBoxesOf(ob_sph.Center, ob_sph.Radius, partition);
+            int[] candidates = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), boxes));
+            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, ob_sph), Vector3.Zero, candidates);
         }
         internal static bool earlierMilestone(CollisionMilestone cm1, CollisionMilestone cm2)
         {
@@ -405,43 +403,42 @@ namespace Asteroids
         {
             while (true)
             {
-                int num1 = idx * 2 + 1;
-                int num2 = num1 + 1;
-                int num3;
+                int left = idx * 2 + 1;
+                int right = left + 1;
+                int earliest;
                 // idx has no children in the live range, so nothing moves.
-                if (num1 >= last)
+                if (left >= last)
                 {
-                    num3 = idx;
+                    earliest = idx;
                 }
-                else if (num2 >= last)
+                else if (right >= last)
                 {
-                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[num1]))
-                        num3 = idx;
+                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[left]))
+                        earliest = idx;
                     else
-                        num3 = num1;
+                        earliest = left;
                 }
-                else if (Field.earlierMilestone(heap.arr[idx], heap.arr[num1]))
+                else if (Field.earlierMilestone(heap.arr[idx], heap.arr[left]))
                 {
-                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[num2]))
-                        num3 = idx;
+                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[right]))
+                        earliest = idx;
                     else
-                        num3 = num2;
+                        earliest = right;
                 }
-                else if (Field.earlierMilestone(heap.arr[num1], heap.arr[num2]))
+                else if (Field.earlierMilestone(heap.arr[left], heap.arr[right]))
                 {
-                    num3 = num1;
+                    earliest = left;
                 }
                 else
                 {
-                    num3 = num2;
+                    earliest = right;
                 }
-                int num4 = num3;
                 // The parent is already earlier than both children, so the heap is valid from here
                 // down.
-                if (num4 == idx)
+                if (earliest == idx)
                     break;
-                Talvafen.Heap.swap<CollisionMilestone>(heap, idx, num4);
-                idx = num4;
+                Talvafen.Heap.swap<CollisionMilestone>(heap, idx, earliest);
+                idx = earliest;
             }
         }
         /// <summary>
@@ -459,39 +456,37 @@ namespace Asteroids
                 CollisionMilestone first = heap.arr[0];
                 if (!(first.time <= t))
                     break;
-                CollisionMilestone tupledArg = heap.arr[0];
                 // The root is replaced by the last element and the count is shrunk before sifting,
                 // so siftDown compares only live entries.
-                int num = heap.count - 1;
-                heap.arr[0] = heap.arr[num];
-                heap.count = num;
-                Field.siftDown(heap, num, 0);
-                bool flag1;
+                int last = heap.count - 1;
+                heap.arr[0] = heap.arr[last];
+                heap.count = last;
+                Field.siftDown(heap, last, 0);
+                bool both_in_play;
                 // A negative rank marks an asteroid slot that is not in play. Such pairs are dropped
                 // without a collision test.
-                if (!(asts1.rank[tupledArg.idx1] < 0))
-                    flag1 = asts2.rank[tupledArg.idx2] >= 0;
+                if (!(asts1.rank[first.idx1] < 0))
+                    both_in_play = asts2.rank[first.idx2] >= 0;
                 else
-                    flag1 = false;
-                if (flag1)
+                    both_in_play = false;
+                if (both_in_play)
                 {
-                    Vector3 position_a = asts1.pos[tupledArg.idx1];
-                    Vector3 velocity_a = asts1.speed[tupledArg.idx1];
-                    float radius_a = asts1.radius[tupledArg.idx1];
-                    Vector3 position_b = asts2.pos[tupledArg.idx2];
-                    Vector3 velocity_b = asts2.speed[tupledArg.idx2];
-                    float radius_b = asts2.radius[tupledArg.idx2];
+                    Vector3 position_a = asts1.pos[first.idx1];
+                    Vector3 velocity_a = asts1.speed[first.idx1];
+                    float radius_a = asts1.radius[first.idx1];
+                    Vector3 position_b = asts2.pos[first.idx2];
+                    Vector3 velocity_b = asts2.speed[first.idx2];
+                    float radius_b = asts2.radius[first.idx2];
                     // The milestone is only a prediction, so the spheres are tested again at their
                     // current positions and speeds before any impulse is made.
                     if (Util.checkCollision_Spheres(position_a, radius_a, velocity_a, position_b, radius_b, velocity_b))
                     {
-                        float mass_a = asts1.mass[tupledArg.idx1];
-                        float mass_b = asts2.mass[tupledArg.idx2];
-                        Tuple<Vector3, Vector3> tuple = Collision.collide_AA(response, position_a, velocity_a, mass_a, position_b, velocity_b, mass_b);
-                        Vector3 item = tuple.Item1;
+                        float mass_a = asts1.mass[first.idx1];
+                        float mass_b = asts2.mass[first.idx2];
+                        Vector3 impulse_a = Collision.collide_AA(response, position_a, velocity_a, mass_a, position_b, velocity_b, mass_b).Item1;
                         // Only the first asteroid's impulse is kept. The pair is expected to be
                         // queued from the other side as well if the second one should react.
-                        impulses = FSList.Cons(new Util.Pair<int, Vector3>(tupledArg.idx1, item), impulses);
+                        impulses = FSList.Cons(new Util.Pair<int, Vector3>(first.idx1, impulse_a), impulses);
                     }
                 }
             }
