@@ -542,13 +542,12 @@ namespace Asteroids
         /// </summary>
         internal static FSharpOption<int> missileHit(Vector3 V, float dt, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Fireball.State[] fireballs, int i, Missile.State m)
         {
-            BoundingSphere boundingSphere = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
-            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.MissileCollision(), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, m.ship, boundingSphere);
+            BoundingSphere missile_sph = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
+            Vector3 impulse = Field.computeImpulse<Ship.State>(new Field.MissileCollision(), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, m.ship, missile_sph);
 
-            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(impulse, Vector3.Zero))
             {
-                BoundingSphere boundingSphere1 = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
-                if (ArrayModule.Exists<Fireball.State>(new Field.FireballHitsMissile(V, dt, m, boundingSphere1), fireballs))
+                if (ArrayModule.Exists<Fireball.State>(new Field.FireballHitsMissile(V, dt, m, missile_sph), fireballs))
                     return FSharpOption<int>.Some(i);
                 else
                     return null;
@@ -567,48 +566,46 @@ namespace Asteroids
             timers[6].Start();
             timers[6].Stop();
             Vector3[] impulses = new Vector3[ships.Length];
-            for (int index1 = 0; index1 < ships.Length; ++index1)
-                impulses[index1] = Field.shipAsteroidImpulse(ast_response, ship_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, ships[index1]);
-            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> pairList = new List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>();
-            for (int index3 = 0; index3 < fireballs.Length; ++index3)
+            for (int i = 0; i < ships.Length; ++i)
+                impulses[i] = Field.shipAsteroidImpulse(ast_response, ship_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, ships[i]);
+            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> fireballShipHits = new List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>();
+            for (int fireballIdx = 0; fireballIdx < fireballs.Length; ++fireballIdx)
             {
-                Fireball.State fireball = fireballs[index3];
-                for (int index4 = 0; index4 < ships.Length; ++index4)
+                Fireball.State fireball = fireballs[fireballIdx];
+                for (int shipIdx = 0; shipIdx < ships.Length; ++shipIdx)
                 {
-                    Ship.State ship = ships[index4];
-                    FSharpOption<Vector3> fsharpOption = Util.checkFastCollision(dt, ship.physx.pos, ship.physx.speed, ship.props.radius, fireball.pos, fireball.speed, fireball.radius);
-                    if (fsharpOption != null)
+                    Ship.State ship = ships[shipIdx];
+                    FSharpOption<Vector3> hit = Util.checkFastCollision(dt, ship.physx.pos, ship.physx.speed, ship.props.radius, fireball.pos, fireball.speed, fireball.radius);
+                    if (hit != null)
                     {
-                        Vector3 vector = fsharpOption.Value;
+                        Vector3 hitPoint = hit.Value;
                         // A fireball hit is reported as a shot from the fireball's owner on ship
-                        // index4 before the push is added.
-                        deathmatch_reporter.RegisterShot(fireball.owner, index4);
+                        // shipIdx before the push is added.
+                        deathmatch_reporter.RegisterShot(fireball.owner, shipIdx);
                         // The fireball is treated as a body of mass 5 for the push.
-                        Vector3 b = Collision.collide_gen(ship_response, ship.physx.pos, ship.physx.speed, ship.props.physx.mass, vector, fireball.speed, 5f);
-                        impulses[index4] = impulses[index4] + b;
-                        Vector3 hp = ship.physx.speed;
-                        Util.Pair<Vector3, Vector3> cp = new Util.Pair<Vector3, Vector3>(vector, hp);
-                        pairList.Add(new Util.Pair<int, Util.Pair<Vector3, Vector3>>(index3, cp));
+                        Vector3 push = Collision.collide_gen(ship_response, ship.physx.pos, ship.physx.speed, ship.props.physx.mass, hitPoint, fireball.speed, 5f);
+                        impulses[shipIdx] = impulses[shipIdx] + push;
+                        fireballShipHits.Add(new Util.Pair<int, Util.Pair<Vector3, Vector3>>(fireballIdx, new Util.Pair<Vector3, Vector3>(hitPoint, ship.physx.speed)));
                     }
                 }
             }
-            for (int asteroidHit = 0; asteroidHit < ships.Length; ++asteroidHit)
+            for (int i = 0; i < ships.Length; ++i)
             {
-                Ship.State ship1 = ships[asteroidHit];
-                for (int index4 = asteroidHit + 1; index4 < ships.Length; ++index4)
+                Ship.State ship1 = ships[i];
+                for (int j = i + 1; j < ships.Length; ++j)
                 {
-                    Ship.State ship2 = ships[index4];
+                    Ship.State ship2 = ships[j];
                     if (Util.checkFastCollision(dt, ship1.physx.pos, ship1.physx.speed, ship1.props.radius, ship2.physx.pos, ship2.physx.speed, ship2.props.radius) != null)
                     {
-                        Vector3 vector3_1 = Collision.collide_gen(ship_response, ship1.physx.pos, ship1.physx.speed,
+                        Vector3 impulse1 = Collision.collide_gen(ship_response, ship1.physx.pos, ship1.physx.speed,
                                                                   ship1.props.physx.mass, ship2.physx.pos, ship2.physx.speed,
                                                                   ship2.props.physx.mass);
                         // The second ship gets an opposite impulse scaled by the mass ratio. With
                         // masses 2 and 4 and a first impulse of (1,0,0), the second gets
                         // (-0.5,0,0).
-                        Vector3 vector3_2 = -vector3_1 * ship1.props.physx.mass / ship2.props.physx.mass;
-                        impulses[asteroidHit] = impulses[asteroidHit] + vector3_1;
-                        impulses[index4] = impulses[index4] + vector3_2;
+                        Vector3 impulse2 = -impulse1 * ship1.props.physx.mass / ship2.props.physx.mass;
+                        impulses[i] = impulses[i] + impulse1;
+                        impulses[j] = impulses[j] + impulse2;
                     }
                 }
             }
@@ -625,20 +622,20 @@ namespace Asteroids
             if (hitStatic.contents)
             {
                 plinks = new List<Vector3>();
-                for (int index4 = 0; index4 < fireballsOnAsteroids.Length; ++index4)
+                for (int hitIdx = 0; hitIdx < fireballsOnAsteroids.Length; ++hitIdx)
                 {
-                    int asteroidHit = asteroidHits[index4];
+                    int asteroidHit = asteroidHits[hitIdx];
                     if (asteroidHit < 0)
                     {
-                        int fireballIdx = fireballsOnAsteroids[index4];
+                        int fireballIdx = fireballsOnAsteroids[hitIdx];
                         // Undoes the -index-1 encoding. -1 gives 0, and -5 gives 4.
                         int staticIdx = -(asteroidHit + 1);
-                        BoundingSphere boundingSphere = static_asts.bsph[staticIdx];
+                        BoundingSphere staticSphere = static_asts.bsph[staticIdx];
                         Vector3 direction = fireballs[fireballIdx].speed;
                         direction.Normalize();
                         Ray ray = new Ray(fireballs[fireballIdx].pos - Vector3.Multiply(direction, 100f), direction);
 
-                        float? rayDistance = ray.Intersects(boundingSphere);
+                        float? rayDistance = ray.Intersects(staticSphere);
 
                         // When the ray misses the sphere, the point one radius back along the
                         // flight direction from the fireball is used instead.
@@ -648,7 +645,7 @@ namespace Asteroids
                         }
                         else
                         {
-                            plinks.Add(fireballs[fireballIdx].pos - Vector3.Multiply(direction, boundingSphere.Radius));
+                            plinks.Add(fireballs[fireballIdx].pos - Vector3.Multiply(direction, staticSphere.Radius));
                         }
                     }
                 }
@@ -658,31 +655,31 @@ namespace Asteroids
             // Only non-negative entries, the dynamic asteroids, go on to be broken.
             int[] toExplode = ArrayModule.Filter<int>(new Field.IsDynamicHit(), asteroidHits);
             Vector3[] pwr_imps = new Vector3[powerups.Length];
-            for (int index8 = 0; index8 < powerups.Length; ++index8)
-                pwr_imps[index8] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[index8]);
+            for (int i = 0; i < powerups.Length; ++i)
+                pwr_imps[i] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[i]);
             int[][] powerups_caught_per_ship = new int[ships.Length][];
-            for (int index10 = 0; index10 < ships.Length; ++index10)
-                powerups_caught_per_ship[index10] = Field.caughtPowerups(powerups, ships[index10]);
+            for (int i = 0; i < ships.Length; ++i)
+                powerups_caught_per_ship[i] = Field.caughtPowerups(powerups, ships[i]);
             FSharpFunc<int, FSharpFunc<Missile.State, FSharpOption<int>>> checkMissile = new Field.CheckMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs);
             int[] missileHits = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepHit(), ArrayModule.MapIndexed<Missile.State, FSharpOption<int>>(checkMissile, missiles));
             int[] explo_ship_missiles = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepShipMissileHit(), ArrayModule.MapIndexed<FSharpOption<Missile.State>, FSharpOption<int>>(new Field.CheckShipMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs), ship_missiles));
             int[] explo_missiles = Field.laserHitMissiles(V, static_asts, dynamic_asts, ships, missiles, missileHits);
-            Tuple<Vector3[], int[][]> tuple1 = new Tuple<Vector3[], int[][]>(pwr_imps, powerups_caught_per_ship);
-            Tuple<int[]> tuple2 = new Tuple<int[]>(explo_ship_missiles);
-            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(toExplode, impulses, fireballsOnAsteroids, plinks, pairList, tuple1, explo_missiles, tuple2);
+            Tuple<Vector3[], int[][]> powerupResults = new Tuple<Vector3[], int[][]>(pwr_imps, powerups_caught_per_ship);
+            Tuple<int[]> shipMissileResults = new Tuple<int[]>(explo_ship_missiles);
+            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(toExplode, impulses, fireballsOnAsteroids, plinks, fireballShipHits, powerupResults, explo_missiles, shipMissileResults);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1 })]
         public static void applyHeat<a, b>(float dt, Vector3 V, Ship.State ship, a part, AsteroidArrays asts, b static_part, AsteroidArrays static_asts)
         {
             switch (Laser.getHit(V, static_asts, asts, new Missile.State[0], ship.physx.pos, ship.direction))
             {
-                case Laser.LaserHit.DynamicAsteroid local:
-                    int index = local.item;
-                    float num1 = asts.heat_level[index];
-                    float num2 = asts.heat_rate[index];
+                case Laser.LaserHit.DynamicAsteroid hit:
+                    int index = hit.item;
+                    float heat_level = asts.heat_level[index];
+                    float heat_rate = asts.heat_rate[index];
                     // The laser heats the dynamic asteroid it hits by 5 times dt times that
                     // asteroid's heat_rate rate. Other hit kinds do nothing.
-                    asts.heat_level[index] = num1 + 5f * dt * num2;
+                    asts.heat_level[index] = heat_level + 5f * dt * heat_rate;
                     break;
             }
         }
