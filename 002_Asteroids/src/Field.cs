@@ -779,9 +779,9 @@ namespace Asteroids
             Ship.Properties properties = state1.props;
             HeavyObject.State state = state1.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(Util.rndVec() * field_size);
-            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeVel = null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
             Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.props, Operators.DefaultArg<Vector3>(maybePos, state.pos), Operators.DefaultArg<Vector3>(maybeVel, state.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state.impulses), Operators.DefaultArg<Vector3>(maybeForce, state.force)), state1.jet_forward, state1.jet_right, state1.jet_up, state1.pulling, state1.rolling, state1.turning, state1.direction, state1.up, state1.right, state1.shooting, state1.laser_on, state1.shooting_cooldown, state1.health, state1.fast_fireballs_ammo, state1.fast_cooldown_ammo, state1.multiple_fire_ammo, state1.large_fire_ammo, state1.missile_ammo, state1.missile_trigger, state1.fire_depressed, state1.laser_time, state1.afterburner), state_1.fuel, state_1.is_detonating);
             return Field.appendTo<Missile.State>(state_2, missiles);
         }
@@ -899,9 +899,9 @@ namespace Asteroids
             Ship.Properties properties = updatedState.props;
             HeavyObject.State state1 = updatedState.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, updatedState.physx.pos));
-            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeVel = null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
             HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
             return new Ship.State(properties, state2, updatedState.jet_forward, updatedState.jet_right, updatedState.jet_up, updatedState.pulling, updatedState.rolling, updatedState.turning, updatedState.direction, updatedState.up, updatedState.right, updatedState.shooting, updatedState.laser_on, updatedState.shooting_cooldown, updatedState.health, updatedState.fast_fireballs_ammo, updatedState.fast_cooldown_ammo, updatedState.multiple_fire_ammo, updatedState.large_fire_ammo, updatedState.missile_ammo, updatedState.missile_trigger, updatedState.fire_depressed, updatedState.laser_time, updatedState.afterburner);
         }
@@ -912,9 +912,9 @@ namespace Asteroids
             FSharpOption<HeavyObject.State> maybeHO;
             HeavyObject.State state2_1 = s.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector);
-            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeVel = null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
             maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2_1.force)));
             FSharpOption<float> maybeAge = null;
             FSharpOption<float> maybeRadius = null;
@@ -930,9 +930,9 @@ namespace Asteroids
             Ship.Properties properties = state.props;
             HeavyObject.State state2 = state.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, state.physx.pos));
-            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeVel = null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
             HeavyObject.State state3 = new HeavyObject.State(state2.props, Operators.DefaultArg<Vector3>(maybePos, state2.pos), Operators.DefaultArg<Vector3>(maybeVel, state2.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2.force));
             Ship.State state4 = new Ship.State(properties, state3, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
             Missile.State state5 = new Missile.State(properies1, state4, state1.fuel, state1.is_detonating);
@@ -1118,8 +1118,8 @@ namespace Asteroids
             HeavyObject.State state3 = state.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(state2.physx.pos + 2f * state2.direction);
             FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(state2.physx.speed + 20f * state2.direction);
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
             Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state3.impulses), Operators.DefaultArg<Vector3>(maybeForce, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(state4));
         }
@@ -1149,8 +1149,8 @@ namespace Asteroids
                 HeavyObject.State state1 = ship.physx;
                 FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector1);
                 FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(Vector3.Zero);
-                FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-                FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
+                FSharpOption<Vector3> maybeImpulses = null;
+                FSharpOption<Vector3> maybeForce = null;
                 HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
                 return new Ship.State(properties, state2, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, 1f, 0, 0, 0, 0, 0, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             }
