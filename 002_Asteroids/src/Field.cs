@@ -709,10 +709,10 @@ namespace Asteroids
             else
                 direction = Vector3.UnitY;
 
-            float num = MathHelper.Lerp(1f, 0f, distance / m.props.explosion_radius) * m.props.explosion_damage;
-            Vector3 push = direction * num;
-            Ship.State state2 = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(push), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
-            return new Tuple<Ship.State, Vector3>(state2, impulse + push);
+            float strength = MathHelper.Lerp(1f, 0f, distance / m.props.explosion_radius) * m.props.explosion_damage;
+            Vector3 push = direction * strength;
+            Ship.State pushed = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(push), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+            return new Tuple<Ship.State, Vector3>(pushed, impulse + push);
         }
         /// <summary>
         /// Ships farther than the blast radius explosion_radius are returned unchanged.
@@ -720,8 +720,7 @@ namespace Asteroids
         internal static Tuple<Ship.State, Vector3> blastShip(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse)
         {
             float distance = WarpCoord.dist(V, ship.physx.pos, m.ship.physx.pos);
-            float num2 = m.props.explosion_radius;
-            if (distance <= num2)
+            if (distance <= m.props.explosion_radius)
                 return Field.applyBlast(V, m, ship, impulse, distance, (Unit)null);
             else
                 return new Tuple<Ship.State, Vector3>(ship, impulse);
@@ -730,8 +729,8 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1 })]
         public static Tuple<Ship.State[], Vector3[]> applyMissileDamage(Vector3 V, Ship.State[] ships, Vector3[] ship_impulses, Missile.State[] missiles)
         {
-            Tuple<Ship.State, Vector3>[] tupleArray = ArrayModule.Zip<Ship.State, Vector3>(ships, ship_impulses);
-            return ArrayModule.Unzip<Ship.State, Vector3>(ArrayModule.Fold<Missile.State, Tuple<Ship.State, Vector3>[]>(new Field.MissileBlast(V), tupleArray, missiles));
+            Tuple<Ship.State, Vector3>[] ships_and_impulses = ArrayModule.Zip<Ship.State, Vector3>(ships, ship_impulses);
+            return ArrayModule.Unzip<Ship.State, Vector3>(ArrayModule.Fold<Missile.State, Tuple<Ship.State, Vector3>[]>(new Field.MissileBlast(V), ships_and_impulses, missiles));
         }
         /// <summary>
         /// Damage is damage_factor times the impulse length. Amounts under 0.1 are treated as 0 and do not
@@ -740,22 +739,20 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         public static Tuple<Ship.State, float> damageShip(FSharpFunc<Vector3, FSharpFunc<float, Unit>> onCollision, Vector3 impulse, Ship.State ship)
         {
-            float targetProp;
-            float num1 = ship.props.damage_factor * impulse.Length();
-            float num2;
-            if (num1 < 0.1f)
-                num2 = 0.0f;
+            float damage;
+            float raw_damage = ship.props.damage_factor * impulse.Length();
+            if (raw_damage < 0.1f)
+                damage = 0.0f;
             else
-                num2 = num1;
-            targetProp = num2;
-            float num = ship.health - targetProp;
-            if (targetProp > 0.1f)
+                damage = raw_damage;
+            float health = ship.health - damage;
+            if (damage > 0.1f)
             {
-                FSharpFunc<Vector3, float>.InvokeFast<Unit>(onCollision, impulse, targetProp);
+                FSharpFunc<Vector3, float>.InvokeFast<Unit>(onCollision, impulse, damage);
             }
 
-            Ship.State state1 = new Ship.State(ship.props, ship.physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, num, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
-            return new Tuple<Ship.State, float>(state1, targetProp);
+            Ship.State damaged = new Ship.State(ship.props, ship.physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+            return new Tuple<Ship.State, float>(damaged, damage);
         }
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static Missile.State[] retireMissiles(Missile.State[] missiles, IEnumerable<int> idxs)
@@ -773,17 +770,17 @@ namespace Asteroids
         /// </summary>
         internal static Missile.State[] spawnPebble(float field_size, Missile.State[] missiles, Unit unitVar)
         {
-            Missile.State state_1 = Missile.newState(Missile.pebble_class);
-            Missile.Properties properies1 = state_1.props;
-            Ship.State state1 = state_1.ship;
-            Ship.Properties properties = state1.props;
-            HeavyObject.State state = state1.physx;
+            Missile.State pebble = Missile.newState(Missile.pebble_class);
+            Missile.Properties missile_props = pebble.props;
+            Ship.State pebble_ship = pebble.ship;
+            Ship.Properties ship_props = pebble_ship.props;
+            HeavyObject.State physx = pebble_ship.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(Util.rndVec() * field_size);
             FSharpOption<Vector3> maybeVel = null;
             FSharpOption<Vector3> maybeImpulses = null;
             FSharpOption<Vector3> maybeForce = null;
-            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.props, Operators.DefaultArg<Vector3>(maybePos, state.pos), Operators.DefaultArg<Vector3>(maybeVel, state.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state.impulses), Operators.DefaultArg<Vector3>(maybeForce, state.force)), state1.jet_forward, state1.jet_right, state1.jet_up, state1.pulling, state1.rolling, state1.turning, state1.direction, state1.up, state1.right, state1.shooting, state1.laser_on, state1.shooting_cooldown, state1.health, state1.fast_fireballs_ammo, state1.fast_cooldown_ammo, state1.multiple_fire_ammo, state1.large_fire_ammo, state1.missile_ammo, state1.missile_trigger, state1.fire_depressed, state1.laser_time, state1.afterburner), state_1.fuel, state_1.is_detonating);
-            return Field.appendTo<Missile.State>(state_2, missiles);
+            Missile.State spawned = new Missile.State(missile_props, new Ship.State(ship_props, new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force)), pebble_ship.jet_forward, pebble_ship.jet_right, pebble_ship.jet_up, pebble_ship.pulling, pebble_ship.rolling, pebble_ship.turning, pebble_ship.direction, pebble_ship.up, pebble_ship.right, pebble_ship.shooting, pebble_ship.laser_on, pebble_ship.shooting_cooldown, pebble_ship.health, pebble_ship.fast_fireballs_ammo, pebble_ship.fast_cooldown_ammo, pebble_ship.multiple_fire_ammo, pebble_ship.large_fire_ammo, pebble_ship.missile_ammo, pebble_ship.missile_trigger, pebble_ship.fire_depressed, pebble_ship.laser_time, pebble_ship.afterburner), pebble.fuel, pebble.is_detonating);
+            return Field.appendTo<Missile.State>(spawned, missiles);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         public static Missile.State[] createMissiles(float field_size, Missile.State[] missiles, Util.Timer countdown)
@@ -804,49 +801,49 @@ namespace Asteroids
         /// </summary>
         internal static void fireFrom(List<Fireball.State> fireballs_out, int i, Ship.State ship, Unit unitVar)
         {
-            float num1;
+            float fast_divisor;
             if (ship.fast_fireballs_ammo > 0)
-                num1 = 1.5f;
+                fast_divisor = 1.5f;
             else
-                num1 = 1f;
-            float num2;
+                fast_divisor = 1f;
+            float multiple_divisor;
             if (ship.multiple_fire_ammo > 0)
-                num2 = 2f;
+                multiple_divisor = 2f;
             else
-                num2 = 1f;
-            float num3 = num1 * num2;
-            float num4 = ship.props.fireball_radius;
-            float num5;
+                multiple_divisor = 1f;
+            float lifetime_divisor = fast_divisor * multiple_divisor;
+            float base_radius = ship.props.fireball_radius;
+            float radius_factor;
             if (ship.large_fire_ammo > 0)
-                num5 = 3f;
+                radius_factor = 3f;
             else
-                num5 = 1f;
-            float num6 = num4 * num5;
-            float num7 = ship.props.fireball_lifetime / num3;
-            Vector3 vector31 = ship.physx.pos - 1.5f * ship.up;
-            Vector3 vector32 = ship.physx.speed;
-            Vector3 vector33 = ship.direction;
-            float num8;
+                radius_factor = 1f;
+            float radius = base_radius * radius_factor;
+            float lifetime = ship.props.fireball_lifetime / lifetime_divisor;
+            Vector3 pos = ship.physx.pos - 1.5f * ship.up;
+            Vector3 ship_speed = ship.physx.speed;
+            Vector3 direction = ship.direction;
+            float speed_factor;
             if (ship.fast_fireballs_ammo > 0)
-                num8 = 2f;
+                speed_factor = 2f;
             else
-                num8 = 1f;
-            Vector3 vector35 = vector32 + vector33 * num8 * ship.props.fireball_speed;
-            Fireball.State state1 = new Fireball.State(num7, vector31, vector35, num6, i);
+                speed_factor = 1f;
+            Vector3 speed = ship_speed + direction * speed_factor * ship.props.fireball_speed;
+            Fireball.State fireball = new Fireball.State(lifetime, pos, speed, radius, i);
             // With multiple_fire_ammo active, three fireballs go out, the straight one plus two tilted about up by
             // small random angles of opposite sign.
             if (ship.multiple_fire_ammo > 0)
             {
-                Quaternion rotation = Quaternion.CreateFromAxisAngle(ship.up, 0.005f + 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
-                Fireball.State state2 = new Fireball.State(state1.life_time_left, state1.pos, Vector3.Transform(state1.speed, rotation), state1.radius, state1.owner);
-                Quaternion quaternion2 = Quaternion.CreateFromAxisAngle(ship.up, -0.005f - 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
-                Fireball.State state3 = new Fireball.State(state1.life_time_left, state1.pos, Vector3.Transform(state1.speed, quaternion2), state1.radius, state1.owner);
-                fireballs_out.Add(state2);
-                fireballs_out.Add(state1);
-                fireballs_out.Add(state3);
+                Quaternion rotation = Quaternion.CreateFromAxisAngle(ship.up, 0.005f + 0.0025f * ((float)Util.rnd.NextDouble() * MathHelper.Pi));
+                Fireball.State tilted = new Fireball.State(fireball.life_time_left, fireball.pos, Vector3.Transform(fireball.speed, rotation), fireball.radius, fireball.owner);
+                Quaternion counter_rotation = Quaternion.CreateFromAxisAngle(ship.up, -0.005f - 0.0025f * ((float)Util.rnd.NextDouble() * MathHelper.Pi));
+                Fireball.State counter_tilted = new Fireball.State(fireball.life_time_left, fireball.pos, Vector3.Transform(fireball.speed, counter_rotation), fireball.radius, fireball.owner);
+                fireballs_out.Add(tilted);
+                fireballs_out.Add(fireball);
+                fireballs_out.Add(counter_tilted);
             }
             else
-                fireballs_out.Add(state1);
+                fireballs_out.Add(fireball);
         }
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static Fireball.State[] createFireballs(Ship.State[] ships, Fireball.State[] fireballs)
