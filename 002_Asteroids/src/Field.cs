@@ -863,121 +863,117 @@ namespace Asteroids
         /// </summary>
         internal static bool outsideField(Vector3 V, Vector3 pos)
         {
-            Vector3 vector3_1 = V;
-            bool flag1;
-            if (pos.X > vector3_1.X)
-                flag1 = true;
+            bool out_x;
+            if (pos.X > V.X)
+                out_x = true;
             else
-                flag1 = pos.X < -vector3_1.X;
+                out_x = pos.X < -V.X;
 
-            bool flag2;
-            if (!flag1)
-                flag2 = pos.Y > vector3_1.Y;
+            bool out_x_or_high_y;
+            if (!out_x)
+                out_x_or_high_y = pos.Y > V.Y;
             else
-                flag2 = true;
-            bool flag3;
-            if (!flag2)
-                flag3 = pos.Y < -vector3_1.Y;
+                out_x_or_high_y = true;
+            bool out_xy;
+            if (!out_x_or_high_y)
+                out_xy = pos.Y < -V.Y;
             else
-                flag3 = true;
-            bool flag4;
-            if (!flag3)
-                flag4 = pos.Z > vector3_1.Z;
+                out_xy = true;
+            bool out_xy_or_high_z;
+            if (!out_xy)
+                out_xy_or_high_z = pos.Z > V.Z;
             else
-                flag4 = true;
-            if (flag4)
+                out_xy_or_high_z = true;
+            if (out_xy_or_high_z)
                 return true;
             else
-                return pos.Z < -vector3_1.Z;
+                return pos.Z < -V.Z;
         }
         internal static Ship.State moveShip(Vector3 V, float dt, Ship.State ship)
         {
             Ship.State updatedState = Ship.update(dt, ship);
             Ship.Properties properties = updatedState.props;
-            HeavyObject.State state1 = updatedState.physx;
+            HeavyObject.State physx = updatedState.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, updatedState.physx.pos));
             FSharpOption<Vector3> maybeVel = null;
             FSharpOption<Vector3> maybeImpulses = null;
             FSharpOption<Vector3> maybeForce = null;
-            HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
-            return new Ship.State(properties, state2, updatedState.jet_forward, updatedState.jet_right, updatedState.jet_up, updatedState.pulling, updatedState.rolling, updatedState.turning, updatedState.direction, updatedState.up, updatedState.right, updatedState.shooting, updatedState.laser_on, updatedState.shooting_cooldown, updatedState.health, updatedState.fast_fireballs_ammo, updatedState.fast_cooldown_ammo, updatedState.multiple_fire_ammo, updatedState.large_fire_ammo, updatedState.missile_ammo, updatedState.missile_trigger, updatedState.fire_depressed, updatedState.laser_time, updatedState.afterburner);
+            HeavyObject.State moved_physx = new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force));
+            return new Ship.State(properties, moved_physx, updatedState.jet_forward, updatedState.jet_right, updatedState.jet_up, updatedState.pulling, updatedState.rolling, updatedState.turning, updatedState.direction, updatedState.up, updatedState.right, updatedState.shooting, updatedState.laser_on, updatedState.shooting_cooldown, updatedState.health, updatedState.fast_fireballs_ammo, updatedState.fast_cooldown_ammo, updatedState.multiple_fire_ammo, updatedState.large_fire_ammo, updatedState.missile_ammo, updatedState.missile_trigger, updatedState.fire_depressed, updatedState.laser_time, updatedState.afterburner);
         }
         internal static Powerup.State movePowerup(Vector3 V, Powerup.State s)
         {
-            Vector3 vector = WarpCoord.warp(V, s.physx.pos);
-            Powerup.State state1 = s;
+            Vector3 warped_pos = WarpCoord.warp(V, s.physx.pos);
             FSharpOption<HeavyObject.State> maybeHO;
-            HeavyObject.State state2_1 = s.physx;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector);
+            HeavyObject.State physx = s.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(warped_pos);
             FSharpOption<Vector3> maybeVel = null;
             FSharpOption<Vector3> maybeImpulses = null;
             FSharpOption<Vector3> maybeForce = null;
-            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2_1.force)));
+            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force)));
             FSharpOption<float> maybeAge = null;
             FSharpOption<float> maybeRadius = null;
             FSharpOption<bool> maybeHidden = null;
-            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.physx), Operators.DefaultArg<float>(maybeAge, state1.age), state1.kind, Operators.DefaultArg<float>(maybeRadius, state1.radius), Operators.DefaultArg<bool>(maybeHidden, state1.hidden));
-            return state2;
+            return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, s.physx), Operators.DefaultArg<float>(maybeAge, s.age), s.kind, Operators.DefaultArg<float>(maybeRadius, s.radius), Operators.DefaultArg<bool>(maybeHidden, s.hidden));
         }
         internal static Missile.State moveMissile(Vector3 V, float dt, Missile.State m)
         {
-            Missile.State state1 = new Missile.State(m.props, Ship.update(dt, m.ship), m.fuel, m.is_detonating);
-            Missile.Properties properies1 = state1.props;
-            Ship.State state = state1.ship;
-            Ship.Properties properties = state.props;
-            HeavyObject.State state2 = state.physx;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, state.physx.pos));
+            Missile.State updated = new Missile.State(m.props, Ship.update(dt, m.ship), m.fuel, m.is_detonating);
+            Missile.Properties missile_props = updated.props;
+            Ship.State ship = updated.ship;
+            Ship.Properties ship_props = ship.props;
+            HeavyObject.State physx = ship.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, ship.physx.pos));
             FSharpOption<Vector3> maybeVel = null;
             FSharpOption<Vector3> maybeImpulses = null;
             FSharpOption<Vector3> maybeForce = null;
-            HeavyObject.State state3 = new HeavyObject.State(state2.props, Operators.DefaultArg<Vector3>(maybePos, state2.pos), Operators.DefaultArg<Vector3>(maybeVel, state2.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2.force));
-            Ship.State state4 = new Ship.State(properties, state3, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
-            Missile.State state5 = new Missile.State(properies1, state4, state1.fuel, state1.is_detonating);
-            return state5;
+            HeavyObject.State moved_physx = new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force));
+            Ship.State moved_ship = new Ship.State(ship_props, moved_physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+            return new Missile.State(missile_props, moved_ship, updated.fuel, updated.is_detonating);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
         public static Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> moveObjects(Vector3 V, FSharpFunc<Powerup.State, Powerup.State> mutate, float dt, float t0, AsteroidArrays dynamic_asts, AsteroidArrays static_asts, FSList dyn_impulses, Ship.State[] ships, Powerup.State[] powerups, Fireball.State[] fireballs, Missile.State[] missiles, FSharpOption<Missile.State>[] ship_missiles, Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn, Talvafen.Heap.HeapData<CollisionMilestone> heap_sta)
         {
             // Warp flags are taken from positions before wrapping. Only asteroids that crossed the
             // field edge have their collision heap entries rebuilt.
-            AsteroidArrays asteroids1 = Asteroid.integrate(dt, dyn_impulses, dynamic_asts);
-            Vector3[] rawPos = asteroids1.pos;
+            AsteroidArrays integrated = Asteroid.integrate(dt, dyn_impulses, dynamic_asts);
+            Vector3[] rawPos = integrated.pos;
             bool[] warpedFlags = new bool[rawPos.Length];
-            for (int index1 = 0; index1 < rawPos.Length; ++index1)
-                warpedFlags[index1] = Field.outsideField(V, rawPos[index1]);
+            for (int i = 0; i < rawPos.Length; ++i)
+                warpedFlags[i] = Field.outsideField(V, rawPos[i]);
 
             Vector3[] normalizedPos = new Vector3[rawPos.Length];
-            for (int index3 = 0; index3 < rawPos.Length; ++index3)
-                normalizedPos[index3] = WarpCoord.warp(V, rawPos[index3]);
+            for (int i = 0; i < rawPos.Length; ++i)
+                normalizedPos[i] = WarpCoord.warp(V, rawPos[i]);
 
-            AsteroidArrays asteroids2 = new AsteroidArrays(asteroids1.num_asteroid_models, normalizedPos, asteroids1.speed, asteroids1.wspeed, asteroids1.wpos, asteroids1.bsph, asteroids1.heat_level, asteroids1.mass, asteroids1.radius, asteroids1.rank, asteroids1.model_type, asteroids1.heat_rate, asteroids1.color, asteroids1.rank_color);
+            AsteroidArrays normalized = new AsteroidArrays(integrated.num_asteroid_models, normalizedPos, integrated.speed, integrated.wspeed, integrated.wpos, integrated.bsph, integrated.heat_level, integrated.mass, integrated.radius, integrated.rank, integrated.model_type, integrated.heat_rate, integrated.color, integrated.rank_color);
             // Heap updates use the wrapped positions in normalizedPos, because predictions made
             // from the old side of the field no longer apply.
-            ArrayModule.IterateIndexed<bool>(new Field.RequeueWarped(t0, static_asts, heap_dyn, heap_sta, normalizedPos, asteroids2), warpedFlags);
+            ArrayModule.IterateIndexed<bool>(new Field.RequeueWarped(t0, static_asts, heap_dyn, heap_sta, normalizedPos, normalized), warpedFlags);
 
             Ship.State[] ships_upd = new Ship.State[ships.Length];
-            for (int index5 = 0; index5 < ships.Length; ++index5)
-                ships_upd[index5] = Field.moveShip(V, dt, ships[index5]);
+            for (int i = 0; i < ships.Length; ++i)
+                ships_upd[i] = Field.moveShip(V, dt, ships[i]);
 
-            Powerup.State[] powerupStateArray1 = Powerup.updateStates(mutate, dt, powerups);
-            Powerup.State[] powerupStateArray2 = new Powerup.State[powerupStateArray1.Length];
-            for (int index7 = 0; index7 < powerupStateArray1.Length; ++index7)
-                powerupStateArray2[index7] = Field.movePowerup(V, powerupStateArray1[index7]);
+            Powerup.State[] updated_powerups = Powerup.updateStates(mutate, dt, powerups);
+            Powerup.State[] powerups_upd = new Powerup.State[updated_powerups.Length];
+            for (int i = 0; i < updated_powerups.Length; ++i)
+                powerups_upd[i] = Field.movePowerup(V, updated_powerups[i]);
 
-            Fireball.State[] fireballStateArray1 = Fireball.updateMany(dt, fireballs);
-            Fireball.State[] fireballStateArray2 = new Fireball.State[fireballStateArray1.Length];
-            for (int index9 = 0; index9 < fireballStateArray1.Length; ++index9)
-                fireballStateArray2[index9] = Field.warpFireball(V, fireballStateArray1[index9]);
+            Fireball.State[] updated_fireballs = Fireball.updateMany(dt, fireballs);
+            Fireball.State[] fireballs_upd = new Fireball.State[updated_fireballs.Length];
+            for (int i = 0; i < updated_fireballs.Length; ++i)
+                fireballs_upd[i] = Field.warpFireball(V, updated_fireballs[i]);
 
-            Missile.State[] missileStateArray1 = new Missile.State[missiles.Length];
-            for (int index11 = 0; index11 < missiles.Length; ++index11)
-                missileStateArray1[index11] = Field.moveMissile(V, dt, missiles[index11]);
+            Missile.State[] missiles_upd = new Missile.State[missiles.Length];
+            for (int i = 0; i < missiles.Length; ++i)
+                missiles_upd[i] = Field.moveMissile(V, dt, missiles[i]);
 
-            FSharpOption<Missile.State>[] fsharpOptionArray1 = new FSharpOption<Missile.State>[ship_missiles.Length];
-            for (int index13 = 0; index13 < ship_missiles.Length; ++index13)
-                fsharpOptionArray1[index13] = Field.moveShipMissile(V, dt, ship_missiles[index13]);
+            FSharpOption<Missile.State>[] ship_missiles_upd = new FSharpOption<Missile.State>[ship_missiles.Length];
+            for (int i = 0; i < ship_missiles.Length; ++i)
+                ship_missiles_upd[i] = Field.moveShipMissile(V, dt, ship_missiles[i]);
 
-            return new Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]>(asteroids2, ships_upd, powerupStateArray2, fireballStateArray2, missileStateArray1, fsharpOptionArray1);
+            return new Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]>(normalized, ships_upd, powerups_upd, fireballs_upd, missiles_upd, ship_missiles_upd);
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
