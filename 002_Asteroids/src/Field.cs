@@ -1004,22 +1004,22 @@ namespace Asteroids
             {
                 if (node is SpacePartitioning.Node.Leaf)
                 {
-                    SpacePartitioning.Node.Leaf leaf1 = (SpacePartitioning.Node.Leaf)node;
-                    NodeData nodeData = leaf1.item;
-                    int num2 = nodeData.first;
-                    int num3 = nodeData.first + nodeData.count - 1;
+                    SpacePartitioning.Node.Leaf leaf = (SpacePartitioning.Node.Leaf)node;
+                    NodeData nodeData = leaf.item;
+                    int i = nodeData.first;
+                    int last = nodeData.first + nodeData.count - 1;
                     // Leaf items are the count entries of items starting at first. markOnce keeps an
                     // asteroid found in several leaves from being listed twice.
-                    for (; num2 <= num3; ++num2)
-                        Field.markOnce(marked, results, static_asts_part.items[num2]);
+                    for (; i <= last; ++i)
+                        Field.markOnce(marked, results, static_asts_part.items[i]);
                     return;
                 }
-                SpacePartitioning.Node.Internal internal1 = (SpacePartitioning.Node.Internal)node;
-                SpacePartitioning.Node node2 = internal1.item5;
-                SpacePartitioning.Plane plane = internal1.item2;
-                SpacePartitioning.Node node3 = internal1.item4;
-                float position = internal1.item3;
-                NodeData splitData = internal1.item1;
+                SpacePartitioning.Node.Internal internalNode = (SpacePartitioning.Node.Internal)node;
+                SpacePartitioning.Node upper = internalNode.item5;
+                SpacePartitioning.Plane plane = internalNode.item2;
+                SpacePartitioning.Node lower = internalNode.item4;
+                float split = internalNode.item3;
+                NodeData splitData = internalNode.item1;
                 float coord;
                 if (plane.Tag == SpacePartitioning.Plane.Tags.PlaneX)
                     coord = pos.X;
@@ -1028,20 +1028,20 @@ namespace Asteroids
                 else
                     coord = pos.Z;
 
-                if (coord + radius + splitData.radius < position)
+                if (coord + radius + splitData.radius < split)
                 {
-                    node = node3;
+                    node = lower;
                 }
-                else if (coord - radius - splitData.radius > position)
+                else if (coord - radius - splitData.radius > split)
                 {
-                    node = node2;
+                    node = upper;
                 }
                 else
                 {
                     // The sphere straddles the split, so the lower side is walked by recursion and
                     // the upper side by the loop.
-                    Field.collectNearby(static_asts_part, marked, results, pos, radius, node3);
-                    node = node2;
+                    Field.collectNearby(static_asts_part, marked, results, pos, radius, lower);
+                    node = upper;
                 }
             }
         }
@@ -1053,47 +1053,45 @@ namespace Asteroids
         {
             if (ships.Length == 0)
                 throw new ArgumentException(LanguagePrimitives.ErrorStrings.InputArrayEmptyString, "array");
-            Ship.State ship;
-            Ship.State state1 = ships[0];
-            float x_dist = Field.missileDistSq(V, m, state1);
-            for (int index1 = 1; index1 < ships.Length; ++index1)
+            Ship.State nearest = ships[0];
+            float nearest_dist = Field.missileDistSq(V, m, nearest);
+            for (int i = 1; i < ships.Length; ++i)
             {
-                Ship.State state2 = ships[index1];
-                float y_dist = Field.missileDistSq(V, m, state2);
-                if (y_dist < x_dist)
+                Ship.State candidate = ships[i];
+                float dist = Field.missileDistSq(V, m, candidate);
+                if (dist < nearest_dist)
                 {
-                    x_dist = y_dist;
-                    state1 = state2;
+                    nearest_dist = dist;
+                    nearest = candidate;
                 }
             }
-            ship = state1;
             int length = static_asts.pos.Length;
             bool[] marked = new bool[length];
-            for (int index3 = 0; index3 < length; ++index3)
-                marked[index3] = false;
+            for (int i = 0; i < length; ++i)
+                marked[i] = false;
             FSharpRef<FSharpList<int>> results = new FSharpRef<FSharpList<int>>(FSharpList<int>.Empty);
 
             Field.collectNearby(static_asts_part, marked, results, m.ship.physx.pos, m.ship.props.radius, static_asts_part.node);
-            BoundingSphere[] array = ArrayModule.OfList<BoundingSphere>(ListModule.Map<int, BoundingSphere>(new Field.StaticSphere(static_asts), results.contents));
-            return Field.reactMissile(dt, m, Missile.autoPilot(V, array, ship, m));
+            BoundingSphere[] nearby_spheres = ArrayModule.OfList<BoundingSphere>(ListModule.Map<int, BoundingSphere>(new Field.StaticSphere(static_asts), results.contents));
+            return Field.reactMissile(dt, m, Missile.autoPilot(V, nearby_spheres, nearest, m));
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
         public static Missile.State[] steerMissiles(Vector3 V, AsteroidArrays static_asts, Root static_asts_part, Ship.State[] ships, float dt, Missile.State[] missiles)
         {
             int length = missiles.Length;
-            Missile.State[] missileStateArray = new Missile.State[length];
-            int index1 = 0;
-            int index2 = length - 1;
-            if (index2 >= index1)
+            Missile.State[] steered = new Missile.State[length];
+            int i = 0;
+            int last = length - 1;
+            if (last >= i)
             {
                 do
                 {
-                    missileStateArray[index1] = Field.steerMissile(V, static_asts, static_asts_part, ships, dt, missiles[index1]);
-                    ++index1;
+                    steered[i] = Field.steerMissile(V, static_asts, static_asts_part, ships, dt, missiles[i]);
+                    ++i;
                 }
-                while (index1 != index2 + 1);
+                while (i != last + 1);
             }
-            return missileStateArray;
+            return steered;
         }
         /// <summary>
         /// Launches from 2 units ahead of the shooter, 20 units per second faster along the
@@ -1103,25 +1101,24 @@ namespace Asteroids
         internal static Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>> launchMissile(Ship.State[] ships, int i, int target, Unit unitVar)
         {
             Ship.MissileTriggerState fired = Ship.MissileTriggerState.NewFired(target);
-            Missile.State state1 = Missile.newState(Missile.toothless_class);
-            Ship.State state2 = ships[i];
-            Missile.Properties properties1 = state1.props;
-            Ship.State state = state1.ship;
-            Ship.Properties properties = state.props;
-            HeavyObject.State state3 = state.physx;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(state2.physx.pos + 2f * state2.direction);
-            FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(state2.physx.speed + 20f * state2.direction);
+            Missile.State missile = Missile.newState(Missile.toothless_class);
+            Ship.State shooter = ships[i];
+            Missile.Properties missile_props = missile.props;
+            Ship.State missile_ship = missile.ship;
+            Ship.Properties ship_props = missile_ship.props;
+            HeavyObject.State physx = missile_ship.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(shooter.physx.pos + 2f * shooter.direction);
+            FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(shooter.physx.speed + 20f * shooter.direction);
             FSharpOption<Vector3> maybeImpulses = null;
             FSharpOption<Vector3> maybeForce = null;
-            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state3.impulses), Operators.DefaultArg<Vector3>(maybeForce, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
-            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(state4));
+            Missile.State launched = new Missile.State(missile_props, new Ship.State(ship_props, new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force)), missile_ship.jet_forward, missile_ship.jet_right, missile_ship.jet_up, missile_ship.pulling, missile_ship.rolling, missile_ship.turning, shooter.direction, shooter.up, shooter.right, missile_ship.shooting, missile_ship.laser_on, missile_ship.shooting_cooldown, missile_ship.health, missile_ship.fast_fireballs_ammo, missile_ship.fast_cooldown_ammo, missile_ship.multiple_fire_ammo, missile_ship.large_fire_ammo, missile_ship.missile_ammo, missile_ship.missile_trigger, missile_ship.fire_depressed, missile_ship.laser_time, missile_ship.afterburner), missile.fuel, missile.is_detonating);
+            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(launched));
         }
         internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> ship_missile)
         {
             if (ship_missile != null && ship_missile.Value.is_detonating)
             {
-                Missile.State state = ship_missile.Value;
-                onMissileDetonation.Invoke(state);
+                onMissileDetonation.Invoke(ship_missile.Value);
             }
         }
         /// <summary>
@@ -1132,20 +1129,20 @@ namespace Asteroids
         /// </summary>
         internal static Ship.State respawnShip(Score.DeathMatchScoring deathmatch_reporter, Field.State field, Vector3 V, int i, Ship.State ship, Unit unitVar)
         {
-            Vector3 vector1 = WarpCoord.warp(V, V * Util.rndVec());
-            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, Ship.setPos(vector1, ship), new BoundingSphere(vector1, ship.props.radius));
+            Vector3 spawn_pos = WarpCoord.warp(V, V * Util.rndVec());
+            Vector3 impulse = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, Ship.setPos(spawn_pos, ship), new BoundingSphere(spawn_pos, ship.props.radius));
 
-            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(impulse, Vector3.Zero))
             {
                 deathmatch_reporter.RegisterHasRespawned(i);
                 Ship.Properties properties = ship.props;
-                HeavyObject.State state1 = ship.physx;
-                FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector1);
+                HeavyObject.State physx = ship.physx;
+                FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(spawn_pos);
                 FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(Vector3.Zero);
                 FSharpOption<Vector3> maybeImpulses = null;
                 FSharpOption<Vector3> maybeForce = null;
-                HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
-                return new Ship.State(properties, state2, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, 1f, 0, 0, 0, 0, 0, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+                HeavyObject.State respawned_physx = new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force));
+                return new Ship.State(properties, respawned_physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, 1f, 0, 0, 0, 0, 0, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             }
             else
                 return ship;
