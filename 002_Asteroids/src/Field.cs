@@ -1161,37 +1161,37 @@ namespace Asteroids
 
             Ship.State[] oldShips = field._ships;
             Vector3[] targs = new Vector3[oldShips.Length];
-            for (int index1 = 0; index1 < oldShips.Length; ++index1)
-                targs[index1] = oldShips[index1].physx.pos;
+            for (int i = 0; i < oldShips.Length; ++i)
+                targs[i] = oldShips[i].physx.pos;
 
             Ship.State[] ships_targ = new Ship.State[oldShips.Length];
-            for (int index3 = 0; index3 < oldShips.Length; ++index3)
-                ships_targ[index3] = Ship.updateMissileAquisition(dt, V, targs, oldShips[index3]);
+            for (int i = 0; i < oldShips.Length; ++i)
+                ships_targ[i] = Ship.updateMissileAquisition(dt, V, targs, oldShips[i]);
 
-            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> tuple = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, V, ships_targ), field._ship_missiles));
-            Ship.MissileTriggerState[] missileTriggerStateArray = tuple.Item1;
-            FSharpOption<Missile.State>[] missiles = tuple.Item2;
-            Ship.State[] shipArray1 = ArrayModule.Map2<Ship.State, Ship.MissileTriggerState, Ship.State>(new Field.SetTrigger(), ships_targ, missileTriggerStateArray);
+            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> triggers_and_missiles = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, V, ships_targ), field._ship_missiles));
+            Ship.MissileTriggerState[] triggers = triggers_and_missiles.Item1;
+            FSharpOption<Missile.State>[] missiles = triggers_and_missiles.Item2;
+            Ship.State[] ships_triggered = ArrayModule.Map2<Ship.State, Ship.MissileTriggerState, Ship.State>(new Field.SetTrigger(), ships_targ, triggers);
 
-            for (int index5 = 0; index5 < steeredMissiles.Length; ++index5)
-                Field.reportIfDetonating(onMissileDetonation, steeredMissiles[index5]);
+            for (int i = 0; i < steeredMissiles.Length; ++i)
+                Field.reportIfDetonating(onMissileDetonation, steeredMissiles[i]);
             for (int idx = 0; idx < missiles.Length; ++idx)
                 Field.reportDetonation(onMissileDetonation, missiles[idx]);
             timers[0].Stop();
             timers[1].Start();
-            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> tuple1 = Field.checkCollisions(V, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, shipArray1, field._powerups);
-            Vector3[] ship_impulses = tuple1.Item2;
-            Vector3[] pwr_imps = tuple1.Item6.Item1;
-            int[][] powerups_caught_per_ship = tuple1.Item6.Item2;
-            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> fbShipHits = tuple1.Item5;
-            List<Vector3> fbPlinks = tuple1.Item4;
-            int[] fireballsOnAsteroids = tuple1.Item3;
-            int[] toExplode = tuple1.Item1;
-            int[] explo_ship_missiles = tuple1.Rest.Item1;
-            int[] explo_missiles = tuple1.Item7;
+            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> collisions = Field.checkCollisions(V, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, ships_triggered, field._powerups);
+            Vector3[] ship_impulses = collisions.Item2;
+            Vector3[] pwr_imps = collisions.Item6.Item1;
+            int[][] powerups_caught_per_ship = collisions.Item6.Item2;
+            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> fbShipHits = collisions.Item5;
+            List<Vector3> fbPlinks = collisions.Item4;
+            int[] fireballsOnAsteroids = collisions.Item3;
+            int[] toExplode = collisions.Item1;
+            int[] explo_ship_missiles = collisions.Rest.Item1;
+            int[] explo_missiles = collisions.Item7;
 
-            foreach (Util.Pair<int, Util.Pair<Vector3, Vector3>> pair1 in fbShipHits)
-                onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(pair1.snd.fst, pair1.snd.snd));
+            foreach (Util.Pair<int, Util.Pair<Vector3, Vector3>> hit in fbShipHits)
+                onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(hit.snd.fst, hit.snd.snd));
             // Fireballs to remove are those that hit ships plus those that hit asteroids.
             // removeFrom later sorts these and skips repeats.
             int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), fbShipHits)), fireballsOnAsteroids);
@@ -1204,55 +1204,55 @@ namespace Asteroids
             }
             for (int idx = 0; idx < explo_ship_missiles.Length; ++idx)
             {
-                int num1 = explo_ship_missiles[idx];
-                onMissileDestroyed.Invoke(missiles[num1].Value);
+                int explo_ship_missile = explo_ship_missiles[idx];
+                onMissileDestroyed.Invoke(missiles[explo_ship_missile].Value);
             }
 
-            Tuple<Ship.State[], Powerup.State[]> tuple2 = Field.applyImpulses(shipArray1, ship_impulses, field._powerups, pwr_imps);
-            Ship.State[] array2_interm = tuple2.Item1;
-            Powerup.State[] powerups = tuple2.Item2;
-            Tuple<Ship.State[], Vector3[]> tuple3 = Field.applyMissileDamage(V, array2_interm, ship_impulses, steeredMissiles);
-            Ship.State[] sships = tuple3.Item1;
-            Vector3[] sresults = tuple3.Item2;
+            Tuple<Ship.State[], Powerup.State[]> pushed = Field.applyImpulses(ships_triggered, ship_impulses, field._powerups, pwr_imps);
+            Ship.State[] pushed_ships = pushed.Item1;
+            Powerup.State[] powerups = pushed.Item2;
+            Tuple<Ship.State[], Vector3[]> missile_blasts = Field.applyMissileDamage(V, pushed_ships, ship_impulses, steeredMissiles);
+            Ship.State[] blasted_ships = missile_blasts.Item1;
+            Vector3[] blasted_impulses = missile_blasts.Item2;
 
             FSharpOption<Missile.State>[] launched = ArrayModule.Filter<FSharpOption<Missile.State>>(new Field.IsSome(), missiles);
             Missile.State[] unMissiles = new Missile.State[launched.Length];
             for (int idx = 0; idx < launched.Length; ++idx)
                 unMissiles[idx] = OptionModule.GetValue<Missile.State>(launched[idx]);
-            Tuple<Ship.State[], Vector3[]> sarray = Field.applyMissileDamage(V, sships, sresults, unMissiles);
-            Ship.State[] shipsNew = sarray.Item1;
-            Vector3[] ship_impulses2 = sarray.Item2;
+            Tuple<Ship.State[], Vector3[]> ship_missile_blasts = Field.applyMissileDamage(V, blasted_ships, blasted_impulses, unMissiles);
+            Ship.State[] shipsNew = ship_missile_blasts.Item1;
+            Vector3[] ship_impulses2 = ship_missile_blasts.Item2;
 
             Tuple<Ship.State[], float[]> damaged = ArrayModule.Unzip<Ship.State, float>(ArrayModule.MapIndexed<Ship.State, Tuple<Ship.State, float>>(new Field.DamageShip(onCollision, ship_impulses2), shipsNew));
-            Ship.State[] ships1 = damaged.Item1;
+            Ship.State[] damaged_ships = damaged.Item1;
             float[] field_hitsArr = damaged.Item2;
 
             timers[1].Stop();
             timers[2].Start();
-            for (int index8 = 0; index8 < shipsNew.Length; ++index8)
+            for (int i = 0; i < shipsNew.Length; ++i)
             {
                 // A kill is counted only when health crosses from above 0 to below 0 this frame.
                 // Landing exactly on 0 is not a kill, but Alive still treats it as alive.
-                if (shipsNew[index8].health > 0f && ships1[index8].health < 0f)
+                if (shipsNew[i].health > 0f && damaged_ships[i].health < 0f)
                 {
-                    coop_reporter.RegisterKilled(index8);
-                    deathmatch_reporter.RegisterKill(index8);
+                    coop_reporter.RegisterKilled(i);
+                    deathmatch_reporter.RegisterKill(i);
                 }
             }
-            Ship.State[] respawnedShips = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, V), ships1);
+            Ship.State[] respawnedShips = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, V), damaged_ships);
             float[] cooledHeats = Field.applyCooldown(dt, field._asteroids.heat_rate, field._asteroids.heat_level);
-            AsteroidArrays asteroidArrays0 = field._asteroids;
-            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.num_asteroid_models, asteroidArrays0.pos, asteroidArrays0.speed, asteroidArrays0.wspeed, asteroidArrays0.wpos, asteroidArrays0.bsph, cooledHeats, asteroidArrays0.mass, asteroidArrays0.radius, asteroidArrays0.rank, asteroidArrays0.model_type, asteroidArrays0.heat_rate, asteroidArrays0.color, asteroidArrays0.rank_color);
-            for (int index9 = 0; index9 < respawnedShips.Length; ++index9)
+            AsteroidArrays asteroids = field._asteroids;
+            AsteroidArrays cooled_asteroids = new AsteroidArrays(asteroids.num_asteroid_models, asteroids.pos, asteroids.speed, asteroids.wspeed, asteroids.wpos, asteroids.bsph, cooledHeats, asteroids.mass, asteroids.radius, asteroids.rank, asteroids.model_type, asteroids.heat_rate, asteroids.color, asteroids.rank_color);
+            for (int i = 0; i < respawnedShips.Length; ++i)
             {
-                Ship.State ship = respawnedShips[index9];
+                Ship.State ship = respawnedShips[i];
                 if (ship.laser_on)
-                    Field.applyHeat<Root, Root>(dt, V, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
+                    Field.applyHeat<Root, Root>(dt, V, ship, field._asts_part, cooled_asteroids, field._static_asts_part, field._static_asts);
             }
-            Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), cooledHeats));
-            int[] newAsteroids = new int[array4.Length];
-            for (int index11 = 0; index11 < array4.Length; ++index11)
-                newAsteroids[index11] = array4[index11].fst;
+            Util.Pair<int, float>[] overheated = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), cooledHeats));
+            int[] newAsteroids = new int[overheated.Length];
+            for (int i = 0; i < overheated.Length; ++i)
+                newAsteroids[i] = overheated[i].fst;
             // Fireball hits and overheating are merged, sorted and made unique, so an asteroid hit
             // both ways breaks and scores once.
             int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>(FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
@@ -1260,24 +1260,24 @@ namespace Asteroids
             for (int idx = 0; idx < i_asteroids.Length; ++idx)
             {
                 int at = i_asteroids[idx];
-                Vector3 position = asteroidArrays1.pos[at];
-                Vector3 velocity = asteroidArrays1.speed[at];
+                Vector3 position = cooled_asteroids.pos[at];
+                Vector3 velocity = cooled_asteroids.speed[at];
                 onAsteroidBreak.Invoke(new Tuple<Vector3, Vector3>(position, velocity));
-                coop_reporter.RegisterAsteroid(asteroidArrays1.radius[at]);
+                coop_reporter.RegisterAsteroid(cooled_asteroids.radius[at]);
             }
-            AsteroidArrays asteroidArrays2;
+            AsteroidArrays broken_asteroids;
             // The two index arrays get fresh copies before breaking. The previous state's arrays
             // are then no longer the ones handed to breakAsteroids.
             if (i_asteroids.Length > 0)
-                asteroidArrays2 = new AsteroidArrays(asteroidArrays1.num_asteroid_models, asteroidArrays1.pos, asteroidArrays1.speed, asteroidArrays1.wspeed, asteroidArrays1.wpos, asteroidArrays1.bsph, asteroidArrays1.heat_level, asteroidArrays1.mass, asteroidArrays1.radius, ArrayModule.Copy<int>(asteroidArrays1.rank), ArrayModule.Copy<int>(asteroidArrays1.model_type), asteroidArrays1.heat_rate, asteroidArrays1.color, asteroidArrays1.rank_color);
+                broken_asteroids = new AsteroidArrays(cooled_asteroids.num_asteroid_models, cooled_asteroids.pos, cooled_asteroids.speed, cooled_asteroids.wspeed, cooled_asteroids.wpos, cooled_asteroids.bsph, cooled_asteroids.heat_level, cooled_asteroids.mass, cooled_asteroids.radius, ArrayModule.Copy<int>(cooled_asteroids.rank), ArrayModule.Copy<int>(cooled_asteroids.model_type), cooled_asteroids.heat_rate, cooled_asteroids.color, cooled_asteroids.rank_color);
             else
-                asteroidArrays2 = asteroidArrays1;
+                broken_asteroids = cooled_asteroids;
 
-            FSharpList<int> new_asteroids = Asteroid.breakAsteroids(i_asteroids, asteroidArrays2);
+            FSharpList<int> new_asteroids = Asteroid.breakAsteroids(i_asteroids, broken_asteroids);
             // A non-null tail means the list is not empty. Requeueing new pieces into the
             // collision heaps runs in the background, which is why drains take the heap lock.
             if (new_asteroids.TailOrNull != null)
-                breakInBackground.Invoke(new Field.RequeueBroken(heap_dyn, heap_sta, field, asteroidArrays2, new_asteroids));
+                breakInBackground.Invoke(new Field.RequeueBroken(heap_dyn, heap_sta, field, broken_asteroids, new_asteroids));
 
             foreach (Vector3 fbPlink in fbPlinks)
                 onFireballPlink.Invoke(fbPlink);
@@ -1287,8 +1287,8 @@ namespace Asteroids
 
             // Ship missiles that exploded are cleared after their destroyed events have been sent
             // above, since those events read them from this array.
-            for (int index7 = 0; index7 < explo_ship_missiles.Length; ++index7)
-                missiles[explo_ship_missiles[index7]] = null;
+            for (int i = 0; i < explo_ship_missiles.Length; ++i)
+                missiles[explo_ship_missiles[i]] = null;
 
             Missile.State[] newMissiles;
             // New missiles are spawned only while at least one ship is alive.
@@ -1301,8 +1301,8 @@ namespace Asteroids
             int[] flat_caught = ArrayModule.Concat<int>(powerups_caught_per_ship);
             for (int idx = 0; idx < flat_caught.Length; ++idx)
             {
-                int num = flat_caught[idx];
-                onPowerupCaught.Invoke(field._powerups[num].kind);
+                int caught_idx = flat_caught[idx];
+                onPowerupCaught.Invoke(field._powerups[caught_idx].kind);
             }
             Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), respawnedShips);
             FSharpFunc<int, bool> isCaught;
@@ -1321,39 +1321,39 @@ namespace Asteroids
             timers[3].Start();
             // Movement uses total_time plus dt as the time stamp for requeued collisions, which
             // matches the total_time stored in the returned state.
-            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> tuple4 = Field.moveObjects(V, powerup_mutate, dt, field._total_time + dt, asteroidArrays2, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
-            Ship.State[] shipArray2 = tuple4.Item2;
-            FSharpOption<Missile.State>[] missiles_next = tuple4.Item6;
-            Powerup.State[] powerups_next = tuple4.Item3;
-            Missile.State[] missileStateArray4 = tuple4.Item5;
-            Fireball.State[] fireballStateArray = tuple4.Item4;
-            AsteroidArrays asteroidArrays4 = tuple4.Item1;
-            Camera.CameraState[] cameraStateArray = ArrayModule.MapIndexed<Ship.State, Camera.CameraState>(new Field.UpdateCamera(dt, field, ship_impulses2, field_hitsArr), shipArray2);
+            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> moved = Field.moveObjects(V, powerup_mutate, dt, field._total_time + dt, broken_asteroids, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
+            Ship.State[] ships_next = moved.Item2;
+            FSharpOption<Missile.State>[] missiles_next = moved.Item6;
+            Powerup.State[] powerups_next = moved.Item3;
+            Missile.State[] field_missiles_next = moved.Item5;
+            Fireball.State[] fireballs_next = moved.Item4;
+            AsteroidArrays asteroids_next = moved.Item1;
+            Camera.CameraState[] cameras_next = ArrayModule.MapIndexed<Ship.State, Camera.CameraState>(new Field.UpdateCamera(dt, field, ship_impulses2, field_hitsArr), ships_next);
             timers[3].Stop();
             timers[4].Start();
-            Root root1 = partition.Invoke(asteroidArrays4);
+            Root asts_part = partition.Invoke(asteroids_next);
 
-            Tuple<Util.Timer, float> tuple5;
+            Tuple<Util.Timer, float> countdown_and_period;
             Util.Timer missile_countdown = field._missile_countdown;
             // While the countdown runs it is stepped. When it runs out, a new countdown starts
             // with the period multiplied by missile_period_k. A period of 30 with k 0.9 gives 27.
             if (missile_countdown.item > 0f)
             {
-                tuple5 = new Tuple<Util.Timer, float>(Util.updateTimer(dt, field._missile_countdown), field._missile_period);
+                countdown_and_period = new Tuple<Util.Timer, float>(Util.updateTimer(dt, field._missile_countdown), field._missile_period);
             }
             else
             {
                 float new_missile_period = field._missile_period * missile_period_k;
-                tuple5 = new Tuple<Util.Timer, float>(Util.Timer.NewTimer(new_missile_period), new_missile_period);
+                countdown_and_period = new Tuple<Util.Timer, float>(Util.Timer.NewTimer(new_missile_period), new_missile_period);
             }
-            float new_period = tuple5.Item2;
-            Util.Timer new_countdown = tuple5.Item1;
+            float new_period = countdown_and_period.Item2;
+            Util.Timer new_countdown = countdown_and_period.Item1;
             float[] updatedShockLevels = ArrayModule.MapIndexed<float, float>(new Field.UpdateShock(dt, field_hitsArr), field._shock_levels);
             timers[4].Stop();
 
             Field.checkPrintProf(dt);
 
-            return new Field.State(asteroidArrays4, root1, field._static_asts, field._static_asts_part, shipArray2, missiles_next, fireballStateArray, powerups_next, missileStateArray4, new_countdown, new_period, field._collision_response, field._field_size, cameraStateArray, updatedShockLevels, field._total_time + dt);
+            return new Field.State(asteroids_next, asts_part, field._static_asts, field._static_asts_part, ships_next, missiles_next, fireballs_next, powerups_next, field_missiles_next, new_countdown, new_period, field._collision_response, field._field_size, cameras_next, updatedShockLevels, field._total_time + dt);
         }
         /// <summary>
         /// Lists live missiles fired at ship self by any ship. missiles and ships must be the same
