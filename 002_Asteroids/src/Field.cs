@@ -1658,9 +1658,9 @@ namespace Asteroids
             /// </summary>
             public override int Invoke(int i, BoundingSphere bsph)
             {
-                int num = this.asteroids.rank[i];
-                if (num >= 0)
-                    return this.asteroids.rank[i];
+                int placed_rank = this.asteroids.rank[i];
+                if (placed_rank >= 0)
+                    return placed_rank;
                 if (this.checkSelf.Invoke(bsph))
                 {
                     if (!XNAUtils.Octree.checkIntersection<int>(new Field.BoxTouchesSphere(bsph), new Field.ItemTouchesSphere(this.spheres, bsph), this.octree.contents))
@@ -1760,8 +1760,8 @@ namespace Asteroids
             }
             public override Ship.State Invoke(int i, Ship.Properties props)
             {
-                Ship.State state = Ship.newState(props);
-                return Ship.setPos(this.ship_position.Invoke(i), state);
+                Ship.State ship = Ship.newState(props);
+                return Ship.setPos(this.ship_position.Invoke(i), ship);
             }
         }
         [Serializable]
@@ -2011,8 +2011,8 @@ namespace Asteroids
             /// </summary>
             public override Vector3 Invoke(Vector3 impulses, int idx)
             {
-                BoundingSphere boundingSphere = this.asts.bsph[idx];
-                if (this.ob_sph.Intersects(boundingSphere))
+                BoundingSphere ast_sph = this.asts.bsph[idx];
+                if (this.ob_sph.Intersects(ast_sph))
                 {
                     Vector3 position_b = this.asts.pos[idx];
                     Vector3 velocity_b = this.asts.speed[idx];
@@ -2057,20 +2057,20 @@ namespace Asteroids
             }
             public override FSharpOption<Tuple<int, int>> Invoke(Tuple<int, Fireball.State> tupledArg)
             {
-                int item1 = tupledArg.Item1;
+                int fb_idx = tupledArg.Item1;
                 Fireball.State fb = tupledArg.Item2;
-                FSharpOption<int> fsharpOption1 = Fireball.findHitAsteroid(this.dt, this.static_asts, this.static_asts_part, fb);
-                if (fsharpOption1 != null)
+                FSharpOption<int> static_hit = Fireball.findHitAsteroid(this.dt, this.static_asts, this.static_asts_part, fb);
+                if (static_hit != null)
                 {
-                    int num = fsharpOption1.Value;
+                    int static_idx = static_hit.Value;
                     this.fb_hits_static.contents = true;
-                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(-num - 1, item1));
+                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(-static_idx - 1, fb_idx));
                 }
-                FSharpOption<int> fsharpOption2 = Fireball.findHitAsteroid(this.dt, this.dynamic_asts, this.dynamic_asts_part, fb);
-                if (fsharpOption2 != null)
+                FSharpOption<int> dynamic_hit = Fireball.findHitAsteroid(this.dt, this.dynamic_asts, this.dynamic_asts_part, fb);
+                if (dynamic_hit != null)
                 {
-                    int num1 = fsharpOption2.Value;
-                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(num1, item1));
+                    int dynamic_idx = dynamic_hit.Value;
+                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(dynamic_idx, fb_idx));
                 }
                 return null;
             }
@@ -2181,20 +2181,20 @@ namespace Asteroids
             /// </summary>
             public override bool Invoke(Fireball.State fb)
             {
-                float num1 = WarpCoord.distSq(this.V, this.m.ship.physx.pos, fb.pos);
-                float num2 = this.m.ship.props.radius + fb.radius;
-                if (num1 < num2 * num2)
+                float dist_sq = WarpCoord.distSq(this.V, this.m.ship.physx.pos, fb.pos);
+                float radii = this.m.ship.props.radius + fb.radius;
+                if (dist_sq < radii * radii)
                     return true;
-                float num3 = fb.speed.Length();
-                Vector3 vector3_1 = fb.speed / num3;
-                float num4 = num3 * this.dt;
-                Ray ray = new Ray(fb.pos, vector3_1);
+                float speed = fb.speed.Length();
+                Vector3 direction = fb.speed / speed;
+                float reach = speed * this.dt;
+                Ray ray = new Ray(fb.pos, direction);
 
-                FSharpOption<float> fsharpOption = Util.toFSharpOption<float>(ray.Intersects(this.sph));
-                if (fsharpOption != null)
+                FSharpOption<float> hit = Util.toFSharpOption<float>(ray.Intersects(this.sph));
+                if (hit != null)
                 {
-                    float num5 = fsharpOption.Value;
-                    return num5 <= num4;
+                    float hit_dist = hit.Value;
+                    return hit_dist <= reach;
                 }
                 else
                     return false;
@@ -2299,8 +2299,8 @@ namespace Asteroids
                 {
                     switch (Laser.getHit(this.V, this.static_asts, this.dynamic_asts, this.missiles, ship.physx.pos, ship.direction))
                     {
-                        case Laser.LaserHit.Missile local:
-                            int missile = local.item;
+                        case Laser.LaserHit.Missile hit:
+                            int missile = hit.item;
                             return Field.appendTo<int>(missile, collided_missiles);
                         default:
                             return collided_missiles;
@@ -2352,16 +2352,15 @@ namespace Asteroids
             /// </summary>
             public override Powerup.State Invoke(int i, Powerup.State pwr)
             {
-                Vector3 vector3_1 = this.pwr_imps[i];
-                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector3_1, Vector3.Zero))
+                Vector3 impulse = this.pwr_imps[i];
+                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(impulse, Vector3.Zero))
                     return pwr;
-                HeavyObject.State state1 = pwr.physx.ApplyCenterImpulse(vector3_1);
-                Powerup.State state2 = pwr;
-                FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(state1);
+                HeavyObject.State pushed_physx = pwr.physx.ApplyCenterImpulse(impulse);
+                FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(pushed_physx);
                 FSharpOption<float> maybeAge = null;
                 FSharpOption<float> maybeRadius = null;
                 FSharpOption<bool> maybeHidden = null;
-                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.physx), Operators.DefaultArg<float>(maybeAge, state2.age), state2.kind, Operators.DefaultArg<float>(maybeRadius, state2.radius), Operators.DefaultArg<bool>(maybeHidden, state2.hidden));
+                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, pwr.physx), Operators.DefaultArg<float>(maybeAge, pwr.age), pwr.kind, Operators.DefaultArg<float>(maybeRadius, pwr.radius), Operators.DefaultArg<bool>(maybeHidden, pwr.hidden));
             }
         }
         [Serializable]
@@ -2378,20 +2377,20 @@ namespace Asteroids
                 if (m.is_detonating)
                 {
                     int length = ships_and_impulses.Length;
-                    Tuple<Ship.State, Vector3>[] tupleArray = new Tuple<Ship.State, Vector3>[length];
-                    int index1 = 0;
-                    int index2 = length - 1;
-                    if (index2 >= index1)
+                    Tuple<Ship.State, Vector3>[] blasted = new Tuple<Ship.State, Vector3>[length];
+                    int i = 0;
+                    int last = length - 1;
+                    if (last >= i)
                     {
                         do
                         {
-                            Tuple<Ship.State, Vector3> tuple1 = ships_and_impulses[index1];
-                            tupleArray[index1] = Field.blastShip(this.V, m, tuple1.Item1, tuple1.Item2);
-                            ++index1;
+                            Tuple<Ship.State, Vector3> ship_and_impulse = ships_and_impulses[i];
+                            blasted[i] = Field.blastShip(this.V, m, ship_and_impulse.Item1, ship_and_impulse.Item2);
+                            ++i;
                         }
-                        while (index1 != index2 + 1);
+                        while (i != last + 1);
                     }
-                    return tupleArray;
+                    return blasted;
                 }
                 else
                     return ships_and_impulses;
@@ -2500,22 +2499,22 @@ namespace Asteroids
             {
                 switch (cmd)
                 {
-                    case Missile.Control.Steer local:
-                        Ship.Control control = local.item;
-                        Missile.State state1 = new Missile.State(m.props, Ship.sendControl(control, m.ship), m.fuel, m.is_detonating);
-                        Missile.Properties properies1 = state1.props;
-                        Ship.State state = state1.ship;
-                        float num1;
+                    case Missile.Control.Steer steer:
+                        Ship.Control control = steer.item;
+                        Missile.State steered = new Missile.State(m.props, Ship.sendControl(control, m.ship), m.fuel, m.is_detonating);
+                        Missile.Properties props = steered.props;
+                        Ship.State ship = steered.ship;
+                        float fuel;
                         switch (control)
                         {
-                            case Ship.Control.Forward local0:
-                                num1 = state1.fuel - Math.Abs(local0.item) * this.dt;
+                            case Ship.Control.Forward forward:
+                                fuel = steered.fuel - Math.Abs(forward.item) * this.dt;
                                 break;
                             default:
-                                num1 = state1.fuel;
+                                fuel = steered.fuel;
                                 break;
                         }
-                        return new Missile.State(properies1, state, num1, state1.is_detonating);
+                        return new Missile.State(props, ship, fuel, steered.is_detonating);
                     default:
                         return new Missile.State(m.props, m.ship, m.fuel, true);
                 }
@@ -2559,8 +2558,8 @@ namespace Asteroids
                     case Ship.MissileTriggerState.Tags.Ready:
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                     case Ship.MissileTriggerState.Tags.Launching:
-                        int self = ((Ship.MissileTriggerState.Launching)trigger).item;
-                        return Field.launchMissile(this.ships, i, self, (Unit)null);
+                        int launch_target = ((Ship.MissileTriggerState.Launching)trigger).item;
+                        return Field.launchMissile(this.ships, i, launch_target, (Unit)null);
                     case Ship.MissileTriggerState.Tags.Fired:
                         // A Fired trigger without a missile means the missile was removed, so the
                         // trigger becomes ready again.
@@ -2576,8 +2575,8 @@ namespace Asteroids
                         if (maybeMissile == null)
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, null);
                         Missile.State detonated = maybeMissile.Value;
-                        Missile.State state1 = new Missile.State(detonated.props, detonated.ship, detonated.fuel, true);
-                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(state1));
+                        Missile.State detonating = new Missile.State(detonated.props, detonated.ship, detonated.fuel, true);
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(detonating));
                     default:
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(trigger, null);
                 }
@@ -2674,8 +2673,7 @@ namespace Asteroids
             /// </summary>
             public override bool Invoke(Util.Pair<int, float> p)
             {
-                float num = p.snd;
-                return num >= 1f;
+                return p.snd >= 1f;
             }
         }
         [Serializable]
@@ -2748,8 +2746,7 @@ namespace Asteroids
             }
             public override bool Invoke(Ship.State ship)
             {
-                float num = ship.health;
-                return num >= 0f;
+                return ship.health >= 0f;
             }
         }
         internal class ApplyCaught : OptimizedClosures.FSharpFunc<int, Ship.State, Ship.State>
@@ -2815,12 +2812,11 @@ namespace Asteroids
             {
                 if (this.pred_caught.Invoke(i))
                 {
-                    Powerup.State state = pwr;
                     FSharpOption<HeavyObject.State> maybeHO = null;
                     FSharpOption<float> maybeAge = null;
                     FSharpOption<float> maybeRadius = null;
                     FSharpOption<bool> maybeHidden = FSharpOption<bool>.Some(true);
-                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.physx), Operators.DefaultArg<float>(maybeAge, state.age), state.kind, Operators.DefaultArg<float>(maybeRadius, state.radius), Operators.DefaultArg<bool>(maybeHidden, state.hidden));
+                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, pwr.physx), Operators.DefaultArg<float>(maybeAge, pwr.age), pwr.kind, Operators.DefaultArg<float>(maybeRadius, pwr.radius), Operators.DefaultArg<bool>(maybeHidden, pwr.hidden));
                 }
                 else
                     return pwr;
@@ -2856,9 +2852,9 @@ namespace Asteroids
                 {
                     switch (cameraState)
                     {
-                        case Camera.CameraState.Shaking local:
-                            FSharpFunc<float, Camera.CameraState> local_update = local.item2;
-                            return local_update.Invoke(this.dt);
+                        case Camera.CameraState.Shaking shaking:
+                            FSharpFunc<float, Camera.CameraState> shake_step = shaking.item2;
+                            return shake_step.Invoke(this.dt);
                         default:
                             return cameraState;
                     }
@@ -2880,11 +2876,11 @@ namespace Asteroids
             /// </summary>
             public override float Invoke(int i, float shock_level)
             {
-                float num = shock_level - this.dt * 0.33f + this.health_hits[i];
-                if (num < 0f)
+                float new_level = shock_level - this.dt * 0.33f + this.health_hits[i];
+                if (new_level < 0f)
                     return 0.0f;
                 else
-                    return num;
+                    return new_level;
             }
         }
         [Serializable]
