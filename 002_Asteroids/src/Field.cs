@@ -1701,7 +1701,7 @@ namespace Asteroids
             internal OriginPosition()
             {
             }
-            public override Vector3 Invoke(int _arg8)
+            public override Vector3 Invoke(int idx)
             {
                 return Vector3.Zero;
             }
@@ -2055,10 +2055,10 @@ namespace Asteroids
                 this.dynamic_asts_part = dynamic_asts_part;
                 this.fb_hits_static = fb_hits_static;
             }
-            public override FSharpOption<Tuple<int, int>> Invoke(Tuple<int, Fireball.State> tupledArg)
+            public override FSharpOption<Tuple<int, int>> Invoke(Tuple<int, Fireball.State> indexed_fireball)
             {
-                int fb_idx = tupledArg.Item1;
-                Fireball.State fb = tupledArg.Item2;
+                int fb_idx = indexed_fireball.Item1;
+                Fireball.State fb = indexed_fireball.Item2;
                 FSharpOption<int> static_hit = Fireball.findHitAsteroid(this.dt, this.static_asts, this.static_asts_part, fb);
                 if (static_hit != null)
                 {
@@ -2474,10 +2474,10 @@ namespace Asteroids
                     Vector3 position = this.pos[idx];
                     Vector3 velocity = this.asts.speed[idx];
                     float r = this.asts.radius[idx];
-                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
-                    FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.asts, idx, position, velocity), r, this.t0);
-                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
-                    return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.static_asts, idx, position, velocity), r, this.t0);
+                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> update_excluded = Asteroid.updateOneExcludedCollisionHeap;
+                    FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(update_excluded, this.heap_dyn, this.asts, idx, position, velocity), r, this.t0);
+                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> update_included = Asteroid.updateOneIncludedCollisionHeap;
+                    return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(update_included, this.heap_sta, this.static_asts, idx, position, velocity), r, this.t0);
                 }
                 else
                     return (Unit)null;
@@ -2710,10 +2710,10 @@ namespace Asteroids
                 Vector3 position = this.dynamic_asts.pos[idx];
                 Vector3 velocity = this.dynamic_asts.speed[idx];
                 float radius = this.dynamic_asts.radius[idx];
-                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
-                FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.dynamic_asts, idx, position, velocity), radius, this.field._total_time);
-                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
-                return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.field._static_asts, idx, position, velocity), radius, this.field._total_time);
+                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> update_excluded = Asteroid.updateOneExcludedCollisionHeap;
+                FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(update_excluded, this.heap_dyn, this.dynamic_asts, idx, position, velocity), radius, this.field._total_time);
+                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> update_included = Asteroid.updateOneIncludedCollisionHeap;
+                return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(update_included, this.heap_sta, this.field._static_asts, idx, position, velocity), radius, this.field._total_time);
             }
         }
         [Serializable]
