@@ -222,7 +222,7 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
         public static Field.State newField(FSharpFunc<AsteroidArrays, Root> partition_stat, FSharpFunc<AsteroidArrays, Root> partition_dyn, float field_size, float max_speed, float collision_response, Asteroid.Properties asteroid_props, int num_asteroids, int num_max, int rank, int num_asts_models, Asteroid.Properties static_ast_props, int num_static_asts, int num_static_asts_models, Ship.Properties[] ship_props, Powerup.Setup powerups_setup, bool has_repair_powerups, float missile_countdown)
         {
-            Vector3 vector = new Vector3(field_size, field_size, field_size);
+            Vector3 field_vec = new Vector3(field_size, field_size, field_size);
             FSharpFunc<Unit, Vector3> no_speed = new Field.ZeroSpeed();
             FSharpFunc<Unit, Vector3> no_rot_speed = new Field.ZeroRotSpeed();
             FSharpFunc<int, Vector3> ship_position;
@@ -234,7 +234,7 @@ namespace Asteroids
                     ship_position = new Field.OriginPosition();
                     break;
                 case 1:
-                    ship_position = new Field.TwoShipPositions(vector);
+                    ship_position = new Field.TwoShipPositions(field_vec);
                     break;
                 case 2:
                 case 3:
@@ -252,9 +252,9 @@ namespace Asteroids
             Vector3 static_color = static_ast_props.colors[static_ast_props.colors.Length - 1].ToVector3();
             // Static asteroids are placed first with rank 0, because the moving ones are then
             // checked against their spheres.
-            AsteroidArrays static_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, vector, 0, num_static_asts_models, num_static_asts, num_static_asts, new Field.StaticMass(static_ast_props), new Field.StaticRadius(static_ast_props), new Field.StaticColor(static_color), no_speed, no_rot_speed, new Field.StaticPlacementCheck(field_size, ships_bspheres), check);
+            AsteroidArrays static_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, field_vec, 0, num_static_asts_models, num_static_asts, num_static_asts, new Field.StaticMass(static_ast_props), new Field.StaticRadius(static_ast_props), new Field.StaticColor(static_color), no_speed, no_rot_speed, new Field.StaticPlacementCheck(field_size, ships_bspheres), check);
             Vector3 dynamic_color = asteroid_props.colors[asteroid_props.colors.Length - 1].ToVector3();
-            AsteroidArrays dynamic_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, vector, rank, num_asts_models, num_asteroids, num_max, new Field.DynamicMass(asteroid_props), new Field.DynamicRadius(asteroid_props), new Field.DynamicColor(dynamic_color), new Field.RandomSpeed(max_speed), new Field.RandomRotSpeed(), new Field.DynamicPlacementCheck(field_size, ships_bspheres, static_asteroids), check);
+            AsteroidArrays dynamic_asteroids = Field.createAsteroids<FSharpFunc<BoundingSphere, FSharpFunc<BoundingSphere, bool>>>(field_size, field_vec, rank, num_asts_models, num_asteroids, num_max, new Field.DynamicMass(asteroid_props), new Field.DynamicRadius(asteroid_props), new Field.DynamicColor(dynamic_color), new Field.RandomSpeed(max_speed), new Field.RandomRotSpeed(), new Field.DynamicPlacementCheck(field_size, ships_bspheres, static_asteroids), check);
 
             // Forces a full collection after the large set-up allocations, before play starts.
             GC.Collect();
@@ -277,9 +277,9 @@ namespace Asteroids
 
             FSharpOption<Missile.State>[] ship_missiles = ArrayModule.Create<FSharpOption<Missile.State>>(ships.Length, null);
             Fireball.State[] fireballs = new Fireball.State[0];
-            Powerup.State[] powerupStateArray1 = powerups_setup.init_func.Invoke(field_size);
+            Powerup.State[] initial_powerups = powerups_setup.init_func.Invoke(field_size);
             // Full-shield powerups are removed when repair powerups are turned off.
-            Powerup.State[] powerups = !has_repair_powerups ? ArrayModule.Filter<Powerup.State>(new Field.NotFullShield(), powerupStateArray1) : powerupStateArray1;
+            Powerup.State[] powerups = !has_repair_powerups ? ArrayModule.Filter<Powerup.State>(new Field.NotFullShield(), initial_powerups) : initial_powerups;
             Missile.State[] missiles = new Missile.State[0];
             Util.Timer countdown = Util.Timer.NewTimer(missile_countdown);
             Camera.CameraState[] cameras = new Camera.CameraState[ships.Length];
@@ -301,15 +301,15 @@ namespace Asteroids
             {
                 if (i_items >= len)
                     return shift;
-                bool flag;
+                bool keep_item;
                 if (!(i_idxs < ordered.Length))
-                    flag = true;
+                    keep_item = true;
                 else
-                    flag = i_items < ordered[i_idxs];
+                    keep_item = i_items < ordered[i_idxs];
 
                 // The next item is kept when all listed indices are used up or the next listed
                 // index lies ahead of it.
-                if (flag)
+                if (keep_item)
                 {
                     result[i_items - shift] = items[i_items];
                     i_items = i_items + 1;
@@ -339,48 +339,47 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static a[] removeFrom<a>(IEnumerable<int> idxs, a[] items)
         {
-            int[] array1 = ArrayModule.OfSeq<int>(idxs);
-            ArrayModule.SortInPlaceWith<int>(new Field.IntCompare(), array1);
+            int[] sorted_idxs = ArrayModule.OfSeq<int>(idxs);
+            ArrayModule.SortInPlaceWith<int>(new Field.IntCompare(), sorted_idxs);
             int length = items.GetLength(0);
-            a[] array2 = ArrayModule.ZeroCreate<a>(length);
-            int num1 = Field.copyExcluding<a>(items, array1, length, array2, 0, 0, 0);
+            a[] kept = ArrayModule.ZeroCreate<a>(length);
+            int removed = Field.copyExcluding<a>(items, sorted_idxs, length, kept, 0, 0, 0);
             // Kept length minus one. With 5 items and 2 removed this is 2, so the copy below moves
             // elements 0..2.
-            FSharpOption<int> some = FSharpOption<int>.Some(length - num1 - 1);
-            int num2 = some.Value;
-            a[] array3 = ArrayModule.ZeroCreate<a>(num2 - 0 + 1);
-            int index1 = num2 - 0;
-            // When every item was removed, index1 is -1 and the empty array above is returned as
+            int last = length - removed - 1;
+            a[] result = ArrayModule.ZeroCreate<a>(last + 1);
+            int i = last;
+            // When every item was removed, i is -1 and the empty array above is returned as
             // is.
-            if (index1 >= 0)
+            if (i >= 0)
             {
                 do
                 {
-                    array3[index1] = array2[0 + index1];
-                    --index1;
+                    result[i] = kept[i];
+                    --i;
                 }
-                while (index1 >= 0);
+                while (i >= 0);
             }
-            return array3;
+            return result;
         }
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static a[] appendTo<a>(a item, a[] items)
         {
             int length = items.GetLength(0);
-            a[] array1 = ArrayModule.ZeroCreate<a>(length + 1);
-            int index1 = 0;
-            int index2 = length - 1;
-            if (index2 >= index1)
+            a[] result = ArrayModule.ZeroCreate<a>(length + 1);
+            int i = 0;
+            int last = length - 1;
+            if (last >= i)
             {
                 do
                 {
-                    array1[index1] = items[index1];
-                    ++index1;
+                    result[i] = items[i];
+                    ++i;
                 }
-                while (index1 != index2 + 1);
+                while (i != last + 1);
             }
-            array1[length] = item;
-            return array1;
+            result[length] = item;
+            return result;
         }
         /// <summary>
         /// Sums collision impulses against all asteroids in partition boxes touched by the sphere.
@@ -388,10 +387,9 @@ namespace Asteroids
         /// </summary>
         internal static Vector3 impulseFromPartition<a>(FSharpFunc<a, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, Vector3>>>> collision_fun, a ob, BoundingSphere ob_sph, AsteroidArrays asts, Root partition)
         {
-            BoundingSphere boundingSphere = ob_sph;
-            List<NodeData> boxes = SpacePartitioning.intersectingBoxesOf(boundingSphere.Center, boundingSphere.Radius, partition);
-            int[] array = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), boxes));
-            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, boundingSphere), Vector3.Zero, array);
+            List<NodeData> boxes = SpacePartitioning.intersectingBoxesOf(ob_sph.Center, ob_sph.Radius, partition);
+            int[] candidates = ArrayModule.Concat<int>(SeqModule.Map<NodeData, int[]>(new Field.NodeItems(partition), boxes));
+            return SeqModule.Fold<int, Vector3>(new Field.AccumulateImpulse<a>(collision_fun, ob, asts, ob_sph), Vector3.Zero, candidates);
         }
         internal static bool earlierMilestone(CollisionMilestone cm1, CollisionMilestone cm2)
         {
@@ -405,43 +403,42 @@ namespace Asteroids
         {
             while (true)
             {
-                int num1 = idx * 2 + 1;
-                int num2 = num1 + 1;
-                int num3;
+                int left = idx * 2 + 1;
+                int right = left + 1;
+                int earliest;
                 // idx has no children in the live range, so nothing moves.
-                if (num1 >= last)
+                if (left >= last)
                 {
-                    num3 = idx;
+                    earliest = idx;
                 }
-                else if (num2 >= last)
+                else if (right >= last)
                 {
-                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[num1]))
-                        num3 = idx;
+                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[left]))
+                        earliest = idx;
                     else
-                        num3 = num1;
+                        earliest = left;
                 }
-                else if (Field.earlierMilestone(heap.arr[idx], heap.arr[num1]))
+                else if (Field.earlierMilestone(heap.arr[idx], heap.arr[left]))
                 {
-                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[num2]))
-                        num3 = idx;
+                    if (Field.earlierMilestone(heap.arr[idx], heap.arr[right]))
+                        earliest = idx;
                     else
-                        num3 = num2;
+                        earliest = right;
                 }
-                else if (Field.earlierMilestone(heap.arr[num1], heap.arr[num2]))
+                else if (Field.earlierMilestone(heap.arr[left], heap.arr[right]))
                 {
-                    num3 = num1;
+                    earliest = left;
                 }
                 else
                 {
-                    num3 = num2;
+                    earliest = right;
                 }
-                int num4 = num3;
                 // The parent is already earlier than both children, so the heap is valid from here
                 // down.
-                if (num4 == idx)
+                if (earliest == idx)
                     break;
-                Talvafen.Heap.swap<CollisionMilestone>(heap, idx, num4);
-                idx = num4;
+                Talvafen.Heap.swap<CollisionMilestone>(heap, idx, earliest);
+                idx = earliest;
             }
         }
         /// <summary>
@@ -459,39 +456,37 @@ namespace Asteroids
                 CollisionMilestone first = heap.arr[0];
                 if (!(first.time <= t))
                     break;
-                CollisionMilestone tupledArg = heap.arr[0];
                 // The root is replaced by the last element and the count is shrunk before sifting,
                 // so siftDown compares only live entries.
-                int num = heap.count - 1;
-                heap.arr[0] = heap.arr[num];
-                heap.count = num;
-                Field.siftDown(heap, num, 0);
-                bool flag1;
+                int last = heap.count - 1;
+                heap.arr[0] = heap.arr[last];
+                heap.count = last;
+                Field.siftDown(heap, last, 0);
+                bool both_in_play;
                 // A negative rank marks an asteroid slot that is not in play. Such pairs are dropped
                 // without a collision test.
-                if (!(asts1.rank[tupledArg.idx1] < 0))
-                    flag1 = asts2.rank[tupledArg.idx2] >= 0;
+                if (!(asts1.rank[first.idx1] < 0))
+                    both_in_play = asts2.rank[first.idx2] >= 0;
                 else
-                    flag1 = false;
-                if (flag1)
+                    both_in_play = false;
+                if (both_in_play)
                 {
-                    Vector3 position_a = asts1.pos[tupledArg.idx1];
-                    Vector3 velocity_a = asts1.speed[tupledArg.idx1];
-                    float radius_a = asts1.radius[tupledArg.idx1];
-                    Vector3 position_b = asts2.pos[tupledArg.idx2];
-                    Vector3 velocity_b = asts2.speed[tupledArg.idx2];
-                    float radius_b = asts2.radius[tupledArg.idx2];
+                    Vector3 position_a = asts1.pos[first.idx1];
+                    Vector3 velocity_a = asts1.speed[first.idx1];
+                    float radius_a = asts1.radius[first.idx1];
+                    Vector3 position_b = asts2.pos[first.idx2];
+                    Vector3 velocity_b = asts2.speed[first.idx2];
+                    float radius_b = asts2.radius[first.idx2];
                     // The milestone is only a prediction, so the spheres are tested again at their
                     // current positions and speeds before any impulse is made.
                     if (Util.checkCollision_Spheres(position_a, radius_a, velocity_a, position_b, radius_b, velocity_b))
                     {
-                        float mass_a = asts1.mass[tupledArg.idx1];
-                        float mass_b = asts2.mass[tupledArg.idx2];
-                        Tuple<Vector3, Vector3> tuple = Collision.collide_AA(response, position_a, velocity_a, mass_a, position_b, velocity_b, mass_b);
-                        Vector3 item = tuple.Item1;
+                        float mass_a = asts1.mass[first.idx1];
+                        float mass_b = asts2.mass[first.idx2];
+                        Vector3 impulse_a = Collision.collide_AA(response, position_a, velocity_a, mass_a, position_b, velocity_b, mass_b).Item1;
                         // Only the first asteroid's impulse is kept. The pair is expected to be
                         // queued from the other side as well if the second one should react.
-                        impulses = FSList.Cons(new Util.Pair<int, Vector3>(tupledArg.idx1, item), impulses);
+                        impulses = FSList.Cons(new Util.Pair<int, Vector3>(first.idx1, impulse_a), impulses);
                     }
                 }
             }
@@ -547,13 +542,12 @@ namespace Asteroids
         /// </summary>
         internal static FSharpOption<int> missileHit(Vector3 V, float dt, Root static_asts_part, AsteroidArrays static_asts, Root dynamic_asts_part, AsteroidArrays dynamic_asts, Fireball.State[] fireballs, int i, Missile.State m)
         {
-            BoundingSphere boundingSphere = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
-            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.MissileCollision(), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, m.ship, boundingSphere);
+            BoundingSphere missile_sph = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
+            Vector3 impulse = Field.computeImpulse<Ship.State>(new Field.MissileCollision(), static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, m.ship, missile_sph);
 
-            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(impulse, Vector3.Zero))
             {
-                BoundingSphere boundingSphere1 = new BoundingSphere(m.ship.physx.pos, m.ship.props.radius);
-                if (ArrayModule.Exists<Fireball.State>(new Field.FireballHitsMissile(V, dt, m, boundingSphere1), fireballs))
+                if (ArrayModule.Exists<Fireball.State>(new Field.FireballHitsMissile(V, dt, m, missile_sph), fireballs))
                     return FSharpOption<int>.Some(i);
                 else
                     return null;
@@ -572,48 +566,46 @@ namespace Asteroids
             timers[6].Start();
             timers[6].Stop();
             Vector3[] impulses = new Vector3[ships.Length];
-            for (int index1 = 0; index1 < ships.Length; ++index1)
-                impulses[index1] = Field.shipAsteroidImpulse(ast_response, ship_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, ships[index1]);
-            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> pairList = new List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>();
-            for (int index3 = 0; index3 < fireballs.Length; ++index3)
+            for (int i = 0; i < ships.Length; ++i)
+                impulses[i] = Field.shipAsteroidImpulse(ast_response, ship_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, ships[i]);
+            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> fireballShipHits = new List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>();
+            for (int fireballIdx = 0; fireballIdx < fireballs.Length; ++fireballIdx)
             {
-                Fireball.State fireball = fireballs[index3];
-                for (int index4 = 0; index4 < ships.Length; ++index4)
+                Fireball.State fireball = fireballs[fireballIdx];
+                for (int shipIdx = 0; shipIdx < ships.Length; ++shipIdx)
                 {
-                    Ship.State ship = ships[index4];
-                    FSharpOption<Vector3> fsharpOption = Util.checkFastCollision(dt, ship.physx.pos, ship.physx.speed, ship.props.radius, fireball.pos, fireball.speed, fireball.radius);
-                    if (fsharpOption != null)
+                    Ship.State ship = ships[shipIdx];
+                    FSharpOption<Vector3> hit = Util.checkFastCollision(dt, ship.physx.pos, ship.physx.speed, ship.props.radius, fireball.pos, fireball.speed, fireball.radius);
+                    if (hit != null)
                     {
-                        Vector3 vector = fsharpOption.Value;
+                        Vector3 hitPoint = hit.Value;
                         // A fireball hit is reported as a shot from the fireball's owner on ship
-                        // index4 before the push is added.
-                        deathmatch_reporter.RegisterShot(fireball.owner, index4);
+                        // shipIdx before the push is added.
+                        deathmatch_reporter.RegisterShot(fireball.owner, shipIdx);
                         // The fireball is treated as a body of mass 5 for the push.
-                        Vector3 b = Collision.collide_gen(ship_response, ship.physx.pos, ship.physx.speed, ship.props.physx.mass, vector, fireball.speed, 5f);
-                        impulses[index4] = impulses[index4] + b;
-                        Vector3 hp = ship.physx.speed;
-                        Util.Pair<Vector3, Vector3> cp = new Util.Pair<Vector3, Vector3>(vector, hp);
-                        pairList.Add(new Util.Pair<int, Util.Pair<Vector3, Vector3>>(index3, cp));
+                        Vector3 push = Collision.collide_gen(ship_response, ship.physx.pos, ship.physx.speed, ship.props.physx.mass, hitPoint, fireball.speed, 5f);
+                        impulses[shipIdx] = impulses[shipIdx] + push;
+                        fireballShipHits.Add(new Util.Pair<int, Util.Pair<Vector3, Vector3>>(fireballIdx, new Util.Pair<Vector3, Vector3>(hitPoint, ship.physx.speed)));
                     }
                 }
             }
-            for (int asteroidHit = 0; asteroidHit < ships.Length; ++asteroidHit)
+            for (int i = 0; i < ships.Length; ++i)
             {
-                Ship.State ship1 = ships[asteroidHit];
-                for (int index4 = asteroidHit + 1; index4 < ships.Length; ++index4)
+                Ship.State ship1 = ships[i];
+                for (int j = i + 1; j < ships.Length; ++j)
                 {
-                    Ship.State ship2 = ships[index4];
+                    Ship.State ship2 = ships[j];
                     if (Util.checkFastCollision(dt, ship1.physx.pos, ship1.physx.speed, ship1.props.radius, ship2.physx.pos, ship2.physx.speed, ship2.props.radius) != null)
                     {
-                        Vector3 vector3_1 = Collision.collide_gen(ship_response, ship1.physx.pos, ship1.physx.speed,
+                        Vector3 impulse1 = Collision.collide_gen(ship_response, ship1.physx.pos, ship1.physx.speed,
                                                                   ship1.props.physx.mass, ship2.physx.pos, ship2.physx.speed,
                                                                   ship2.props.physx.mass);
                         // The second ship gets an opposite impulse scaled by the mass ratio. With
                         // masses 2 and 4 and a first impulse of (1,0,0), the second gets
                         // (-0.5,0,0).
-                        Vector3 vector3_2 = -vector3_1 * ship1.props.physx.mass / ship2.props.physx.mass;
-                        impulses[asteroidHit] = impulses[asteroidHit] + vector3_1;
-                        impulses[index4] = impulses[index4] + vector3_2;
+                        Vector3 impulse2 = -impulse1 * ship1.props.physx.mass / ship2.props.physx.mass;
+                        impulses[i] = impulses[i] + impulse1;
+                        impulses[j] = impulses[j] + impulse2;
                     }
                 }
             }
@@ -630,20 +622,20 @@ namespace Asteroids
             if (hitStatic.contents)
             {
                 plinks = new List<Vector3>();
-                for (int index4 = 0; index4 < fireballsOnAsteroids.Length; ++index4)
+                for (int hitIdx = 0; hitIdx < fireballsOnAsteroids.Length; ++hitIdx)
                 {
-                    int asteroidHit = asteroidHits[index4];
+                    int asteroidHit = asteroidHits[hitIdx];
                     if (asteroidHit < 0)
                     {
-                        int fireballIdx = fireballsOnAsteroids[index4];
+                        int fireballIdx = fireballsOnAsteroids[hitIdx];
                         // Undoes the -index-1 encoding. -1 gives 0, and -5 gives 4.
                         int staticIdx = -(asteroidHit + 1);
-                        BoundingSphere boundingSphere = static_asts.bsph[staticIdx];
+                        BoundingSphere staticSphere = static_asts.bsph[staticIdx];
                         Vector3 direction = fireballs[fireballIdx].speed;
                         direction.Normalize();
                         Ray ray = new Ray(fireballs[fireballIdx].pos - Vector3.Multiply(direction, 100f), direction);
 
-                        float? rayDistance = ray.Intersects(boundingSphere);
+                        float? rayDistance = ray.Intersects(staticSphere);
 
                         // When the ray misses the sphere, the point one radius back along the
                         // flight direction from the fireball is used instead.
@@ -653,7 +645,7 @@ namespace Asteroids
                         }
                         else
                         {
-                            plinks.Add(fireballs[fireballIdx].pos - Vector3.Multiply(direction, boundingSphere.Radius));
+                            plinks.Add(fireballs[fireballIdx].pos - Vector3.Multiply(direction, staticSphere.Radius));
                         }
                     }
                 }
@@ -663,31 +655,31 @@ namespace Asteroids
             // Only non-negative entries, the dynamic asteroids, go on to be broken.
             int[] toExplode = ArrayModule.Filter<int>(new Field.IsDynamicHit(), asteroidHits);
             Vector3[] pwr_imps = new Vector3[powerups.Length];
-            for (int index8 = 0; index8 < powerups.Length; ++index8)
-                pwr_imps[index8] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[index8]);
+            for (int i = 0; i < powerups.Length; ++i)
+                pwr_imps[i] = Field.powerupAsteroidImpulse(powerup_response, static_asts_part, static_asts, dynamic_asts_part, dynamic_asts, powerups[i]);
             int[][] powerups_caught_per_ship = new int[ships.Length][];
-            for (int index10 = 0; index10 < ships.Length; ++index10)
-                powerups_caught_per_ship[index10] = Field.caughtPowerups(powerups, ships[index10]);
+            for (int i = 0; i < ships.Length; ++i)
+                powerups_caught_per_ship[i] = Field.caughtPowerups(powerups, ships[i]);
             FSharpFunc<int, FSharpFunc<Missile.State, FSharpOption<int>>> checkMissile = new Field.CheckMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs);
             int[] missileHits = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepHit(), ArrayModule.MapIndexed<Missile.State, FSharpOption<int>>(checkMissile, missiles));
             int[] explo_ship_missiles = ArrayModule.Choose<FSharpOption<int>, int>(new Field.KeepShipMissileHit(), ArrayModule.MapIndexed<FSharpOption<Missile.State>, FSharpOption<int>>(new Field.CheckShipMissile(V, dt, static_asts, static_asts_part, dynamic_asts, dynamic_asts_part, fireballs), ship_missiles));
             int[] explo_missiles = Field.laserHitMissiles(V, static_asts, dynamic_asts, ships, missiles, missileHits);
-            Tuple<Vector3[], int[][]> tuple1 = new Tuple<Vector3[], int[][]>(pwr_imps, powerups_caught_per_ship);
-            Tuple<int[]> tuple2 = new Tuple<int[]>(explo_ship_missiles);
-            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(toExplode, impulses, fireballsOnAsteroids, plinks, pairList, tuple1, explo_missiles, tuple2);
+            Tuple<Vector3[], int[][]> powerupResults = new Tuple<Vector3[], int[][]>(pwr_imps, powerups_caught_per_ship);
+            Tuple<int[]> shipMissileResults = new Tuple<int[]>(explo_ship_missiles);
+            return new Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>>(toExplode, impulses, fireballsOnAsteroids, plinks, fireballShipHits, powerupResults, explo_missiles, shipMissileResults);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1 })]
         public static void applyHeat<a, b>(float dt, Vector3 V, Ship.State ship, a part, AsteroidArrays asts, b static_part, AsteroidArrays static_asts)
         {
             switch (Laser.getHit(V, static_asts, asts, new Missile.State[0], ship.physx.pos, ship.direction))
             {
-                case Laser.LaserHit.DynamicAsteroid local:
-                    int index = local.item;
-                    float num1 = asts.heat_level[index];
-                    float num2 = asts.heat_rate[index];
+                case Laser.LaserHit.DynamicAsteroid hit:
+                    int index = hit.item;
+                    float heat_level = asts.heat_level[index];
+                    float heat_rate = asts.heat_rate[index];
                     // The laser heats the dynamic asteroid it hits by 5 times dt times that
                     // asteroid's heat_rate rate. Other hit kinds do nothing.
-                    asts.heat_level[index] = num1 + 5f * dt * num2;
+                    asts.heat_level[index] = heat_level + 5f * dt * heat_rate;
                     break;
             }
         }
@@ -717,10 +709,10 @@ namespace Asteroids
             else
                 direction = Vector3.UnitY;
 
-            float num = MathHelper.Lerp(1f, 0f, distance / m.props.explosion_radius) * m.props.explosion_damage;
-            Vector3 push = direction * num;
-            Ship.State state2 = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(push), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
-            return new Tuple<Ship.State, Vector3>(state2, impulse + push);
+            float strength = MathHelper.Lerp(1f, 0f, distance / m.props.explosion_radius) * m.props.explosion_damage;
+            Vector3 push = direction * strength;
+            Ship.State pushed = new Ship.State(ship.props, ship.physx.ApplyCenterImpulse(push), ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+            return new Tuple<Ship.State, Vector3>(pushed, impulse + push);
         }
         /// <summary>
         /// Ships farther than the blast radius explosion_radius are returned unchanged.
@@ -728,8 +720,7 @@ namespace Asteroids
         internal static Tuple<Ship.State, Vector3> blastShip(Vector3 V, Missile.State m, Ship.State ship, Vector3 impulse)
         {
             float distance = WarpCoord.dist(V, ship.physx.pos, m.ship.physx.pos);
-            float num2 = m.props.explosion_radius;
-            if (distance <= num2)
+            if (distance <= m.props.explosion_radius)
                 return Field.applyBlast(V, m, ship, impulse, distance, (Unit)null);
             else
                 return new Tuple<Ship.State, Vector3>(ship, impulse);
@@ -738,8 +729,8 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1 })]
         public static Tuple<Ship.State[], Vector3[]> applyMissileDamage(Vector3 V, Ship.State[] ships, Vector3[] ship_impulses, Missile.State[] missiles)
         {
-            Tuple<Ship.State, Vector3>[] tupleArray = ArrayModule.Zip<Ship.State, Vector3>(ships, ship_impulses);
-            return ArrayModule.Unzip<Ship.State, Vector3>(ArrayModule.Fold<Missile.State, Tuple<Ship.State, Vector3>[]>(new Field.MissileBlast(V), tupleArray, missiles));
+            Tuple<Ship.State, Vector3>[] ships_and_impulses = ArrayModule.Zip<Ship.State, Vector3>(ships, ship_impulses);
+            return ArrayModule.Unzip<Ship.State, Vector3>(ArrayModule.Fold<Missile.State, Tuple<Ship.State, Vector3>[]>(new Field.MissileBlast(V), ships_and_impulses, missiles));
         }
         /// <summary>
         /// Damage is damage_factor times the impulse length. Amounts under 0.1 are treated as 0 and do not
@@ -748,22 +739,20 @@ namespace Asteroids
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         public static Tuple<Ship.State, float> damageShip(FSharpFunc<Vector3, FSharpFunc<float, Unit>> onCollision, Vector3 impulse, Ship.State ship)
         {
-            float targetProp;
-            float num1 = ship.props.damage_factor * impulse.Length();
-            float num2;
-            if (num1 < 0.1f)
-                num2 = 0.0f;
+            float damage;
+            float raw_damage = ship.props.damage_factor * impulse.Length();
+            if (raw_damage < 0.1f)
+                damage = 0.0f;
             else
-                num2 = num1;
-            targetProp = num2;
-            float num = ship.health - targetProp;
-            if (targetProp > 0.1f)
+                damage = raw_damage;
+            float health = ship.health - damage;
+            if (damage > 0.1f)
             {
-                FSharpFunc<Vector3, float>.InvokeFast<Unit>(onCollision, impulse, targetProp);
+                FSharpFunc<Vector3, float>.InvokeFast<Unit>(onCollision, impulse, damage);
             }
 
-            Ship.State state1 = new Ship.State(ship.props, ship.physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, num, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
-            return new Tuple<Ship.State, float>(state1, targetProp);
+            Ship.State damaged = new Ship.State(ship.props, ship.physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+            return new Tuple<Ship.State, float>(damaged, damage);
         }
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static Missile.State[] retireMissiles(Missile.State[] missiles, IEnumerable<int> idxs)
@@ -781,17 +770,17 @@ namespace Asteroids
         /// </summary>
         internal static Missile.State[] spawnPebble(float field_size, Missile.State[] missiles, Unit unitVar)
         {
-            Missile.State state_1 = Missile.newState(Missile.pebble_class);
-            Missile.Properties properies1 = state_1.props;
-            Ship.State state1 = state_1.ship;
-            Ship.Properties properties = state1.props;
-            HeavyObject.State state = state1.physx;
+            Missile.State pebble = Missile.newState(Missile.pebble_class);
+            Missile.Properties missile_props = pebble.props;
+            Ship.State pebble_ship = pebble.ship;
+            Ship.Properties ship_props = pebble_ship.props;
+            HeavyObject.State physx = pebble_ship.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(Util.rndVec() * field_size);
-            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
-            Missile.State state_2 = new Missile.State(properies1, new Ship.State(properties, new HeavyObject.State(state.props, Operators.DefaultArg<Vector3>(maybePos, state.pos), Operators.DefaultArg<Vector3>(maybeVel, state.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state.impulses), Operators.DefaultArg<Vector3>(maybeForce, state.force)), state1.jet_forward, state1.jet_right, state1.jet_up, state1.pulling, state1.rolling, state1.turning, state1.direction, state1.up, state1.right, state1.shooting, state1.laser_on, state1.shooting_cooldown, state1.health, state1.fast_fireballs_ammo, state1.fast_cooldown_ammo, state1.multiple_fire_ammo, state1.large_fire_ammo, state1.missile_ammo, state1.missile_trigger, state1.fire_depressed, state1.laser_time, state1.afterburner), state_1.fuel, state_1.is_detonating);
-            return Field.appendTo<Missile.State>(state_2, missiles);
+            FSharpOption<Vector3> maybeVel = null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
+            Missile.State spawned = new Missile.State(missile_props, new Ship.State(ship_props, new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force)), pebble_ship.jet_forward, pebble_ship.jet_right, pebble_ship.jet_up, pebble_ship.pulling, pebble_ship.rolling, pebble_ship.turning, pebble_ship.direction, pebble_ship.up, pebble_ship.right, pebble_ship.shooting, pebble_ship.laser_on, pebble_ship.shooting_cooldown, pebble_ship.health, pebble_ship.fast_fireballs_ammo, pebble_ship.fast_cooldown_ammo, pebble_ship.multiple_fire_ammo, pebble_ship.large_fire_ammo, pebble_ship.missile_ammo, pebble_ship.missile_trigger, pebble_ship.fire_depressed, pebble_ship.laser_time, pebble_ship.afterburner), pebble.fuel, pebble.is_detonating);
+            return Field.appendTo<Missile.State>(spawned, missiles);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         public static Missile.State[] createMissiles(float field_size, Missile.State[] missiles, Util.Timer countdown)
@@ -812,49 +801,49 @@ namespace Asteroids
         /// </summary>
         internal static void fireFrom(List<Fireball.State> fireballs_out, int i, Ship.State ship, Unit unitVar)
         {
-            float num1;
+            float fast_divisor;
             if (ship.fast_fireballs_ammo > 0)
-                num1 = 1.5f;
+                fast_divisor = 1.5f;
             else
-                num1 = 1f;
-            float num2;
+                fast_divisor = 1f;
+            float multiple_divisor;
             if (ship.multiple_fire_ammo > 0)
-                num2 = 2f;
+                multiple_divisor = 2f;
             else
-                num2 = 1f;
-            float num3 = num1 * num2;
-            float num4 = ship.props.fireball_radius;
-            float num5;
+                multiple_divisor = 1f;
+            float lifetime_divisor = fast_divisor * multiple_divisor;
+            float base_radius = ship.props.fireball_radius;
+            float radius_factor;
             if (ship.large_fire_ammo > 0)
-                num5 = 3f;
+                radius_factor = 3f;
             else
-                num5 = 1f;
-            float num6 = num4 * num5;
-            float num7 = ship.props.fireball_lifetime / num3;
-            Vector3 vector31 = ship.physx.pos - 1.5f * ship.up;
-            Vector3 vector32 = ship.physx.speed;
-            Vector3 vector33 = ship.direction;
-            float num8;
+                radius_factor = 1f;
+            float radius = base_radius * radius_factor;
+            float lifetime = ship.props.fireball_lifetime / lifetime_divisor;
+            Vector3 pos = ship.physx.pos - 1.5f * ship.up;
+            Vector3 ship_speed = ship.physx.speed;
+            Vector3 direction = ship.direction;
+            float speed_factor;
             if (ship.fast_fireballs_ammo > 0)
-                num8 = 2f;
+                speed_factor = 2f;
             else
-                num8 = 1f;
-            Vector3 vector35 = vector32 + vector33 * num8 * ship.props.fireball_speed;
-            Fireball.State state1 = new Fireball.State(num7, vector31, vector35, num6, i);
+                speed_factor = 1f;
+            Vector3 speed = ship_speed + direction * speed_factor * ship.props.fireball_speed;
+            Fireball.State fireball = new Fireball.State(lifetime, pos, speed, radius, i);
             // With multiple_fire_ammo active, three fireballs go out, the straight one plus two tilted about up by
             // small random angles of opposite sign.
             if (ship.multiple_fire_ammo > 0)
             {
-                Quaternion rotation = Quaternion.CreateFromAxisAngle(ship.up, 0.005f + 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
-                Fireball.State state2 = new Fireball.State(state1.life_time_left, state1.pos, Vector3.Transform(state1.speed, rotation), state1.radius, state1.owner);
-                Quaternion quaternion2 = Quaternion.CreateFromAxisAngle(ship.up, -0.005f - 0.0025f * ((float)Util.rnd.NextDouble() * 3.14159274f));
-                Fireball.State state3 = new Fireball.State(state1.life_time_left, state1.pos, Vector3.Transform(state1.speed, quaternion2), state1.radius, state1.owner);
-                fireballs_out.Add(state2);
-                fireballs_out.Add(state1);
-                fireballs_out.Add(state3);
+                Quaternion rotation = Quaternion.CreateFromAxisAngle(ship.up, 0.005f + 0.0025f * ((float)Util.rnd.NextDouble() * MathHelper.Pi));
+                Fireball.State tilted = new Fireball.State(fireball.life_time_left, fireball.pos, Vector3.Transform(fireball.speed, rotation), fireball.radius, fireball.owner);
+                Quaternion counter_rotation = Quaternion.CreateFromAxisAngle(ship.up, -0.005f - 0.0025f * ((float)Util.rnd.NextDouble() * MathHelper.Pi));
+                Fireball.State counter_tilted = new Fireball.State(fireball.life_time_left, fireball.pos, Vector3.Transform(fireball.speed, counter_rotation), fireball.radius, fireball.owner);
+                fireballs_out.Add(tilted);
+                fireballs_out.Add(fireball);
+                fireballs_out.Add(counter_tilted);
             }
             else
-                fireballs_out.Add(state1);
+                fireballs_out.Add(fireball);
         }
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static Fireball.State[] createFireballs(Ship.State[] ships, Fireball.State[] fireballs)
@@ -874,121 +863,117 @@ namespace Asteroids
         /// </summary>
         internal static bool outsideField(Vector3 V, Vector3 pos)
         {
-            Vector3 vector3_1 = V;
-            bool flag1;
-            if (pos.X > vector3_1.X)
-                flag1 = true;
+            bool out_x;
+            if (pos.X > V.X)
+                out_x = true;
             else
-                flag1 = pos.X < -vector3_1.X;
+                out_x = pos.X < -V.X;
 
-            bool flag2;
-            if (!flag1)
-                flag2 = pos.Y > vector3_1.Y;
+            bool out_x_or_high_y;
+            if (!out_x)
+                out_x_or_high_y = pos.Y > V.Y;
             else
-                flag2 = true;
-            bool flag3;
-            if (!flag2)
-                flag3 = pos.Y < -vector3_1.Y;
+                out_x_or_high_y = true;
+            bool out_xy;
+            if (!out_x_or_high_y)
+                out_xy = pos.Y < -V.Y;
             else
-                flag3 = true;
-            bool flag4;
-            if (!flag3)
-                flag4 = pos.Z > vector3_1.Z;
+                out_xy = true;
+            bool out_xy_or_high_z;
+            if (!out_xy)
+                out_xy_or_high_z = pos.Z > V.Z;
             else
-                flag4 = true;
-            if (flag4)
+                out_xy_or_high_z = true;
+            if (out_xy_or_high_z)
                 return true;
             else
-                return pos.Z < -vector3_1.Z;
+                return pos.Z < -V.Z;
         }
         internal static Ship.State moveShip(Vector3 V, float dt, Ship.State ship)
         {
             Ship.State updatedState = Ship.update(dt, ship);
             Ship.Properties properties = updatedState.props;
-            HeavyObject.State state1 = updatedState.physx;
+            HeavyObject.State physx = updatedState.physx;
             FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, updatedState.physx.pos));
-            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
-            HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
-            return new Ship.State(properties, state2, updatedState.jet_forward, updatedState.jet_right, updatedState.jet_up, updatedState.pulling, updatedState.rolling, updatedState.turning, updatedState.direction, updatedState.up, updatedState.right, updatedState.shooting, updatedState.laser_on, updatedState.shooting_cooldown, updatedState.health, updatedState.fast_fireballs_ammo, updatedState.fast_cooldown_ammo, updatedState.multiple_fire_ammo, updatedState.large_fire_ammo, updatedState.missile_ammo, updatedState.missile_trigger, updatedState.fire_depressed, updatedState.laser_time, updatedState.afterburner);
+            FSharpOption<Vector3> maybeVel = null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
+            HeavyObject.State moved_physx = new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force));
+            return new Ship.State(properties, moved_physx, updatedState.jet_forward, updatedState.jet_right, updatedState.jet_up, updatedState.pulling, updatedState.rolling, updatedState.turning, updatedState.direction, updatedState.up, updatedState.right, updatedState.shooting, updatedState.laser_on, updatedState.shooting_cooldown, updatedState.health, updatedState.fast_fireballs_ammo, updatedState.fast_cooldown_ammo, updatedState.multiple_fire_ammo, updatedState.large_fire_ammo, updatedState.missile_ammo, updatedState.missile_trigger, updatedState.fire_depressed, updatedState.laser_time, updatedState.afterburner);
         }
         internal static Powerup.State movePowerup(Vector3 V, Powerup.State s)
         {
-            Vector3 vector = WarpCoord.warp(V, s.physx.pos);
-            Powerup.State state1 = s;
+            Vector3 warped_pos = WarpCoord.warp(V, s.physx.pos);
             FSharpOption<HeavyObject.State> maybeHO;
-            HeavyObject.State state2_1 = s.physx;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector);
-            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
-            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(state2_1.props, Operators.DefaultArg<Vector3>(maybePos, state2_1.pos), Operators.DefaultArg<Vector3>(maybeVel, state2_1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2_1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2_1.force)));
+            HeavyObject.State physx = s.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(warped_pos);
+            FSharpOption<Vector3> maybeVel = null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
+            maybeHO = FSharpOption<HeavyObject.State>.Some(new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force)));
             FSharpOption<float> maybeAge = null;
             FSharpOption<float> maybeRadius = null;
             FSharpOption<bool> maybeHidden = null;
-            Powerup.State state2 = new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state1.physx), Operators.DefaultArg<float>(maybeAge, state1.age), state1.kind, Operators.DefaultArg<float>(maybeRadius, state1.radius), Operators.DefaultArg<bool>(maybeHidden, state1.hidden));
-            return state2;
+            return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, s.physx), Operators.DefaultArg<float>(maybeAge, s.age), s.kind, Operators.DefaultArg<float>(maybeRadius, s.radius), Operators.DefaultArg<bool>(maybeHidden, s.hidden));
         }
         internal static Missile.State moveMissile(Vector3 V, float dt, Missile.State m)
         {
-            Missile.State state1 = new Missile.State(m.props, Ship.update(dt, m.ship), m.fuel, m.is_detonating);
-            Missile.Properties properies1 = state1.props;
-            Ship.State state = state1.ship;
-            Ship.Properties properties = state.props;
-            HeavyObject.State state2 = state.physx;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, state.physx.pos));
-            FSharpOption<Vector3> maybeVel = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
-            HeavyObject.State state3 = new HeavyObject.State(state2.props, Operators.DefaultArg<Vector3>(maybePos, state2.pos), Operators.DefaultArg<Vector3>(maybeVel, state2.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state2.impulses), Operators.DefaultArg<Vector3>(maybeForce, state2.force));
-            Ship.State state4 = new Ship.State(properties, state3, state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state.direction, state.up, state.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner);
-            Missile.State state5 = new Missile.State(properies1, state4, state1.fuel, state1.is_detonating);
-            return state5;
+            Missile.State updated = new Missile.State(m.props, Ship.update(dt, m.ship), m.fuel, m.is_detonating);
+            Missile.Properties missile_props = updated.props;
+            Ship.State ship = updated.ship;
+            Ship.Properties ship_props = ship.props;
+            HeavyObject.State physx = ship.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(WarpCoord.warp(V, ship.physx.pos));
+            FSharpOption<Vector3> maybeVel = null;
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
+            HeavyObject.State moved_physx = new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force));
+            Ship.State moved_ship = new Ship.State(ship_props, moved_physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, ship.health, ship.fast_fireballs_ammo, ship.fast_cooldown_ammo, ship.multiple_fire_ammo, ship.large_fire_ammo, ship.missile_ammo, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+            return new Missile.State(missile_props, moved_ship, updated.fuel, updated.is_detonating);
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 })]
         public static Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> moveObjects(Vector3 V, FSharpFunc<Powerup.State, Powerup.State> mutate, float dt, float t0, AsteroidArrays dynamic_asts, AsteroidArrays static_asts, FSList dyn_impulses, Ship.State[] ships, Powerup.State[] powerups, Fireball.State[] fireballs, Missile.State[] missiles, FSharpOption<Missile.State>[] ship_missiles, Talvafen.Heap.HeapData<CollisionMilestone> heap_dyn, Talvafen.Heap.HeapData<CollisionMilestone> heap_sta)
         {
             // Warp flags are taken from positions before wrapping. Only asteroids that crossed the
             // field edge have their collision heap entries rebuilt.
-            AsteroidArrays asteroids1 = Asteroid.integrate(dt, dyn_impulses, dynamic_asts);
-            Vector3[] rawPos = asteroids1.pos;
+            AsteroidArrays integrated = Asteroid.integrate(dt, dyn_impulses, dynamic_asts);
+            Vector3[] rawPos = integrated.pos;
             bool[] warpedFlags = new bool[rawPos.Length];
-            for (int index1 = 0; index1 < rawPos.Length; ++index1)
-                warpedFlags[index1] = Field.outsideField(V, rawPos[index1]);
+            for (int i = 0; i < rawPos.Length; ++i)
+                warpedFlags[i] = Field.outsideField(V, rawPos[i]);
 
             Vector3[] normalizedPos = new Vector3[rawPos.Length];
-            for (int index3 = 0; index3 < rawPos.Length; ++index3)
-                normalizedPos[index3] = WarpCoord.warp(V, rawPos[index3]);
+            for (int i = 0; i < rawPos.Length; ++i)
+                normalizedPos[i] = WarpCoord.warp(V, rawPos[i]);
 
-            AsteroidArrays asteroids2 = new AsteroidArrays(asteroids1.num_asteroid_models, normalizedPos, asteroids1.speed, asteroids1.wspeed, asteroids1.wpos, asteroids1.bsph, asteroids1.heat_level, asteroids1.mass, asteroids1.radius, asteroids1.rank, asteroids1.model_type, asteroids1.heat_rate, asteroids1.color, asteroids1.rank_color);
+            AsteroidArrays normalized = new AsteroidArrays(integrated.num_asteroid_models, normalizedPos, integrated.speed, integrated.wspeed, integrated.wpos, integrated.bsph, integrated.heat_level, integrated.mass, integrated.radius, integrated.rank, integrated.model_type, integrated.heat_rate, integrated.color, integrated.rank_color);
             // Heap updates use the wrapped positions in normalizedPos, because predictions made
             // from the old side of the field no longer apply.
-            ArrayModule.IterateIndexed<bool>(new Field.RequeueWarped(t0, static_asts, heap_dyn, heap_sta, normalizedPos, asteroids2), warpedFlags);
+            ArrayModule.IterateIndexed<bool>(new Field.RequeueWarped(t0, static_asts, heap_dyn, heap_sta, normalizedPos, normalized), warpedFlags);
 
             Ship.State[] ships_upd = new Ship.State[ships.Length];
-            for (int index5 = 0; index5 < ships.Length; ++index5)
-                ships_upd[index5] = Field.moveShip(V, dt, ships[index5]);
+            for (int i = 0; i < ships.Length; ++i)
+                ships_upd[i] = Field.moveShip(V, dt, ships[i]);
 
-            Powerup.State[] powerupStateArray1 = Powerup.updateStates(mutate, dt, powerups);
-            Powerup.State[] powerupStateArray2 = new Powerup.State[powerupStateArray1.Length];
-            for (int index7 = 0; index7 < powerupStateArray1.Length; ++index7)
-                powerupStateArray2[index7] = Field.movePowerup(V, powerupStateArray1[index7]);
+            Powerup.State[] updated_powerups = Powerup.updateStates(mutate, dt, powerups);
+            Powerup.State[] powerups_upd = new Powerup.State[updated_powerups.Length];
+            for (int i = 0; i < updated_powerups.Length; ++i)
+                powerups_upd[i] = Field.movePowerup(V, updated_powerups[i]);
 
-            Fireball.State[] fireballStateArray1 = Fireball.updateMany(dt, fireballs);
-            Fireball.State[] fireballStateArray2 = new Fireball.State[fireballStateArray1.Length];
-            for (int index9 = 0; index9 < fireballStateArray1.Length; ++index9)
-                fireballStateArray2[index9] = Field.warpFireball(V, fireballStateArray1[index9]);
+            Fireball.State[] updated_fireballs = Fireball.updateMany(dt, fireballs);
+            Fireball.State[] fireballs_upd = new Fireball.State[updated_fireballs.Length];
+            for (int i = 0; i < updated_fireballs.Length; ++i)
+                fireballs_upd[i] = Field.warpFireball(V, updated_fireballs[i]);
 
-            Missile.State[] missileStateArray1 = new Missile.State[missiles.Length];
-            for (int index11 = 0; index11 < missiles.Length; ++index11)
-                missileStateArray1[index11] = Field.moveMissile(V, dt, missiles[index11]);
+            Missile.State[] missiles_upd = new Missile.State[missiles.Length];
+            for (int i = 0; i < missiles.Length; ++i)
+                missiles_upd[i] = Field.moveMissile(V, dt, missiles[i]);
 
-            FSharpOption<Missile.State>[] fsharpOptionArray1 = new FSharpOption<Missile.State>[ship_missiles.Length];
-            for (int index13 = 0; index13 < ship_missiles.Length; ++index13)
-                fsharpOptionArray1[index13] = Field.moveShipMissile(V, dt, ship_missiles[index13]);
+            FSharpOption<Missile.State>[] ship_missiles_upd = new FSharpOption<Missile.State>[ship_missiles.Length];
+            for (int i = 0; i < ship_missiles.Length; ++i)
+                ship_missiles_upd[i] = Field.moveShipMissile(V, dt, ship_missiles[i]);
 
-            return new Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]>(asteroids2, ships_upd, powerupStateArray2, fireballStateArray2, missileStateArray1, fsharpOptionArray1);
+            return new Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]>(normalized, ships_upd, powerups_upd, fireballs_upd, missiles_upd, ship_missiles_upd);
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -1019,22 +1004,22 @@ namespace Asteroids
             {
                 if (node is SpacePartitioning.Node.Leaf)
                 {
-                    SpacePartitioning.Node.Leaf leaf1 = (SpacePartitioning.Node.Leaf)node;
-                    NodeData nodeData = leaf1.item;
-                    int num2 = nodeData.first;
-                    int num3 = nodeData.first + nodeData.count - 1;
+                    SpacePartitioning.Node.Leaf leaf = (SpacePartitioning.Node.Leaf)node;
+                    NodeData nodeData = leaf.item;
+                    int i = nodeData.first;
+                    int last = nodeData.first + nodeData.count - 1;
                     // Leaf items are the count entries of items starting at first. markOnce keeps an
                     // asteroid found in several leaves from being listed twice.
-                    for (; num2 <= num3; ++num2)
-                        Field.markOnce(marked, results, static_asts_part.items[num2]);
+                    for (; i <= last; ++i)
+                        Field.markOnce(marked, results, static_asts_part.items[i]);
                     return;
                 }
-                SpacePartitioning.Node.Internal internal1 = (SpacePartitioning.Node.Internal)node;
-                SpacePartitioning.Node node2 = internal1.item5;
-                SpacePartitioning.Plane plane = internal1.item2;
-                SpacePartitioning.Node node3 = internal1.item4;
-                float position = internal1.item3;
-                NodeData splitData = internal1.item1;
+                SpacePartitioning.Node.Internal internalNode = (SpacePartitioning.Node.Internal)node;
+                SpacePartitioning.Node upper = internalNode.item5;
+                SpacePartitioning.Plane plane = internalNode.item2;
+                SpacePartitioning.Node lower = internalNode.item4;
+                float split = internalNode.item3;
+                NodeData splitData = internalNode.item1;
                 float coord;
                 if (plane.Tag == SpacePartitioning.Plane.Tags.PlaneX)
                     coord = pos.X;
@@ -1043,20 +1028,20 @@ namespace Asteroids
                 else
                     coord = pos.Z;
 
-                if (coord + radius + splitData.radius < position)
+                if (coord + radius + splitData.radius < split)
                 {
-                    node = node3;
+                    node = lower;
                 }
-                else if (coord - radius - splitData.radius > position)
+                else if (coord - radius - splitData.radius > split)
                 {
-                    node = node2;
+                    node = upper;
                 }
                 else
                 {
                     // The sphere straddles the split, so the lower side is walked by recursion and
                     // the upper side by the loop.
-                    Field.collectNearby(static_asts_part, marked, results, pos, radius, node3);
-                    node = node2;
+                    Field.collectNearby(static_asts_part, marked, results, pos, radius, lower);
+                    node = upper;
                 }
             }
         }
@@ -1068,47 +1053,45 @@ namespace Asteroids
         {
             if (ships.Length == 0)
                 throw new ArgumentException(LanguagePrimitives.ErrorStrings.InputArrayEmptyString, "array");
-            Ship.State ship;
-            Ship.State state1 = ships[0];
-            float x_dist = Field.missileDistSq(V, m, state1);
-            for (int index1 = 1; index1 < ships.Length; ++index1)
+            Ship.State nearest = ships[0];
+            float nearest_dist = Field.missileDistSq(V, m, nearest);
+            for (int i = 1; i < ships.Length; ++i)
             {
-                Ship.State state2 = ships[index1];
-                float y_dist = Field.missileDistSq(V, m, state2);
-                if (y_dist < x_dist)
+                Ship.State candidate = ships[i];
+                float dist = Field.missileDistSq(V, m, candidate);
+                if (dist < nearest_dist)
                 {
-                    x_dist = y_dist;
-                    state1 = state2;
+                    nearest_dist = dist;
+                    nearest = candidate;
                 }
             }
-            ship = state1;
             int length = static_asts.pos.Length;
             bool[] marked = new bool[length];
-            for (int index3 = 0; index3 < length; ++index3)
-                marked[index3] = false;
+            for (int i = 0; i < length; ++i)
+                marked[i] = false;
             FSharpRef<FSharpList<int>> results = new FSharpRef<FSharpList<int>>(FSharpList<int>.Empty);
 
             Field.collectNearby(static_asts_part, marked, results, m.ship.physx.pos, m.ship.props.radius, static_asts_part.node);
-            BoundingSphere[] array = ArrayModule.OfList<BoundingSphere>(ListModule.Map<int, BoundingSphere>(new Field.StaticSphere(static_asts), results.contents));
-            return Field.reactMissile(dt, m, Missile.autoPilot(V, array, ship, m));
+            BoundingSphere[] nearby_spheres = ArrayModule.OfList<BoundingSphere>(ListModule.Map<int, BoundingSphere>(new Field.StaticSphere(static_asts), results.contents));
+            return Field.reactMissile(dt, m, Missile.autoPilot(V, nearby_spheres, nearest, m));
         }
         [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, 1 })]
         public static Missile.State[] steerMissiles(Vector3 V, AsteroidArrays static_asts, Root static_asts_part, Ship.State[] ships, float dt, Missile.State[] missiles)
         {
             int length = missiles.Length;
-            Missile.State[] missileStateArray = new Missile.State[length];
-            int index1 = 0;
-            int index2 = length - 1;
-            if (index2 >= index1)
+            Missile.State[] steered = new Missile.State[length];
+            int i = 0;
+            int last = length - 1;
+            if (last >= i)
             {
                 do
                 {
-                    missileStateArray[index1] = Field.steerMissile(V, static_asts, static_asts_part, ships, dt, missiles[index1]);
-                    ++index1;
+                    steered[i] = Field.steerMissile(V, static_asts, static_asts_part, ships, dt, missiles[i]);
+                    ++i;
                 }
-                while (index1 != index2 + 1);
+                while (i != last + 1);
             }
-            return missileStateArray;
+            return steered;
         }
         /// <summary>
         /// Launches from 2 units ahead of the shooter, 20 units per second faster along the
@@ -1118,25 +1101,24 @@ namespace Asteroids
         internal static Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>> launchMissile(Ship.State[] ships, int i, int target, Unit unitVar)
         {
             Ship.MissileTriggerState fired = Ship.MissileTriggerState.NewFired(target);
-            Missile.State state1 = Missile.newState(Missile.toothless_class);
-            Ship.State state2 = ships[i];
-            Missile.Properties properties1 = state1.props;
-            Ship.State state = state1.ship;
-            Ship.Properties properties = state.props;
-            HeavyObject.State state3 = state.physx;
-            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(state2.physx.pos + 2f * state2.direction);
-            FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(state2.physx.speed + 20f * state2.direction);
-            FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-            FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
-            Missile.State state4 = new Missile.State(properties1, new Ship.State(properties, new HeavyObject.State(state3.props, Operators.DefaultArg<Vector3>(maybePos, state3.pos), Operators.DefaultArg<Vector3>(maybeVel, state3.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state3.impulses), Operators.DefaultArg<Vector3>(maybeForce, state3.force)), state.jet_forward, state.jet_right, state.jet_up, state.pulling, state.rolling, state.turning, state2.direction, state2.up, state2.right, state.shooting, state.laser_on, state.shooting_cooldown, state.health, state.fast_fireballs_ammo, state.fast_cooldown_ammo, state.multiple_fire_ammo, state.large_fire_ammo, state.missile_ammo, state.missile_trigger, state.fire_depressed, state.laser_time, state.afterburner), state1.fuel, state1.is_detonating);
-            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(state4));
+            Missile.State missile = Missile.newState(Missile.toothless_class);
+            Ship.State shooter = ships[i];
+            Missile.Properties missile_props = missile.props;
+            Ship.State missile_ship = missile.ship;
+            Ship.Properties ship_props = missile_ship.props;
+            HeavyObject.State physx = missile_ship.physx;
+            FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(shooter.physx.pos + 2f * shooter.direction);
+            FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(shooter.physx.speed + 20f * shooter.direction);
+            FSharpOption<Vector3> maybeImpulses = null;
+            FSharpOption<Vector3> maybeForce = null;
+            Missile.State launched = new Missile.State(missile_props, new Ship.State(ship_props, new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force)), missile_ship.jet_forward, missile_ship.jet_right, missile_ship.jet_up, missile_ship.pulling, missile_ship.rolling, missile_ship.turning, shooter.direction, shooter.up, shooter.right, missile_ship.shooting, missile_ship.laser_on, missile_ship.shooting_cooldown, missile_ship.health, missile_ship.fast_fireballs_ammo, missile_ship.fast_cooldown_ammo, missile_ship.multiple_fire_ammo, missile_ship.large_fire_ammo, missile_ship.missile_ammo, missile_ship.missile_trigger, missile_ship.fire_depressed, missile_ship.laser_time, missile_ship.afterburner), missile.fuel, missile.is_detonating);
+            return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(fired, FSharpOption<Missile.State>.Some(launched));
         }
         internal static void reportDetonation(FSharpFunc<Missile.State, Unit> onMissileDetonation, FSharpOption<Missile.State> ship_missile)
         {
             if (ship_missile != null && ship_missile.Value.is_detonating)
             {
-                Missile.State state = ship_missile.Value;
-                onMissileDetonation.Invoke(state);
+                onMissileDetonation.Invoke(ship_missile.Value);
             }
         }
         /// <summary>
@@ -1147,20 +1129,20 @@ namespace Asteroids
         /// </summary>
         internal static Ship.State respawnShip(Score.DeathMatchScoring deathmatch_reporter, Field.State field, Vector3 V, int i, Ship.State ship, Unit unitVar)
         {
-            Vector3 vector1 = WarpCoord.warp(V, V * Util.rndVec());
-            Vector3 vector = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, Ship.setPos(vector1, ship), new BoundingSphere(vector1, ship.props.radius));
+            Vector3 spawn_pos = WarpCoord.warp(V, V * Util.rndVec());
+            Vector3 impulse = Field.computeImpulse<Ship.State>(new Field.RespawnCollision(), field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, Ship.setPos(spawn_pos, ship), new BoundingSphere(spawn_pos, ship.props.radius));
 
-            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector, Vector3.Zero))
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(impulse, Vector3.Zero))
             {
                 deathmatch_reporter.RegisterHasRespawned(i);
                 Ship.Properties properties = ship.props;
-                HeavyObject.State state1 = ship.physx;
-                FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(vector1);
+                HeavyObject.State physx = ship.physx;
+                FSharpOption<Vector3> maybePos = FSharpOption<Vector3>.Some(spawn_pos);
                 FSharpOption<Vector3> maybeVel = FSharpOption<Vector3>.Some(Vector3.Zero);
-                FSharpOption<Vector3> maybeImpulses = (FSharpOption<Vector3>)null;
-                FSharpOption<Vector3> maybeForce = (FSharpOption<Vector3>)null;
-                HeavyObject.State state2 = new HeavyObject.State(state1.props, Operators.DefaultArg<Vector3>(maybePos, state1.pos), Operators.DefaultArg<Vector3>(maybeVel, state1.speed), Operators.DefaultArg<Vector3>(maybeImpulses, state1.impulses), Operators.DefaultArg<Vector3>(maybeForce, state1.force));
-                return new Ship.State(properties, state2, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, 1f, 0, 0, 0, 0, 0, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
+                FSharpOption<Vector3> maybeImpulses = null;
+                FSharpOption<Vector3> maybeForce = null;
+                HeavyObject.State respawned_physx = new HeavyObject.State(physx.props, Operators.DefaultArg<Vector3>(maybePos, physx.pos), Operators.DefaultArg<Vector3>(maybeVel, physx.speed), Operators.DefaultArg<Vector3>(maybeImpulses, physx.impulses), Operators.DefaultArg<Vector3>(maybeForce, physx.force));
+                return new Ship.State(properties, respawned_physx, ship.jet_forward, ship.jet_right, ship.jet_up, ship.pulling, ship.rolling, ship.turning, ship.direction, ship.up, ship.right, ship.shooting, ship.laser_on, ship.shooting_cooldown, 1f, 0, 0, 0, 0, 0, ship.missile_trigger, ship.fire_depressed, ship.laser_time, ship.afterburner);
             }
             else
                 return ship;
@@ -1179,37 +1161,37 @@ namespace Asteroids
 
             Ship.State[] oldShips = field._ships;
             Vector3[] targs = new Vector3[oldShips.Length];
-            for (int index1 = 0; index1 < oldShips.Length; ++index1)
-                targs[index1] = oldShips[index1].physx.pos;
+            for (int i = 0; i < oldShips.Length; ++i)
+                targs[i] = oldShips[i].physx.pos;
 
             Ship.State[] ships_targ = new Ship.State[oldShips.Length];
-            for (int index3 = 0; index3 < oldShips.Length; ++index3)
-                ships_targ[index3] = Ship.updateMissileAquisition(dt, V, targs, oldShips[index3]);
+            for (int i = 0; i < oldShips.Length; ++i)
+                ships_targ[i] = Ship.updateMissileAquisition(dt, V, targs, oldShips[i]);
 
-            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> tuple = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, V, ships_targ), field._ship_missiles));
-            Ship.MissileTriggerState[] missileTriggerStateArray = tuple.Item1;
-            FSharpOption<Missile.State>[] missiles = tuple.Item2;
-            Ship.State[] shipArray1 = ArrayModule.Map2<Ship.State, Ship.MissileTriggerState, Ship.State>(new Field.SetTrigger(), ships_targ, missileTriggerStateArray);
+            Tuple<Ship.MissileTriggerState[], FSharpOption<Missile.State>[]> triggers_and_missiles = ArrayModule.Unzip<Ship.MissileTriggerState, FSharpOption<Missile.State>>(ArrayModule.MapIndexed<FSharpOption<Missile.State>, Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>>(new Field.ShipMissileTrigger(dt, V, ships_targ), field._ship_missiles));
+            Ship.MissileTriggerState[] triggers = triggers_and_missiles.Item1;
+            FSharpOption<Missile.State>[] missiles = triggers_and_missiles.Item2;
+            Ship.State[] ships_triggered = ArrayModule.Map2<Ship.State, Ship.MissileTriggerState, Ship.State>(new Field.SetTrigger(), ships_targ, triggers);
 
-            for (int index5 = 0; index5 < steeredMissiles.Length; ++index5)
-                Field.reportIfDetonating(onMissileDetonation, steeredMissiles[index5]);
+            for (int i = 0; i < steeredMissiles.Length; ++i)
+                Field.reportIfDetonating(onMissileDetonation, steeredMissiles[i]);
             for (int idx = 0; idx < missiles.Length; ++idx)
                 Field.reportDetonation(onMissileDetonation, missiles[idx]);
             timers[0].Stop();
             timers[1].Start();
-            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> tuple1 = Field.checkCollisions(V, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, shipArray1, field._powerups);
-            Vector3[] ship_impulses = tuple1.Item2;
-            Vector3[] pwr_imps = tuple1.Item6.Item1;
-            int[][] powerups_caught_per_ship = tuple1.Item6.Item2;
-            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> fbShipHits = tuple1.Item5;
-            List<Vector3> fbPlinks = tuple1.Item4;
-            int[] fireballsOnAsteroids = tuple1.Item3;
-            int[] toExplode = tuple1.Item1;
-            int[] explo_ship_missiles = tuple1.Rest.Item1;
-            int[] explo_missiles = tuple1.Item7;
+            Tuple<int[], Vector3[], int[], List<Vector3>, List<Util.Pair<int, Util.Pair<Vector3, Vector3>>>, Tuple<Vector3[], int[][]>, int[], Tuple<int[]>> collisions = Field.checkCollisions(V, dt, 0.9f, 0.11f, 0.9f, deathmatch_reporter, field._static_asts, field._static_asts_part, field._asteroids, field._asts_part, steeredMissiles, missiles, field._fireballs, ships_triggered, field._powerups);
+            Vector3[] ship_impulses = collisions.Item2;
+            Vector3[] pwr_imps = collisions.Item6.Item1;
+            int[][] powerups_caught_per_ship = collisions.Item6.Item2;
+            List<Util.Pair<int, Util.Pair<Vector3, Vector3>>> fbShipHits = collisions.Item5;
+            List<Vector3> fbPlinks = collisions.Item4;
+            int[] fireballsOnAsteroids = collisions.Item3;
+            int[] toExplode = collisions.Item1;
+            int[] explo_ship_missiles = collisions.Rest.Item1;
+            int[] explo_missiles = collisions.Item7;
 
-            foreach (Util.Pair<int, Util.Pair<Vector3, Vector3>> pair1 in fbShipHits)
-                onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(pair1.snd.fst, pair1.snd.snd));
+            foreach (Util.Pair<int, Util.Pair<Vector3, Vector3>> hit in fbShipHits)
+                onFireballShipHit.Invoke(new Tuple<Vector3, Vector3>(hit.snd.fst, hit.snd.snd));
             // Fireballs to remove are those that hit ships plus those that hit asteroids.
             // removeFrom later sorts these and skips repeats.
             int[] fireballsToRetire = Util.mergeSorted<int>(ArrayModule.OfSeq<int>(SeqModule.Map<Util.Pair<int, Util.Pair<Vector3, Vector3>>, int>(new Field.HitFireball(), fbShipHits)), fireballsOnAsteroids);
@@ -1222,55 +1204,55 @@ namespace Asteroids
             }
             for (int idx = 0; idx < explo_ship_missiles.Length; ++idx)
             {
-                int num1 = explo_ship_missiles[idx];
-                onMissileDestroyed.Invoke(missiles[num1].Value);
+                int explo_ship_missile = explo_ship_missiles[idx];
+                onMissileDestroyed.Invoke(missiles[explo_ship_missile].Value);
             }
 
-            Tuple<Ship.State[], Powerup.State[]> tuple2 = Field.applyImpulses(shipArray1, ship_impulses, field._powerups, pwr_imps);
-            Ship.State[] array2_interm = tuple2.Item1;
-            Powerup.State[] powerups = tuple2.Item2;
-            Tuple<Ship.State[], Vector3[]> tuple3 = Field.applyMissileDamage(V, array2_interm, ship_impulses, steeredMissiles);
-            Ship.State[] sships = tuple3.Item1;
-            Vector3[] sresults = tuple3.Item2;
+            Tuple<Ship.State[], Powerup.State[]> pushed = Field.applyImpulses(ships_triggered, ship_impulses, field._powerups, pwr_imps);
+            Ship.State[] pushed_ships = pushed.Item1;
+            Powerup.State[] powerups = pushed.Item2;
+            Tuple<Ship.State[], Vector3[]> missile_blasts = Field.applyMissileDamage(V, pushed_ships, ship_impulses, steeredMissiles);
+            Ship.State[] blasted_ships = missile_blasts.Item1;
+            Vector3[] blasted_impulses = missile_blasts.Item2;
 
             FSharpOption<Missile.State>[] launched = ArrayModule.Filter<FSharpOption<Missile.State>>(new Field.IsSome(), missiles);
             Missile.State[] unMissiles = new Missile.State[launched.Length];
             for (int idx = 0; idx < launched.Length; ++idx)
                 unMissiles[idx] = OptionModule.GetValue<Missile.State>(launched[idx]);
-            Tuple<Ship.State[], Vector3[]> sarray = Field.applyMissileDamage(V, sships, sresults, unMissiles);
-            Ship.State[] shipsNew = sarray.Item1;
-            Vector3[] ship_impulses2 = sarray.Item2;
+            Tuple<Ship.State[], Vector3[]> ship_missile_blasts = Field.applyMissileDamage(V, blasted_ships, blasted_impulses, unMissiles);
+            Ship.State[] shipsNew = ship_missile_blasts.Item1;
+            Vector3[] ship_impulses2 = ship_missile_blasts.Item2;
 
             Tuple<Ship.State[], float[]> damaged = ArrayModule.Unzip<Ship.State, float>(ArrayModule.MapIndexed<Ship.State, Tuple<Ship.State, float>>(new Field.DamageShip(onCollision, ship_impulses2), shipsNew));
-            Ship.State[] ships1 = damaged.Item1;
+            Ship.State[] damaged_ships = damaged.Item1;
             float[] field_hitsArr = damaged.Item2;
 
             timers[1].Stop();
             timers[2].Start();
-            for (int index8 = 0; index8 < shipsNew.Length; ++index8)
+            for (int i = 0; i < shipsNew.Length; ++i)
             {
                 // A kill is counted only when health crosses from above 0 to below 0 this frame.
                 // Landing exactly on 0 is not a kill, but Alive still treats it as alive.
-                if (shipsNew[index8].health > 0f && ships1[index8].health < 0f)
+                if (shipsNew[i].health > 0f && damaged_ships[i].health < 0f)
                 {
-                    coop_reporter.RegisterKilled(index8);
-                    deathmatch_reporter.RegisterKill(index8);
+                    coop_reporter.RegisterKilled(i);
+                    deathmatch_reporter.RegisterKill(i);
                 }
             }
-            Ship.State[] respawnedShips = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, V), ships1);
+            Ship.State[] respawnedShips = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.RespawnShip(deathmatch_reporter, field, V), damaged_ships);
             float[] cooledHeats = Field.applyCooldown(dt, field._asteroids.heat_rate, field._asteroids.heat_level);
-            AsteroidArrays asteroidArrays0 = field._asteroids;
-            AsteroidArrays asteroidArrays1 = new AsteroidArrays(asteroidArrays0.num_asteroid_models, asteroidArrays0.pos, asteroidArrays0.speed, asteroidArrays0.wspeed, asteroidArrays0.wpos, asteroidArrays0.bsph, cooledHeats, asteroidArrays0.mass, asteroidArrays0.radius, asteroidArrays0.rank, asteroidArrays0.model_type, asteroidArrays0.heat_rate, asteroidArrays0.color, asteroidArrays0.rank_color);
-            for (int index9 = 0; index9 < respawnedShips.Length; ++index9)
+            AsteroidArrays asteroids = field._asteroids;
+            AsteroidArrays cooled_asteroids = new AsteroidArrays(asteroids.num_asteroid_models, asteroids.pos, asteroids.speed, asteroids.wspeed, asteroids.wpos, asteroids.bsph, cooledHeats, asteroids.mass, asteroids.radius, asteroids.rank, asteroids.model_type, asteroids.heat_rate, asteroids.color, asteroids.rank_color);
+            for (int i = 0; i < respawnedShips.Length; ++i)
             {
-                Ship.State ship = respawnedShips[index9];
+                Ship.State ship = respawnedShips[i];
                 if (ship.laser_on)
-                    Field.applyHeat<Root, Root>(dt, V, ship, field._asts_part, asteroidArrays1, field._static_asts_part, field._static_asts);
+                    Field.applyHeat<Root, Root>(dt, V, ship, field._asts_part, cooled_asteroids, field._static_asts_part, field._static_asts);
             }
-            Util.Pair<int, float>[] array4 = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), cooledHeats));
-            int[] newAsteroids = new int[array4.Length];
-            for (int index11 = 0; index11 < array4.Length; ++index11)
-                newAsteroids[index11] = array4[index11].fst;
+            Util.Pair<int, float>[] overheated = ArrayModule.Filter<Util.Pair<int, float>>(new Field.Overheated(), ArrayModule.MapIndexed<float, Util.Pair<int, float>>(new Field.IndexHeat(), cooledHeats));
+            int[] newAsteroids = new int[overheated.Length];
+            for (int i = 0; i < overheated.Length; ++i)
+                newAsteroids[i] = overheated[i].fst;
             // Fireball hits and overheating are merged, sorted and made unique, so an asteroid hit
             // both ways breaks and scores once.
             int[] i_asteroids = Util.sortedArrayUniq<int>(ArrayModule.Sort<int>(ArrayModule.Concat<int>(FSharpList<int[]>.Cons(toExplode, FSharpList<int[]>.Cons(newAsteroids, FSharpList<int[]>.Empty)))));
@@ -1278,24 +1260,24 @@ namespace Asteroids
             for (int idx = 0; idx < i_asteroids.Length; ++idx)
             {
                 int at = i_asteroids[idx];
-                Vector3 position = asteroidArrays1.pos[at];
-                Vector3 velocity = asteroidArrays1.speed[at];
+                Vector3 position = cooled_asteroids.pos[at];
+                Vector3 velocity = cooled_asteroids.speed[at];
                 onAsteroidBreak.Invoke(new Tuple<Vector3, Vector3>(position, velocity));
-                coop_reporter.RegisterAsteroid(asteroidArrays1.radius[at]);
+                coop_reporter.RegisterAsteroid(cooled_asteroids.radius[at]);
             }
-            AsteroidArrays asteroidArrays2;
+            AsteroidArrays broken_asteroids;
             // The two index arrays get fresh copies before breaking. The previous state's arrays
             // are then no longer the ones handed to breakAsteroids.
             if (i_asteroids.Length > 0)
-                asteroidArrays2 = new AsteroidArrays(asteroidArrays1.num_asteroid_models, asteroidArrays1.pos, asteroidArrays1.speed, asteroidArrays1.wspeed, asteroidArrays1.wpos, asteroidArrays1.bsph, asteroidArrays1.heat_level, asteroidArrays1.mass, asteroidArrays1.radius, ArrayModule.Copy<int>(asteroidArrays1.rank), ArrayModule.Copy<int>(asteroidArrays1.model_type), asteroidArrays1.heat_rate, asteroidArrays1.color, asteroidArrays1.rank_color);
+                broken_asteroids = new AsteroidArrays(cooled_asteroids.num_asteroid_models, cooled_asteroids.pos, cooled_asteroids.speed, cooled_asteroids.wspeed, cooled_asteroids.wpos, cooled_asteroids.bsph, cooled_asteroids.heat_level, cooled_asteroids.mass, cooled_asteroids.radius, ArrayModule.Copy<int>(cooled_asteroids.rank), ArrayModule.Copy<int>(cooled_asteroids.model_type), cooled_asteroids.heat_rate, cooled_asteroids.color, cooled_asteroids.rank_color);
             else
-                asteroidArrays2 = asteroidArrays1;
+                broken_asteroids = cooled_asteroids;
 
-            FSharpList<int> new_asteroids = Asteroid.breakAsteroids(i_asteroids, asteroidArrays2);
+            FSharpList<int> new_asteroids = Asteroid.breakAsteroids(i_asteroids, broken_asteroids);
             // A non-null tail means the list is not empty. Requeueing new pieces into the
             // collision heaps runs in the background, which is why drains take the heap lock.
             if (new_asteroids.TailOrNull != null)
-                breakInBackground.Invoke(new Field.RequeueBroken(heap_dyn, heap_sta, field, asteroidArrays2, new_asteroids));
+                breakInBackground.Invoke(new Field.RequeueBroken(heap_dyn, heap_sta, field, broken_asteroids, new_asteroids));
 
             foreach (Vector3 fbPlink in fbPlinks)
                 onFireballPlink.Invoke(fbPlink);
@@ -1305,8 +1287,8 @@ namespace Asteroids
 
             // Ship missiles that exploded are cleared after their destroyed events have been sent
             // above, since those events read them from this array.
-            for (int index7 = 0; index7 < explo_ship_missiles.Length; ++index7)
-                missiles[explo_ship_missiles[index7]] = null;
+            for (int i = 0; i < explo_ship_missiles.Length; ++i)
+                missiles[explo_ship_missiles[i]] = null;
 
             Missile.State[] newMissiles;
             // New missiles are spawned only while at least one ship is alive.
@@ -1319,8 +1301,8 @@ namespace Asteroids
             int[] flat_caught = ArrayModule.Concat<int>(powerups_caught_per_ship);
             for (int idx = 0; idx < flat_caught.Length; ++idx)
             {
-                int num = flat_caught[idx];
-                onPowerupCaught.Invoke(field._powerups[num].kind);
+                int caught_idx = flat_caught[idx];
+                onPowerupCaught.Invoke(field._powerups[caught_idx].kind);
             }
             Ship.State[] collided_states1 = ArrayModule.MapIndexed<Ship.State, Ship.State>(new Field.ApplyCaught(field, powerups_caught_per_ship), respawnedShips);
             FSharpFunc<int, bool> isCaught;
@@ -1339,39 +1321,39 @@ namespace Asteroids
             timers[3].Start();
             // Movement uses total_time plus dt as the time stamp for requeued collisions, which
             // matches the total_time stored in the returned state.
-            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> tuple4 = Field.moveObjects(V, powerup_mutate, dt, field._total_time + dt, asteroidArrays2, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
-            Ship.State[] shipArray2 = tuple4.Item2;
-            FSharpOption<Missile.State>[] missiles_next = tuple4.Item6;
-            Powerup.State[] powerups_next = tuple4.Item3;
-            Missile.State[] missileStateArray4 = tuple4.Item5;
-            Fireball.State[] fireballStateArray = tuple4.Item4;
-            AsteroidArrays asteroidArrays4 = tuple4.Item1;
-            Camera.CameraState[] cameraStateArray = ArrayModule.MapIndexed<Ship.State, Camera.CameraState>(new Field.UpdateCamera(dt, field, ship_impulses2, field_hitsArr), shipArray2);
+            Tuple<AsteroidArrays, Ship.State[], Powerup.State[], Fireball.State[], Missile.State[], FSharpOption<Missile.State>[]> moved = Field.moveObjects(V, powerup_mutate, dt, field._total_time + dt, broken_asteroids, field._static_asts, dynamic_impulses, collided_states1, collided_states2, fb_states, newMissiles, missiles, heap_dyn, heap_sta);
+            Ship.State[] ships_next = moved.Item2;
+            FSharpOption<Missile.State>[] missiles_next = moved.Item6;
+            Powerup.State[] powerups_next = moved.Item3;
+            Missile.State[] field_missiles_next = moved.Item5;
+            Fireball.State[] fireballs_next = moved.Item4;
+            AsteroidArrays asteroids_next = moved.Item1;
+            Camera.CameraState[] cameras_next = ArrayModule.MapIndexed<Ship.State, Camera.CameraState>(new Field.UpdateCamera(dt, field, ship_impulses2, field_hitsArr), ships_next);
             timers[3].Stop();
             timers[4].Start();
-            Root root1 = partition.Invoke(asteroidArrays4);
+            Root asts_part = partition.Invoke(asteroids_next);
 
-            Tuple<Util.Timer, float> tuple5;
+            Tuple<Util.Timer, float> countdown_and_period;
             Util.Timer missile_countdown = field._missile_countdown;
             // While the countdown runs it is stepped. When it runs out, a new countdown starts
             // with the period multiplied by missile_period_k. A period of 30 with k 0.9 gives 27.
             if (missile_countdown.item > 0f)
             {
-                tuple5 = new Tuple<Util.Timer, float>(Util.updateTimer(dt, field._missile_countdown), field._missile_period);
+                countdown_and_period = new Tuple<Util.Timer, float>(Util.updateTimer(dt, field._missile_countdown), field._missile_period);
             }
             else
             {
                 float new_missile_period = field._missile_period * missile_period_k;
-                tuple5 = new Tuple<Util.Timer, float>(Util.Timer.NewTimer(new_missile_period), new_missile_period);
+                countdown_and_period = new Tuple<Util.Timer, float>(Util.Timer.NewTimer(new_missile_period), new_missile_period);
             }
-            float new_period = tuple5.Item2;
-            Util.Timer new_countdown = tuple5.Item1;
+            float new_period = countdown_and_period.Item2;
+            Util.Timer new_countdown = countdown_and_period.Item1;
             float[] updatedShockLevels = ArrayModule.MapIndexed<float, float>(new Field.UpdateShock(dt, field_hitsArr), field._shock_levels);
             timers[4].Stop();
 
             Field.checkPrintProf(dt);
 
-            return new Field.State(asteroidArrays4, root1, field._static_asts, field._static_asts_part, shipArray2, missiles_next, fireballStateArray, powerups_next, missileStateArray4, new_countdown, new_period, field._collision_response, field._field_size, cameraStateArray, updatedShockLevels, field._total_time + dt);
+            return new Field.State(asteroids_next, asts_part, field._static_asts, field._static_asts_part, ships_next, missiles_next, fireballs_next, powerups_next, field_missiles_next, new_countdown, new_period, field._collision_response, field._field_size, cameras_next, updatedShockLevels, field._total_time + dt);
         }
         /// <summary>
         /// Lists live missiles fired at ship self by any ship. missiles and ships must be the same
@@ -1676,9 +1658,9 @@ namespace Asteroids
             /// </summary>
             public override int Invoke(int i, BoundingSphere bsph)
             {
-                int num = this.asteroids.rank[i];
-                if (num >= 0)
-                    return this.asteroids.rank[i];
+                int placed_rank = this.asteroids.rank[i];
+                if (placed_rank >= 0)
+                    return placed_rank;
                 if (this.checkSelf.Invoke(bsph))
                 {
                     if (!XNAUtils.Octree.checkIntersection<int>(new Field.BoxTouchesSphere(bsph), new Field.ItemTouchesSphere(this.spheres, bsph), this.octree.contents))
@@ -1719,7 +1701,7 @@ namespace Asteroids
             internal OriginPosition()
             {
             }
-            public override Vector3 Invoke(int _arg8)
+            public override Vector3 Invoke(int idx)
             {
                 return Vector3.Zero;
             }
@@ -1778,8 +1760,8 @@ namespace Asteroids
             }
             public override Ship.State Invoke(int i, Ship.Properties props)
             {
-                Ship.State state = Ship.newState(props);
-                return Ship.setPos(this.ship_position.Invoke(i), state);
+                Ship.State ship = Ship.newState(props);
+                return Ship.setPos(this.ship_position.Invoke(i), ship);
             }
         }
         [Serializable]
@@ -2029,8 +2011,8 @@ namespace Asteroids
             /// </summary>
             public override Vector3 Invoke(Vector3 impulses, int idx)
             {
-                BoundingSphere boundingSphere = this.asts.bsph[idx];
-                if (this.ob_sph.Intersects(boundingSphere))
+                BoundingSphere ast_sph = this.asts.bsph[idx];
+                if (this.ob_sph.Intersects(ast_sph))
                 {
                     Vector3 position_b = this.asts.pos[idx];
                     Vector3 velocity_b = this.asts.speed[idx];
@@ -2073,22 +2055,22 @@ namespace Asteroids
                 this.dynamic_asts_part = dynamic_asts_part;
                 this.fb_hits_static = fb_hits_static;
             }
-            public override FSharpOption<Tuple<int, int>> Invoke(Tuple<int, Fireball.State> tupledArg)
+            public override FSharpOption<Tuple<int, int>> Invoke(Tuple<int, Fireball.State> indexed_fireball)
             {
-                int item1 = tupledArg.Item1;
-                Fireball.State fb = tupledArg.Item2;
-                FSharpOption<int> fsharpOption1 = Fireball.findHitAsteroid(this.dt, this.static_asts, this.static_asts_part, fb);
-                if (fsharpOption1 != null)
+                int fb_idx = indexed_fireball.Item1;
+                Fireball.State fb = indexed_fireball.Item2;
+                FSharpOption<int> static_hit = Fireball.findHitAsteroid(this.dt, this.static_asts, this.static_asts_part, fb);
+                if (static_hit != null)
                 {
-                    int num = fsharpOption1.Value;
+                    int static_idx = static_hit.Value;
                     this.fb_hits_static.contents = true;
-                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(-num - 1, item1));
+                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(-static_idx - 1, fb_idx));
                 }
-                FSharpOption<int> fsharpOption2 = Fireball.findHitAsteroid(this.dt, this.dynamic_asts, this.dynamic_asts_part, fb);
-                if (fsharpOption2 != null)
+                FSharpOption<int> dynamic_hit = Fireball.findHitAsteroid(this.dt, this.dynamic_asts, this.dynamic_asts_part, fb);
+                if (dynamic_hit != null)
                 {
-                    int num1 = fsharpOption2.Value;
-                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(num1, item1));
+                    int dynamic_idx = dynamic_hit.Value;
+                    return FSharpOption<Tuple<int, int>>.Some(new Tuple<int, int>(dynamic_idx, fb_idx));
                 }
                 return null;
             }
@@ -2199,20 +2181,20 @@ namespace Asteroids
             /// </summary>
             public override bool Invoke(Fireball.State fb)
             {
-                float num1 = WarpCoord.distSq(this.V, this.m.ship.physx.pos, fb.pos);
-                float num2 = this.m.ship.props.radius + fb.radius;
-                if (num1 < num2 * num2)
+                float dist_sq = WarpCoord.distSq(this.V, this.m.ship.physx.pos, fb.pos);
+                float radii = this.m.ship.props.radius + fb.radius;
+                if (dist_sq < radii * radii)
                     return true;
-                float num3 = fb.speed.Length();
-                Vector3 vector3_1 = fb.speed / num3;
-                float num4 = num3 * this.dt;
-                Ray ray = new Ray(fb.pos, vector3_1);
+                float speed = fb.speed.Length();
+                Vector3 direction = fb.speed / speed;
+                float reach = speed * this.dt;
+                Ray ray = new Ray(fb.pos, direction);
 
-                FSharpOption<float> fsharpOption = Util.toFSharpOption<float>(ray.Intersects(this.sph));
-                if (fsharpOption != null)
+                FSharpOption<float> hit = Util.toFSharpOption<float>(ray.Intersects(this.sph));
+                if (hit != null)
                 {
-                    float num5 = fsharpOption.Value;
-                    return num5 <= num4;
+                    float hit_dist = hit.Value;
+                    return hit_dist <= reach;
                 }
                 else
                     return false;
@@ -2317,8 +2299,8 @@ namespace Asteroids
                 {
                     switch (Laser.getHit(this.V, this.static_asts, this.dynamic_asts, this.missiles, ship.physx.pos, ship.direction))
                     {
-                        case Laser.LaserHit.Missile local:
-                            int missile = local.item;
+                        case Laser.LaserHit.Missile hit:
+                            int missile = hit.item;
                             return Field.appendTo<int>(missile, collided_missiles);
                         default:
                             return collided_missiles;
@@ -2370,16 +2352,15 @@ namespace Asteroids
             /// </summary>
             public override Powerup.State Invoke(int i, Powerup.State pwr)
             {
-                Vector3 vector3_1 = this.pwr_imps[i];
-                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(vector3_1, Vector3.Zero))
+                Vector3 impulse = this.pwr_imps[i];
+                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Vector3>(impulse, Vector3.Zero))
                     return pwr;
-                HeavyObject.State state1 = pwr.physx.ApplyCenterImpulse(vector3_1);
-                Powerup.State state2 = pwr;
-                FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(state1);
+                HeavyObject.State pushed_physx = pwr.physx.ApplyCenterImpulse(impulse);
+                FSharpOption<HeavyObject.State> maybeHO = FSharpOption<HeavyObject.State>.Some(pushed_physx);
                 FSharpOption<float> maybeAge = null;
                 FSharpOption<float> maybeRadius = null;
                 FSharpOption<bool> maybeHidden = null;
-                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state2.physx), Operators.DefaultArg<float>(maybeAge, state2.age), state2.kind, Operators.DefaultArg<float>(maybeRadius, state2.radius), Operators.DefaultArg<bool>(maybeHidden, state2.hidden));
+                return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, pwr.physx), Operators.DefaultArg<float>(maybeAge, pwr.age), pwr.kind, Operators.DefaultArg<float>(maybeRadius, pwr.radius), Operators.DefaultArg<bool>(maybeHidden, pwr.hidden));
             }
         }
         [Serializable]
@@ -2396,20 +2377,20 @@ namespace Asteroids
                 if (m.is_detonating)
                 {
                     int length = ships_and_impulses.Length;
-                    Tuple<Ship.State, Vector3>[] tupleArray = new Tuple<Ship.State, Vector3>[length];
-                    int index1 = 0;
-                    int index2 = length - 1;
-                    if (index2 >= index1)
+                    Tuple<Ship.State, Vector3>[] blasted = new Tuple<Ship.State, Vector3>[length];
+                    int i = 0;
+                    int last = length - 1;
+                    if (last >= i)
                     {
                         do
                         {
-                            Tuple<Ship.State, Vector3> tuple1 = ships_and_impulses[index1];
-                            tupleArray[index1] = Field.blastShip(this.V, m, tuple1.Item1, tuple1.Item2);
-                            ++index1;
+                            Tuple<Ship.State, Vector3> ship_and_impulse = ships_and_impulses[i];
+                            blasted[i] = Field.blastShip(this.V, m, ship_and_impulse.Item1, ship_and_impulse.Item2);
+                            ++i;
                         }
-                        while (index1 != index2 + 1);
+                        while (i != last + 1);
                     }
-                    return tupleArray;
+                    return blasted;
                 }
                 else
                     return ships_and_impulses;
@@ -2493,10 +2474,10 @@ namespace Asteroids
                     Vector3 position = this.pos[idx];
                     Vector3 velocity = this.asts.speed[idx];
                     float r = this.asts.radius[idx];
-                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
-                    FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.asts, idx, position, velocity), r, this.t0);
-                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
-                    return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.static_asts, idx, position, velocity), r, this.t0);
+                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> update_excluded = Asteroid.updateOneExcludedCollisionHeap;
+                    FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(update_excluded, this.heap_dyn, this.asts, idx, position, velocity), r, this.t0);
+                    FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> update_included = Asteroid.updateOneIncludedCollisionHeap;
+                    return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(update_included, this.heap_sta, this.static_asts, idx, position, velocity), r, this.t0);
                 }
                 else
                     return (Unit)null;
@@ -2518,22 +2499,22 @@ namespace Asteroids
             {
                 switch (cmd)
                 {
-                    case Missile.Control.Steer local:
-                        Ship.Control control = local.item;
-                        Missile.State state1 = new Missile.State(m.props, Ship.sendControl(control, m.ship), m.fuel, m.is_detonating);
-                        Missile.Properties properies1 = state1.props;
-                        Ship.State state = state1.ship;
-                        float num1;
+                    case Missile.Control.Steer steer:
+                        Ship.Control control = steer.item;
+                        Missile.State steered = new Missile.State(m.props, Ship.sendControl(control, m.ship), m.fuel, m.is_detonating);
+                        Missile.Properties props = steered.props;
+                        Ship.State ship = steered.ship;
+                        float fuel;
                         switch (control)
                         {
-                            case Ship.Control.Forward local0:
-                                num1 = state1.fuel - Math.Abs(local0.item) * this.dt;
+                            case Ship.Control.Forward forward:
+                                fuel = steered.fuel - Math.Abs(forward.item) * this.dt;
                                 break;
                             default:
-                                num1 = state1.fuel;
+                                fuel = steered.fuel;
                                 break;
                         }
-                        return new Missile.State(properies1, state, num1, state1.is_detonating);
+                        return new Missile.State(props, ship, fuel, steered.is_detonating);
                     default:
                         return new Missile.State(m.props, m.ship, m.fuel, true);
                 }
@@ -2577,8 +2558,8 @@ namespace Asteroids
                     case Ship.MissileTriggerState.Tags.Ready:
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Ready, null);
                     case Ship.MissileTriggerState.Tags.Launching:
-                        int self = ((Ship.MissileTriggerState.Launching)trigger).item;
-                        return Field.launchMissile(this.ships, i, self, (Unit)null);
+                        int launch_target = ((Ship.MissileTriggerState.Launching)trigger).item;
+                        return Field.launchMissile(this.ships, i, launch_target, (Unit)null);
                     case Ship.MissileTriggerState.Tags.Fired:
                         // A Fired trigger without a missile means the missile was removed, so the
                         // trigger becomes ready again.
@@ -2594,8 +2575,8 @@ namespace Asteroids
                         if (maybeMissile == null)
                             return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, null);
                         Missile.State detonated = maybeMissile.Value;
-                        Missile.State state1 = new Missile.State(detonated.props, detonated.ship, detonated.fuel, true);
-                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(state1));
+                        Missile.State detonating = new Missile.State(detonated.props, detonated.ship, detonated.fuel, true);
+                        return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(Ship.MissileTriggerState.Detonate, FSharpOption<Missile.State>.Some(detonating));
                     default:
                         return new Tuple<Ship.MissileTriggerState, FSharpOption<Missile.State>>(trigger, null);
                 }
@@ -2692,8 +2673,7 @@ namespace Asteroids
             /// </summary>
             public override bool Invoke(Util.Pair<int, float> p)
             {
-                float num = p.snd;
-                return num >= 1f;
+                return p.snd >= 1f;
             }
         }
         [Serializable]
@@ -2730,10 +2710,10 @@ namespace Asteroids
                 Vector3 position = this.dynamic_asts.pos[idx];
                 Vector3 velocity = this.dynamic_asts.speed[idx];
                 float radius = this.dynamic_asts.radius[idx];
-                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker = Asteroid.updateOneExcludedCollisionHeap;
-                FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker, this.heap_dyn, this.dynamic_asts, idx, position, velocity), radius, this.field._total_time);
-                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> invoker1 = Asteroid.updateOneIncludedCollisionHeap;
-                return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(invoker1, this.heap_sta, this.field._static_asts, idx, position, velocity), radius, this.field._total_time);
+                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> update_excluded = Asteroid.updateOneExcludedCollisionHeap;
+                FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(update_excluded, this.heap_dyn, this.dynamic_asts, idx, position, velocity), radius, this.field._total_time);
+                FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, FSharpFunc<AsteroidArrays, FSharpFunc<int, FSharpFunc<Vector3, FSharpFunc<Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>>>>> update_included = Asteroid.updateOneIncludedCollisionHeap;
+                return FSharpFunc<float, float>.InvokeFast<Unit>(FSharpFunc<Talvafen.Heap.HeapData<CollisionMilestone>, AsteroidArrays>.InvokeFast<int, Vector3, Vector3, FSharpFunc<float, FSharpFunc<float, Unit>>>(update_included, this.heap_sta, this.field._static_asts, idx, position, velocity), radius, this.field._total_time);
             }
         }
         [Serializable]
@@ -2766,8 +2746,7 @@ namespace Asteroids
             }
             public override bool Invoke(Ship.State ship)
             {
-                float num = ship.health;
-                return num >= 0f;
+                return ship.health >= 0f;
             }
         }
         internal class ApplyCaught : OptimizedClosures.FSharpFunc<int, Ship.State, Ship.State>
@@ -2833,12 +2812,11 @@ namespace Asteroids
             {
                 if (this.pred_caught.Invoke(i))
                 {
-                    Powerup.State state = pwr;
                     FSharpOption<HeavyObject.State> maybeHO = null;
                     FSharpOption<float> maybeAge = null;
                     FSharpOption<float> maybeRadius = null;
                     FSharpOption<bool> maybeHidden = FSharpOption<bool>.Some(true);
-                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, state.physx), Operators.DefaultArg<float>(maybeAge, state.age), state.kind, Operators.DefaultArg<float>(maybeRadius, state.radius), Operators.DefaultArg<bool>(maybeHidden, state.hidden));
+                    return new Powerup.State(Operators.DefaultArg<HeavyObject.State>(maybeHO, pwr.physx), Operators.DefaultArg<float>(maybeAge, pwr.age), pwr.kind, Operators.DefaultArg<float>(maybeRadius, pwr.radius), Operators.DefaultArg<bool>(maybeHidden, pwr.hidden));
                 }
                 else
                     return pwr;
@@ -2874,9 +2852,9 @@ namespace Asteroids
                 {
                     switch (cameraState)
                     {
-                        case Camera.CameraState.Shaking local:
-                            FSharpFunc<float, Camera.CameraState> local_update = local.item2;
-                            return local_update.Invoke(this.dt);
+                        case Camera.CameraState.Shaking shaking:
+                            FSharpFunc<float, Camera.CameraState> shake_step = shaking.item2;
+                            return shake_step.Invoke(this.dt);
                         default:
                             return cameraState;
                     }
@@ -2898,11 +2876,11 @@ namespace Asteroids
             /// </summary>
             public override float Invoke(int i, float shock_level)
             {
-                float num = shock_level - this.dt * 0.33f + this.health_hits[i];
-                if (num < 0f)
+                float new_level = shock_level - this.dt * 0.33f + this.health_hits[i];
+                if (new_level < 0f)
                     return 0.0f;
                 else
-                    return num;
+                    return new_level;
             }
         }
         [Serializable]
